@@ -1,0 +1,22 @@
+namespace GALTAVEX
+{                                                
+    class MsgAlarmAck : Msg
+    {
+        public MsgAlarmAck()
+        {
+            TypeOfMsg = TYPE_ALARM_ACK;
+        }
+
+        public override bool setParams(string[] paramsArray)
+        {
+            return true;
+        }
+        public static string getMsgBuffer(string alarmId)
+        {
+            string strParam = alarmId;
+
+            // The first argument is empty here, whereas MsgDimming passes "II".
+            return getMsgBuffer("", TYPE_ALARM_ACK, strParam);
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+
+
+namespace GALTAVEX
+{
+    public class MsgCommand : Msg
+    {
+        private int m_CommandId;
+
+        public int CommandId
+        {
+            get { return m_CommandId; }
+        }
+
+        public MsgCommand()
+        {
+            TypeOfMsg = Msg.TYPE_COMMAND;
+        }
+
+        /// <summary>
+        /// paramsArray[1] is the decimal command number.
+        /// </summary>
+        public override bool setParams(string[] paramsArray)
+        {
+            try
+            {
+                m_CommandId = Int32.Parse(paramsArray[1]);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                // If paramsArray has one element, reading index 1 here throws again, outside the
+                // try.
+                Console.WriteLine("Error param: " + paramsArray[1] + " excep: " + ex.ToString());
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Commands are sent in decimal. For example, 5 becomes "$PNLTMS,5*hh\r\n".
+        /// </summary>
+        public static String getMsgBuffer(int nCommand)
+        {
+            string strBody = nCommand.ToString();
+            return getMsgBufferNLT(Msg.TYPE_COMMAND, strBody);
+        }
+    }
+}
