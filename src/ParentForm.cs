@@ -1,5 +1,4 @@
 using GALTAVEX.Properties;
-using GALTAVEX.Transducers.AveragingProcessing;
 using System.Drawing;
 using System.Windows.Forms;
 

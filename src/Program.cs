@@ -15,8 +15,8 @@ namespace GALTAVEX
         static void Main(string[] args)
         {
             // SetProcessDPIAware exists only from Windows Vista (major version 6) on, so calling
-            // it on older systems would fail.
-            if (Environment.OSVersion.Version.Major >= 6)
+            // it on older systems, or off Windows, would fail.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
                 SetProcessDPIAware();
             
             int tabIndex = 0;

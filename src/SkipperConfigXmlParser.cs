@@ -19,6 +19,24 @@ namespace GALTAVEX
         { }
     }
 
+    /// <summary>
+    /// One upgrade entry taken from the feed.
+    /// </summary>
+    public class SkipperUpgrade
+    {
+        public string date { get; set; }
+        public string system { get; set; }
+        public string partNo { get; set; }
+        public string description { get; set; }
+        public string version { get; set; }
+        public string link { get; set; }
+        public string changes { get; set; }
+        public string downloadDir { get; set; }
+
+        public SkipperUpgrade()
+        { }
+    }
+
     public class SkipperXmlObject
     {
         public string date { get; set; }

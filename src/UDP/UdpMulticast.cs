@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using GALTAVEX.Settings;
-using GALTAVEX.Settings.Simulator2Software;
 using System.Diagnostics;
 using Utility;
 using System.Windows.Forms;

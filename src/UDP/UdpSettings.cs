@@ -1,5 +1,4 @@
 using System;
-using GALTAVEX.Settings.Simulator2Software;
 using GALTAVEX.Enums;
 
 namespace UDP

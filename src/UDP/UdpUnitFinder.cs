@@ -1,5 +1,4 @@
 using GALTAVEX.Settings;
-using GALTAVEX.Settings.Simulator2Software;
 using System;
 using System.Net.Sockets;
 using System.Threading;

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using GraphLib;
 using GALTAVEX;
 
 namespace GALTAVEX.UserControls

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Spire.Pdf;
-using Spire.Pdf.Actions;
 
 using System.Windows.Forms;
 

@@ -1,4 +1,3 @@
-using GALTAVEX.jb70.util;
 
 namespace GALTAVEX.ZENDEVEL
 {

@@ -1,4 +1,3 @@
-using GALTAVEX.Common;
 using GALTAVEX.ZENDEVEL;
 using JR6000.JB70;
 using System;

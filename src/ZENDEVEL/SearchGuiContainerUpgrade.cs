@@ -1,4 +1,3 @@
-using GALTAVEX.jb70.util;
 using GALTAVEX.ZENDEVEL;
 using GALTAVEX.msg;
 using GALTAVEX.Properties;

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using GALTAVEX.measurment;
 using System.Drawing.Drawing2D;
 using Print;
 

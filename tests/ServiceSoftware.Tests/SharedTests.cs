@@ -1,0 +1,33 @@
+using GALTAVEX;
+using Xunit;
+
+namespace ServiceSoftware.Tests
+{
+    public class SharedTests
+    {
+        [Fact]
+        public void SentenceBuiltByMsgParsesBackAndWrongChecksumIsCaught()
+        {
+            // The multicast query that UdpUnitFinder sends as a literal.
+            Assert.Equal("$PSKPGCF,*76\r\n", Msg.getMsgBuffer(Msg.TOLKER_SKIPPER, "GCF", ""));
+
+            string sentence = Msg.getMsgBuffer("SD", "DPT", "12.5,0.5,100").TrimEnd('\r', '\n');
+            Assert.IsType<MsgDpt>(Msg.parseMessage(sentence));
+
+            string wrong = Msg.getMsgBufferSkipperWrongCRC("MESG", "TEST").TrimEnd('\r', '\n');
+            Assert.IsType<MsgWrongCRC>(Msg.parseMessage(wrong));
+        }
+
+        [Fact]
+        public void TableValidationAcceptsBothDecimalSeparatorsAndNamesTheBadColumn()
+        {
+            Assert.Equal("", TableTransducerColumns.validateFormat("Step", "0,5", false));
+            Assert.Equal("", TableTransducerColumns.validateFormat("Step", "0.5", false));
+            Assert.Equal("\"Step\" must be a decimal number", TableTransducerColumns.validateFormat("Step", "0.5x", false));
+            Assert.Equal("\"Fmax\" must be an integer number", TableTransducerColumns.validateFormat("Fmax", "12.5", false));
+
+            Assert.Equal("", TableEchosounderColumns.validateFreq("38,5"));
+            Assert.Equal("must be between 0 and 999.9 kHz", TableEchosounderColumns.validateFreq("abc"));
+        }
+    }
+}
