@@ -37,6 +37,24 @@ namespace GALTAVEX
             Controls.Add(tabControl);
             tabControl.SelectedIndex = Math.Max(0, Math.Min(level, tabControl.TabCount - 1));
             FormClosed += SelectTestForm_FormClosed;
+
+            // ETT985 tester (page 0)
+
+            // Software upgrades (page 0)
+
+            // CD401 MR firmware upgrade (page 1)
+
+            // NMEA emulator (page 1)
+
+            // Alert (BAM) tester (page 1)
+
+            // EML224 sensor test (page 2)
+
+            // DL1/DL2 sensor tools (page 2)
+
+            // Networked units (page 3)
+
+            // ESN logs and raw data (page 3)
         }
 
         public int Level
