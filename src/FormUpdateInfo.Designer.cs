@@ -232,7 +232,7 @@ namespace GALTAVEX
                     {
                         if (parentType == PARENT_ETT)
                         {
-                            ((ETT985Form)form1).closeForm();
+                            ((ParentForm)form1).closeForm();
                         }
 
                         System.Diagnostics.Process.Start("ExeReplacer.exe", "ServiceSoftware.exe " + Version.SOFTWARE_VERSION + " " + downloadFilePath + " " + downloadVersionNo + " " + userPermitions.ToString());
@@ -290,7 +290,7 @@ namespace GALTAVEX
 
                         replaceFile(thisFilePath, thisVersionNo, downloadFilePath, "tp");
                         Version.findLastPC_transdTableVersion();                     // Updates new version number
-                        ((ETT985Form)form1).checkTransducerTableVersion();           // Updates version displab
+                        (form1 as ParentForm)?.checkTransducerTableVersion();         // Updates version displab
                         str = "Downloaded to hard disc. Need to be uploadet to ETT from the tab \"Transducer Tables\"";
                         MessageBox.Show(str);
                     }
@@ -301,7 +301,7 @@ namespace GALTAVEX
 
                         replaceFile(thisFilePath, thisVersionNo, downloadFilePath, "ep");
                         Version.findLastPC_echoTableVersion();
-                        ((ETT985Form)form1).readEchosounderPresets();
+                        (form1 as ParentForm)?.readEchosounderPresets();
                     }
                     else if (downloadingType == TYPE_TRANS_MEASUR)
                     {
