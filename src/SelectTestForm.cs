@@ -42,7 +42,7 @@ namespace GALTAVEX
 
             // Software upgrades (page 0)
 
-            // CD401 MR firmware upgrade (page 1)
+            addTool(1, "CD401 MR firmware upgrade", () => new CD401_MR(level));
 
             // NMEA emulator (page 1)
 
