@@ -13,6 +13,8 @@ namespace GALTAVEX
     {
         private readonly int level;
         private readonly TabControl tabControl = new TabControl();
+        // The update feed, handed to the tools that list upgrades; null when there is none.
+        private SkipperXmlObject skipperXmlObject = null;
 
         public SelectTestForm(int level) : this(level, false)
         {
