@@ -257,17 +257,17 @@ namespace GALTAVEX
                 {
                     retMsg = new MsgFormat();
                 }
-                else if (strSubTolker == TYPE_LOW_VOLTAGE)
+                else if (strSubTolker.Length == TYPE_LOW_VOLTAGE.Length && strSubTolker.EndsWith(TYPE_LOW_VOLTAGE.Substring(2))) // "??" is any talker
                 {
                     retMsg = new MsgLowVoltage();
                 }
-                else if (strSubTolker == TYPE_BOOTLOAD_VER_RESULT)
+                else if (strSubTolker.Length == TYPE_BOOTLOAD_VER_RESULT.Length && strSubTolker.EndsWith(TYPE_BOOTLOAD_VER_RESULT.Substring(2))) // "??" is any talker
                 {
                     retMsg = new MsgSoftwareVer();
                 }
-                else if (strSubTolker == TYPE_FIRMWARE_VER_RESULT)
+                else if (strSubTolker.Length == TYPE_FIRMWARE_VER_RESULT.Length && strSubTolker.EndsWith(TYPE_FIRMWARE_VER_RESULT.Substring(2))) // "??" is any talker
                 {
-                    retMsg = new MsgSoftwareVer();
+                    retMsg = new MsgSoftwareVer(TYPE_FIRMWARE_VER_RESULT);
                 }
                 else if (strSubTolker == TYPE_PSWD_ACK)
                 {

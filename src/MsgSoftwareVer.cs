@@ -13,6 +13,11 @@ namespace GALTAVEX
             TypeOfMsg = TYPE_BOOTLOAD_VER_RESULT;
         }
 
+        public MsgSoftwareVer(string typeOfMsg)
+        {
+            TypeOfMsg = typeOfMsg;
+        }
+
         public override bool setParams(string[] paramsArray)//$PSKPVMPH,BL-talker revision 5.12
         {
             if (paramsArray.Length <= 1)

@@ -50,7 +50,7 @@ namespace GALTAVEX
 
             // Alert (BAM) tester (page 1)
 
-            // EML224 sensor test (page 2)
+            addTool(2, "EML224 sensor test", () => new CompactDisplay.EML224Form(level));
 
             // DL1/DL2 sensor tools (page 2)
 

@@ -37,6 +37,8 @@ namespace GALTAVEX.SensorTest
         private bool bComPortDetected = false;
         private int nBootloaderVersionMsgCount = 0;
         private byte[] buff = new byte[1000];
+        // Set once the wait dialog is up, so detection cannot try to close it before it exists.
+        private ManualResetEvent waitFormShown = new ManualResetEvent(false);
 
         public MsgDispatcherSensor(EML_sensor_UserControl tabEML)
         {
@@ -50,6 +52,7 @@ namespace GALTAVEX.SensorTest
         {
             // The wait dialog is shown while detection runs on its own thread, so the UI thread is
             // not blocked.
+            waitFormShown.Reset();
             startShowWaitFormThread();
             Thread initThread = new Thread(runInitializingThread);
             initThread.Start();
@@ -77,6 +80,7 @@ namespace GALTAVEX.SensorTest
             myTab.Invoke((MethodInvoker)(delegate
             {
                 formPleaseWait = FormPleaseWait.getWaitFormInstance();
+                formPleaseWait.Shown += (s, e) => waitFormShown.Set();
                 formPleaseWait.ShowDialog(myTab);
             }));
         }
@@ -96,6 +100,7 @@ namespace GALTAVEX.SensorTest
 
         public void runInitializingThread()
         {
+            waitFormShown.WaitOne();
             autodetectCOM();
         }
 
@@ -355,7 +360,7 @@ namespace GALTAVEX.SensorTest
                         nStateCounter = 0;
                         myTab.setStatus(nState, "Please, check DIP switch.", "CRC Error.");
                     }
-                    else if (msgObj.TypeOfMsg == Msg.TYPE_BOOTLOAD_VER_RESULT)
+                    else if (msgObj.TypeOfMsg == Msg.TYPE_BOOTLOAD_VER_RESULT || msgObj.TypeOfMsg == Msg.TYPE_FIRMWARE_VER_RESULT)
                     {
                         MsgSoftwareVer msg = (MsgSoftwareVer)msgObj;
                         // Both a version reply and a password acknowledgement count as proof that
@@ -433,7 +438,7 @@ namespace GALTAVEX.SensorTest
             // the message decoder.
             rs232Module.endListening(onSerialDataReceived);
 
-            rs232Module.OpenCom(strSelectedCOMport, bHighSpeed, Handshake.XOnXOff);
+            rs232Module.OpenCom(strSelectedCOMport, bHighSpeed, Handshake.XOnXOff, null);
 
             Thread.Sleep(500);
 
@@ -511,6 +516,9 @@ namespace GALTAVEX.SensorTest
                 logMsg(byRet);
             }
 
+            // From here on the sensor's boot output goes to the log.
+            rs232Module.listen(onBootDataReceived);
+
             // Restores the normal baud setting, then exits so the application restarts on a fresh
             // connection.
             SendCommand("$PSKPVMPCBAUD,0\r\n");
@@ -531,8 +539,8 @@ namespace GALTAVEX.SensorTest
 
 
         /// <summary>
-        /// Logs raw boot output, marking lines that start with '$' as warnings. It reads
-        /// BytesToRead with no 1000-byte cap.
+        /// Logs raw boot output, marking lines that start with '$' as warnings. Reads up to 1000
+        /// bytes per call, the size of buff.
         /// </summary>
         private void onBootDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -545,6 +553,8 @@ namespace GALTAVEX.SensorTest
                 int bytes = sp.BytesToRead;
                 if (bytes <= 0)
                     return;
+                if (bytes > buff.Length)
+                    bytes = buff.Length;
 
                 sp.Read(buff, 0, bytes);
 
