@@ -20,27 +20,27 @@ namespace GALTAVEX.CompactDisplay
 
         private MsgDispatcherSensor msgDispatcher;
 
-        private Label labelComPort;
-        private ComboBox comboBoxComPort;
-        private Button buttonOpenPort;
-        private Button buttonFindSensor;
-        private Label labelStatus1;
-        private Label labelStatus2;
-        private Label labelSensorType;
-        private Label labelLongSerialNo;
-        private Label labelProductionDate;
-        private Label labelRevision;
-        private Label labelBootloaderVersion;
-        private Label labelSoftwareVersion;
-        private ListView listViewCalibration;
-        private ListBox listBoxFormat;
-        private Button buttonAlmaFormat;
-        private Button buttonTestFormat;
-        private TextBox textBoxFirmwareFile;
-        private Button buttonBrowse;
-        private CheckBox checkBoxHighSpeed;
-        private Button buttonUpgrade;
-        private RichTextBox richTextBoxLog;
+        internal Label labelComPort;
+        internal ComboBox comboBoxComPort;
+        internal Button buttonOpenPort;
+        internal Button buttonFindSensor;
+        internal Label labelStatus1;
+        internal Label labelStatus2;
+        internal Label labelSensorType;
+        internal Label labelLongSerialNo;
+        internal Label labelProductionDate;
+        internal Label labelRevision;
+        internal Label labelBootloaderVersion;
+        internal Label labelSoftwareVersion;
+        internal ListView listViewCalibration;
+        internal ListBox listBoxFormat;
+        internal Button buttonAlmaFormat;
+        internal Button buttonTestFormat;
+        internal TextBox textBoxFirmwareFile;
+        internal Button buttonBrowse;
+        internal CheckBox checkBoxHighSpeed;
+        internal Button buttonUpgrade;
+        internal RichTextBox richTextBoxLog;
         private OpenFileDialog openFileDialogFirmware;
 
         public EML_sensor_UserControl()
