@@ -211,5 +211,55 @@ namespace ServiceSoftware.Tests
             control.buttonTestFormat.PerformClick();
             Assert.Contains("--> $PSKPVMPCFRMT,SET,2,ON,5,ON,6,ON\n--> $PSKPVMPCFRMT\n", control.richTextBoxLog.Text);
         }
+        [Fact]
+        public void WaitDialogClosesWhenTheSearchFindsNoPortAtOnce()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "eml224-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string old = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            Form form = new Form();
+            try
+            {
+                // The port search needs the WMI stand-in (stubs/System.Management); Mono's own
+                // throws NotImplementedException, and then there is nothing to search with.
+                try { new RS232Module().DetectComPorts(); }
+                catch (NotImplementedException) { return; }
+
+                EML_sensor_UserControl control = new EML_sensor_UserControl();
+                form.Controls.Add(control);
+                form.Show();
+                // A dialog still up after 5 s is closed here, so the test ends either way.
+                bool bDialogLeftOpen = false;
+                Timer watchdog = new Timer() { Interval = 5000 };
+                watchdog.Tick += (s, e) =>
+                {
+                    watchdog.Stop();
+                    foreach (Form open in Application.OpenForms)
+                        if (open is FormPleaseWait) { bDialogLeftOpen = true; open.BeginInvoke((MethodInvoker)open.Close); }
+                };
+                watchdog.Start();
+
+                // With no COM port the search ends at once.
+                control.findSensor();
+                DateTime end = DateTime.Now.AddSeconds(8);
+                while (!control.buttonFindSensor.Enabled && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
+                watchdog.Stop();
+
+                Assert.Equal("Not found", control.labelComPort.Text);
+                Assert.False(bDialogLeftOpen);
+                Assert.Null(FormPleaseWait.formPlaseWait);
+            }
+            finally
+            {
+                form.Close();
+                Directory.SetCurrentDirectory(old);
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
