@@ -80,10 +80,11 @@ namespace GALTAVEX
         System.Threading.Thread.Sleep(100);
         byte[] inBytes1 = binaryReader.ReadBytes(256);
         bool flag = this.rs232Module.SendCommand(inBytes1);
-        this.nSentBytes += 256L;
-        if (!flag)
+        if (flag)
+          this.nSentBytes += (long) inBytes1.Length;
+        else
           System.Windows.Forms.MessageBox.Show("Error sending data");
-        while (this.bSendRuning && this.nSentBytes < this.nTotalBytes)
+        while (flag && this.bSendRuning && this.nSentBytes < this.nTotalBytes)
         {
           // The file goes out in 256-byte pages. A shorter final page is sent once, and then the
           // loop ends.
@@ -91,23 +92,23 @@ namespace GALTAVEX
           {
             byte[] inBytes2 = binaryReader.ReadBytes(256);
             flag = this.rs232Module.SendCommand(inBytes2);
-            this.nSentBytes += 256L;
             if (!flag)
             {
               System.Windows.Forms.MessageBox.Show("Error sending data");
               break;
             }
+            this.nSentBytes += 256L;
           }
           else
           {
             byte[] inBytes2 = binaryReader.ReadBytes((int) (this.nTotalBytes - this.nSentBytes));
             flag = this.rs232Module.SendCommand(inBytes2);
-            this.nSentBytes += this.nTotalBytes - this.nSentBytes;
             if (!flag)
             {
               System.Windows.Forms.MessageBox.Show("Error sending data");
               break;
             }
+            this.nSentBytes += this.nTotalBytes - this.nSentBytes;
             break;
           }
           System.Console.WriteLine("Sent: " + this.nSentBytes.ToString());
@@ -135,6 +136,9 @@ namespace GALTAVEX
       }
       catch (System.Exception ex)
       {
+        // The form was closed during the transfer: there is nothing left to reset or to tell.
+        if (this.IsDisposed)
+          return;
         this.stopSending();
         System.Windows.Forms.MessageBox.Show("Error sending file: " + labelFileName + " " + ex.ToString());
       }
@@ -366,6 +370,7 @@ namespace GALTAVEX
       {
         this.labelConnectedTo.ForeColor = System.Drawing.Color.Gray;
         // The current port is closed before the selected one is opened.
+        this.bConnectedRs232 = false;
         this.closeSerial();
         if (this.rs232Module.OpenCom(this.strSelectedCOMport, false, System.IO.Ports.Handshake.None, new System.Action<object, System.IO.Ports.SerialDataReceivedEventArgs>(this.onBootDataReceived)))
         {

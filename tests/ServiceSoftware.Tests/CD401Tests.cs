@@ -1,0 +1,343 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using GALTAVEX;
+using Xunit;
+
+namespace ServiceSoftware.Tests
+{
+    /// <summary>
+    /// The CD401 MR upgrade against a device on a pseudo-terminal: a COM5 link to it in a temp
+    /// working dir, found by the port search and opened by the form (with the ptyfix preload the
+    /// test project runs under). Mono raises no DataReceived, so each reply is written to the
+    /// device side and the form's handler is called as the port's event would. The form opens the
+    /// port by its name, COM5, in the working directory, so these tests run alone in it.
+    /// </summary>
+    [Collection("CD401 working directory")]
+    public class CD401Tests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "cd401-" + Guid.NewGuid().ToString("N"));
+        private readonly Pty device;
+        private readonly CD401_MR form = new CD401_MR(3);
+        private readonly List<Form> before = Application.OpenForms.Cast<Form>().ToList();
+        private readonly string cwd = Environment.CurrentDirectory;
+
+        public CD401Tests()
+        {
+            Directory.CreateDirectory(dir);
+            device = new Pty(Path.Combine(dir, "COM5"));
+            Environment.CurrentDirectory = dir;
+            form.Show();
+        }
+
+        public void Dispose()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Except(before).ToList())
+                f.Dispose();
+            form.Dispose();
+            device.Dispose();
+            Environment.CurrentDirectory = cwd;
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void LauncherOpensTheUpgradeWithItsLevelAndClosingItBringsBackALauncherOfThatLevel()
+        {
+            SelectTestForm launcher = new SelectTestForm(2);
+            launcher.Show();
+            TabControl tabs = launcher.Controls.OfType<TabControl>().Single();
+            tabs.SelectedIndex = 1;
+            tabs.TabPages[1].Controls[0].Controls.OfType<Button>().Single(b => b.Text.StartsWith("CD401")).PerformClick();
+
+            CD401_MR tool = Opened<CD401_MR>().Single(f => f != form);
+            Assert.Equal(2, Get<int>(tool, "userPermitions"));
+            Assert.False(launcher.Visible);
+            tool.Close();
+            Assert.Equal(2, Opened<SelectTestForm>().Single(f => f != launcher).Level);
+        }
+
+        [Fact]
+        public void ComPortListsTheComLinkOpensItAndAFailedReconnectDisablesStart()
+        {
+            File.WriteAllBytes(Path.Combine(dir, "fw.bin"), new byte[10]);
+            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Assert.Equal(new[] { "COM5" }, Connect(null));
+            Assert.Equal("Connected to COM5", Get<Label>(form, "labelConnectedTo").Text);
+            Assert.Equal(4800, Port().BaudRate);
+            Assert.True(Get<Button>(form, "buttonUpgrade").Enabled);
+
+            // The device is gone by the time the port is chosen.
+            Connect(() => device.Dispose());
+            Assert.Equal("Error connecting to COM5", Get<Label>(form, "labelConnectedTo").Text);
+            Assert.False(Get<Button>(form, "buttonUpgrade").Enabled);
+        }
+
+        [Fact]
+        public void StartSendsTheUpgradeCommandAndTheRepliesDriveTheSteps()
+        {
+            File.WriteAllBytes(Path.Combine(dir, "fw.bin"), new byte[10]);
+            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Connect(null);
+            Get<Button>(form, "buttonUpgrade").PerformClick();
+            Assert.Equal("$PSKPCPPCUPGD,0,48,4\r\n", device.Take(22));
+
+            Reply("$PSKPCPPCBOOT,2.05,\r\n");
+            Assert.Equal("BOOT VER.: 2.05", Get<Label>(form, "labelBoot").Text);
+
+            // A reply split over two reads is handled once it is whole.
+            Reply("$PSKPCPPCFB");
+            Assert.Equal("", Get<Label>(form, "label9").Text);
+            Reply("CK,ACK,1\r\n");
+            Assert.StartsWith("ACK received. Please restart Compact display.", Get<Label>(form, "label9").Text);
+            Reply("$PSKPCPPCFBCK,NACK,0\r\n");
+            Assert.StartsWith("NACK received", Get<Label>(form, "label9").Text);
+
+            Reply("$UNABLE_TO_ERASE_EXTERNAL_FLASH\r\n");
+            Assert.Equal("Unable to erase external flash", Get<Label>(form, "labelStatus").Text);
+            Reply("$UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,\r\n");
+            Assert.Equal("UPGRADE FINISHED", Get<Label>(form, "labelStatus").Text);
+
+            Reply("$WAITING_RX_COMMAND\r\n");
+            Assert.Equal("$PSKPPCCPBOOT,1,NOW\r\n", device.Take(21));
+            Assert.Equal(115200, Port().BaudRate);
+            Assert.Equal("Sent boot command, high speed", Get<Label>(form, "labelStatus").Text);
+
+            // Stop: replies are ignored until Start is pressed again.
+            Get<Button>(form, "buttonStopSending").PerformClick();
+            Reply("$PSKPCPPCBOOT,3.00,\r\n");
+            Assert.Equal("BOOT VER.: 2.05", Get<Label>(form, "labelBoot").Text);
+            Assert.True(Get<Button>(form, "buttonUpgrade").Enabled);
+        }
+
+        [Fact]
+        public void BinaryDownloadStreamsTheFileInPagesWithAShortLastPage()
+        {
+            byte[] firmware = Enumerable.Range(0, 700).Select(i => (byte)(i * 7 % 251)).ToArray();
+            File.WriteAllBytes(Path.Combine(dir, "fw.bin"), firmware);
+            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Connect(null);
+            List<string> progress = Progress();
+            Get<Button>(form, "buttonUpgrade").PerformClick();
+            device.Take(22);
+
+            Reply("$WAITING_BINARY_DOWNLOAD\r\n");
+            Assert.Equal("Sending binary file, please wait", Get<Label>(form, "labelStatus").Text);
+            Assert.True(Pump(() => Get<Label>(form, "labelStatus").Text == "Success, file sent", 6000));
+            Assert.Equal(firmware, device.TakeBytes(700));
+            Assert.Contains("100%", progress);
+            Assert.True(Get<Button>(form, "buttonUpgrade").Enabled);
+        }
+
+        [Fact]
+        public void SecondStartStreamsAFileShorterThanAPageAndCountsOnlyItsBytes()
+        {
+            byte[] firmware = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(Path.Combine(dir, "fw.bin"), firmware);
+            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Connect(null);
+            List<string> progress = Progress();
+
+            Get<Button>(form, "button1").PerformClick();
+            Assert.True(Pump(() => Get<Label>(form, "labelStatus").Text == "Success, file sent", 6000));
+            Assert.Equal(firmware, device.TakeBytes(100));
+            Assert.Contains("100%", progress);
+            Assert.DoesNotContain("256%", progress);
+        }
+
+        [Fact]
+        public void ClosingTheWindowDuringATransferLeavesTheProgramRunning()
+        {
+            File.WriteAllBytes(Path.Combine(dir, "fw.bin"), new byte[300]);
+            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Connect(null);
+            // The body of the form's sending thread, run on a thread that catches what escapes it.
+            Exception escaped = null;
+            Thread sending = new Thread(() =>
+            {
+                try { form.SendingThreadImplementation(); }
+                catch (Exception e) { escaped = e; }
+            });
+            sending.Start();
+            Assert.Equal(300, device.TakeBytes(300).Length);
+            form.Close();
+            Assert.True(Pump(() => !sending.IsAlive, 6000));
+            Assert.Null(escaped);
+            Assert.Single(Opened<SelectTestForm>());
+        }
+
+        // Clicks COM Port; the picker's port list is read and OK pressed, after the action given.
+        private string[] Connect(Action beforeOk)
+        {
+            string[] listed = null;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 20 };
+            timer.Tick += (s, e) =>
+            {
+                SelectComPortMR picker = Opened<SelectComPortMR>().FirstOrDefault();
+                if (picker == null) return;
+                timer.Stop();
+                listed = picker.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray();
+                beforeOk?.Invoke();
+                picker.AcceptButton.PerformClick();
+            };
+            timer.Start();
+            Get<Button>(form, "buttonChangeComPort").PerformClick();
+            timer.Dispose();
+            return listed;
+        }
+
+        // The device sends the text; the form's handler reads it as on DataReceived.
+        private void Reply(string text)
+        {
+            SerialPort port = Port();
+            device.Send(text);
+            Assert.True(Pump(() => port.BytesToRead >= text.Length, 2000));
+            typeof(CD401_MR).GetMethod("onBootDataReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { port, null });
+        }
+
+        private List<string> Progress()
+        {
+            List<string> shown = new List<string>();
+            Get<Label>(form, "LabProgress").TextChanged += (s, e) => shown.Add(((Label)s).Text);
+            return shown;
+        }
+
+        private SerialPort Port()
+        {
+            return Get<SerialPort>(Get<RS232Module>(form, "rs232Module"), "m_CommPort");
+        }
+
+        private static T Get<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        private IEnumerable<T> Opened<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().Except(before.OfType<T>()).ToList();
+        }
+
+        private static bool Pump(Func<bool> done, int ms)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!done() && sw.ElapsedMilliseconds < ms)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            return done();
+        }
+
+        /// <summary>
+        /// The device side of a pseudo-terminal, with a link to the port side; what arrives is
+        /// read all the time, as a device would.
+        /// </summary>
+        private sealed class Pty : IDisposable
+        {
+            private readonly int master;
+            private readonly int slave;
+            private readonly MemoryStream received = new MemoryStream();
+            private readonly Thread reader;
+            private volatile bool running = true;
+
+            public Pty(string link)
+            {
+                master = posix_openpt(O_RDWR | O_NOCTTY);
+                if (master < 0 || grantpt(master) != 0 || unlockpt(master) != 0)
+                    throw new IOException("no pty");
+                string name = Marshal.PtrToStringAnsi(ptsname(master));
+                // Held open so that the port side closing and reopening does not hang up the device side.
+                slave = open(name, O_RDWR | O_NOCTTY | O_NONBLOCK);
+                if (symlink(name, link) != 0)
+                    throw new IOException("no link " + link);
+                reader = new Thread(Read) { IsBackground = true };
+                reader.Start();
+            }
+
+            public void Send(string text)
+            {
+                byte[] bytes = Encoding.ASCII.GetBytes(text);
+                write(master, bytes, (IntPtr)bytes.Length);
+            }
+
+            public string Take(int count)
+            {
+                return Encoding.ASCII.GetString(TakeBytes(count));
+            }
+
+            // The first bytes received, waiting up to 3 s for them; fewer when they do not come.
+            public byte[] TakeBytes(int count)
+            {
+                Stopwatch sw = Stopwatch.StartNew();
+                while (sw.ElapsedMilliseconds < 3000)
+                {
+                    lock (received)
+                    {
+                        if (received.Length >= count) break;
+                    }
+                    Application.DoEvents();
+                    Thread.Sleep(5);
+                }
+                lock (received)
+                {
+                    byte[] all = received.ToArray();
+                    byte[] taken = all.Take(count).ToArray();
+                    received.SetLength(0);
+                    received.Write(all, taken.Length, all.Length - taken.Length);
+                    return taken;
+                }
+            }
+
+            private void Read()
+            {
+                byte[] buffer = new byte[4096];
+                PollFd[] fds = { new PollFd() { fd = master, events = 1 } };
+                while (running)
+                {
+                    if (poll(fds, 1, 20) <= 0 || (fds[0].revents & 1) == 0)
+                        continue;
+                    int n = (int)read(master, buffer, (IntPtr)buffer.Length);
+                    if (n > 0)
+                        lock (received) received.Write(buffer, 0, n);
+                }
+            }
+
+            public void Dispose()
+            {
+                if (!running) return;
+                running = false;
+                reader.Join();
+                close(slave);
+                close(master);
+            }
+
+            private const int O_RDWR = 2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800;
+
+            [StructLayout(LayoutKind.Sequential)]
+            private struct PollFd { public int fd; public short events; public short revents; }
+
+            [DllImport("libc")] private static extern int posix_openpt(int flags);
+            [DllImport("libc")] private static extern int grantpt(int fd);
+            [DllImport("libc")] private static extern int unlockpt(int fd);
+            [DllImport("libc")] private static extern IntPtr ptsname(int fd);
+            [DllImport("libc")] private static extern int open(string path, int flags);
+            [DllImport("libc")] private static extern int symlink(string target, string link);
+            [DllImport("libc")] private static extern int poll([In, Out] PollFd[] fds, uint count, int timeout);
+            [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+            [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
+            [DllImport("libc")] private static extern int close(int fd);
+        }
+    }
+
+    [CollectionDefinition("CD401 working directory", DisableParallelization = true)]
+    public class CD401WorkingDirectory
+    {
+    }
+}
