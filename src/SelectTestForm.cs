@@ -48,7 +48,7 @@ namespace GALTAVEX
 
             // NMEA emulator (page 1)
 
-            // Alert (BAM) tester (page 1)
+            addTool(1, "Alert (BAM) tester", () => new Alert.AlertTesterForm(level));
 
             // EML224 sensor test (page 2)
 

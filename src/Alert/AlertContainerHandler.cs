@@ -132,12 +132,11 @@ namespace GALTAVEX.Alert
 
         public void openLogFileFolder()
         {
-            string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + AlertFileWriter.LOG_FOLDER;
+            // The folder AlertFileWriter writes in, which is relative to the working directory.
+            string path = System.IO.Path.GetFullPath(AlertFileWriter.LOG_FOLDER);
             Console.WriteLine("PATH: "+ path);
-            // The check uses the full path, but creation uses the relative folder name, which
-            // resolves against the current working directory.
             if (!System.IO.Directory.Exists(path))
-                System.IO.Directory.CreateDirectory(AlertFileWriter.LOG_FOLDER);
+                System.IO.Directory.CreateDirectory(path);
 
             System.Diagnostics.Process.Start("explorer.exe", path);
         }
@@ -223,23 +222,25 @@ namespace GALTAVEX.Alert
         }
 
         /// <summary>
-        /// Runs on a timer thread; the control list is read outside Invoke, and only the removal is
-        /// marshalled to the UI thread.
+        /// Runs on a timer thread; the rows are read and removed on the UI thread, going through a
+        /// copy of the list so a removal does not skip the next row.
         /// </summary>
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
-            foreach (Control control in flowLayoutPanel.Controls)
+            flowLayoutPanel.Invoke(new MethodInvoker(() =>
             {
-                UserControlAlertRow row = (UserControlAlertRow)control;
-                if (row.checkUpadatedCounter() == 0)
+                Control[] controls = new Control[flowLayoutPanel.Controls.Count];
+                flowLayoutPanel.Controls.CopyTo(controls, 0);
+                foreach (Control control in controls)
                 {
-                    row.Close();
-                    flowLayoutPanel.Invoke(new MethodInvoker(() =>
+                    UserControlAlertRow row = (UserControlAlertRow)control;
+                    if (row.checkUpadatedCounter() == 0)
                     {
+                        row.Close();
                         flowLayoutPanel.Controls.Remove(control);
-                    }));
+                    }
                 }
-            }
+            }));
         }
 
         public bool openSerial(String strCommNo, String nBaud)
@@ -252,7 +253,7 @@ namespace GALTAVEX.Alert
             }
             return false;
         }
-        private void closeSerial()
+        public void closeSerial()
         {
             rs232Module.Close();
         }

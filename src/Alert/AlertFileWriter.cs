@@ -14,9 +14,8 @@ namespace GALTAVEX.Alert
         {
             System.IO.Directory.CreateDirectory(LOG_FOLDER);
 
-            // The file name starts with a space after the slash, so instance 5 gives "BAM_Log/
-            // 5.txt".
-            string path = LOG_FOLDER + "/ " + alertInstance + ".txt";
+            // Instance 5 gives "BAM_Log/5.txt".
+            string path = LOG_FOLDER + "/" + alertInstance + ".txt";
             // Rejects names whose full path falls outside the log folder, for example an instance
             // string with "..".
             if (!IsInsideLogFolder(path))

@@ -29,16 +29,16 @@ namespace GALTAVEX.Alert
                 if (arrStr[1] != "") msgALC.totNoOfSentences = ushort.Parse(arrStr[1]);
                 if (arrStr[2] != "") msgALC.sentenceNumber = ushort.Parse(arrStr[2]);
                 if (arrStr[3] != "") msgALC.seqMsgIdentifier = ushort.Parse(arrStr[3]);
-                // No empty check here; an empty entry count throws and the method returns null.
-                msgALC.NoOfAlertEntries = ushort.Parse(arrStr[4]);              
-                // Throws when fewer than 5 fields are present, which is caught and returns null.
+                // No empty check here; an empty entry count throws and the method returns null. With
+                // no entries the count is the last field and carries the "*hh".
+                msgALC.NoOfAlertEntries = ushort.Parse(arrStr[4].Split('*')[0]);              
                 string[] arrStr1 = new string[arrStr.Length - 5 ];
                 for (int i = 0; i < arrStr1.Length; i++)
                 {
                     arrStr1[i] = arrStr[i + 5];
                 }
-                // With zero trailing fields this index is -1, throws and yields null.
-                string lastStr = arrStr1[arrStr1.Length - 1];
+                // With zero trailing fields the list stays empty.
+                string lastStr = arrStr1.Length > 0 ? arrStr1[arrStr1.Length - 1] : "";
                 int posEnd = lastStr.IndexOf("*");
                 // Strips "*hh" from the last field before grouping.
                 if(posEnd > 0) arrStr1[arrStr1.Length - 1] = lastStr.Substring(0, posEnd);
