@@ -134,7 +134,10 @@ namespace GALTAVEX.Alert
                 }
             }
             else
+            {
                 alertContainerHandler.closeSerial();
+                labelStatus.Text = "";
+            }
         }
 
         private void checkBoxUDP_CheckedChanged(object sender, EventArgs e)
@@ -269,7 +272,7 @@ namespace GALTAVEX.Alert
             this.buttonSilenceAll = addButton("buttonSilenceAll", "Silence all", this.buttonSilenceAll_Click);
             this.buttonRespTransferAll = addButton("buttonRespTransferAll", "Resp. transfer all", this.buttonRespTransferAll_Click);
             this.buttonRepeatAll = addButton("buttonRepeatAll", "Repeat all", this.buttonRepeatAll_Click);
-            this.textBoxString = addTextBox("textBoxString", "", 220);
+            this.textBoxString = addTextBox("textBoxString", "", 160);
             this.buttonSendString = addButton("buttonSendString", "Send string", this.buttonSendString_Click);
             this.buttonOpenLogFolder = addButton("buttonOpenLogFolder", "Open log folder", this.buttonOpenLogFolder_Click);
             this.buttonDeleteLogs = addButton("buttonDeleteLogs", "Delete logs", this.buttonDeleteLogs_Click);
