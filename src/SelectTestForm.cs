@@ -48,7 +48,7 @@ namespace GALTAVEX
 
             // NMEA emulator (page 1)
 
-            // Alert (BAM) tester (page 1)
+            addTool(1, "Alert (BAM) tester", () => new Alert.AlertTesterForm(level));
 
             addTool(2, "EML224 sensor test", () => new CompactDisplay.EML224Form(level));
 
