@@ -208,7 +208,14 @@ namespace GALTAVEX
 
         public void onRec(object s, SerialDataReceivedEventArgs e)
         {
-            string receivedData = m_CommPort.ReadExisting();
+            onRec(m_CommPort.ReadExisting());
+        }
+
+        /// <summary>
+        /// Splits the text read from the port.
+        /// </summary>
+        public void onRec(string receivedData)
+        {
             if (receivedData == null || receivedData == ""){
                 return;
             }

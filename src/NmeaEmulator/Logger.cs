@@ -50,6 +50,7 @@ namespace GALTAVEX.NmeaEmulator
             // Clears the path, so setLogFileName must be called again before the next openLogFile.
             Logger.logFilepath = "";
             resetPartNoCountint();
+            Logger.logFileLengthInBytes = 0;
             this.loggingInProgress = false;
             fwLogToFile.closeFile();
         }
@@ -101,8 +102,8 @@ namespace GALTAVEX.NmeaEmulator
 
         private bool logFileTooLarge(int msgToLogLengthInBytes)
         {
-            // Accumulated across all parts; it goes back to zero only when a rollover is
-            // triggered.
+            // Counts the current part; it goes back to zero on a rollover and when the log is
+            // closed.
             logFileLengthInBytes += msgToLogLengthInBytes;
 
             if (logFileLengthInBytes > MAX_LOG_SIZE_IN_BYTES_PER_FILE)
@@ -136,9 +137,7 @@ namespace GALTAVEX.NmeaEmulator
             else
                 logFilepath = filename + "_Part" + Logger.logNamePartNo.ToString();
 
-            // Checked without the directory, so this test is resolved against the working
-            // directory and not the log folder.
-            if(File.Exists(logFilepath))
+            if(File.Exists(Path.Combine(Path.GetDirectoryName(Logger.logFilepath), logFilepath)))
                 logFilepath = addDatetimeToLogFilenameIfDuplicate(logFilepath);
 
             return logFilepath;

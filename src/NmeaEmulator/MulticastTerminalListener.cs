@@ -106,18 +106,23 @@ namespace GALTAVEX.NmeaEmulator
                     int lastBWack = strMsg.LastIndexOf("\\");
                     if (lastBWack > 0)
                         strMsg = strMsg.Substring(lastBWack + 1);
-                    Msg msg = Msg.parseMessage(strMsg);
-                    if (msg == null)
-                        return;
-
-                    if ((msg.TypeOfMsg == Msg.TYPE_WRONG_CRC) || (msg.TypeOfMsg == Msg.TYPE_MESG))
+                    // A datagram may carry several sentences, each with its own checksum, so
+                    // each one is parsed on its own.
+                    foreach (string sentence in strMsg.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        form.logUDP_Error(strToLog);
+                        Msg msg = Msg.parseMessage(sentence);
+                        if (msg == null)
+                            return;
+
+                        if ((msg.TypeOfMsg == Msg.TYPE_WRONG_CRC) || (msg.TypeOfMsg == Msg.TYPE_MESG))
+                        {
+                            form.logUDP_Error(strToLog);
+                            break;
+                        }
                     }
 
                     int nCFG = strMsg.IndexOf("$" + Msg.TOLKER_SKIPPER + Msg.TYPE_MULTICAST_CFG_RESULT + ",");
-                    // Greater than zero, not >= 0, so a sentence at position 0 is not matched.
-                    if (nCFG > 0)
+                    if (nCFG >= 0)
                     {
                         strMsg = Msg.getMulticastGroupMsgBody(strMsg);
                         // Skips the first 9 characters of the body returned by

@@ -409,12 +409,12 @@ namespace UDP
                     // listener.
                     if (NumberOfBytesReceived > 10)
                     {// all multicast header messages contain 10 chars or more
-                        // A frame without a zero at index 5 stops the listener loop for good, not
-                        // only that frame.
+                        // A frame without a zero at index 5 is dropped; the loop goes on with the
+                        // next one.
                         if (packet[5] != 0x00)
                         {
                             Console.WriteLine("Warn, received UDP with not correct multicast header");
-                            break;
+                            continue;
                         }
 
                         // The zero is replaced with '.' so the text string does not carry a NUL;
@@ -432,7 +432,7 @@ namespace UDP
                             listener.onReceivedUdpMulticast(strMsg, mcastPort);
 
                         }
-                        else if (msgId == "RaUdp")
+                        else if (msgId == "RaUdP")
                         {
                             // The buffer is reused by the next receive, so the listener must copy
                             // any bytes it keeps.
