@@ -46,7 +46,7 @@ namespace GALTAVEX
 
             addTool(1, "CD401 MR firmware upgrade", () => new CD401_MR(level));
 
-            // NMEA emulator (page 1)
+            addTool(1, "NMEA emulator", () => new Nmea_UDP_Form(level));
 
             // Alert (BAM) tester (page 1)
 
