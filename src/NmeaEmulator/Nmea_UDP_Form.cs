@@ -37,7 +37,7 @@ namespace GALTAVEX
         private Label labelTitle, labelNetwork;
         private Button buttonNetwork;
         private ToolTip toolTip;
-        private TabControl tabControlSend;
+        internal TabControl tabControlSend;
         private ComboBox comboBoxComPort, comboBoxBaud, comboBoxParity, comboBoxDataBits, comboBoxStopBits;
         private Button buttonRefreshPorts, buttonOpenPort;
         private Label labelPortStatus;
@@ -45,7 +45,7 @@ namespace GALTAVEX
         internal ComboBox comboBoxGroup;
         internal TextBox textBoxSourceID;
         internal CheckBox checkBoxAppendUdpTag, checkBoxCorruptTagCRC;
-        private Label[] labelGroupCounters = new Label[13];
+        internal Label[] labelGroupCounters = new Label[13];
         private Button buttonClearCounters;
 
         /// <summary>
