@@ -76,23 +76,23 @@ namespace GALTAVEX
                 groupBox.Location = location;
                 groupBox.Size = new Size(510, 250);
 
-                add(radioCustom, "Custom message:", 10, 22, 115);
-                add(textCustom, "", 130, 21, 365);
-                add(radioFile, "File:", 10, 50, 115);
-                add(textFile, "", 130, 49, 290);
-                add(buttonBrowse, "Browse...", 425, 47, 70);
-                add(labelLineCount, "", 130, 75, 290);
-                add(new Label(), "Lines per message:", 10, 102, 115);
-                add(numLinesPerMsg, "", 130, 100, 60);
-                add(checkAutoCRC, "Add checksum", 10, 128, 130);
-                add(checkCorruptCRC, "Corrupt checksum", 150, 128, 150);
-                add(checkLoop, "Loop, every", 10, 156, 100);
-                add(numLoopInterval, "", 130, 154, 80);
-                add(new Label(), "ms", 215, 158, 30);
-                add(buttonSend, "Send", 10, 186, 100);
-                add(buttonPause, "Pause", 120, 186, 100);
-                add(buttonStop, "Stop", 230, 186, 100);
-                add(labelStatus, "", 10, 222, 490);
+                addTo(groupBox, radioCustom, "Custom message:", 10, 22, 115);
+                addTo(groupBox, textCustom, "", 130, 21, 365);
+                addTo(groupBox, radioFile, "File:", 10, 50, 115);
+                addTo(groupBox, textFile, "", 130, 49, 290);
+                addTo(groupBox, buttonBrowse, "Browse...", 425, 47, 70);
+                addTo(groupBox, labelLineCount, "", 130, 75, 290);
+                addTo(groupBox, new Label(), "Lines per message:", 10, 102, 115);
+                addTo(groupBox, numLinesPerMsg, "", 130, 100, 60);
+                addTo(groupBox, checkAutoCRC, "Add checksum", 10, 128, 130);
+                addTo(groupBox, checkCorruptCRC, "Corrupt checksum", 150, 128, 150);
+                addTo(groupBox, checkLoop, "Loop, every", 10, 156, 100);
+                addTo(groupBox, numLoopInterval, "", 130, 154, 80);
+                addTo(groupBox, new Label(), "ms", 215, 158, 30);
+                addTo(groupBox, buttonSend, "Send", 10, 186, 100);
+                addTo(groupBox, buttonPause, "Pause", 120, 186, 100);
+                addTo(groupBox, buttonStop, "Stop", 230, 186, 100);
+                addTo(groupBox, labelStatus, "", 10, 222, 490);
 
                 buttonSend.Height = buttonPause.Height = buttonStop.Height = 28;
                 numLinesPerMsg.Minimum = 1;
@@ -107,15 +107,6 @@ namespace GALTAVEX
             public MessageSource MsgSource
             {
                 get { return radioCustom.Checked ? MessageSource.CustomMessage : MessageSource.FromFile; }
-            }
-
-            private void add(Control control, string text, int x, int y, int width)
-            {
-                control.Text = text;
-                control.Location = new Point(x, y);
-                control.Width = width;
-                control.AutoSize = control is Label || control is CheckBox || control is RadioButton;
-                groupBox.Controls.Add(control);
             }
         }
 
@@ -667,6 +658,8 @@ namespace GALTAVEX
 
         private void Nmea_UDP_Form_FormClosed(object sender, FormClosedEventArgs e)
         {
+            // Keeps the log folder that ReceiveCtrl remembers for the next time.
+            NmeaUdpFrmSettings.Default.Save();
             new SelectTestForm(this.userPermitions).Show();
         }
 
