@@ -22,7 +22,7 @@ namespace GALTAVEX
             if (fSpeed < 0.0)
                 strSign = "-";
 
-            int number = (int)(fSpeed * 100);
+            int number = (int)(System.Math.Abs(fSpeed) * 100);
             string strSpeed = number.ToString("#0000");
 
             return "$01" + strSign + strSpeed;
@@ -37,7 +37,7 @@ namespace GALTAVEX
             if (fTemperature < 0.0)
                 strSign = "-";
 
-            int number = (int)(fTemperature * 10);
+            int number = (int)(System.Math.Abs(fTemperature) * 10);
             string strTemper = number.ToString("#0000");
 
             return "$06" + strSign + strTemper;

@@ -9,7 +9,7 @@ namespace GALTAVEX
 {
     public class RS232Module
     {
-        SerialPort m_CommPort;
+        protected SerialPort m_CommPort;
         public string strSerialName;
         private Action<Object, SerialDataReceivedEventArgs> callbackMethodName;
 
@@ -178,7 +178,7 @@ namespace GALTAVEX
         }
 
         // nLength = number of valid elements in byBuff
-        public bool SendCommand(byte[] byBuff, int nLength)
+        public virtual bool SendCommand(byte[] byBuff, int nLength)
         {
             try
             {
@@ -199,7 +199,7 @@ namespace GALTAVEX
             return true;
         }
 
-        public bool IsOpen()
+        public virtual bool IsOpen()
         {
             if (m_CommPort == null || !m_CommPort.IsOpen)
             {
@@ -233,13 +233,13 @@ namespace GALTAVEX
             discard();
         }
 
-        public void discard()
+        public virtual void discard()
         {
             m_CommPort.DiscardInBuffer();
         }
         // nReadCount - wait until at least this number of bytes is available or the timeout elapses
         // return the available bytes (up to 1000) or null if nothing was received
-        public byte[] readAvaiable(int nReadCount, int nWaitTimeMillisec)
+        public virtual byte[] readAvaiable(int nReadCount, int nWaitTimeMillisec)
         {
             byte[] buff = new byte[1000];
             if (nReadCount > 1000)

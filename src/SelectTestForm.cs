@@ -52,7 +52,7 @@ namespace GALTAVEX
 
             // EML224 sensor test (page 2)
 
-            // DL1/DL2 sensor tools (page 2)
+            addTool(2, "DL1/DL2 sensor tools", () => new GALTAVEX.ZENDEVEL.DL1.FormDL1(level));
 
             // Networked units (page 3)
 

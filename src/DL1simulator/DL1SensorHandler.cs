@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Linq;
 using GALTAVEX.DL1simulator;
+using GALTAVEX.msg;
 using GALTAVEX.ZENDEVEL.DL1;
 
 namespace GALTAVEX.DL1simulator

@@ -37,7 +37,7 @@ namespace GALTAVEX.DL1simulator
 
         public void setInNormalMode()
         {
-
+            this.runningInTestMode = false;
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace GALTAVEX.ZENDEVEL
             dictionary.Add(160315, 899);
             dictionary.Add(160318, 902);
             dictionary.Add(160321, 881);
-            dictionary.Add(160028, 873);
+            dictionary.Add(160328, 873);
             dictionary.Add(160333, 899);
             dictionary.Add(160336, 899);
             dictionary.Add(160343, 898);
