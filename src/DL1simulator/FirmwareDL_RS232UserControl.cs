@@ -14,7 +14,7 @@ namespace JR6000.JB70
     public class FirmwareDL_RS232UserControl : UserControl, IFirmwareDownloader
     {
         private ComboBox comboBoxCom = new ComboBox();
-        private TextBox textBoxFile = new TextBox();
+        internal TextBox textBoxFile = new TextBox();
         private Button buttonBrowse = new Button();
         internal Button buttonStart = new Button();
         internal ProgressBar progressBar = new ProgressBar();

@@ -22,8 +22,8 @@ namespace GALTAVEX.ZENDEVEL
         private Button buttonStart = new Button();
         private Button buttonStop = new Button();
         private Button buttonSetPulseLength = new Button();
-        private CheckBox checkBoxSave = new CheckBox();
-        private TextBox textBoxFileName = new TextBox();
+        internal CheckBox checkBoxSave = new CheckBox();
+        internal TextBox textBoxFileName = new TextBox();
         private Button buttonBrowse = new Button();
         internal Label labelCount = new Label();
         internal RawDataGraph graph = new RawDataGraph();
