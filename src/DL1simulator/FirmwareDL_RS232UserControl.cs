@@ -27,6 +27,8 @@ namespace JR6000.JB70
 
         private void InitializeComponent()
         {
+            // Sized first, so that the anchored controls keep their margins.
+            Size = new Size(580, 390);
             Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
             comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
             comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
@@ -48,7 +50,6 @@ namespace JR6000.JB70
 
             Controls.AddRange(new Control[] { labelCom, comboBoxCom, labelFile, textBoxFile, buttonBrowse,
                 buttonStart, progressBar, textBoxProgress });
-            Size = new Size(580, 390);
         }
 
         private void buttonBrowse_Click(object sender, EventArgs e)

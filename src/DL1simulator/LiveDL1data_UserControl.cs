@@ -39,6 +39,8 @@ namespace GALTAVEX.ZENDEVEL.DL1
 
         private void InitializeComponent()
         {
+            // Sized first, so that the anchored controls keep their margins.
+            Size = new Size(580, 390);
             Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
             comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
             comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
@@ -85,7 +87,6 @@ namespace GALTAVEX.ZENDEVEL.DL1
             Controls.AddRange(new Control[] { labelCom, comboBoxCom, buttonConnect, buttonDisconnect,
                 labelPulse, numericUpDownPulseLength, checkBoxDAT, checkBoxVBWF, checkBoxMTWF, checkBoxALMA,
                 labelConfig, labelSNF, labelDAT, textBoxSend, buttonSend, listBoxLog });
-            Size = new Size(580, 390);
         }
 
         private void buttonConnect_Click(object sender, EventArgs e)

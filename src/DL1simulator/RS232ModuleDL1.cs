@@ -87,7 +87,9 @@ namespace GALTAVEX.DL1simulator
                 Stopwatch sw = Stopwatch.StartNew();
                 while (sw.ElapsedMilliseconds < nWaitTimeMillisec)
                 {
-                    strRec += m_CommPort.ReadExisting();
+                    // Mono's ReadExisting blocks while nothing is there.
+                    if (m_CommPort.BytesToRead > 0)
+                        strRec += m_CommPort.ReadExisting();
                     int nPos = strRec.IndexOf(strExpected);
                     int nPosEnd = nPos < 0 ? -1 : strRec.IndexOf("\r\n", nPos);
                     if (nPosEnd > 0)

@@ -24,6 +24,8 @@ namespace GALTAVEX.ZENDEVEL
 
         private void InitializeComponent()
         {
+            // Sized first, so that the anchored controls keep their margins.
+            Size = new Size(595, 390);
             buttonOpen.Text = "Open file";
             buttonOpen.Bounds = new Rectangle(10, 8, 90, 28);
             buttonOpen.Click += buttonOpen_Click;
@@ -37,7 +39,6 @@ namespace GALTAVEX.ZENDEVEL
             graph.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
             Controls.AddRange(new Control[] { buttonOpen, labelFile, labelMode, graph });
-            Size = new Size(595, 390);
         }
 
         private void buttonOpen_Click(object sender, EventArgs e)

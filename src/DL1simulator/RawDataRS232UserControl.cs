@@ -36,6 +36,8 @@ namespace GALTAVEX.ZENDEVEL
 
         private void InitializeComponent()
         {
+            // Sized first, so that the anchored controls keep their margins.
+            Size = new Size(595, 390);
             Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
             comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
             comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
@@ -78,7 +80,6 @@ namespace GALTAVEX.ZENDEVEL
             Controls.AddRange(new Control[] { labelCom, comboBoxCom, labelType, comboBoxRawType, labelPulse,
                 numericUpDownPulseLength, buttonSetPulseLength, buttonStart, buttonStop, checkBoxSave,
                 textBoxFileName, buttonBrowse, labelCount, graph });
-            Size = new Size(595, 390);
         }
 
         private RawDatMsg.RAW_TYPE getRawType()

@@ -44,6 +44,8 @@ namespace GALTAVEX.ZENDEVEL.DL1
 
         private void InitializeComponent()
         {
+            // Sized first, so that the anchored controls keep their margins.
+            Size = new Size(580, 390);
             Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
             comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
             comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
@@ -98,7 +100,6 @@ namespace GALTAVEX.ZENDEVEL.DL1
             Controls.AddRange(new Control[] { labelCom, comboBoxCom, buttonStart, buttonStop, labelInterval,
                 textBoxSendingInterval, checkBoxDAT, checkBoxVBWF, checkBoxMTWF, checkBoxALMA, checkBoxCorruptCRC,
                 checkBoxTestMode, numericUpDownRequiredSpeed, labelRequiredSpeed, listBoxSent });
-            Size = new Size(580, 390);
         }
 
         private void addValue(string strText, NumericUpDown numericUpDown, int nMin, int nMax, int nValue, int nRow)

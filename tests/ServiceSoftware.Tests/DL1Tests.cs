@@ -233,7 +233,7 @@ namespace ServiceSoftware.Tests
             try
             {
                 call(control, "buttonStart_Click", null, EventArgs.Empty);
-                Assert.True(waitUntil(() => sensor.sentText().Count >= 5, 5000));
+                Assert.True(waitUntil(() => sensor.sentText().Count >= 5 && control.listBoxSent.Items.Count >= 5, 5000));
                 List<string> sent = sensor.sentText().Take(5).ToList();
                 Assert.StartsWith("$PSKPDAT,1,+03.5,50,-01.5,45,-03.5,1,1,2*", sent[0]);
                 Assert.StartsWith("$PSKPVBWF,3.5,0.5,A,,,V,,V*", sent[1]);
