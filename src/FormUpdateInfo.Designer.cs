@@ -101,9 +101,9 @@ namespace GALTAVEX
                 // Getting name on file download
                 int nFirst = strLink.LastIndexOf("/");
                 string strFileName = strLink.Substring(nFirst + 1);
-                strFileName = "skipperDownloads/" + strFileName;
+                strFileName = "skipperDownloads/" + (strDownloadDir.Length > 0 ? strDownloadDir + "/" : "") + strFileName;
 
-                // Check if new version is downloaded
+                // Check if new version is downloaded (to where downloads go: skipperDownloads\<DownloadDir>)
                 if (System.IO.File.Exists(strFileName))
                 {
                     // Newer version is downloaded. Upgrade can be done.
@@ -261,12 +261,13 @@ namespace GALTAVEX
 
                                 try
                                 {
-                                    ZipArchive archive = ZipFile.OpenRead(downloadFilePath);
-                                    foreach (ZipArchiveEntry entry in archive.Entries)
-                                    {
-                                        if(File.Exists(entry.FullName))
-                                            File.Delete(entry.FullName);
-                                    }
+                                    // Old files are deleted where the new ones are unzipped
+                                    using (ZipArchive archive = ZipFile.OpenRead(downloadFilePath))
+                                        foreach (ZipArchiveEntry entry in archive.Entries)
+                                        {
+                                            if(File.Exists(Path.Combine(Application.StartupPath, entry.FullName)))
+                                                File.Delete(Path.Combine(Application.StartupPath, entry.FullName));
+                                        }
 
                                     // And unzipping files to starup dir
                                     ZipFile.ExtractToDirectory(downloadFilePath, Application.StartupPath);
@@ -274,6 +275,10 @@ namespace GALTAVEX
                                 catch (Exception ex2)
                                 {
                                     Console.WriteLine("err. anzip: " + ex2.ToString());
+                                    // Not unzipped: the row stays for another try
+                                    MessageBox.Show("Error: " + ex2.Message);
+                                    downloadingType = -1;
+                                    return;
                                 }
                             }
                             else

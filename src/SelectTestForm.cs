@@ -42,7 +42,35 @@ namespace GALTAVEX
 
             // ETT985 tester (page 0)
 
-            // Software upgrades (page 0)
+            // Software upgrades (page 0): the update feed named in the settings (a URL or a file
+            // path) gives the news shown here and the upgrades listed by FormUpdateInfo.
+            try
+            {
+                System.Xml.XmlDocument feed = new System.Xml.XmlDocument();
+                feed.Load(Settings.SelectTestFormSettings.Default.UpdateFeed);
+                skipperXmlObject = SkipperInfoXmlParser.ParseByXMLDocument(feed);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Update feed not read: " + ex.Message);
+            }
+            Button buttonUpgrades = new Button() { Text = "Software upgrades", Size = new Size(220, 40) };
+            buttonUpgrades.Click += (s, e) => new FormUpdateInfo(this, FormUpdateInfo.PARENT_SELECT_FORM, skipperXmlObject, Global.SKIPPER_SYSTEM, level).ShowDialog(this);
+            tabControl.TabPages[0].Controls[0].Controls.Add(buttonUpgrades);
+            ListView listViewNews = new ListView() { View = View.Details, FullRowSelect = true, Size = new Size(480, 160) };
+            listViewNews.Columns.Add("Date", 90);
+            listViewNews.Columns.Add("News", 250);
+            listViewNews.Columns.Add("Link", 130);
+            if (skipperXmlObject != null)
+                foreach (SkipperNews news in skipperXmlObject.NewsList)
+                    listViewNews.Items.Add(new ListViewItem(new string[] { news.date, news.news, news.link }));
+            // A double click opens the entry's link.
+            listViewNews.ItemActivate += (s, e) =>
+            {
+                try { System.Diagnostics.Process.Start(listViewNews.SelectedItems[0].SubItems[2].Text); }
+                catch (Exception ex) { Console.WriteLine("Link not opened: " + ex.Message); }
+            };
+            tabControl.TabPages[0].Controls[0].Controls.Add(listViewNews);
 
             addTool(1, "CD401 MR firmware upgrade", () => new CD401_MR(level));
 

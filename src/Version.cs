@@ -4,8 +4,7 @@ using System.IO;
 namespace GALTAVEX
 {
     /// <summary>
-    /// Version read from text: the first part is compared as an integer, and the rest as strings by
-    /// ordinal-style CompareTo, so "10" sorts before "9".
+    /// Version read from text: each part is compared as a number, so "10" ranks above "9".
     /// </summary>
     public class Version
     {
@@ -150,6 +149,16 @@ namespace GALTAVEX
         }
 
         /// <summary>
+        /// Compares two version parts as numbers; a missing (empty) part ranks lowest.
+        /// </summary>
+        private static int compareDigits(string digit1, string digit2)
+        {
+            long n1 = digit1.Length > 0 ? long.Parse(digit1) : -1;
+            long n2 = digit2.Length > 0 ? long.Parse(digit2) : -1;
+            return n1.CompareTo(n2);
+        }
+
+        /// <summary>
         /// Returns 1, 0 or -1. When the first three parts are equal, having a fourth part ranks
         /// higher, as the comments below show.
         /// </summary>
@@ -162,17 +171,17 @@ namespace GALTAVEX
                 return 1;
             else if (v1.versionDigit_1 < v2.versionDigit_1)
                 return -1;
-            else if (v1.versionDigit_2.CompareTo(v2.versionDigit_2) > 0)
+            else if (compareDigits(v1.versionDigit_2, v2.versionDigit_2) > 0)
                 return 1;
-            else if (v1.versionDigit_2.CompareTo(v2.versionDigit_2) < 0)
+            else if (compareDigits(v1.versionDigit_2, v2.versionDigit_2) < 0)
                 return -1;
-            else if (v1.versionDigit_3.CompareTo(v2.versionDigit_3) > 0)
+            else if (compareDigits(v1.versionDigit_3, v2.versionDigit_3) > 0)
                 return 1;
-            else if (v1.versionDigit_3.CompareTo(v2.versionDigit_3) < 0)
+            else if (compareDigits(v1.versionDigit_3, v2.versionDigit_3) < 0)
                 return -1;
             else if (v1.versionDigit_4.Length > 0 && v2.versionDigit_4.Length > 0)
             {
-                return v1.versionDigit_4.CompareTo(v2.versionDigit_4);
+                return compareDigits(v1.versionDigit_4, v2.versionDigit_4);
             }
             else if (v1.versionDigit_4.Length > 0)
             {

@@ -55,4 +55,19 @@ namespace GALTAVEX.Settings
             set { this["NetworkName"] = value; }
         }
     }
+
+    /// <summary>
+    /// The launcher's settings: where the update feed is, a URL or a file path ("" for none).
+    /// </summary>
+    public sealed class SelectTestFormSettings : ApplicationSettingsBase
+    {
+        public static SelectTestFormSettings Default { get; } = (SelectTestFormSettings)Synchronized(new SelectTestFormSettings());
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string UpdateFeed
+        {
+            get { return (string)this["UpdateFeed"]; }
+            set { this["UpdateFeed"] = value; }
+        }
+    }
 }
