@@ -146,14 +146,14 @@ namespace GALTAVEX
 
                 if(strChanges.Length > 0)
                 {
-                    downloadFilePath = "skipperDownloads\\" + strChanges;
+                    downloadFilePath = "skipperDownloads/" + strChanges;
                     System.IO.DirectoryInfo info2 = new System.IO.DirectoryInfo(downloadFilePath);
                     if (!info2.Exists)
                         info2.Create();
-                    downloadFilePath = downloadFilePath  + "\\" +  downloadFileName;
+                    downloadFilePath = downloadFilePath  + "/" +  downloadFileName;
                 }
                 else
-                    downloadFilePath = "skipperDownloads\\" + downloadFileName;
+                    downloadFilePath = "skipperDownloads/" + downloadFileName;
 
                 downloadingRowIndex = e.RowIndex;
 
@@ -244,10 +244,10 @@ namespace GALTAVEX
                         // "skipperDownloads/GALTAVEX/SOFTWARE.zip" must be removed from path
 
 
-                        int n2 = downloadFilePath.IndexOf("\\");
+                        int n2 = downloadFilePath.IndexOf("/");
                         if(n2 >= 0)
                         {
-                            // Removing folder "skipperDownloads\\"
+                            // Removing folder "skipperDownloads/"
                             string strNewPath = downloadFilePath.Substring(n2 + 1);
 
                             if(downloadFilePath.EndsWith(".zip"))
@@ -291,7 +291,7 @@ namespace GALTAVEX
                     else if (downloadingType == TYPE_TRANS_PRESETS)
                     {
                         // Transducer presents:
-                        thisFilePath = "EttPresets\\PresetsTransducer.tp";
+                        thisFilePath = "EttPresets/PresetsTransducer.tp";
 
                         replaceFile(thisFilePath, thisVersionNo, downloadFilePath, "tp");
                         Version.findLastPC_transdTableVersion();                     // Updates new version number
@@ -302,7 +302,7 @@ namespace GALTAVEX
                     else if (downloadingType == TYPE_ECHO_PRESETS)
                     {
                         // Echosounder presents:
-                        thisFilePath = "EttPresets\\PresetsEchosounder.ep";
+                        thisFilePath = "EttPresets/PresetsEchosounder.ep";
 
                         replaceFile(thisFilePath, thisVersionNo, downloadFilePath, "ep");
                         Version.findLastPC_echoTableVersion();
@@ -370,20 +370,20 @@ namespace GALTAVEX
 
                         try
                         {
-                            System.IO.File.Delete("backup\\" + strOldBackp);
+                            System.IO.File.Delete("backup/" + strOldBackp);
                         }
                         catch { }
 
                         // ******* Checking, if directory exists
-                        int n2 = oldFile.LastIndexOf('\\');
+                        int n2 = oldFile.LastIndexOf('/');
                         if (n2 > 0)
                         {
-                            System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo("backup\\" + oldFile.Substring(0, n2));
+                            System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo("backup/" + oldFile.Substring(0, n2));
                             if (!dirInfo.Exists)
                                 dirInfo.Create();
                         }
 
-                        string strNewBackup1 = "backup\\" + oldFile.Substring(0, n) + "_R" + oldVersion + "." + suffix;
+                        string strNewBackup1 = "backup/" + oldFile.Substring(0, n) + "_R" + oldVersion + "." + suffix;
 
                         // ******* Moving old file to "backup" dir
                         System.IO.File.Move(oldFile, strNewBackup1);

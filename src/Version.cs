@@ -305,7 +305,7 @@ namespace GALTAVEX
             {
                 // find version of firmware files
                 MyFile tfile = new MyFile(newFileFullPath);
-                string lastVersion = getLatestVersionName(tfile.strName, "skipperDownloads\\" + strDownloadDir);
+                string lastVersion = getLatestVersionName(tfile.strName, "skipperDownloads/" + strDownloadDir);
                 return lastVersion;
             }
             else // get last version
@@ -315,7 +315,7 @@ namespace GALTAVEX
                 // Zip packages are looked up under the download subfolder, and other files
                 // directly in strDownloadDir as a relative path.
                 if (tfile.sufix == "zip") // firmware in subfolder!
-                    lastVersion = getLatestVersionName(tfile.strName, "skipperDownloads\\" + strDownloadDir);
+                    lastVersion = getLatestVersionName(tfile.strName, "skipperDownloads/" + strDownloadDir);
                 else
                     lastVersion = getLatestVersionName(tfile.strName, strDownloadDir);
                 return lastVersion;
