@@ -45,9 +45,10 @@ def lay_out():
 
 
 def point_setting():
-    """Mono keeps user settings in ~/.local/share/Program/<exe>_Url_<sha1 of file://path>/user.config."""
+    """Mono keeps user settings in ~/.local/share/<company>/<exe>_Url_<sha1 of file://path>/user.config;
+    with no company attribute the company is the namespace of Main's class, GALTAVEX."""
     url_hash = hashlib.sha1(('file://' + EXE).encode('utf-8')).hexdigest()
-    folder = os.path.join(os.path.expanduser('~/.local/share/Program'),
+    folder = os.path.join(os.path.expanduser('~/.local/share/GALTAVEX'),
                           os.path.basename(EXE) + '_Url_' + url_hash)
     path = os.path.join(folder, 'user.config')
     os.makedirs(folder, exist_ok=True)
