@@ -26,10 +26,19 @@ namespace ExeReplacer
             int level;
             int.TryParse(args[4], out level);
 
-            // Waits, at most 30 s, until no process of the program's name runs
+            // Waits, at most 30 s, for the program that started this one to exit: on Linux until this
+            // process gets another parent (under Mono the program has no name of its own);
+            // elsewhere until no process of the program's name runs
             string name = Path.GetFileNameWithoutExtension(program);
-            for (int i = 0; i < 300 && Process.GetProcessesByName(name).Length > 0; i++)
-                Thread.Sleep(100);
+            if (File.Exists("/proc/self/stat"))
+            {
+                int parent = parentId();
+                for (int i = 0; i < 300 && parentId() == parent; i++)
+                    Thread.Sleep(100);
+            }
+            else
+                for (int i = 0; i < 300 && Process.GetProcessesByName(name).Length > 0; i++)
+                    Thread.Sleep(100);
 
             // The old program is moved (not overwritten) to the backup folder, then the new one copied in
             Directory.CreateDirectory("backup");
@@ -44,6 +53,13 @@ namespace ExeReplacer
             string[] levelArgs = new string[] { "", "-tab", "-prodtab", "-service" };
             Process.Start(Path.GetFullPath(program), level > 0 && level < levelArgs.Length ? levelArgs[level] : "");
             return 0;
+        }
+
+        // The parent's id, the fourth field of /proc/self/stat
+        static int parentId()
+        {
+            string stat = File.ReadAllText("/proc/self/stat");
+            return int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
         }
     }
 }
