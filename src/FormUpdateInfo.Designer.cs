@@ -101,9 +101,9 @@ namespace GALTAVEX
                 // Getting name on file download
                 int nFirst = strLink.LastIndexOf("/");
                 string strFileName = strLink.Substring(nFirst + 1);
-                strFileName = "skipperDownloads/" + strFileName;
+                strFileName = "skipperDownloads/" + (strDownloadDir.Length > 0 ? strDownloadDir + "/" : "") + strFileName;
 
-                // Check if new version is downloaded
+                // Check if new version is downloaded (to where downloads go: skipperDownloads\<DownloadDir>)
                 if (System.IO.File.Exists(strFileName))
                 {
                     // Newer version is downloaded. Upgrade can be done.
@@ -146,14 +146,14 @@ namespace GALTAVEX
 
                 if(strChanges.Length > 0)
                 {
-                    downloadFilePath = "skipperDownloads\\" + strChanges;
+                    downloadFilePath = "skipperDownloads/" + strChanges;
                     System.IO.DirectoryInfo info2 = new System.IO.DirectoryInfo(downloadFilePath);
                     if (!info2.Exists)
                         info2.Create();
-                    downloadFilePath = downloadFilePath  + "\\" +  downloadFileName;
+                    downloadFilePath = downloadFilePath  + "/" +  downloadFileName;
                 }
                 else
-                    downloadFilePath = "skipperDownloads\\" + downloadFileName;
+                    downloadFilePath = "skipperDownloads/" + downloadFileName;
 
                 downloadingRowIndex = e.RowIndex;
 
@@ -244,10 +244,10 @@ namespace GALTAVEX
                         // "skipperDownloads/GALTAVEX/SOFTWARE.zip" must be removed from path
 
 
-                        int n2 = downloadFilePath.IndexOf("\\");
+                        int n2 = downloadFilePath.IndexOf("/");
                         if(n2 >= 0)
                         {
-                            // Removing folder "skipperDownloads\\"
+                            // Removing folder "skipperDownloads/"
                             string strNewPath = downloadFilePath.Substring(n2 + 1);
 
                             if(downloadFilePath.EndsWith(".zip"))
@@ -261,12 +261,13 @@ namespace GALTAVEX
 
                                 try
                                 {
-                                    ZipArchive archive = ZipFile.OpenRead(downloadFilePath);
-                                    foreach (ZipArchiveEntry entry in archive.Entries)
-                                    {
-                                        if(File.Exists(entry.FullName))
-                                            File.Delete(entry.FullName);
-                                    }
+                                    // Old files are deleted where the new ones are unzipped
+                                    using (ZipArchive archive = ZipFile.OpenRead(downloadFilePath))
+                                        foreach (ZipArchiveEntry entry in archive.Entries)
+                                        {
+                                            if(File.Exists(Path.Combine(Application.StartupPath, entry.FullName)))
+                                                File.Delete(Path.Combine(Application.StartupPath, entry.FullName));
+                                        }
 
                                     // And unzipping files to starup dir
                                     ZipFile.ExtractToDirectory(downloadFilePath, Application.StartupPath);
@@ -274,6 +275,10 @@ namespace GALTAVEX
                                 catch (Exception ex2)
                                 {
                                     Console.WriteLine("err. anzip: " + ex2.ToString());
+                                    // Not unzipped: the row stays for another try
+                                    MessageBox.Show("Error: " + ex2.Message);
+                                    downloadingType = -1;
+                                    return;
                                 }
                             }
                             else
@@ -286,7 +291,7 @@ namespace GALTAVEX
                     else if (downloadingType == TYPE_TRANS_PRESETS)
                     {
                         // Transducer presents:
-                        thisFilePath = "EttPresets\\PresetsTransducer.tp";
+                        thisFilePath = "EttPresets/PresetsTransducer.tp";
 
                         replaceFile(thisFilePath, thisVersionNo, downloadFilePath, "tp");
                         Version.findLastPC_transdTableVersion();                     // Updates new version number
@@ -297,7 +302,7 @@ namespace GALTAVEX
                     else if (downloadingType == TYPE_ECHO_PRESETS)
                     {
                         // Echosounder presents:
-                        thisFilePath = "EttPresets\\PresetsEchosounder.ep";
+                        thisFilePath = "EttPresets/PresetsEchosounder.ep";
 
                         replaceFile(thisFilePath, thisVersionNo, downloadFilePath, "ep");
                         Version.findLastPC_echoTableVersion();
@@ -365,20 +370,20 @@ namespace GALTAVEX
 
                         try
                         {
-                            System.IO.File.Delete("backup\\" + strOldBackp);
+                            System.IO.File.Delete("backup/" + strOldBackp);
                         }
                         catch { }
 
                         // ******* Checking, if directory exists
-                        int n2 = oldFile.LastIndexOf('\\');
+                        int n2 = oldFile.LastIndexOf('/');
                         if (n2 > 0)
                         {
-                            System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo("backup\\" + oldFile.Substring(0, n2));
+                            System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo("backup/" + oldFile.Substring(0, n2));
                             if (!dirInfo.Exists)
                                 dirInfo.Create();
                         }
 
-                        string strNewBackup1 = "backup\\" + oldFile.Substring(0, n) + "_R" + oldVersion + "." + suffix;
+                        string strNewBackup1 = "backup/" + oldFile.Substring(0, n) + "_R" + oldVersion + "." + suffix;
 
                         // ******* Moving old file to "backup" dir
                         System.IO.File.Move(oldFile, strNewBackup1);
