@@ -54,9 +54,16 @@ namespace GALTAVEX
 
             // DL1/DL2 sensor tools (page 2)
 
-            // Networked units (page 3)
+            addTool(3, "Networked units", () => new JR6000.JB70.FormJB70(level));
 
-            // ESN logs and raw data (page 3)
+            addTool(3, "ESN log files", () => new GALTAVEX.ZENDEVEL.logging.FormLog(level));
+            addTool(3, "ESN raw data", () =>
+            {
+                Form viewer = new Form() { Text = "ESN raw data", ClientSize = new Size(894, 592), StartPosition = FormStartPosition.CenterScreen };
+                viewer.Controls.Add(new GALTAVEX.ZENDEVEL.UserControl_ESN_RawData() { Dock = DockStyle.Fill });
+                viewer.FormClosed += (s, e) => new SelectTestForm(level).Show();
+                return viewer;
+            });
         }
 
         public int Level

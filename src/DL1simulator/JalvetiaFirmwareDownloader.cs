@@ -1,6 +1,7 @@
 using GALTAVEX.ZENDEVEL;
 using GALTAVEX.msg;
 using GALTAVEX.utility;
+using JR6000.JB70;
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -505,6 +506,8 @@ namespace GALTAVEX.DL1simulator
         }
         private void discardReceived()
         {
+            if (bSendViaTcp && tcpConnection != null)
+                tcpConnection.discardReceived();
         }
 
         #endregion // CheckPROMStatus

@@ -102,6 +102,7 @@ namespace GALTAVEX.ZENDEVEL
                 {
                     MessageBox.Show("Error. If your hardware has serial number greater than S120472, then use version 1.58 or greater. (Bootloader upgrade is not necessary)");
                     downloaderForm.showProgressInfo(0, "");
+                    downloaderForm.onDownloadError();
                     return;
                 }
             }

@@ -239,7 +239,8 @@ namespace GALTAVEX.ZENDEVEL
 
                 RawDataESN_filter.enum_SensorFrequency enumFreq;
 
-                enumFreq = (RawDataESN_filter.enum_SensorFrequency)secondsMs;
+                // The field holds the frequency in kHz, so it is matched by name (50 gives _50).
+                Enum.TryParse("_" + secondsMs, out enumFreq);
 
                 /*         TVG         */
                 fFilteredData = RawDataESN_filter.applyTVG(fFilteredData, depth_offset, 20 * m_tvg / 100, enumFreq, GainTable[sens_gain]);

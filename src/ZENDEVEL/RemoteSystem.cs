@@ -96,8 +96,8 @@ namespace GALTAVEX.ZENDEVEL
             bool result=false;
             try
             {
-                sshClient.Connect();
-                sftpClient.Connect();
+                if (!sshClient.IsConnected) sshClient.Connect();
+                if (!sftpClient.IsConnected) sftpClient.Connect();
 
                 SshCommand cmdInfo = sshClient.CreateCommand("pwd");
                 cmdInfo.Execute();
@@ -181,10 +181,11 @@ namespace GALTAVEX.ZENDEVEL
 
         public String runCommand(String command)
         {
-            sshClient.Connect();
+            bool wasConnected = sshClient.IsConnected;
+            if (!wasConnected) sshClient.Connect();
             SshCommand cmd = sshClient.RunCommand(command);
             string result = cmd.Result;
-            sshClient.Disconnect();
+            if (!wasConnected) sshClient.Disconnect();
             return result;
         }
 
@@ -336,6 +337,15 @@ namespace GALTAVEX.ZENDEVEL
 
                 callback(i);
             }
+            try
+            {
+                sftpClient.EndUploadFile(asynch);
+            }
+            catch
+            {
+                fs.Close();
+                return false;
+            }
             fs.Close();
             return true;
         }
@@ -350,7 +360,7 @@ namespace GALTAVEX.ZENDEVEL
             Console.WriteLine(remotePath);
             FileStream fs;
             try {
-                fs = File.OpenWrite(localPath);
+                fs = File.Create(localPath);
             } catch
             {
                 MessageBox.Show("Cannot open file: " + localPath);
@@ -371,7 +381,13 @@ namespace GALTAVEX.ZENDEVEL
             }
 
             try {
-            callback(100);
+            sftpClient.EndDownloadFile(asynch);
+            } catch {
+                fs.Close();
+                return false;
+            }
+            try {
+            if (callback != null) callback(100);
             fs.Close();
             } catch { }
             return true;
@@ -478,6 +494,17 @@ namespace GALTAVEX.ZENDEVEL
                     }
                 }
                 fs.Close();
+                try
+                {
+                    sftpClient.EndUploadFile(asynch);
+                }
+                catch (Exception ex)
+                {
+                    sftpClient.Disconnect();
+                    form.showProgress(0);
+                    form.appendProgressInfo("ERROR uploading " + remotePath + ": " + ex.Message + "\r\n");
+                    return false;
+                }
 
                 sftpClient.WriteAllText("/opt/version_info/update_available", "Yess!");
 

@@ -232,7 +232,7 @@ namespace GALTAVEX.ZENDEVEL
             string folderName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string path = Path.Combine(folderName, "remote_S99demo");
             
-            using (var fileStream = File.OpenWrite(path))
+            using (var fileStream = File.Create(path))
             {
                 // Download errors are swallowed, and the "downloaded" message appears either way.
                 try

@@ -61,6 +61,11 @@ namespace GALTAVEX.ZENDEVEL
             c.Size = new System.Drawing.Size((int)(1152 * nDpiScale_W), (int)(38 * nDpiScale_H));
             nCounter++;
 
+            if ((row.DL1_serNo == "1-16") || (row.FirmwareVer == "2.0X"))
+            {
+                c.pictureBox3.BackgroundImage = GALTAVEX.Properties.Resources.Conn_err;
+            }
+
             Console.WriteLine("Added: " + row.Name + ", " + row.SystemType);
 
             return c;

@@ -128,15 +128,16 @@ namespace GALTAVEX.ZENDEVEL
                         msgRow1 = Msg.getMulticastGroupMsgBody(msgRow1);
                         msgRow2 = Msg.getMulticastGroupMsgBody(msgRow2);
 
-                        // Both bodies are skipped at character 10, so shorter or missing bodies
-                        // drop the message.
+                        // Both bodies are cut after "$PSKPCFGR" (9 characters), so shorter or
+                        // missing bodies drop the message; the empty field before the first comma
+                        // stands at index 0, where setParams and setParams2 expect the header.
                         if (msgRow1 == null || msgRow2 == null || msgRow1.Length < 10 || msgRow2.Length < 10)
                             return;
 
                         //Legacy - but needed for custom fields
-                        string[] p = msgRow1.Substring(10).Split(',');
+                        string[] p = msgRow1.Substring(9).Split(',');
                         msgCFGR.setParams(p);
-                        p = msgRow2.Substring(10).Split(',');
+                        p = msgRow2.Substring(9).Split(',');
                         msgCFGR.setParams2(p);
 
 

@@ -231,6 +231,12 @@ namespace GALTAVEX.ZENDEVEL
                 {
                     updateUpgrader_Qt5_disp();
                 }
+                else
+                {
+                    strFastMsgPart += "No upgrader for " + type + ". Nothing was sent; restart the unit.\r\n";
+                    form.showProgressInfo(0, strFastMsgPart);
+                    return false;
+                }
 
 
 
@@ -330,7 +336,7 @@ namespace GALTAVEX.ZENDEVEL
                 return -1;
             }
 
-            for (int i = 3; i >= 0; i--)
+            for (int i = 0; i <= 3; i++)
             {
                 Int32 iB;
                 Int32 iA;
@@ -408,9 +414,8 @@ namespace GALTAVEX.ZENDEVEL
                     form.showProgressInfo((i * 5) % 100, strFastMsgPart + strRUS);
                 }
 
-                // Success is reported only when "SUCCESS" appears after the first character of the
-                // status text.
-                if (strRUS.IndexOf("SUCCESS") > 0)
+                // Success is reported when "SUCCESS" appears anywhere in the status text.
+                if (strRUS.IndexOf("SUCCESS") >= 0)
                 {
                     form.showProgressInfo(0, strFastMsgPart + strRUS);
                     return true;

@@ -119,9 +119,8 @@ namespace GALTAVEX.msg
         {
             try
             {
-                // This guard allows exactly 13 fields, but index 13 is read below; with 13 fields
-                // that throws, and the catch returns false.
-                if (paramsArray.Length < 13)
+                // Fourteen fields, indexes 0 to 13.
+                if (paramsArray.Length < 14)
                     return false;
 
                 msgMulticastCfgModel.SystemType = (SYSTEM_TYPE)int.Parse(paramsArray[0]);

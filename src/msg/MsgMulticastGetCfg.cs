@@ -4,7 +4,8 @@ namespace GALTAVEX.msg
     {
         public static string getMsgBuffer()
         {
-            return getMsgBufferSkipper(TYPE_GET_MULTICAST_CFG, "");
+            // "$PSKPGCF,*76", with the comma, as UdpUnitFinder sends it and the units answer it.
+            return getMsgBuffer(TOLKER_SKIPPER, TYPE_GET_MULTICAST_CFG, "");
         }
 
         public override bool setParams(string[] paramsArray)

@@ -159,6 +159,24 @@ namespace GALTAVEX.utility
 
 
         /// <summary>
+        /// Drops whatever has arrived and not been read yet, without waiting.
+        /// </summary>
+        public void discardReceived()
+        {
+            try
+            {
+                byte[] buff = new byte[1500];
+                while (stream != null && stream.DataAvailable)
+                    stream.Read(buff, 0, buff.Length);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Exception discarding: " + ex.ToString());
+            }
+        }
+
+
+        /// <summary>
         /// Stream and client are closed separately so that a failure on one does not stop the
         /// other.
         /// </summary>
