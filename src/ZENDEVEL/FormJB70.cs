@@ -288,19 +288,33 @@ namespace JR6000.JB70
         {
             string file;
             if (unitSelected() && (file = chooseFile("All files|*.*")) != null)
-                newRemote().uploadUpdate(file, selectedRow);
+                uploadUpdate(file);
+        }
+
+        internal void uploadUpdate(string file)
+        {
+            richTextBoxInfo.Clear();
+            newRemote().uploadUpdate(file, selectedRow);
         }
 
         internal void touchCalibrate()
         {
-            if (unitSelected())
-                newRemote().startTouchCalibrate(richTextBoxInfo);
+            if (!unitSelected())
+                return;
+            RemoteSystem remote = newRemote();
+            if (remote.sshConnect())
+                remote.startTouchCalibrate(richTextBoxInfo);
+            remote.disconnectAll();
         }
 
         internal void restartDisplay()
         {
-            if (unitSelected())
-                newRemote().restartDisplay(richTextBoxInfo);
+            if (!unitSelected())
+                return;
+            RemoteSystem remote = newRemote();
+            if (remote.sshConnect())
+                remote.restartDisplay(richTextBoxInfo);
+            remote.disconnectAll();
         }
 
         private void buttonFullImage_Click(object sender, EventArgs e)
@@ -309,7 +323,12 @@ namespace JR6000.JB70
                 return;
             using (FolderBrowserDialog dialog = new FolderBrowserDialog() { Description = "Folder holding the unit's new file system" })
                 if (dialog.ShowDialog() == DialogResult.OK)
-                    new RemoteSystem2(this, selectedRow.IpAddress, textBoxUser.Text, textBoxPassword.Text).UpdateTarget(richTextBoxInfo, dialog.SelectedPath);
+                    fullImageUpdate(dialog.SelectedPath);
+        }
+
+        internal void fullImageUpdate(string folder)
+        {
+            new RemoteSystem2(this, selectedRow.IpAddress, textBoxUser.Text, textBoxPassword.Text).UpdateTarget(richTextBoxInfo, folder);
         }
 
         private void buttonUploadUpgrader_Click(object sender, EventArgs e)
