@@ -159,9 +159,13 @@ namespace ServiceSoftware.Tests
             using (SshUnit unit = new SshUnit())
             using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2, "160262"))
             {
-                Directory.CreateDirectory(unit.At("/opt"));
                 string dir = Ui.TempDir();
                 File.WriteAllBytes(Path.Combine(dir, "dl2.bin"), new byte[] { 1, 2, 3, 4, 5 });
+                // A unit with no /opt takes no file, and says so.
+                form.upgradeSensor(dir + "\\dl2.bin");
+                Assert.True(Ui.Pump(() => Info(form).Text.Contains("Sending Firmware file failed")));
+
+                Directory.CreateDirectory(unit.At("/opt"));
                 // The unit keeps the name after the last backslash of the (Windows) path.
                 form.upgradeSensor(dir + "\\dl2.bin");
                 Assert.True(Ui.Pump(() => Info(form).Text.Contains("upgrade is starting")));
