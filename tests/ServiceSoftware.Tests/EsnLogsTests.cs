@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -146,6 +147,20 @@ namespace ServiceSoftware.Tests
                 Assert.Equal(154f / 157f, second.adc[0], 4);
             }
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void SnrAndDetectionLevelsFollowTheirRules()
+        {
+            Assert.Equal(20f, RawDataESN_filter.calculateSNR(100, 10), 3);
+            // Below the noise the ratio counts as 0 dB.
+            Assert.Equal(0f, RawDataESN_filter.calculateSNR(5, 10));
+            // The floor steps down every 5 s; a higher user level stands.
+            float[] levels = RawDataESN_filter.getSNR_expLevels(0, 0, 35, 4);
+            Assert.Equal(new[] { 42f, 40f, 38f, 36f, 35f, 35f }, new[] { levels[0], levels[10], levels[20], levels[30], levels[40], levels[50] });
+            PointF[] polygon = RawDataESN_filter.getDetectionLevelPolygon(levels, 4, 33);
+            Assert.Equal(new[] { new PointF(30, 33), new PointF(100, 33), new PointF(100, 0), new PointF(0, 0) }, polygon.Skip(60));
+            Assert.Equal(500, RawDataESN_filter.convertMinSNR_toLevel(20));
         }
     }
 }
