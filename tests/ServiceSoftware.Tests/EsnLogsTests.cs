@@ -31,71 +31,66 @@ namespace ServiceSoftware.Tests
         [Fact]
         public void EsnRepliesBecomeRowsAndARowListsItsUnitsLogFolders()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormLog form = new FormLog(0))
-            {
-                unit.Write("/opt/Logs/2024-01-02/c.log", "c");
-                unit.Write("/opt/Logs/2024-01-01/a.log", "a");
-                IntPtr handle = form.Handle;
-                GroupBox groupBox = Ui.All<GroupBox>(form).Single();
-                handle = groupBox.Handle;
-                Search_Print_Log_Container container = ContainerWithoutSearch(form, groupBox);
+            using SshUnit unit = new SshUnit();
+            using FormLog form = new FormLog(0);
+            unit.Write("/opt/Logs/2024-01-02/c.log", "c");
+            unit.Write("/opt/Logs/2024-01-01/a.log", "a");
+            IntPtr handle = form.Handle;
+            GroupBox groupBox = Ui.All<GroupBox>(form).Single();
+            handle = groupBox.Handle;
+            Search_Print_Log_Container container = ContainerWithoutSearch(form, groupBox);
 
-                container.onReceivedUdpMulticast(Ui.Datagram(NetworkedUnitsTests.Cfgr1(SYSTEM_TYPE.ESN100, "ESN-1", "S100", ""), NetworkedUnitsTests.Cfgr2("127.0.0.1", "0", "")), 60001);
-                // Not an ESN: no row.
-                container.onReceivedUdpMulticast(Ui.Datagram(NetworkedUnitsTests.Cfgr1(SYSTEM_TYPE.JB70D2, "JB70", "S200", ""), NetworkedUnitsTests.Cfgr2("127.0.0.2", "0", "")), 60001);
+            container.onReceivedUdpMulticast(Ui.Datagram(NetworkedUnitsTests.Cfgr1(SYSTEM_TYPE.ESN100, "ESN-1", "S100", ""), NetworkedUnitsTests.Cfgr2("127.0.0.1", "0", "")), 60001);
+            // Not an ESN: no row.
+            container.onReceivedUdpMulticast(Ui.Datagram(NetworkedUnitsTests.Cfgr1(SYSTEM_TYPE.JB70D2, "JB70", "S200", ""), NetworkedUnitsTests.Cfgr2("127.0.0.2", "0", "")), 60001);
 
-                UserControlSearchPrintESN row = Ui.All<UserControlSearchPrintESN>(groupBox).Single();
-                Assert.Equal(new object[] { SYSTEM_TYPE.ESN100, "S100", "ESN-1", "127.0.0.1" }, new object[] { row.SystemType, row.SerialNo, row.UnitName, row.Ip });
+            UserControlSearchPrintESN row = Ui.All<UserControlSearchPrintESN>(groupBox).Single();
+            Assert.Equal(new object[] { SYSTEM_TYPE.ESN100, "S100", "ESN-1", "127.0.0.1" }, new object[] { row.SystemType, row.SerialNo, row.UnitName, row.Ip });
 
-                Ui.Click(Ui.All<Button>(row).Single());
-                Assert.Equal(new[] { "2024-01-01", "2024-01-02" }, Ui.All<ListBox>(form)[0].Items.Cast<string>());
-            }
+            Ui.Click(Ui.All<Button>(row).Single());
+            Assert.Equal(new[] { "2024-01-01", "2024-01-02" }, Ui.All<ListBox>(form)[0].Items.Cast<string>());
         }
 
         [Fact]
         public void LogsAreListedDownloadedAndDeletedOnTheUnit()
         {
-            using (SshUnit unit = new SshUnit())
-            {
-                unit.Write("/opt/Logs/2024-01-01/a.log", "alpha");
-                unit.Write("/opt/Logs/2024-01-01/sub/b.log", "beta");
-                unit.Write("/opt/Logs/2024-01-02/c.log", "gamma");
-                unit.Write("/opt/Logs/2024-01-02/d.log", "delta");
-                string local = Ui.TempDir();
-                ESN_LogFilesHandler logs = new ESN_LogFilesHandler("127.0.0.1");
+            using SshUnit unit = new SshUnit();
+            unit.Write("/opt/Logs/2024-01-01/a.log", "alpha");
+            unit.Write("/opt/Logs/2024-01-01/sub/b.log", "beta");
+            unit.Write("/opt/Logs/2024-01-02/c.log", "gamma");
+            unit.Write("/opt/Logs/2024-01-02/d.log", "delta");
+            string local = unit.Local;
+            ESN_LogFilesHandler logs = new ESN_LogFilesHandler("127.0.0.1");
 
-                GetFilesResult list = logs.getList("/opt/Logs/2024-01-01");
-                Assert.Equal(RemoteCommandResult.STATUS.OK, list.Status);
-                Assert.Equal(new[] { "a.log", "sub" }, list.Files);
+            GetFilesResult list = logs.getList("/opt/Logs/2024-01-01");
+            Assert.Equal(RemoteCommandResult.STATUS.OK, list.Status);
+            Assert.Equal(new[] { "a.log", "sub" }, list.Files);
 
-                List<string> reports = new List<string>();
-                Assert.True(logs.DownloadDirectory("/opt/Logs/2024-01-01", Path.Combine(local, "day1"), reports.Add));
-                Assert.Equal("alpha", File.ReadAllText(Path.Combine(local, "day1/a.log")));
-                Assert.Equal("beta", File.ReadAllText(Path.Combine(local, "day1/sub/b.log")));
-                Assert.Equal(2, reports.Count);
+            List<string> reports = new List<string>();
+            Assert.True(logs.DownloadDirectory("/opt/Logs/2024-01-01", Path.Combine(local, "day1"), reports.Add));
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(local, "day1/a.log")));
+            Assert.Equal("beta", File.ReadAllText(Path.Combine(local, "day1/sub/b.log")));
+            Assert.Equal(2, reports.Count);
 
-                // Twice on the open session, over a longer older file, the second time with no
-                // progress callback: the file is whole and closed.
-                string target = Path.Combine(local, "c.log");
-                File.WriteAllText(target, "an older and longer file");
-                List<int> progress = new List<int>();
-                Ui.OffUi(() => logs.downloadFile(target, "/opt/Logs/2024-01-02/c.log", progress.Add));
-                Assert.Equal(100, progress.Last());
-                File.WriteAllText(target, "an older and longer file");
-                Ui.OffUi(() => logs.downloadFile(target, "/opt/Logs/2024-01-02/c.log", null));
-                using (FileStream closed = File.Open(target, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
-                    Assert.Equal("gamma", new StreamReader(closed).ReadToEnd());
+            // Twice on the open session, over a longer older file, the second time with no
+            // progress callback: the file is whole and closed.
+            string target = Path.Combine(local, "c.log");
+            File.WriteAllText(target, "an older and longer file");
+            List<int> progress = new List<int>();
+            Ui.OffUi(() => logs.downloadFile(target, "/opt/Logs/2024-01-02/c.log", progress.Add));
+            Assert.Equal(100, progress.Last());
+            File.WriteAllText(target, "an older and longer file");
+            Ui.OffUi(() => logs.downloadFile(target, "/opt/Logs/2024-01-02/c.log", null));
+            using (FileStream closed = File.Open(target, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.Equal("gamma", new StreamReader(closed).ReadToEnd());
 
-                logs.deleteFile("/opt/Logs/2024-01-01/a.log");
-                Assert.Equal(new[] { "sub" }, logs.getList("/opt/Logs/2024-01-01").Files);
-                logs.DeleteInsideDirectory("/opt/Logs/2024-01-02/");
-                Assert.Empty(logs.getList("/opt/Logs/2024-01-02").Files);
-                logs.DeleteDirectory("/opt/Logs/2024-01-01");
-                Assert.Equal(new[] { "2024-01-02" }, logs.getListOfFolders(ESN_LogFilesHandler.logPath).Files);
-                Assert.Equal(RemoteCommandResult.STATUS.COMMAND_ERR, logs.getList("/opt/Logs/2024-01-01").Status);
-                Directory.Delete(local, true);
-            }
+            logs.deleteFile("/opt/Logs/2024-01-01/a.log");
+            Assert.Equal(new[] { "sub" }, logs.getList("/opt/Logs/2024-01-01").Files);
+            logs.DeleteInsideDirectory("/opt/Logs/2024-01-02/");
+            Assert.Empty(logs.getList("/opt/Logs/2024-01-02").Files);
+            logs.DeleteDirectory("/opt/Logs/2024-01-01");
+            Assert.Equal(new[] { "2024-01-02" }, logs.getListOfFolders(ESN_LogFilesHandler.logPath).Files);
+            Assert.Equal(RemoteCommandResult.STATUS.COMMAND_ERR, logs.getList("/opt/Logs/2024-01-01").Status);
         }
 
         /// <summary>

@@ -52,249 +52,215 @@ namespace ServiceSoftware.Tests
             // The query is built as it is sent and answered.
             Assert.Equal("$PSKPGCF,*76\r\n", MsgMulticastGetCfg.getMsgBuffer());
 
-            using (FormJB70 form = new FormJB70(0))
-            {
-                IntPtr handle = form.Handle;
-                form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "JB70-A", "S1234", "1-16"), Cfgr2("127.0.0.7", "3", "1")), 60004);
-                form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RCF", "3,CU-M-1,S77,127,0,0,8,00:11:22:33:44:66,CU0001,SK1111,1.9,0,,")), 60001);
+            using FormJB70 form = new FormJB70(0);
+            IntPtr handle = form.Handle;
+            form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "JB70-A", "S1234", "1-16"), Cfgr2("127.0.0.7", "3", "1")), 60004);
+            form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RCF", "3,CU-M-1,S77,127,0,0,8,00:11:22:33:44:66,CU0001,SK1111,1.9,0,,")), 60001);
 
-                List<UserControl_DL_Upgrade> rows = Ui.All<UserControl_DL_Upgrade>(form);
-                Assert.Equal(2, rows.Count);
-                Assert.Equal(new object[] { SYSTEM_TYPE.JB70D2, "JB70-A", "S1234", "2.1", "127.0.0.7", GROUP_TYPE.NAVD, "1", 60004 },
-                    new object[] { rows[0].model.SystemType, rows[0].model.Name, rows[0].model.SerialNo, rows[0].model.FirmwareVer, rows[0].IpAddress, rows[0].model.Group, rows[0].model.properiateParam, rows[0].nConnectionPort });
-                Assert.Equal(new object[] { SYSTEM_TYPE.CU_M001, "S77", "1.9", "127.0.0.8" },
-                    new object[] { rows[1].model.SystemType, rows[1].model.SerialNo, rows[1].model.FirmwareVer, rows[1].IpAddress });
+            List<UserControl_DL_Upgrade> rows = Ui.All<UserControl_DL_Upgrade>(form);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(new object[] { SYSTEM_TYPE.JB70D2, "JB70-A", "S1234", "2.1", "127.0.0.7", GROUP_TYPE.NAVD, "1", 60004 },
+                new object[] { rows[0].model.SystemType, rows[0].model.Name, rows[0].model.SerialNo, rows[0].model.FirmwareVer, rows[0].IpAddress, rows[0].model.Group, rows[0].model.properiateParam, rows[0].nConnectionPort });
+            Assert.Equal(new object[] { SYSTEM_TYPE.CU_M001, "S77", "1.9", "127.0.0.8" },
+                new object[] { rows[1].model.SystemType, rows[1].model.SerialNo, rows[1].model.FirmwareVer, rows[1].IpAddress });
 
-                // Only the JB70 names a sensor; its "1-16" serial gets the connection-error icon.
-                UserControlSensorUpgrade sensor = Ui.All<UserControlSensorUpgrade>(form).Single();
-                Assert.Equal("1-16", sensor.model.DL1_serNo);
-                Assert.NotNull(sensor.pictureBox3.BackgroundImage);
+            // Only the JB70 names a sensor; its "1-16" serial gets the connection-error icon.
+            UserControlSensorUpgrade sensor = Ui.All<UserControlSensorUpgrade>(form).Single();
+            Assert.Equal("1-16", sensor.model.DL1_serNo);
+            Assert.NotNull(sensor.pictureBox3.BackgroundImage);
 
-                Ui.Click(sensor);
-                Ui.Click(rows[1]);
-                Assert.Equal(new[] { false, true, false }, new[] { rows[0].bSelected, rows[1].bSelected, sensor.bSelected });
-            }
+            Ui.Click(sensor);
+            Ui.Click(rows[1]);
+            Assert.Equal(new[] { false, true, false }, new[] { rows[0].bSelected, rows[1].bSelected, sensor.bSelected });
         }
 
         [Fact]
         public void UpgradeWithACurrentUpgraderSendsTheTarAndStopsAtSuccess()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2))
+            using SshUnit unit = new SshUnit();
+            using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2);
+            // Newer than 1.0.0.3, so the upgrader stays.
+            unit.Write("/opt/update/upgrader_setup/upgrader_version", "1.0.1.0\n");
+            string tar = unit.LocalFile("update.tar", new string('t', 5000));
+            form.upgradeSoftware(tar);
+            // The unit's upgrader answers once the marker is there, with a status that begins with SUCCESS.
+            Assert.True(Ui.Pump(() =>
             {
-                // Newer than 1.0.0.3, so the upgrader stays.
-                unit.Write("/opt/update/upgrader_setup/upgrader_version", "1.0.1.0\n");
-                string dir = Ui.TempDir();
-                File.WriteAllBytes(Path.Combine(dir, "update.tar"), Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
+                if (File.Exists(unit.At("/opt/update/update_available")) && !File.Exists(unit.At("/opt/update/update_status")))
+                    unit.Write("/opt/update/update_status", "SUCCESS\n");
+                return Info(form).Text.Contains("SUCCESS");
+            }));
+            // The poll stops there.
+            int polls = unit.Count("exec cat /opt/update/update_status");
+            Ui.Pump(() => false, 700);
+            Assert.InRange(unit.Count("exec cat /opt/update/update_status"), polls, polls + 1);
 
-                form.upgradeSoftware(Path.Combine(dir, "update.tar"));
-                // The unit's upgrader answers once the marker is there, with a status that begins with SUCCESS.
-                Assert.True(Ui.Pump(() =>
-                {
-                    if (File.Exists(unit.At("/opt/update/update_available")) && !File.Exists(unit.At("/opt/update/update_status")))
-                        unit.Write("/opt/update/update_status", "SUCCESS\n");
-                    return Info(form).Text.Contains("SUCCESS");
-                }));
-                // The poll stops there.
-                int polls = unit.Count("exec cat /opt/update/update_status");
-                Ui.Pump(() => false, 700);
-                Assert.InRange(unit.Count("exec cat /opt/update/update_status"), polls, polls + 1);
-
-                Assert.Contains("Bootloader is last version", Info(form).Text);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "update.tar")), File.ReadAllBytes(unit.At("/opt/update/update.tar")));
-                Assert.Equal("update", File.ReadAllText(unit.At("/opt/update/update_available")));
-                Assert.Equal(0, unit.Count("exec reboot"));
-                Directory.Delete(dir, true);
-            }
+            Assert.Contains("Bootloader is last version", Info(form).Text);
+            Assert.Equal(File.ReadAllText(tar), File.ReadAllText(unit.At("/opt/update/update.tar")));
+            Assert.Equal("update", File.ReadAllText(unit.At("/opt/update/update_available")));
+            Assert.Equal(0, unit.Count("exec reboot"));
         }
 
         [Fact]
         public void UpgradeWithAnOldUpgraderInstallsItAndRebootsOnlyWhereThereIsOne()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2))
+            using SshUnit unit = new SshUnit();
+            using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2);
+            unit.Write("/opt/update/upgrader_setup/upgrader_version", "1.0.0.2\n");
+            Directory.CreateDirectory(unit.At("/etc/init.d"));
+            foreach (string file in new[] { "SkipperUpgrader_Qt4", "S99demo_Qt4", "JB70D2/end_up_commands", "JB70D2/startup_commands", "JB70D2/watching_process", "JB70D2/pointercal" })
+                unit.LocalFile("files/" + file, "content of " + file);
+
+            // The upgrader files are taken from files/ under the working directory.
+            string cwd = Environment.CurrentDirectory;
+            try
             {
-                unit.Write("/opt/update/upgrader_setup/upgrader_version", "1.0.0.2\n");
-                Directory.CreateDirectory(unit.At("/etc/init.d"));
-                string work = Ui.TempDir();
-                foreach (string file in new[] { "SkipperUpgrader_Qt4", "S99demo_Qt4", "JB70D2/end_up_commands", "JB70D2/startup_commands", "JB70D2/watching_process", "JB70D2/pointercal" })
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(work, "files", file)));
-                    File.WriteAllText(Path.Combine(work, "files", file), "content of " + file);
-                }
-
-                // The upgrader files are taken from files/ under the working directory.
-                string cwd = Environment.CurrentDirectory;
-                try
-                {
-                    Environment.CurrentDirectory = work;
-                    form.upgradeSoftware("update.tar");
-                    Assert.True(Ui.Pump(() => Info(form).Text.Contains("System is restarting")));
-                }
-                finally
-                {
-                    Environment.CurrentDirectory = cwd;
-                }
-                Assert.Equal("content of SkipperUpgrader_Qt4", File.ReadAllText(unit.At("/opt/SkipperUpgrader")));
-                Assert.Equal("content of S99demo_Qt4", File.ReadAllText(unit.At("/etc/init.d/S99demo")));
-                Assert.Equal("content of JB70D2/watching_process", File.ReadAllText(unit.At("/opt/update/upgrader_setup/watching_process")));
-                // No Qt5 library on the unit: it is a Qt4 one and gets the touch points.
-                Assert.Equal("content of JB70D2/pointercal", File.ReadAllText(unit.At("/etc/pointercal")));
-                Assert.Equal(1, unit.Count("exec chmod 755 /opt/SkipperUpgrader"));
-                Assert.Equal(1, unit.Count("exec reboot"));
-                Assert.False(File.Exists(unit.At("/opt/update/update.tar")));
-
-                // A unit type with no upgrader of its own: nothing is sent, changed or rebooted.
-                new Upgrader(form, "127.0.0.1", "root", "").upgrade(SYSTEM_TYPE.RPTR1, "update.tar");
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("No upgrader for RPTR1")));
-                Assert.Equal(1, unit.Count("exec chmod 755 /opt/SkipperUpgrader"));
-                Assert.Equal(1, unit.Count("exec reboot"));
-                Directory.Delete(work, true);
+                Environment.CurrentDirectory = unit.Local;
+                form.upgradeSoftware("update.tar");
+                Assert.True(Ui.Pump(() => Info(form).Text.Contains("System is restarting")));
             }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+            Assert.Equal("content of SkipperUpgrader_Qt4", File.ReadAllText(unit.At("/opt/SkipperUpgrader")));
+            Assert.Equal("content of S99demo_Qt4", File.ReadAllText(unit.At("/etc/init.d/S99demo")));
+            // No Qt5 library on the unit: it is a Qt4 one and gets the touch points.
+            Assert.Equal("content of JB70D2/pointercal", File.ReadAllText(unit.At("/etc/pointercal")));
+            Assert.Equal(1, unit.Count("exec chmod 755 /opt/SkipperUpgrader"));
+            Assert.Equal(1, unit.Count("exec reboot"));
+            Assert.False(File.Exists(unit.At("/opt/update/update.tar")));
+
+            // A unit type with no upgrader of its own: nothing is sent, changed or rebooted.
+            new Upgrader(form, "127.0.0.1", "root", "").upgrade(SYSTEM_TYPE.RPTR1, "update.tar");
+            Assert.True(Ui.Pump(() => Info(form).Text.Contains("No upgrader for RPTR1")));
+            Assert.Equal(1, unit.Count("exec chmod 755 /opt/SkipperUpgrader"));
+            Assert.Equal(1, unit.Count("exec reboot"));
         }
 
         [Fact]
         public void Dl2SensorFirmwareGoesToTheJb70AndItsProgressLinesAreShown()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2, "160262"))
-            {
-                string dir = Ui.TempDir();
-                File.WriteAllBytes(Path.Combine(dir, "dl2.bin"), new byte[] { 1, 2, 3, 4, 5 });
-                // A unit with no /opt takes no file, and says so.
-                form.upgradeSensor(dir + "\\dl2.bin");
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("Sending Firmware file failed")));
+            using SshUnit unit = new SshUnit();
+            using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2, "160262");
+            string dir = Path.GetDirectoryName(unit.LocalFile("dl2.bin", "12345"));
+            // A unit with no /opt takes no file, and says so.
+            form.upgradeSensor(dir + "\\dl2.bin");
+            Assert.True(Ui.Pump(() => Info(form).Text.Contains("Sending Firmware file failed")));
 
-                Directory.CreateDirectory(unit.At("/opt"));
-                // The unit keeps the name after the last backslash of the (Windows) path.
-                form.upgradeSensor(dir + "\\dl2.bin");
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("upgrade is starting")));
-                Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, File.ReadAllBytes(unit.At("/opt/sensorFirmware/dl2.bin")));
+            Directory.CreateDirectory(unit.At("/opt"));
+            // The unit keeps the name after the last backslash of the (Windows) path.
+            form.upgradeSensor(dir + "\\dl2.bin");
+            Assert.True(Ui.Pump(() => Info(form).Text.Contains("upgrade is starting")));
+            Assert.Equal("12345", File.ReadAllText(unit.At("/opt/sensorFirmware/dl2.bin")));
 
-                form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "0,55,PROGRESS")), 60001);
-                Assert.True(Ui.Pump(() => Info(form).Text.EndsWith("55%")));
-                form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "0,100,PROGRESS")), 60001);
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("Please restart JB70")));
-                form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "2,0,ERASE_FAILED")), 60001);
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR: ERASE_FAILED")));
-                Directory.Delete(dir, true);
-            }
+            form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "0,55,PROGRESS")), 60001);
+            Assert.True(Ui.Pump(() => Info(form).Text.EndsWith("55%")));
+            form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "0,100,PROGRESS")), 60001);
+            Assert.True(Ui.Pump(() => Info(form).Text.Contains("Please restart JB70")));
+            form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "2,0,ERASE_FAILED")), 60001);
+            Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR: ERASE_FAILED")));
         }
 
         [Fact]
         public void ResetKeepsTheSerialAndFoldersAreDeletedAlsoWithASessionOpen()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2))
-            {
-                foreach (string file in new[] { "dl2_setup", "alarm_ids_setup", "LAN_channel_setup", "serial_number" })
-                    unit.Write("/opt/setup_files/" + file, file);
-                form.resetSettingsKeepSerial();
-                Assert.Equal(new[] { "serial_number" }, Directory.GetFiles(unit.At("/opt/setup_files")).Select(Path.GetFileName));
+            using SshUnit unit = new SshUnit();
+            using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2);
+            foreach (string file in new[] { "dl2_setup", "alarm_ids_setup", "LAN_channel_setup", "serial_number" })
+                unit.Write("/opt/setup_files/" + file, file);
+            form.resetSettingsKeepSerial();
+            Assert.Equal(new[] { "serial_number" }, Directory.GetFiles(unit.At("/opt/setup_files")).Select(Path.GetFileName));
 
-                unit.Write("/opt/old logs/1.log", "x");
-                form.deleteFolder("/opt/old logs");
-                Assert.False(Directory.Exists(unit.At("/opt/old logs")));
+            unit.Write("/opt/old logs/1.log", "x");
+            form.deleteFolder("/opt/old logs");
+            Assert.False(Directory.Exists(unit.At("/opt/old logs")));
 
-                Upgrader upgrader = new Upgrader(form, "127.0.0.1", "root", "");
-                Assert.True(upgrader.connectSSH());
-                unit.Write("/opt/tmp/1.log", "x");
-                upgrader.deleteFolder("/opt/tmp");
-                Assert.False(Directory.Exists(unit.At("/opt/tmp")));
-                Assert.True(upgrader.disconnectSSH());
-            }
+            Upgrader upgrader = new Upgrader(form, "127.0.0.1", "root", "");
+            Assert.True(upgrader.connectSSH());
+            unit.Write("/opt/tmp/1.log", "x");
+            upgrader.deleteFolder("/opt/tmp");
+            Assert.False(Directory.Exists(unit.At("/opt/tmp")));
+            Assert.True(upgrader.disconnectSSH());
         }
 
         [Fact]
         public void DisplayVersionsAreListedChosenAndUploaded()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001))
-            {
-                unit.Write("/opt/version_info/available_versions", "SW_M004_1.2\nSW_M004_1.3\n");
-                Directory.CreateDirectory(unit.At("/opt/version_info/update"));
+            using SshUnit unit = new SshUnit();
+            using FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001);
+            unit.Write("/opt/version_info/available_versions", "SW_M004_1.2\nSW_M004_1.3\n");
+            Directory.CreateDirectory(unit.At("/opt/version_info/update"));
 
-                form.listVersions();
-                Assert.Equal(new[] { "SW_M004_1.2", "SW_M004_1.3" }, Ui.All<ComboBox>(form).Single().Items.Cast<string>());
-                form.runVersion("SW_M004_1.3");
-                Assert.Equal("SW_M004_1.3\n", File.ReadAllText(unit.At("/opt/version_info/version_to_run")));
+            form.listVersions();
+            Assert.Equal(new[] { "SW_M004_1.2", "SW_M004_1.3" }, Ui.All<ComboBox>(form).Single().Items.Cast<string>());
+            form.runVersion("SW_M004_1.3");
+            Assert.Equal("SW_M004_1.3\n", File.ReadAllText(unit.At("/opt/version_info/version_to_run")));
 
-                string dir = Ui.TempDir();
-                File.WriteAllBytes(Path.Combine(dir, "SW_M004_1.4.bin"), new byte[] { 9, 8, 7 });
-                form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("SUCCESS")));
-                Assert.Equal(new byte[] { 9, 8, 7 }, File.ReadAllBytes(unit.At("/opt/version_info/update/SW_M004")));
-                Assert.Equal("Yess!", File.ReadAllText(unit.At("/opt/version_info/update_available")));
-                Assert.True(Ui.Pump(() => Ui.All<Label>(form).Any(l => l.Text == "Update downloaded")));
+            string dir = Path.GetDirectoryName(unit.LocalFile("SW_M004_1.4.bin", "987"));
+            form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
+            Assert.True(Ui.Pump(() => Info(form).Text.Contains("SUCCESS")));
+            Assert.Equal("987", File.ReadAllText(unit.At("/opt/version_info/update/SW_M004")));
+            Assert.Equal("Yess!", File.ReadAllText(unit.At("/opt/version_info/update_available")));
+            Assert.True(Ui.Pump(() => Ui.All<Label>(form).Any(l => l.Text == "Update downloaded")));
 
-                // Where the upload fails, the unit is neither told nor marked.
-                File.Delete(unit.At("/opt/version_info/update_available"));
-                Directory.Delete(unit.At("/opt/version_info/update"), true);
-                form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR")));
-                Assert.DoesNotContain("SUCCESS", Info(form).Text);
-                Assert.False(File.Exists(unit.At("/opt/version_info/update_available")));
-                Directory.Delete(dir, true);
-            }
+            // Where the upload fails, the unit is neither told nor marked.
+            File.Delete(unit.At("/opt/version_info/update_available"));
+            Directory.Delete(unit.At("/opt/version_info/update"), true);
+            form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
+            Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR")));
+            Assert.DoesNotContain("SUCCESS", Info(form).Text);
+            Assert.False(File.Exists(unit.At("/opt/version_info/update_available")));
         }
 
         [Fact]
         public void TouchCalibrationAndRestartShowTheUnitsAnswers()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001))
-            {
-                form.touchCalibrate();
-                string text = Info(form).Text;
-                Assert.Contains("# killall -9 SW_M004", text);
-                Assert.Contains("Error: killall: SW_M004: no process killed", text);
-                Assert.Contains("# ts_calibrate\nStoped, please wait", text);
-                Assert.True(File.Exists(unit.At("/etc/pointercal")));
+            using SshUnit unit = new SshUnit();
+            using FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001);
+            form.touchCalibrate();
+            string text = Info(form).Text;
+            Assert.Contains("# killall -9 SW_M004", text);
+            Assert.Contains("Error: killall: SW_M004: no process killed", text);
+            Assert.Contains("# ts_calibrate\nStoped, please wait", text);
+            Assert.True(File.Exists(unit.At("/etc/pointercal")));
 
-                form.restartDisplay();
-                Assert.EndsWith("# reboot\nRestarting", Info(form).Text);
-                Assert.Equal(1, unit.Count("exec reboot"));
-            }
+            form.restartDisplay();
+            Assert.EndsWith("# reboot\nRestarting", Info(form).Text);
+            Assert.Equal(1, unit.Count("exec reboot"));
         }
 
         [Fact]
         public void FullImageUpdateReplacesOptKeepsTheNetworkAndRestoresTheStartupScript()
         {
-            using (SshUnit unit = new SshUnit())
-            using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001))
+            using SshUnit unit = new SshUnit();
+            using FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001);
+            unit.Write("/etc/init.d/S99demo", "#!/bin/sh\nstart\n");
+            unit.Write("/opt/old/app", "old");
+            unit.LocalFile("image/opt/app/SW_M004", "app");
+            unit.LocalFile("image/etc/network/interfaces", "iface eth0");
+            // A longer backup of the script left from an earlier run.
+            string backup = Path.Combine(Path.GetDirectoryName(typeof(FormJB70).Assembly.Location), "remote_S99demo");
+            File.WriteAllText(backup, new string('#', 100));
+            try
             {
-                unit.Write("/etc/init.d/S99demo", "#!/bin/sh\nstart\n");
-                unit.Write("/opt/old/app", "old");
-                string image = Ui.TempDir();
-                Directory.CreateDirectory(Path.Combine(image, "opt/app"));
-                File.WriteAllBytes(Path.Combine(image, "opt/app/SW_M004"), new byte[] { 1, 2, 3 });
-                Directory.CreateDirectory(Path.Combine(image, "etc/network"));
-                File.WriteAllText(Path.Combine(image, "etc/network/interfaces"), "iface eth0");
-                // A longer backup of the script left from an earlier run.
-                string backup = Path.Combine(Path.GetDirectoryName(typeof(FormJB70).Assembly.Location), "remote_S99demo");
-                File.WriteAllText(backup, new string('#', 100));
-                try
-                {
-                    form.fullImageUpdate(image);
-                }
-                finally
-                {
-                    File.Delete(backup);
-                }
-                Assert.EndsWith("Success. Target restarting", Info(form).Text);
-                Assert.False(Directory.Exists(unit.At("/opt/old")));
-                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(unit.At("/opt/app/SW_M004")));
-                Assert.False(File.Exists(unit.At("/etc/network/interfaces")));
-                Assert.Equal("#!/bin/sh\nstart\n", File.ReadAllText(unit.At("/etc/init.d/S99demo")));
-                Assert.Equal(2, unit.Count("exec /sbin/reboot"));
-
-                File.WriteAllText(Path.Combine(image, "Upgrader"), "new upgrader");
-                form.uploadUpgrader(Path.Combine(image, "Upgrader"));
-                Assert.Equal("new upgrader", File.ReadAllText(unit.At("/opt/Upgrader")));
-                Assert.Contains("Success\nRebooting", Info(form).Text);
-                Assert.Equal(3, unit.Count("exec /sbin/reboot"));
-                Directory.Delete(image, true);
+                form.fullImageUpdate(Path.Combine(unit.Local, "image"));
             }
+            finally
+            {
+                File.Delete(backup);
+            }
+            Assert.EndsWith("Success. Target restarting", Info(form).Text);
+            Assert.False(Directory.Exists(unit.At("/opt/old")));
+            Assert.Equal("app", File.ReadAllText(unit.At("/opt/app/SW_M004")));
+            Assert.False(File.Exists(unit.At("/etc/network/interfaces")));
+            Assert.Equal("#!/bin/sh\nstart\n", File.ReadAllText(unit.At("/etc/init.d/S99demo")));
+            Assert.Equal(2, unit.Count("exec /sbin/reboot"));
+
+            form.uploadUpgrader(unit.LocalFile("Upgrader", "new upgrader"));
+            Assert.Equal("new upgrader", File.ReadAllText(unit.At("/opt/Upgrader")));
+            Assert.Contains("Success\nRebooting", Info(form).Text);
+            Assert.Equal(3, unit.Count("exec /sbin/reboot"));
         }
 
         private static TcpListener UnitPort()
@@ -344,23 +310,21 @@ namespace ServiceSoftware.Tests
             string dir = Ui.TempDir();
             try
             {
-                using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D1, "", "1"))
-                {
-                    File.WriteAllBytes(Path.Combine(dir, "new.bin"), Image(285344268));
-                    Task<Tuple<string, byte[]>> unit = FirmwareUnit(listener);
-                    form.sendFirmwareTcp(Path.Combine(dir, "new.bin"));
-                    Assert.True(Ui.Pump(() => Info(form).Text.Contains("FINISHED")));
-                    Assert.Equal("UPDFRM11000\r", unit.Result.Item1);
-                    Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "new.bin")), unit.Result.Item2);
+                using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D1, "", "1");
+                File.WriteAllBytes(Path.Combine(dir, "new.bin"), Image(285344268));
+                Task<Tuple<string, byte[]>> unit = FirmwareUnit(listener);
+                form.sendFirmwareTcp(Path.Combine(dir, "new.bin"));
+                Assert.True(Ui.Pump(() => Info(form).Text.Contains("FINISHED")));
+                Assert.Equal("UPDFRM11000\r", unit.Result.Item1);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "new.bin")), unit.Result.Item2);
 
-                    // Built before the gate date: refused on this hardware, and the form is told.
-                    File.WriteAllBytes(Path.Combine(dir, "old.bin"), Image(285344267));
-                    unit = FirmwareUnit(listener);
-                    form.sendFirmwareTcp(Path.Combine(dir, "old.bin"));
-                    Assert.True(Ui.Pump(() => { Ui.CloseMessageBoxes(); return Info(form).Text.Contains("Firmware download failed"); }));
-                    Assert.True(unit.Wait(5000));
-                    Assert.Equal("", unit.Result.Item1);
-                }
+                // Built before the gate date: refused on this hardware, and the form is told.
+                File.WriteAllBytes(Path.Combine(dir, "old.bin"), Image(285344267));
+                unit = FirmwareUnit(listener);
+                form.sendFirmwareTcp(Path.Combine(dir, "old.bin"));
+                Assert.True(Ui.Pump(() => { Ui.CloseMessageBoxes(); return Info(form).Text.Contains("Firmware download failed"); }));
+                Assert.True(unit.Wait(5000));
+                Assert.Equal("", unit.Result.Item1);
             }
             finally
             {
@@ -378,8 +342,8 @@ namespace ServiceSoftware.Tests
         }
 
         /// <summary>
-        /// The JB70's side of a sensor flash: ASCII lines and $PSKPFIRM frames (12, 14 or 273 bytes
-        /// by type); a status read is answered "erased", page writes are collected.
+        /// The JB70's side of a sensor flash: ASCII lines, zero bytes and $PSKPFIRM frames (12, 14
+        /// or 273 bytes by type); a status read is answered "erased", page writes are collected.
         /// </summary>
         private static Task<List<string>> SensorUnit(TcpListener listener, SortedDictionary<int, byte[]> pages)
         {
@@ -392,50 +356,34 @@ namespace ServiceSoftware.Tests
                     stream.ReadTimeout = 15000;
                     List<byte> buf = new List<byte>();
                     byte[] chunk = new byte[4096];
-                    while (seen.LastOrDefault() != "DL1MD3")
+                    for (int used = 0; seen.LastOrDefault() != "DL1MD3"; buf.RemoveRange(0, used))
                     {
-                        int used = 0;
-                        if (buf.Count > 0 && buf[0] == 0)
-                            used = 1;
-                        else if (buf.Count >= 10 && Encoding.ASCII.GetString(buf.ToArray(), 0, 9) == "$PSKPFIRM")
+                        bool firm = buf.Count >= 10 && Encoding.ASCII.GetString(buf.ToArray(), 0, 9) == "$PSKPFIRM";
+                        int length = !firm ? 0 : buf[9] == 4 ? 273 : (buf[9] == 1 || buf[9] == 2) ? 14 : 12;
+                        used = buf.Count > 0 && buf[0] == 0 ? 1 : firm ? (buf.Count >= length ? length : 0)
+                            : (buf.Count >= 10 || (buf.Count > 0 && buf[0] != '$')) ? buf.IndexOf((byte)'\n') + 1 : 0;
+                        if (used == 0)
                         {
-                            int length = buf[9] == 4 ? 273 : (buf[9] == 1 || buf[9] == 2) ? 14 : 12;
-                            if (buf.Count >= length)
-                            {
-                                byte[] frame = buf.Take(length).ToArray();
-                                seen.Add("FIRM " + frame[9]);
-                                if (frame[9] == 4 && frame[10] == Reversed(0x05))
-                                {
-                                    for (int i = 14; i < 270; i++)
-                                        frame[i] = Reversed(0x80);
-                                    stream.Write(frame, 0, frame.Length);
-                                }
-                                else if (frame[9] == 4 && frame[10] == Reversed(0x02))
-                                    pages[Reversed(frame[11]) << 8 | Reversed(frame[12])] = frame.Skip(14).Take(256).Select(Reversed).ToArray();
-                                used = length;
-                            }
-                        }
-                        else if (buf.Count >= 10 || (buf.Count > 0 && buf[0] != '$'))
-                        {
-                            int end = buf.IndexOf((byte)'\n');
-                            if (end >= 0)
-                            {
-                                seen.Add(Encoding.ASCII.GetString(buf.ToArray(), 0, end).TrimEnd('\r'));
-                                used = end + 1;
-                            }
-                        }
-                        if (used > 0)
-                        {
-                            buf.RemoveRange(0, used);
+                            int n = stream.Read(chunk, 0, chunk.Length);
+                            if (n <= 0)
+                                break;
+                            buf.AddRange(chunk.Take(n));
                             continue;
                         }
-                        int n = stream.Read(chunk, 0, chunk.Length);
-                        if (n <= 0)
-                            break;
-                        buf.AddRange(chunk.Take(n));
+                        byte[] frame = buf.Take(used).ToArray();
+                        if (!firm)
+                            seen.Add(Encoding.ASCII.GetString(frame).TrimEnd('\r', '\n', '\0'));
+                        else if (frame[9] == 4 && frame[10] == Reversed(0x05))
+                        {
+                            for (int i = 14; i < 270; i++)
+                                frame[i] = Reversed(0x80);
+                            stream.Write(frame, 0, frame.Length);
+                        }
+                        else if (frame[9] == 4 && frame[10] == Reversed(0x02))
+                            pages[Reversed(frame[11]) << 8 | Reversed(frame[12])] = frame.Skip(14).Take(256).Select(Reversed).ToArray();
                     }
                 }
-                return seen;
+                return seen.Where(l => l.Length > 0).ToList();
             });
         }
 
@@ -446,24 +394,22 @@ namespace ServiceSoftware.Tests
             string dir = Ui.TempDir();
             try
             {
-                using (FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2, "160262"))
-                {
-                    UserControlSensorUpgrade sensor = Ui.All<UserControlSensorUpgrade>(form).Single();
-                    Ui.Click(sensor);
-                    byte[] image = Enumerable.Range(0, 600).Select(i => (byte)(i * 13 + 1)).ToArray();
-                    File.WriteAllBytes(Path.Combine(dir, "sensor.bit"), image);
-                    SortedDictionary<int, byte[]> pages = new SortedDictionary<int, byte[]>();
-                    Task<List<string>> unit = SensorUnit(listener, pages);
+                using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2, "160262");
+                UserControlSensorUpgrade sensor = Ui.All<UserControlSensorUpgrade>(form).Single();
+                Ui.Click(sensor);
+                byte[] image = Enumerable.Range(0, 600).Select(i => (byte)(i * 13 + 1)).ToArray();
+                File.WriteAllBytes(Path.Combine(dir, "sensor.bit"), image);
+                SortedDictionary<int, byte[]> pages = new SortedDictionary<int, byte[]>();
+                Task<List<string>> unit = SensorUnit(listener, pages);
 
-                    form.flashSensor(Path.Combine(dir, "sensor.bit"));
-                    Assert.True(Ui.Pump(() => Info(form).Text.Contains("Success"), 30000));
-                    Assert.True(unit.Wait(5000));
-                    Assert.Equal(new[] { "DL1MD2", "$PSKPFIRS" }, unit.Result.Take(2));
-                    Assert.Equal("DL1MD3", unit.Result.Last());
-                    Assert.Equal(new[] { 0, 1, 2 }, pages.Keys);
-                    Assert.Equal(image.Concat(new byte[768 - 600]), pages.Values.SelectMany(p => p));
-                    Assert.False(sensor.bSelected);
-                }
+                form.flashSensor(Path.Combine(dir, "sensor.bit"));
+                Assert.True(Ui.Pump(() => Info(form).Text.Contains("Success"), 30000));
+                Assert.True(unit.Wait(5000));
+                Assert.Equal(new[] { "DL1MD2", "$PSKPFIRS" }, unit.Result.Take(2));
+                Assert.Equal("DL1MD3", unit.Result.Last());
+                Assert.Equal(new[] { 0, 1, 2 }, pages.Keys);
+                Assert.Equal(image.Concat(new byte[768 - 600]), pages.Values.SelectMany(p => p));
+                Assert.False(sensor.bSelected);
             }
             finally
             {

@@ -25,6 +25,8 @@ namespace ServiceSoftware.Tests
     internal sealed class SshUnit : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "ssh_unit_" + Guid.NewGuid().ToString("N"));
+        // Files of this machine, beside the unit.
+        public readonly string Local = Ui.TempDir();
         private readonly Process process;
         private readonly List<string> log = new List<string>();
 
@@ -71,6 +73,14 @@ namespace ServiceSoftware.Tests
             File.WriteAllText(At(unitPath), text);
         }
 
+        public string LocalFile(string name, string text)
+        {
+            string path = System.IO.Path.Combine(Local, name);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
         public void Dispose()
         {
             Ui.CloseMessageBoxes();
@@ -81,7 +91,7 @@ namespace ServiceSoftware.Tests
                     process.Kill();
             }
             catch { }
-            try { Directory.Delete(Root, true); } catch { }
+            try { Directory.Delete(Root, true); Directory.Delete(Local, true); } catch { }
         }
     }
 
