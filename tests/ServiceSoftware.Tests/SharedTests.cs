@@ -1,6 +1,9 @@
 using GALTAVEX;
 using Xunit;
 
+// Windows Forms under Mono is not safe with controls made and invoked on several test threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ServiceSoftware.Tests
 {
     public class SharedTests

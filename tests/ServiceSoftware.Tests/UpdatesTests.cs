@@ -263,12 +263,25 @@ namespace ServiceSoftware.Tests
             return launcher.Controls.OfType<TabControl>().Single().TabPages[0].Controls[0].Controls.OfType<ListView>().Single();
         }
 
+        // Runs what the download posts on the test's own thread: Mono's WindowsFormsSynchronizationContext
+        // posts to the thread that first made one, which may be another test's.
+        private class TestThreadContext : SynchronizationContext
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<Action> Posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Posted.Enqueue(() => d(state));
+            }
+        }
+
         // Clicks the row's Download cell and pumps until the download is handled, closing message boxes
         private static void download(FormUpdateInfo form, int row)
         {
             FieldInfo type = typeof(FormUpdateInfo).GetField("downloadingType", BindingFlags.NonPublic | BindingFlags.Instance);
             SynchronizationContext old = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            TestThreadContext context = new TestThreadContext();
+            SynchronizationContext.SetSynchronizationContext(context);
             System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer() { Interval = 50 };
             closer.Tick += (s, e) =>
             {
@@ -284,6 +297,8 @@ namespace ServiceSoftware.Tests
                 Stopwatch watch = Stopwatch.StartNew();
                 while ((int)type.GetValue(form) != -1 && watch.ElapsedMilliseconds < 10000)
                 {
+                    Action posted;
+                    while (context.Posted.TryDequeue(out posted)) posted();
                     Application.DoEvents();
                     Thread.Sleep(5);
                 }
