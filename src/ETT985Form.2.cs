@@ -7,7 +7,7 @@ using System.Drawing;
 
 namespace GALTAVEX
 {
-    public partial class ETT985Form : Form
+    public partial class ETT985Form : ParentForm
     {
         /// <summary>
         /// This is called from the message dispatcher's thread. Invoke marshals the label update
@@ -720,7 +720,7 @@ namespace GALTAVEX
         }
         //--------------Transducer/
 
-        public void closeForm()
+        public override void closeForm()
         {
             if (msgDispatcher != null) msgDispatcher.stop();
             

@@ -5,7 +5,7 @@ using System.Data;
 
 namespace GALTAVEX
 {
-    public partial class ETT985Form : System.Windows.Forms.Form
+    public partial class ETT985Form : ParentForm
     {
         /// <summary>
         /// Builds the row header menu: Delete only for editable grids, Copy for any real row, Paste

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace GALTAVEX
 {
-    public partial class ETT985Form : Form
+    public partial class ETT985Form : ParentForm
     {
 
 
@@ -874,7 +874,7 @@ namespace GALTAVEX
 
         }
 
-        public void checkTransducerTableVersion()
+        public override void checkTransducerTableVersion()
         {
 
             // Invoke runs the check on the UI thread and blocks the caller until it finishes, so
@@ -946,7 +946,7 @@ namespace GALTAVEX
             textFileWriter.writeEchoPresetsToFile(shownEchoTableVersionNumber, "EttPresets\\PresetsEchosounder.ep", dataTableEchosounderSkipper);
             readEchosounderPresets();
         }
-        public void readEchosounderPresets()
+        public override void readEchosounderPresets()
         {
 
             // User presets go into the combo first and skipper presets after them, so combo index

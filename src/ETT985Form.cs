@@ -18,7 +18,7 @@ using GALTAVEX.graph;
 using System.Xml.Serialization;
 
 namespace GALTAVEX {
-    public partial class ETT985Form : Form {
+    public partial class ETT985Form : ParentForm {
 
         /// <summary>
         /// A bare file name, so it is resolved against the working directory like the folders
@@ -157,7 +157,6 @@ namespace GALTAVEX {
 
         GALTAVEX.graph.GraphPainter trasducerGraphPainter;
 
-        public int userPermitions;
 
         string shownTransducerTableVersionNumber;
         string shownEchoTableVersionNumber;

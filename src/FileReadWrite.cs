@@ -305,7 +305,7 @@ namespace GALTAVEX
 
             StreamWriter sw = new StreamWriter(strFilePath);
 
-            for (int i = 1; i <= nLength; i++)
+            for (int i = 0; i < nLength; i++)
             {
                 strLine = (FreqMem[i] / 10f).ToString("#0.0") + "\r\n" + ResMem[i] + "\r\n" + PhaseMem[i] + "\r\n" + GtMem[i] + "\r\n" + BtMem[i] + "\r\n";
                 sw.Write(strLine);

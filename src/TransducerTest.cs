@@ -684,7 +684,7 @@ namespace GALTAVEX
         private string strTestResultMsg = "";
         public void ExportData(string strFilePath)
         {
-            Print.ExcelExport.saveOnExcel(strFilePath);
+            FileReadWrite.writeExportFile(strFilePath, MemNum, FreqMem, ZrMem, PhaseMem, GtMem, BtMem);
         }
 
         public void onTransducerParametersReceived(MsgTransParamTransf msg)

@@ -3,7 +3,7 @@ using System;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
-using Print2;
+using Print;
 
 namespace UDP
 {

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 using System.Windows.Forms;
 
-namespace Print2
+namespace Print
 {
     public class ExcelExport
     {
