@@ -259,7 +259,6 @@ namespace GALTAVEX
                 if (newRow == null)
                 {
                     row["Enabled"] = false;
-                    break;
                 }
                 else
                 {
@@ -355,8 +354,8 @@ namespace GALTAVEX
 
         private void textBoxEchoBottDepth_Click_1(object sender, EventArgs e)
         {
-            textBoxEchoFishDepth.ForeColor = Color.Black;
-            if (nValidationErrIndex == 6)
+            textBoxEchoBottDepth.ForeColor = Color.Black;
+            if (nValidationErrIndex == 4)
                 labelEchoErrMsg.Text = "";
         }
 
@@ -489,11 +488,6 @@ namespace GALTAVEX
         /// </summary>
         private void setCheckBoxFish(Boolean bFishOn)
         {
-            // A change of fish mode no longer matches any transducer preset, so the selection is
-            // dropped.
-            comboBoxTransdPresets.SelectedIndex = -1;
-            comboBoxTransdPresets.Text = "Select preset";
-            panelDesignFreq.Visible = false;
             checkBoxFishMode.Checked = bFishOn;
             if (bFishOn)
             {

@@ -237,6 +237,10 @@ namespace GALTAVEX
                 {
                     retMsg = new MsgTransLimitsCount();
                 }
+                else if (strSubTolker == TYPE_NMEA_COUNT)
+                {
+                    retMsg = new MsgNmeaCount();
+                }
                 else if (strSubTolker == TYPE_SELFTEST_RES)
                 {
                     retMsg = new MsgSelftestResult();

@@ -228,7 +228,7 @@ namespace GALTAVEX
             if (asAvailablePorts == null)
             {
                 Console.WriteLine("Not found any COM port");
-                return false;
+                asAvailablePorts = new String[0];
             }
 
             Console.WriteLine("Found " + asAvailablePorts.Length.ToString() + " COM ports");
@@ -296,7 +296,7 @@ namespace GALTAVEX
                 form.showRetry(true);
                 // With no device found, the tables come from the default file, unless some are
                 // already loaded.
-                if (form.getTransducerTablesCount() <= 0) form.readTransducerTableFromDefaultFile();
+                if (form.getTransducerTablesCount() <= 0) form.Invoke((System.Windows.Forms.MethodInvoker)form.readTransducerTableFromDefaultFile);
             }
 
             return false;
@@ -608,7 +608,8 @@ namespace GALTAVEX
                         // Each table-related message keeps the reading-tables timer from treating
                         // the stream as finished.
                         bTableMsgStillReceiving = true;
-                        form.addTransducerLimits((MsgTransLimits)msg);
+                        MsgTransLimits msgTransLimits = (MsgTransLimits)msg;
+                        form.Invoke((System.Windows.Forms.MethodInvoker)(() => form.addTransducerLimits(msgTransLimits)));
                        
                     }
                     else if (msg.TypeOfMsg == Msg.TYPE_TRANS_LIMITS_COUNT)
@@ -651,11 +652,11 @@ namespace GALTAVEX
             
             if (msg.IsUserdefined)
             {
-                form.addNmeaUserdefined(msg);
+                form.Invoke((System.Windows.Forms.MethodInvoker)(() => form.addNmeaUserdefined(msg)));
             }
             else
             {
-                form.addNmeaPredefined(msg);
+                form.Invoke((System.Windows.Forms.MethodInvoker)(() => form.addNmeaPredefined(msg)));
             }
 
             

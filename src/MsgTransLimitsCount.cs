@@ -40,11 +40,12 @@ namespace GALTAVEX //$PSKPVMPTRANSCNTLIM,99,lim_ver,1,max_count
             }
         }
         /// <summary>
-        /// The count is sent in decimal followed by the version: 12 and "V2" give "12,V2".
+        /// The count is sent in hex, as setParams reads it, followed by the version: 12 and "V2"
+        /// give "C,V2".
         /// </summary>
         public static string getMsgBuffer(int nCount, string strVersion)
         {
-            string strParam = nCount.ToString() + "," + strVersion;
+            string strParam = nCount.ToString("X") + "," + strVersion;
             return getMsgBufferNLT(TYPE_TRANS_LIMITS_COUNT, strParam);
         }
     }

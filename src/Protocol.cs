@@ -109,9 +109,9 @@ namespace GALTAVEX
                     m_IsUserdefined = false;
 
                 m_Title = paramsArray[3];
-                // Undoes the encoding in getMsgBuffer2: '_' back to ',' and '#' back to '*', so
-                // the sentence does not split the comma-separated fields.
-                m_NmeaMsg = paramsArray[4].Replace('_', ',');
+                // Undoes the encoding in getMsgBuffer2: '_' back to ',', '#' back to '*' and the
+                // leading '$' put back, so the sentence does not split the comma-separated fields.
+                m_NmeaMsg = "$" + paramsArray[4].Replace('_', ',');
                 m_NmeaMsg = m_NmeaMsg.Replace('#', '*');
                 return true;
             }
@@ -126,8 +126,8 @@ namespace GALTAVEX
         /// </summary>
         public static string getMsgBuffer2(String title, String nmeaMsg)
         {
-            // Drops the first character of the sentence, so nmeaMsg must not be empty or Substring
-            // throws.
+            // Drops the leading '$' of the sentence (setParams puts it back), so nmeaMsg must not
+            // be empty or Substring throws.
             nmeaMsg = nmeaMsg.Substring(1);
             // Commas and '*' are replaced so the sentence fits in one field of the comma-separated
             // message.

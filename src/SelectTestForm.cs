@@ -40,7 +40,9 @@ namespace GALTAVEX
             tabControl.SelectedIndex = Math.Max(0, Math.Min(level, tabControl.TabCount - 1));
             FormClosed += SelectTestForm_FormClosed;
 
-            // ETT985 tester (page 0)
+            addTool(0, "ETT985 tester", () => new ETT985Form(level, skipperXmlObject));
+            // "-ETT" as the first argument opens the tester at once.
+            if (ProgramParams.arg0 == "-ETT") Shown += (s, e) => openTool(new ETT985Form(level, skipperXmlObject));
 
             // Software upgrades (page 0)
 

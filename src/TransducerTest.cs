@@ -83,7 +83,7 @@ namespace GALTAVEX
 
         float fMin = 0;
         float fMax = 0;
-        int Qmin = 0;
+        int Qmax = 0;
         int nZmin = 0;
         int nZmax = 0;
         bool hasPresets = false;
@@ -678,7 +678,7 @@ namespace GALTAVEX
                 }
             }
             if (hasPresets)
-                form1.setDesignFreqResults(nDesignFreq / 10, nDesignZr, designPh);
+                form1.setDesignFreqResults(nDesignFreq / 10f, nDesignZr, designPh);
         }
 
         private string strTestResultMsg = "";
@@ -846,11 +846,11 @@ namespace GALTAVEX
             records[i++] = "Max";
             records[i++] = "Quality Factor (Q): ";
             records[i++] = fQualityFactor.ToString("#0.0");
+            records[i++] = "";
             if (hasPresets)
-                records[i++] = (Qmin).ToString();
+                records[i++] = (Qmax).ToString();
             else
                 records[i++] = "";
-            records[i++] = "";
 
             records[i++] = "Bandwidth Percent: ";
             records[i++] = fBandwidthPercent.ToString("#0.0");
@@ -891,7 +891,7 @@ namespace GALTAVEX
             records[i++] = "";
             records[i++] = "";
             records[i++] = "Antiresonant Frequency: ";
-            records[i++] = ((float)AntiResonantFreq).ToString("#0.0");
+            records[i++] = (AntiResonantFreq / 10.0).ToString("#0.0");
             records[i++] = "";
             records[i++] = "";
             records[i++] = "Antiresonant Impedance: ";
@@ -909,12 +909,12 @@ namespace GALTAVEX
 
         }
 
-        public void setBoundary(float fMin, float fMax, int Qmin, int nZmin, int nZmax)
+        public void setBoundary(float fMin, float fMax, int Qmax, int nZmin, int nZmax)
         {
             hasPresets = true;
             this.fMin = fMin;
             this.fMax = fMax;
-            this.Qmin = Qmin;
+            this.Qmax = Qmax;
             this.nZmin = nZmin;
             this.nZmax = nZmax;
         }
@@ -924,7 +924,7 @@ namespace GALTAVEX
             hasPresets = false;
             fMin = 0;
             fMax = 0;
-            Qmin = 0;
+            Qmax = 0;
         }
 
         public void saveMeasurments(string myFilePath)

@@ -57,7 +57,7 @@ namespace GALTAVEX.graph
         float fBandEndFreq;
         float fMin = 0;
         float fMax = 0;
-        int Qmin = 0;
+        int Qmax = 0;
         int Zmin;
         int Zmax;
 
@@ -298,16 +298,16 @@ namespace GALTAVEX.graph
                 SolidBrush drawBrushOk = new SolidBrush(Color.Green);
                 SolidBrush drawBrushFail = new SolidBrush(Color.Red);
 
-                // The results array is read by fixed positions: 0..2 and 64..65 for the header,
-                // then groups of four per row; it must hold at least 66 entries.
+                // The results array is read by fixed positions: 0..2 and 76..77 for the header,
+                // then groups of four per row; it must hold at least 78 entries.
                 string[] strResultsboard = TransducerTest.getTransducerTesetObject().getTransducerTestResultsStrings();
                 g.DrawString(strResultsboard[0], drawFont1, drawBrush, 10, Height + 20);
                 g.DrawString(strResultsboard[1], drawFont1, drawBrush, 190, Height + 20);
                 g.DrawString(strResultsboard[2], drawFont1, drawBrush, 270, Height + 20);
-                g.DrawString("GALTAVEX ID: " + strResultsboard[64], drawFont1, drawBrush, 330, Height + 20);
-                g.DrawString(strResultsboard[65], drawFont1, drawBrush, 450, Height + 20);
-                // Row i uses entries 4i..4i+3; with 66 entries the loop ends at i=15, so entries
-                // 64 and 65 are never read as a row.
+                g.DrawString("GALTAVEX ID: " + strResultsboard[76], drawFont1, drawBrush, 330, Height + 20);
+                g.DrawString(strResultsboard[77], drawFont1, drawBrush, 450, Height + 20);
+                // Row i uses entries 4i..4i+3; with 78 entries the loop ends at i=18, so entries
+                // 76 and 77 are never read as a row.
                 for (int i = 1; i < strResultsboard.Length/4; i++)
                 {
                     // Only rows 1 and 2 are coloured by their status cell, green when it starts
@@ -437,11 +437,11 @@ namespace GALTAVEX.graph
             paintAll(graphicsEcho);
         }
 
-        public void setBoundary(float fMin, float fMax, int Qmin, int Zmin, int Zmax)
+        public void setBoundary(float fMin, float fMax, int Qmax, int Zmin, int Zmax)
         {
             this.fMin = fMin;
             this.fMax = fMax;
-            this.Qmin = Qmin;
+            this.Qmax = Qmax;
             this.Zmin = Zmin;
             this.Zmax = Zmax;
             paintAll(graphicsEcho);
