@@ -144,7 +144,7 @@ namespace GALTAVEX
                     Put(Make(out panel25, ""), false, Cap(out label79, "Step [kHz]:", 90), Box(out textBox_freqStep)),
                     Put(Make(out panel26, ""), false, Make(out buttonStart, "Start"), Make(out buttonSaveTransdTest, "Save measurement"), Make(out buttonShowTransFromFile, "Show from file")),
                     Put(Make(out panel37, ""), false, Make(out buttonExportTransdData, "Export"), Make(out buttonPrint, "Print")),
-                    Put(Make(out groupBox18, "Test result"), true, Make(out labelTransTestResult, ""), Make(out label77, "")))),
+                    Put(Make(out groupBox18, "Test result"), true, Cap(out labelTransTestResult, "", 320), Make(out label77, "")))),
                 Grid(Make(out tableLayoutPanel8, ""), 1,
                     Make(out pictureBoxTrasducerGraph, ""),
                     Put(Make(out panel3, ""), false, Make(out checkBoxZr, "Zr"), Make(out checkBoxPh, "Ph"), Make(out checkBoxBt, "Bt"), Make(out checkBoxGt, "Gt"),
@@ -180,6 +180,7 @@ namespace GALTAVEX
             buttonExportTransdData.Enabled = false;
             buttonPrint.Enabled = false;
             labelTransTestResult.Font = new Font(Font, FontStyle.Bold);
+            labelTransTestResult.Height = 36;
             pictureBoxTrasducerGraph.Size = new Size(700, 380);
             checkBoxZr.Checked = checkBoxGt.Checked = true;
             panelDesignFreq.Visible = false;
@@ -268,7 +269,7 @@ namespace GALTAVEX
             richTextBox1.ReadOnly = true;
             tabPageAbout.Controls.Add(richTextBox1);
             tabPageAbout.Controls.Add(Put(Make(out panel34, ""), true, Make(out labelAbout, "About"), Make(out label73, "Product features"),
-                Make(out label74, "Delivery content"), Make(out label75, "Additional information"), Make(out label76, "Information & contact"),
+                Make(out label74, "Delivery content"), Make(out label75, "Additional information"), Make(out label76, "Information && contact"),
                 Make(out labelSupport, ""), Make(out pictureBox1, "")));
             panel34.Dock = DockStyle.Left;
             pictureBox1.Size = new Size(16, 16);
