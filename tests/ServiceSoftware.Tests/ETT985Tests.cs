@@ -1,0 +1,408 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using GALTAVEX;
+using Xunit;
+
+namespace ServiceSoftware.Tests
+{
+    /// <summary>
+    /// The ETT985 tester through its real form and dispatcher, in a temporary working folder. The
+    /// device's replies are fed into the dispatcher's receive handler below the serial port, as
+    /// Mono never raises DataReceived; the tests begin behind the activation check.
+    /// </summary>
+    public class ETT985Tests : IDisposable
+    {
+        private const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private readonly string oldDir = Environment.CurrentDirectory;
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "ett985-" + Guid.NewGuid().ToString("N"));
+
+        public ETT985Tests()
+        {
+            Directory.CreateDirectory(dir);
+            Environment.CurrentDirectory = dir;
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = oldDir;
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        private static T F<T>(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, ANY);
+                if (f != null) return (T)f.GetValue(o);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        private static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, ANY).Invoke(o, args);
+        }
+
+        private static ETT985Form Open(int level)
+        {
+            ETT985Form form = new ETT985Form(level, null);
+            IntPtr h = form.Handle;
+            // What ETT985Form_Load does, without the port search.
+            form.GetType().GetField("msgDispatcher", ANY).SetValue(form, new MsgDispatcher(form));
+            return form;
+        }
+
+        private static MsgDispatcher D(ETT985Form form) { return F<MsgDispatcher>(form, "msgDispatcher"); }
+
+        private static void Feed(ETT985Form form, params string[] lines)
+        {
+            CircularBuffer buffer = F<CircularBuffer>(D(form), "circularBuffer");
+            foreach (string line in lines)
+            {
+                byte[] bytes = Encoding.ASCII.GetBytes(line);
+                buffer.append(bytes, bytes.Length);
+                Call(D(form), "onSerialDataReceived", null, null);
+            }
+        }
+
+        private static void Select(ETT985Form form, string page)
+        {
+            TabPage tab = F<TabPage>(form, page);
+            Call(form, "tabControl1_Selecting", F<TabControl>(form, "tabControlAbout"), new TabControlCancelEventArgs(tab, 0, false, TabControlAction.Selecting));
+        }
+
+        private static string Text(ETT985Form form, string control) { return F<Control>(form, control).Text; }
+
+        /// <summary>
+        /// Stops the form's timers, lets calls already waiting for the UI thread run, and closes it.
+        /// </summary>
+        private static void Close(ETT985Form form)
+        {
+            form.stopTransResTimer();
+            F<System.Timers.Timer>(form, "timerEcho").Stop();
+            for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            F<System.Timers.Timer>(form, "timerLedEcho").Stop();
+            Application.DoEvents();
+            form.Dispose();
+        }
+
+        [Fact]
+        public void TesterOpensWithSetupEchoTransducerAndAboutAndTheTablesTabsOnRequest()
+        {
+            ETT985Form form = Open(2);
+            TabControl tabs = F<TabControl>(form, "tabControlAbout");
+            Assert.Equal(new[] { "Setup", "Echo Simulator", "Transducer Test", "About" }, tabs.TabPages.Cast<TabPage>().Select(p => p.Text));
+            F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
+            Assert.Equal(7, tabs.TabPages.Count);
+            Close(form);
+        }
+
+        [Fact]
+        public void ActivationCodesAreSavedAndReadAgainByTheNextTester()
+        {
+            ETT985Form form = Open(2);
+            F<DataTable>(form, "dataTableCode").Rows.Add(4660L, 12345);
+            Call(form, "buttonSaveActivationCodes_Click", null, EventArgs.Empty);
+            Close(form);
+
+            form = Open(2);
+            ActivationCode code = form.getCodeArray().Single();
+            Assert.Equal(4660, code.Id);
+            Assert.Equal(12345, code.Code);
+            Close(form);
+        }
+
+        [Fact]
+        public void RepliesOnConnectIdSelfTestAndTheTablesStreamFillTheForm()
+        {
+            ETT985Form form = Open(2);
+            Feed(form,
+                Msg.getMsgBufferNLT(Msg.TYPE_ID, "01,02,03,04,05,12,34,ver_2.00"),
+                MsgTransLimitsCount.getMsgBuffer(12, "1.05"),
+                MsgTransLimits.getMsgBuffer("ETN200", 210, 190, 200, 50, 1800, 2200, 5, 10),
+                MsgTransLimits.getMsgBuffer("MYTRANS", 60, 40, 300, 20, 300, 700, 25, 12),
+                MsgNmeaCount.getMsgBuffer(2),
+                Msg.getMsgBufferNLT(Msg.TYPE_NMEA_PARAM_TRANSF, "E,0,Depth,SDDPT_1.0_0.0"),
+                MsgNmeaParamTransf.getMsgBuffer2("Position", "$GPGGA,1,2*3F"),
+                Msg.getMsgBufferNLT(Msg.TYPE_SELFTEST_RES, "0064"));
+
+            Assert.Equal(0x1234, F<int>(D(form), "nGALTAVEX_ID"));
+            Assert.Equal("ver_2.00", Text(form, "labelFirmwareVersion"));
+            Assert.Equal("Skipper Presets Version: 1.05", Text(form, "groupBoxSkiperPresets"));
+            DataRow skipper = F<DataTable>(form, "dataTableTransducerSkipper").Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { true, "ETN200", "210", "190", "200", "50", "1800", "2200", "0.5", "10" }, skipper.ItemArray);
+            Assert.Equal("MYTRANS", F<DataTable>(form, "dataTableTransducerUser").Rows.Cast<DataRow>().Single()["Title"]);
+            Assert.Equal("$SDDPT,1.0,0.0", F<DataTable>(form, "dataTableNmeaPredefined").Rows[0][1]);
+            Assert.Equal("$GPGGA,1,2*3F", F<DataTable>(form, "dataTableNmeaUserDefined").Rows[0][1]);
+            Assert.Equal("OK, measured: 100 Ohm", Text(form, "labelSelftestResult"));
+            Close(form);
+        }
+
+        [Fact]
+        public void CountsAndNmeaSentencesSentToTheTesterReadBackTheSameAndAWrongChecksumIsDropped()
+        {
+            // The table count is read as hex, so it must go out as hex.
+            Assert.Equal(12, ((MsgTransLimitsCount)Msg.parseMessage(MsgTransLimitsCount.getMsgBuffer(12, "1.05").TrimEnd())).Count);
+            Assert.Equal(3, Assert.IsType<MsgNmeaCount>(Msg.parseMessage(MsgNmeaCount.getMsgBuffer(3).TrimEnd())).Count);
+            string sent = MsgNmeaParamTransf.getMsgBuffer2("Position", "$GPGGA,1,2*3F").TrimEnd();
+            Assert.Equal("$GPGGA,1,2*3F", ((MsgNmeaParamTransf)Msg.parseMessage(sent)).NmeaMsg);
+
+            ETT985Form form = Open(2);
+            string line = MsgTransResult.getMsgBuffer(1000, 1000, 1000, 500, true);
+            Feed(form, line.Substring(0, line.Length - 4) + "00\r\n");
+            Assert.True(File.Exists("WrongCRC.txt"));
+            Assert.Equal(0, D(form).transducerTest.MemNum);
+            Close(form);
+        }
+
+        private static DataRow AddEchoPreset(DataTable table, string title)
+        {
+            return table.Rows.Add(title, "50", "2.5", "100", "20", "50", "100", "5", "1", "1", "45", "55", "50", "150", "5", "20", "1", "3",
+                "A comment", "echo1.png", false, "10", "5", "2", "3");
+        }
+
+        [Fact]
+        public void EchoSimulatorPresetFillsTheFieldsAndStartAndStopLockAndFreeThem()
+        {
+            Directory.CreateDirectory(Path.Combine("ReferenceFiles", "ExpectedImages"));
+            using (Bitmap b = new Bitmap(4, 4)) b.Save(Path.Combine("ReferenceFiles", "ExpectedImages", "echo1.png"));
+            ETT985Form form = Open(2);
+            AddEchoPreset(F<DataTable>(form, "dataTableEchosounderUser"), "My echo");
+            Call(form, "buttonSaveEchoUsersPresets_Click", null, EventArgs.Empty);
+            ComboBox presets = F<ComboBox>(form, "comboBoxEchosoundPresets");
+            Assert.Equal("My echo", presets.Items.Cast<string>().Single());
+
+            Select(form, "tabPageEchoSimulator");
+            Assert.Equal(1, F<int>(D(form), "nState"));
+            presets.SelectedIndex = 0;
+            Assert.Equal("50.0", Text(form, "textBoxEchoFreq"));
+            Assert.Equal("20.0", Text(form, "textBoxEchoBottDepth"));
+            Assert.Equal("45", Text(form, "labelMinFreq"));
+            Assert.Equal("A comment", Text(form, "textBoxEchoComment"));
+            Assert.NotNull(F<PictureBox>(form, "pictureBoxExpectedImage").BackgroundImage);
+            Assert.Equal(45, form.nCriteriaMinFreq);
+
+            Call(form, "buttonEchosounderStartEchoSending_Click", null, EventArgs.Empty);
+            Assert.False(F<TextBox>(form, "textBoxEchoFreq").Enabled);
+            Assert.Equal(2, F<int>(D(form).echosounderTester, "nUnderState"));
+            Assert.Equal("Stop Echo Sending", Text(form, "buttonEchosounderStartEchoSending"));
+            Call(form, "buttonStopEcho_Click", null, EventArgs.Empty);
+            Assert.True(F<TextBox>(form, "textBoxEchoFreq").Enabled);
+            Assert.Equal(0, F<int>(D(form).echosounderTester, "nUnderState"));
+            Close(form);
+        }
+
+        [Fact]
+        public void EchoResultsAreMarkedInOrOutOfTheLimits()
+        {
+            ETT985Form form = Open(2);
+            form.nCriteriaMinFreq = 45; form.nCriteriaMaxFreq = 55;
+            form.nCriteriaMinWidth = 50; form.nCriteriaMaxWidth = 150;
+            form.nCriteriaMinPeriod = 5; form.nCriteriaMaxPeriod = 20;
+            form.dCriteriaMinVpp = 1; form.dCriteriaMaxVpp = 3;
+
+            Feed(form, Msg.getMsgBufferNLT(Msg.TYPE_ECHO_RESULT, "1F4,64,A,2"));
+            Assert.Equal("50.0", Text(form, "labelPulseFreq"));
+            Assert.Equal(Color.Green, F<Label>(form, "labelPulseFreq").ForeColor);
+            Assert.Equal(Color.Green, F<Label>(form, "labelPulseVpp").ForeColor);
+
+            Feed(form, Msg.getMsgBufferNLT(Msg.TYPE_ECHO_RESULT, "258,64,A,2"));
+            Assert.Equal(Color.Red, F<Label>(form, "labelPulseFreq").ForeColor);
+            Assert.Equal(Color.Green, F<Label>(form, "labelPulseWidth").ForeColor);
+            Assert.Equal("Measured frequency out of spec", Text(form, "labelStatusEchoSounder"));
+
+            Feed(form, Msg.getMsgBufferNLT(Msg.TYPE_ECHO_RESULT, "1F4,64,A,2"));
+            Assert.Equal("OK", Text(form, "labelStatusEchoSounder"));
+            Close(form);
+        }
+
+        [Fact]
+        public void EchoFieldClicksClearTheirOwnErrorAndFishModeKeepsTheTransducerPreset()
+        {
+            ETT985Form form = Open(2);
+            TextBox depth = F<TextBox>(form, "textBoxEchoBottDepth");
+            depth.Text = "1";
+            Call(form, "textBoxEchoBottDepth_Validated", depth, EventArgs.Empty);
+            Assert.Equal(Color.Red, depth.ForeColor);
+            Assert.NotEqual("", Text(form, "labelEchoErrMsg"));
+            Call(form, "textBoxEchoBottDepth_Click_1", depth, EventArgs.Empty);
+            Assert.Equal(Color.Black, depth.ForeColor);
+            Assert.Equal("", Text(form, "labelEchoErrMsg"));
+
+            F<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", "55", "45", "200", "50", "40", "61", "0.5", "20");
+            form.updateTransducerPresets();
+            ComboBox transducer = F<ComboBox>(form, "comboBoxTransdPresets");
+            transducer.SelectedIndex = 0;
+            F<CheckBox>(form, "checkBoxFishMode").Checked = true;
+            Assert.Equal(0, transducer.SelectedIndex);
+            Assert.True(F<Panel>(form, "panelFishValues").Enabled);
+            Close(form);
+        }
+
+        /// <summary>
+        /// Sweeps the preset's 40..61 kHz in 0.5 kHz steps over an impedance of 100 Ohm at 50.5 kHz
+        /// rising by 10 Ohm per kHz squared away from it, at zero phase.
+        /// </summary>
+        private static void Sweep(ETT985Form form, string fmax, string fmin)
+        {
+            F<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", fmax, fmin, "200", "50", "40", "61", "0.5", "20");
+            form.updateTransducerPresets();
+            Select(form, "tabPageTransducerTest");
+            F<ComboBox>(form, "comboBoxTransdPresets").SelectedIndex = 0;
+            Button start = F<Button>(form, "buttonStart");
+            Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            Assert.Equal("Stop", start.Text);
+            for (int freq = 400; freq <= 610; freq += 5)
+            {
+                double d = freq / 10.0 - 50.5;
+                int zt = (int)Math.Round(100 + 10 * d * d);
+                Feed(form, MsgTransResult.getMsgBuffer(1000 + zt * 10 - 1, 1000, zt * 10, freq, true));
+            }
+        }
+
+        [Fact]
+        public void TransducerSweepGivesResonanceDesignValuesAndPassOrFail()
+        {
+            ETT985Form form = Open(2);
+            Sweep(form, "55", "45");
+            Assert.Equal(2, F<int>(D(form), "nState"));
+            Assert.Equal("Start", Text(form, "buttonStart"));
+            Assert.Equal("61.0", Text(form, "labelFreqTransd"));
+            Assert.Equal("50.5", Text(form, "labelResonantFreq"));
+            Assert.Equal("100", Text(form, "labelResonantZt"));
+            Assert.Equal("40.0", Text(form, "labelAntiResFreq"));
+            Assert.Equal("50.5", Text(form, "labelDesignFreq_freq"));
+            Assert.Equal("100", Text(form, "labelDesignFreq_Z"));
+            Assert.NotEqual("0.0", Text(form, "labelBandwidth"));
+            Assert.Equal("OK. Test passed", Text(form, "labelTransTestResult"));
+            Assert.True(F<Button>(form, "buttonPrint").Enabled);
+
+            string[] report = D(form).transducerTest.getTransducerTestResultsStrings();
+            int q = Array.IndexOf(report, "Quality Factor (Q): ");
+            Assert.Equal(new[] { "", "20" }, new[] { report[q + 2], report[q + 3] });
+            Assert.Equal("40.0", report[Array.IndexOf(report, "Antiresonant Frequency: ") + 1]);
+            Assert.Equal(new[] { "0", "Test: TEST1" }, new[] { report[76], report[77] });
+            Close(form);
+
+            form = Open(2);
+            Sweep(form, "60", "55");
+            Assert.Equal("Error. Resonant frequency outside expected range", Text(form, "labelTransTestResult"));
+            Assert.Equal(Color.Red, F<Label>(form, "labelTransTestResult").ForeColor);
+            Close(form);
+        }
+
+        [Fact]
+        public void MeasuredSweepIsSavedShownExportedAndPreviewed()
+        {
+            ETT985Form form = Open(2);
+            Sweep(form, "55", "45");
+            TransducerTest test = D(form).transducerTest;
+            test.saveMeasurments("sweep.tm");
+            TransducerMeasurments read = FileReadWrite.readTransducerMeasurments("sweep.tm");
+            Assert.Equal(test.FreqMem, read.FreqMem);
+            Assert.Equal(test.ZrMem, read.ZrMem);
+
+            D(form).ExportTransducerData("sweep.txt");
+            string[] lines = File.ReadAllText("sweep.txt").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(43 * 5, lines.Length);
+            Assert.Equal((40.0).ToString("#0.0"), lines[0]);
+            Assert.Equal((61.0).ToString("#0.0"), lines[42 * 5]);
+
+            Call(form, "buttonPrint_Click", null, EventArgs.Empty);
+            Print.PrintPreviewForm preview = F<Print.PrintPreviewForm>(form, "printPreviewForm");
+            Assert.Same(F<object>(form, "trasducerGraphPainter"), preview.GraphPanel);
+            using (Bitmap page = new Bitmap(800, 1000))
+            using (Graphics g = Graphics.FromImage(page))
+                preview.GraphPanel.paintAllNotBackground(g);
+            preview.Dispose();
+            Close(form);
+        }
+
+        [Fact]
+        public void SkipperTableUpgradeKeepsEveryEnabledFlagByTitleAndUserTitlesAreChecked()
+        {
+            ETT985Form form = Open(2);
+            DataTable skipper = F<DataTable>(form, "dataTableTransducerSkipper");
+            DataTable file = skipper.Clone();
+            foreach (string title in new[] { "ETN024", "ETN200", "ETN050" })
+                file.Rows.Add(true, title, "210", "190", "200", "50", "180", "220", "0.5", "10");
+            new FileReadWrite().writeTransducerToFile("1.10", Path.Combine("EttPresets", "PresetsTransducer.tp"), file, null);
+            skipper.Rows.Add(false, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
+            skipper.Rows.Add(false, "ETN050", "210", "190", "200", "50", "180", "220", "0.5", "10");
+
+            Call(form, "buttonUpdateLastTransdVersion_Click", null, EventArgs.Empty);
+            Assert.Equal(new object[] { false, false, false }, skipper.Rows.Cast<DataRow>().Select(r => r["Enabled"]));
+            Assert.Equal("Skipper Presets Version: 1.10", Text(form, "groupBoxSkiperPresets"));
+            Assert.Equal(3, F<ComboBox>(form, "comboBoxTransdPresets").Items.Count);
+
+            F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
+            F<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
+            DataGridView grid = F<DataGridView>(form, "dataGridViewTransducerUser");
+            IntPtr h = grid.Handle;
+            // Mono's grid may hold an empty pending row as well, so the row is found by its title.
+            int row = grid.Rows.Cast<DataGridViewRow>().First(r => "ETN200".Equals(r.Cells[1].Value)).Index;
+            Call(form, "dataGridViewTransducerUser_CellEndEdit", grid, new DataGridViewCellEventArgs(1, row));
+            Assert.StartsWith("\"Title\"Title must not be same as a factory presets.", Text(form, "labelUserError"));
+            Close(form);
+        }
+
+        [Fact]
+        public void SkipperEchoPresetsAreSavedUnderTheVersionAskedForAndCancelSavesNothing()
+        {
+            ETT985Form form = Open(2);
+            AddEchoPreset(F<DataTable>(form, "dataTableEchosounderSkipper"), "Skipper echo");
+            string file = Path.Combine("EttPresets", "PresetsEchosounder.ep");
+
+            AnswerVersionDialog(null);
+            Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
+            Assert.False(File.Exists(file));
+
+            AnswerVersionDialog("2.01");
+            Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
+            Assert.Equal("2.01", FileReadWrite.readVersion(file));
+            Assert.Equal("Skipper Echosounder Simulator Presets 2.01", Text(form, "groupBox19"));
+            Assert.Equal("Skipper echo", F<ComboBox>(form, "comboBoxEchosoundPresets").Items.Cast<string>().Single());
+            Close(form);
+        }
+
+        /// <summary>
+        /// Answers the next version dialog from inside its modal loop: OK with the version, or
+        /// Cancel for null.
+        /// </summary>
+        private static void AnswerVersionDialog(string version)
+        {
+            Timer timer = new Timer() { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                FormGetPresetsVersion2 dialog = Application.OpenForms.OfType<FormGetPresetsVersion2>().FirstOrDefault();
+                if (dialog == null || !dialog.Visible) return;
+                timer.Dispose();
+                if (version == null) { dialog.CancelButton.PerformClick(); return; }
+                F<TextBox>(dialog, "textBoxVersion").Text = version;
+                dialog.AcceptButton.PerformClick();
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void UserNmeaRowsStopAtThree()
+        {
+            ETT985Form form = Open(2);
+            F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
+            DataTable nmea = F<DataTable>(form, "dataTableNmeaUserDefined");
+            DataGridView grid = F<DataGridView>(form, "dataGridViewNMEA_userDefined");
+            for (int i = 0; i < 3; i++) nmea.Rows.Add("Row" + i, "$GPGGA,1");
+            IntPtr h = grid.Handle;
+            Application.DoEvents();
+            Call(form, "onUserNmeaRowCountChanged", grid, EventArgs.Empty);
+            Assert.False(grid.AllowUserToAddRows);
+            Close(form);
+        }
+    }
+}
