@@ -178,7 +178,7 @@ namespace GALTAVEX
         }
 
         // nLength = number of valid elements in byBuff
-        public virtual bool SendCommand(byte[] byBuff, int nLength)
+        public bool SendCommand(byte[] byBuff, int nLength)
         {
             try
             {
@@ -199,7 +199,7 @@ namespace GALTAVEX
             return true;
         }
 
-        public virtual bool IsOpen()
+        public bool IsOpen()
         {
             if (m_CommPort == null || !m_CommPort.IsOpen)
             {
@@ -233,13 +233,13 @@ namespace GALTAVEX
             discard();
         }
 
-        public virtual void discard()
+        public void discard()
         {
             m_CommPort.DiscardInBuffer();
         }
         // nReadCount - wait until at least this number of bytes is available or the timeout elapses
         // return the available bytes (up to 1000) or null if nothing was received
-        public virtual byte[] readAvaiable(int nReadCount, int nWaitTimeMillisec)
+        public byte[] readAvaiable(int nReadCount, int nWaitTimeMillisec)
         {
             byte[] buff = new byte[1000];
             if (nReadCount > 1000)

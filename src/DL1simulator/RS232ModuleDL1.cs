@@ -19,7 +19,7 @@ namespace GALTAVEX.DL1simulator
         // unhooked, so two handlers never read from the port at once.
         private Action<Object, SerialDataReceivedEventArgs> listening = null;
 
-        protected RS232ModuleDL1()
+        private RS232ModuleDL1()
         {
         }
 
@@ -37,7 +37,7 @@ namespace GALTAVEX.DL1simulator
         /// Sets the rate and framing of the open port; unread input is thrown away. Does nothing
         /// when the port is not open.
         /// </summary>
-        public virtual void ChangeCom(int nBaud, Parity parity, int bits, StopBits stopBits)
+        public void ChangeCom(int nBaud, Parity parity, int bits, StopBits stopBits)
         {
             if (!IsOpen())
                 return;
@@ -47,7 +47,7 @@ namespace GALTAVEX.DL1simulator
             changeBaud(nBaud, Handshake.None);
         }
 
-        public virtual void addListening(Action<Object, SerialDataReceivedEventArgs> myCallbackMethodName)
+        public void addListening(Action<Object, SerialDataReceivedEventArgs> myCallbackMethodName)
         {
             if (listening != null)
                 endListening(listening);
@@ -55,7 +55,7 @@ namespace GALTAVEX.DL1simulator
             listen(myCallbackMethodName);
         }
 
-        public virtual string readExistingString()
+        public string readExistingString()
         {
             return m_CommPort.ReadExisting();
         }
@@ -66,7 +66,7 @@ namespace GALTAVEX.DL1simulator
         /// null when the port is not open. The rate the port had before is set again, and the
         /// listener does not see the answer.
         /// </summary>
-        public virtual string SendCommandOn4800_andWaitAnswer(string strCommand, string strExpected, int nWaitTimeMillisec)
+        public string SendCommandOn4800_andWaitAnswer(string strCommand, string strExpected, int nWaitTimeMillisec)
         {
             if (!IsOpen())
                 return null;

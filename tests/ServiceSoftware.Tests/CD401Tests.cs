@@ -5,8 +5,6 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using GALTAVEX;
@@ -25,7 +23,7 @@ namespace ServiceSoftware.Tests
     public class CD401Tests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "cd401-" + Guid.NewGuid().ToString("N"));
-        private readonly Pty device;
+        private readonly PtyDevice device;
         private readonly CD401_MR form = new CD401_MR(3);
         private readonly List<Form> before = Application.OpenForms.Cast<Form>().ToList();
         private readonly string cwd = Environment.CurrentDirectory;
@@ -33,7 +31,7 @@ namespace ServiceSoftware.Tests
         public CD401Tests()
         {
             Directory.CreateDirectory(dir);
-            device = new Pty(Path.Combine(dir, "COM5"));
+            device = new PtyDevice(Path.Combine(dir, "COM5"));
             Environment.CurrentDirectory = dir;
             form.Show();
         }
@@ -233,106 +231,6 @@ namespace ServiceSoftware.Tests
                 Thread.Sleep(5);
             }
             return done();
-        }
-
-        /// <summary>
-        /// The device side of a pseudo-terminal, with a link to the port side; what arrives is
-        /// read all the time, as a device would.
-        /// </summary>
-        private sealed class Pty : IDisposable
-        {
-            private readonly int master;
-            private readonly int slave;
-            private readonly MemoryStream received = new MemoryStream();
-            private readonly Thread reader;
-            private volatile bool running = true;
-
-            public Pty(string link)
-            {
-                master = posix_openpt(O_RDWR | O_NOCTTY);
-                if (master < 0 || grantpt(master) != 0 || unlockpt(master) != 0)
-                    throw new IOException("no pty");
-                string name = Marshal.PtrToStringAnsi(ptsname(master));
-                // Held open so that the port side closing and reopening does not hang up the device side.
-                slave = open(name, O_RDWR | O_NOCTTY | O_NONBLOCK);
-                if (symlink(name, link) != 0)
-                    throw new IOException("no link " + link);
-                reader = new Thread(Read) { IsBackground = true };
-                reader.Start();
-            }
-
-            public void Send(string text)
-            {
-                byte[] bytes = Encoding.ASCII.GetBytes(text);
-                write(master, bytes, (IntPtr)bytes.Length);
-            }
-
-            public string Take(int count)
-            {
-                return Encoding.ASCII.GetString(TakeBytes(count));
-            }
-
-            // The first bytes received, waiting up to 3 s for them; fewer when they do not come.
-            public byte[] TakeBytes(int count)
-            {
-                Stopwatch sw = Stopwatch.StartNew();
-                while (sw.ElapsedMilliseconds < 3000)
-                {
-                    lock (received)
-                    {
-                        if (received.Length >= count) break;
-                    }
-                    Application.DoEvents();
-                    Thread.Sleep(5);
-                }
-                lock (received)
-                {
-                    byte[] all = received.ToArray();
-                    byte[] taken = all.Take(count).ToArray();
-                    received.SetLength(0);
-                    received.Write(all, taken.Length, all.Length - taken.Length);
-                    return taken;
-                }
-            }
-
-            private void Read()
-            {
-                byte[] buffer = new byte[4096];
-                PollFd[] fds = { new PollFd() { fd = master, events = 1 } };
-                while (running)
-                {
-                    if (poll(fds, 1, 20) <= 0 || (fds[0].revents & 1) == 0)
-                        continue;
-                    int n = (int)read(master, buffer, (IntPtr)buffer.Length);
-                    if (n > 0)
-                        lock (received) received.Write(buffer, 0, n);
-                }
-            }
-
-            public void Dispose()
-            {
-                if (!running) return;
-                running = false;
-                reader.Join();
-                close(slave);
-                close(master);
-            }
-
-            private const int O_RDWR = 2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800;
-
-            [StructLayout(LayoutKind.Sequential)]
-            private struct PollFd { public int fd; public short events; public short revents; }
-
-            [DllImport("libc")] private static extern int posix_openpt(int flags);
-            [DllImport("libc")] private static extern int grantpt(int fd);
-            [DllImport("libc")] private static extern int unlockpt(int fd);
-            [DllImport("libc")] private static extern IntPtr ptsname(int fd);
-            [DllImport("libc")] private static extern int open(string path, int flags);
-            [DllImport("libc")] private static extern int symlink(string target, string link);
-            [DllImport("libc")] private static extern int poll([In, Out] PollFd[] fds, uint count, int timeout);
-            [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
-            [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
-            [DllImport("libc")] private static extern int close(int fd);
         }
     }
 

@@ -18,75 +18,80 @@ using Xunit;
 namespace ServiceSoftware.Tests
 {
     /// <summary>
-    /// The DL1/DL2 tools below the shared port: Mono raises no DataReceived and cannot open a pty
-    /// without the preload, so the one RS232ModuleDL1 is replaced by SensorSide, which keeps what
-    /// the code sends and hands it what a sensor would answer; the handlers' receive callbacks are
-    /// called as DataReceived would call them.
+    /// The DL1/DL2 tools through the one shared RS232ModuleDL1, on a pty device (a link in a temp
+    /// folder, opened by its path) that answers as a sensor: a configuration sentence with itself,
+    /// an RDSR frame with the status register (busy first, then erased). Mono raises no
+    /// DataReceived, so a test sends what the sensor would and, once the port holds it, calls the
+    /// handler's receive callback as the event would; the port reads in it are the real ones.
     /// </summary>
     public class DL1Tests : IDisposable
     {
-        private class SensorSide : RS232ModuleDL1
-        {
-            public List<byte[]> sent = new List<byte[]>();
-            public List<string> sentOn4800 = new List<string>();
-            public Queue<string> text = new Queue<string>();
-            public Queue<byte[]> chunks = new Queue<byte[]>();
-            public int nRdsr = 0;
-
-            public override bool IsOpen() { return true; }
-            public override void ChangeCom(int nBaud, Parity parity, int bits, StopBits stopBits) { }
-            public override void addListening(Action<object, SerialDataReceivedEventArgs> callback) { }
-            public override string readExistingString() { return text.Count > 0 ? text.Dequeue() : ""; }
-            public override byte[] readAvaiable(int nReadCount, int nWaitTimeMillisec) { lock (chunks) return chunks.Count > 0 ? chunks.Dequeue() : null; }
-            public override void discard() { lock (chunks) chunks.Clear(); }
-
-            public override string SendCommandOn4800_andWaitAnswer(string strCommand, string strExpected, int nWaitTimeMillisec)
-            {
-                sentOn4800.Add(strCommand);
-                return Msg.getMsgBufferSkipper(Msg.TYPE_CFG, "1").TrimEnd('\r', '\n');
-            }
-
-            public override bool SendCommand(byte[] byBuff, int nLength)
-            {
-                byte[] copy = new byte[nLength];
-                Array.Copy(byBuff, copy, nLength);
-                lock (sent) sent.Add(copy);
-                // RDSR (opcode 0x05 sent bit-reversed as 0xA0): busy first, then erased; the
-                // status goes back bit-reversed at byte 240.
-                if (nLength == 273 && copy[9] == 0x04 && copy[10] == 0xA0)
-                {
-                    byte[] reply = Enumerable.Repeat((byte)0xFF, 273).ToArray();
-                    if (++nRdsr > 1) reply[240] = 0x01;
-                    lock (chunks) chunks.Enqueue(reply);
-                }
-                return true;
-            }
-
-            public List<string> sentText()
-            {
-                lock (sent) return sent.Select(b => Encoding.ASCII.GetString(b)).ToList();
-            }
-        }
-
-        private static readonly FieldInfo instanceField = typeof(RS232ModuleDL1).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly SensorSide sensor = new SensorSide();
         private readonly string tempDir = Path.Combine(Path.GetTempPath(), "dl1tests_" + Guid.NewGuid().ToString("N"));
+        private readonly string port;
+        private readonly PtyDevice sensor;
+        private readonly RS232ModuleDL1 rs232 = RS232ModuleDL1.getInstance();
+        // The line rate at each configuration the sensor answered; the RDSR frames answered.
+        private readonly List<int> cfgBauds = new List<int>();
+        private int nRdsr = 0;
+        private volatile bool silent = false;
 
         public DL1Tests()
         {
-            instanceField.SetValue(null, sensor);
             Directory.CreateDirectory(tempDir);
+            port = Path.Combine(tempDir, "COM9");
+            sensor = new PtyDevice(port);
+            sensor.Answer = answer;
         }
 
         public void Dispose()
         {
-            instanceField.SetValue(null, null);
+            rs232.Close();
+            sensor.Dispose();
             try { Directory.Delete(tempDir, true); } catch { }
+        }
+
+        private string answer(string line)
+        {
+            if (silent)
+                return null;
+            if (line.StartsWith("$PSKPCFG") && line + "\r\n" != MsgMode.getMsgModeAck())
+            {
+                lock (cfgBauds) cfgBauds.Add(sensor.Baud);
+                return line + "\r\n";
+            }
+            // RDSR: opcode 0x05 sent bit-reversed as 0xA0; the status goes back bit-reversed at
+            // byte 240 (0x80, erased, is 0x01).
+            if (line.StartsWith("$PSKPFIRM\x04\xA0"))
+                return new string((char)0xFF, 240) + (++nRdsr > 1 ? (char)0x01 : (char)0xFF) + new string((char)0xFF, 32);
+            return null;
+        }
+
+        private SerialPort serialPort()
+        {
+            return (SerialPort)typeof(RS232Module).GetField("m_CommPort", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rs232);
+        }
+
+        // The sensor sends the bytes, and the handler's callback runs once the port holds them.
+        private void deliver(object handler, string callback, byte[] bytes)
+        {
+            sensor.Send(bytes);
+            Assert.True(waitUntil(() => serialPort().BytesToRead >= bytes.Length, 2000));
+            call(handler, callback, serialPort(), null);
+        }
+
+        private void deliver(object handler, string callback, string text)
+        {
+            deliver(handler, callback, Encoding.ASCII.GetBytes(text));
         }
 
         private static void call(object target, string method, params object[] args)
         {
             target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        private static void setPort(Control control, string port)
+        {
+            ((ComboBox)control.GetType().GetField("comboBoxCom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control)).Text = port;
         }
 
         private static bool waitUntil(Func<bool> condition, int nTimeoutMs)
@@ -118,18 +123,22 @@ namespace ServiceSoftware.Tests
         public void LiveReadoutConfiguresSensorThenShowsAndAcknowledgesItsSentences()
         {
             LiveDL1data_UserControl control = new LiveDL1data_UserControl();
-            DL1SensorHandler handler = new DL1SensorHandler(control, "COM_TEST");
+            DL1SensorHandler handler = new DL1SensorHandler(control, port);
 
-            // Chosen mode: pulse length 5, DAT only.
-            Assert.Equal(new[] { sentence("CFG", "1,0,3,5,01,1000"), sentence("SNF", "1,") }, sensor.sentText());
+            // Chosen mode: pulse length 5, DAT only; at 4800 baud.
+            string cfg = sentence("CFG", "1,0,3,5,01,1000"), snf = sentence("SNF", "1,");
+            Assert.Equal(cfg + snf, sensor.Take(cfg.Length + snf.Length));
+            Assert.Equal(new[] { 4800 }, cfgBauds);
 
-            // One chunk holding four lines, the third with noise up to a NUL; each callback
-            // handles one line.
+            // The sensor's CFG answer is already there; then its SNF, a DAT in two pieces, the
+            // first with noise up to a NUL, and a TST. Each callback handles one line.
+            Assert.True(waitUntil(() => serialPort().BytesToRead >= cfg.Length, 2000));
+            call(handler, "callbackAsciiDataReceived", serialPort(), null);
+            deliver(handler, "callbackAsciiDataReceived", sentence("SNF", "1,00010,105,1.015,1.015,0.0,0,0,05"));
             string dat = MsgDAT.getMsgDAT(1, 3.5f, 50, -2.5f, 45, 15.5f, 1, 1, 2, true);
-            sensor.text.Enqueue(sentence("CFG", "1,0,3,5,01,1000") + sentence("SNF", "1,00010,105,1.015,1.015,0.0,0,0,05")
-                + "xy\0" + dat + sentence("TST", "1,1,2.5,0"));
-            for (int i = 0; i < 4; i++)
-                call(handler, "callbackAsciiDataReceived", null, null);
+            deliver(handler, "callbackAsciiDataReceived", "xy\0" + dat.Substring(0, 20));
+            deliver(handler, "callbackAsciiDataReceived", dat.Substring(20));
+            deliver(handler, "callbackAsciiDataReceived", sentence("TST", "1,1,2.5,0"));
 
             Assert.Equal("Configuration: ID 1, mode 0, power 3, pulse length 5, range 10, output 1000", control.labelConfig.Text);
             Assert.Equal("Sensor: serial 00010, hardware 105, firmware 1.015, frequency 270kHz", control.labelSNF.Text);
@@ -137,7 +146,9 @@ namespace ServiceSoftware.Tests
             Assert.Equal(4, control.listBoxLog.Items.Count);
             Assert.EndsWith("  " + dat.TrimEnd('\r', '\n'), (string)control.listBoxLog.Items[2]);
             // CFG and TST are acknowledged, SNF and DAT are not.
-            Assert.Equal(new[] { MsgMode.getMsgModeAck(), MsgTST.getMsgTST_ACK() }, sensor.sentText().Skip(2));
+            string acks = MsgMode.getMsgModeAck() + MsgTST.getMsgTST_ACK();
+            Assert.Equal(acks, sensor.Take(acks.Length));
+            handler.close();
         }
 
         [Fact]
@@ -147,7 +158,8 @@ namespace ServiceSoftware.Tests
             string file = Path.Combine(tempDir, "raw.dat");
             control.textBoxFileName.Text = file;
             control.checkBoxSave.Checked = true;
-            DLSensorHandlerRawData handler = new DLSensorHandlerRawData(control, "COM_TEST", RawDatMsg.RAW_TYPE.DL1);
+            DLSensorHandlerRawData handler = new DLSensorHandlerRawData(control, port, RawDatMsg.RAW_TYPE.DL1);
+            Assert.Equal(115200, sensor.Baud);
 
             // DL1: 8207 bytes, 2 x 1024 little-endian 32-bit samples from byte 8.
             byte[] frame = new byte[8207];
@@ -184,13 +196,23 @@ namespace ServiceSoftware.Tests
             Assert.Equal(-191f, control.graph.ch1[3]);
             Assert.Equal(-11f, control.graph.ch2[3]);
 
-            // The configuration of each type, sent at 4800 baud (pulse length 5; depth takes 1).
-            Assert.Equal(new[] { sentence("CFG", "1,1,3,5,01,1000"), sentence("CFG", "4,1,3,5,10,1000"), sentence("CFG", "4,3,1,1,10,1000") },
-                sensor.sentOn4800);
+            // The configuration of each type, sent once (the sensor's answer was read) at 4800
+            // baud (pulse length 5; depth takes 1); the port back at 115200 after each.
+            string cfgs = sentence("CFG", "1,1,3,5,01,1000") + sentence("CFG", "4,1,3,5,10,1000") + sentence("CFG", "4,3,1,1,10,1000");
+            Assert.Equal(cfgs, sensor.Take(cfgs.Length));
+            Assert.Equal(new[] { 4800, 4800, 4800 }, cfgBauds);
+            Assert.Equal(115200, sensor.Baud);
+
+            // A sensor that does not answer gets the configuration five times.
+            silent = true;
+            handler.setPulseLength();
+            string five = string.Concat(Enumerable.Repeat(sentence("CFG", "4,3,1,1,10,1000"), 5));
+            Assert.Equal(five, sensor.Take(five.Length));
+            Assert.Equal(115200, sensor.Baud);
 
             // Closing reloads the FPGA.
             handler.close();
-            Assert.Equal("$PSKPFIRM\0\r\n", sensor.sentText().Last());
+            Assert.Equal("$PSKPFIRM\0\r\n", sensor.Take(12));
 
             // The file holds the three records; the replay starts past the first one (the
             // file's first bytes are skipped on purpose) and shows the speed and depth records.
@@ -208,9 +230,7 @@ namespace ServiceSoftware.Tests
         {
             // As the port delivers it: chunks of at most 1000 bytes.
             for (int pos = 0; pos < frame.Length; pos += 1000)
-                sensor.chunks.Enqueue(frame.Skip(pos).Take(1000).ToArray());
-            while (sensor.chunks.Count > 0)
-                call(handler, "callbackRawDataReceived", null, null);
+                deliver(handler, "callbackRawDataReceived", frame.Skip(pos).Take(1000).ToArray());
         }
 
         [Fact]
@@ -218,6 +238,7 @@ namespace ServiceSoftware.Tests
         {
             SensorSimulatorUserControl control = new SensorSimulatorUserControl();
             IntPtr handle = control.Handle;
+            setPort(control, port);
             control.numericUpDownForwSpeed.Value = 35;
             control.numericUpDownAftSpeed.Value = -15;
             control.numericUpDownQulity1.Value = 50;
@@ -233,24 +254,24 @@ namespace ServiceSoftware.Tests
             try
             {
                 call(control, "buttonStart_Click", null, EventArgs.Empty);
-                Assert.True(waitUntil(() => sensor.sentText().Count >= 5 && control.listBoxSent.Items.Count >= 5, 5000));
-                List<string> sent = sensor.sentText().Take(5).ToList();
-                Assert.StartsWith("$PSKPDAT,1,+03.5,50,-01.5,45,-03.5,1,1,2*", sent[0]);
-                Assert.StartsWith("$PSKPVBWF,3.5,0.5,A,,,V,,V*", sent[1]);
-                Assert.StartsWith("$PSKPMTWF,-3.5,C*", sent[2]);
-                Assert.False(crcRight(sent[0]) || crcRight(sent[1]) || crcRight(sent[2]));
-                Assert.Equal(new[] { "$01+0350", "$06-0035" }, sent.Skip(3));
-                Assert.Contains(control.listBoxSent.Items.Cast<string>(), s => s.EndsWith("$06-0035"));
+                // Sentences start with '$'; the ALMA ones have no CR LF.
+                string[] sent = sensor.TakeUntil("$06-0035").Split('$');
+                Assert.Equal(6, sent.Length);
+                Assert.StartsWith("PSKPDAT,1,+03.5,50,-01.5,45,-03.5,1,1,2*", sent[1]);
+                Assert.StartsWith("PSKPVBWF,3.5,0.5,A,,,V,,V*", sent[2]);
+                Assert.StartsWith("PSKPMTWF,-3.5,C*", sent[3]);
+                Assert.False(crcRight("$" + sent[1]) || crcRight("$" + sent[2]) || crcRight("$" + sent[3]));
+                Assert.Equal(new[] { "01+0350", "06-0035" }, sent.Skip(4));
+                Assert.Equal(4800, sensor.Baud);
+                Assert.True(waitUntil(() => control.listBoxSent.Items.Cast<string>().Any(s => s.EndsWith("$06-0035")), 2000));
 
                 // Test mode: the required speed forward, its opposite aft.
                 control.numericUpDownRequiredSpeed.Value = -25;
                 control.checkBoxTestMode.Checked = true;
-                Assert.True(waitUntil(() => sensor.sentText().Contains("$01-0250"), 3000));
-                Assert.Contains(sensor.sentText(), s => s.StartsWith("$PSKPDAT,1,-02.5,50,+02.5,45,"));
+                Assert.Contains("$PSKPDAT,1,-02.5,50,+02.5,45,", sensor.TakeUntil("$01-0250"));
 
                 control.checkBoxTestMode.Checked = false;
-                int nSent = sensor.sentText().Count;
-                Assert.True(waitUntil(() => sensor.sentText().Skip(nSent).Contains("$01+0350"), 3000));
+                Assert.EndsWith("$01+0350", sensor.TakeUntil("$01+0350"));
             }
             finally
             {
@@ -263,6 +284,7 @@ namespace ServiceSoftware.Tests
         {
             FirmwareDL_RS232UserControl control = new FirmwareDL_RS232UserControl();
             IntPtr handle = control.Handle;
+            setPort(control, port);
             // 600 bytes: two full pages and a tail of 88 bytes.
             byte[] image = new byte[600];
             for (int i = 0; i < image.Length; i++)
@@ -273,17 +295,27 @@ namespace ServiceSoftware.Tests
             call(control, "buttonStart_Click", null, EventArgs.Empty);
             Assert.False(control.buttonStart.Enabled);
             Assert.True(waitUntil(() => control.buttonStart.Enabled, 15000));
+            Assert.Equal(115200, sensor.Baud);
 
-            List<byte[]> sent;
-            lock (sensor.sent) sent = sensor.sent.ToList();
-            Assert.Equal(new byte[10], sent[0]);
-            Assert.Equal("$PSKPFIRS\r\n", Encoding.ASCII.GetString(sent[1]));
+            Assert.Equal(new byte[10], sensor.TakeBytes(10));
+            Assert.Equal("$PSKPFIRS\r\n", sensor.Take(11));
+            // Then "$PSKPFIRM" frames: a count byte, then a 256-byte page area (count 4), two
+            // bytes (count 1 or 2) or none, and CR LF; up to the reload after the last page.
+            List<byte[]> sent = new List<byte[]>();
+            while (sent.Count(f => f[10] == 0x40) < 3 || sent.Last()[9] != 0x00)
+            {
+                byte[] head = sensor.TakeBytes(10);
+                Assert.StartsWith("$PSKPFIRM", Encoding.ASCII.GetString(head));
+                int length = head[9] == 0x04 ? 273 : head[9] == 0x01 || head[9] == 0x02 ? 14 : 12;
+                sent.Add(head.Concat(sensor.TakeBytes(length - 10)).ToArray());
+                Assert.Equal(new byte[] { 0x0D, 0x0A }, sent.Last().Skip(length - 2));
+            }
             // The erase was polled until the status read 0x80.
-            Assert.Equal(2, sensor.nRdsr);
-            Assert.Contains(sent, f => f.Length == 14 && f[9] == 0x01 && f[10] == 0xE3); // chip erase 0xC7
+            Assert.Equal(2, nRdsr);
+            Assert.Equal(2, sent.Count(f => f[9] == 0x04 && f[10] == 0xA0));
+            Assert.Contains(sent, f => f[9] == 0x01 && f[10] == 0xE3); // chip erase 0xC7
 
-            List<byte[]> pages = sent.Where(f => f.Length == 273 && f[10] == 0x40).ToList(); // WRITE 0x02
-            Assert.Equal(3, pages.Count);
+            List<byte[]> pages = sent.Where(f => f[9] == 0x04 && f[10] == 0x40).ToList(); // WRITE 0x02
             for (int page = 0; page < 3; page++)
             {
                 Assert.Equal(reverse((byte)page), pages[page][12]);
@@ -293,7 +325,6 @@ namespace ServiceSoftware.Tests
                     Assert.Equal(n < image.Length ? reverse(image[n]) : (byte)0, pages[page][14 + i]);
                 }
             }
-            Assert.Equal("$PSKPFIRM\0\r\n", Encoding.ASCII.GetString(sent.Last()));
             Assert.Contains("EEPROM erased", control.textBoxProgress.Text);
             Assert.EndsWith("Success" + Environment.NewLine, control.textBoxProgress.Text);
         }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -14,7 +16,7 @@ namespace ServiceSoftware.Tests
     /// <summary>
     /// The EML224 sensor test: replies go into the real dispatcher's receive buffer and through
     /// its receive handler (below the port, which never raises DataReceived under Mono) to the
-    /// real control.
+    /// real control; the firmware upgrade, which reads the port itself, runs on a pty device.
     /// </summary>
     public class EML224Tests
     {
@@ -258,6 +260,65 @@ namespace ServiceSoftware.Tests
             {
                 form.Close();
                 Directory.SetCurrentDirectory(old);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void FirmwareUpgradeResendsTheFirstLineUntilOpmdThenSendsLineByLine()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "eml224-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string[] lines = { ":020000040000FA", ":10000000A1B2", ":10001000C3D4", ":10002000E5F6", ":00000001FF" };
+            File.WriteAllLines(Path.Combine(dir, "fw.hex"), lines);
+            // The sensor answers the first line with a bootloader text, then (sent again) with
+            // OPMD; each further line but the last with an acknowledge.
+            Queue<string> firstReplies = new Queue<string>(new[] { Msg.getMsgBuffer("II", "VMTXT", "BL 1.02"),
+                Msg.getMsgBufferSkipper("PCVMOPMD", "1") });
+            List<int> bauds = new List<int>();
+            PtyDevice device = new PtyDevice(Path.Combine(dir, "COM7"));
+            device.Answer = line =>
+            {
+                if (!line.StartsWith(":")) return null;
+                lock (bauds) bauds.Add(device.Baud);
+                if (line == lines[0]) return firstReplies.Count > 0 ? firstReplies.Dequeue() : null;
+                return line == lines[4] ? null : "$PSKPVMPOK\r\n";
+            };
+            EML_sensor_UserControl control = newControl();
+            try
+            {
+                control.comboBoxComPort.Text = Path.Combine(dir, "COM7");
+                control.buttonOpenPort.PerformClick();
+                control.textBoxFirmwareFile.Text = Path.Combine(dir, "fw.hex");
+                control.checkBoxHighSpeed.Checked = true;
+                control.buttonUpgrade.PerformClick();
+
+                // The last line gets no answer: the upgrade thread stops there with a message box
+                // (Mono's MessageBoxForm), closed here.
+                Form box = null;
+                DateTime end = DateTime.Now.AddSeconds(10);
+                while (box == null && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                    try { box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"); }
+                    catch (InvalidOperationException) { } // the list changed meanwhile
+                }
+                Assert.NotNull(box);
+                box.Invoke((MethodInvoker)box.Close);
+
+                // High speed: the baud command, then the lines at 115200.
+                string expected = "$PSKPVMPCBAUD,5\r\n" + lines[0] + "\r\n" + string.Join("\r\n", lines) + "\r\n";
+                Assert.Equal(expected, device.Take(expected.Length));
+                Assert.Equal(Enumerable.Repeat(115200, 6), bauds);
+                Application.DoEvents();
+                Assert.Contains("<-- " + Msg.getMsgBufferSkipper("PCVMOPMD", "1").TrimEnd(), control.richTextBoxLog.Text);
+                Assert.False(control.buttonUpgrade.Enabled);
+            }
+            finally
+            {
+                control.stop();
+                device.Dispose();
                 Directory.Delete(dir, true);
             }
         }

@@ -101,50 +101,54 @@ namespace ServiceSoftware.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "nmea_send_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            // What the port sends is read on a pty device, linked in the temp folder.
+            PtyDevice device = new PtyDevice(Path.Combine(dir, "COM8"));
             try
             {
                 using (Nmea_UDP_Form form = newForm())
                 {
                     Nmea_UDP_Form.SendPanel panel = form.sendNmea;
-                    int lineNo = 1;
-                    bool endOfFile = false;
                     panel.radioCustom.Checked = true;
                     panel.textCustom.Text = "$GPDPT,12.5,0.5*00";
                     panel.checkAutoCRC.Checked = true;
                     panel.checkCorruptCRC.Checked = false;
-                    // With the port closed, Send reads the settings and goes no further.
+                    panel.checkLoop.Checked = false;
+                    panel.numLoopInterval.Value = 10;
                     panel.buttonSend.PerformClick();
                     Assert.Equal("Open the port first.", panel.labelStatus.Text);
-                    Assert.Equal(Msg.getMsgBuffer("GP", "DPT", "12.5,0.5"), form.nextMessage(panel, null, ref lineNo, ref endOfFile));
+
+                    ((ComboBox)field(form, "comboBoxComPort")).Text = Path.Combine(dir, "COM8");
+                    ((Button)field(form, "buttonOpenPort")).PerformClick();
+                    panel.buttonSend.PerformClick();
+                    string custom = Msg.getMsgBuffer("GP", "DPT", "12.5,0.5");
+                    Assert.Equal(custom, device.Take(custom.Length));
+                    pumpUntil(() => panel.labelStatus.Text == "Done.", 3000);
 
                     panel.checkCorruptCRC.Checked = true;
                     panel.buttonSend.PerformClick();
-                    string corrupt = form.nextMessage(panel, null, ref lineNo, ref endOfFile);
-                    Assert.IsType<MsgWrongCRC>(Msg.parseMessage(corrupt.TrimEnd()));
+                    Assert.IsType<MsgWrongCRC>(Msg.parseMessage(device.TakeUntil("\r\n").TrimEnd()));
+                    pumpUntil(() => panel.labelStatus.Text == "Done.", 3000);
 
+                    // Two lines a message, the empty line skipped, each checksum set right.
                     string file = Path.Combine(dir, "lines.txt");
                     File.WriteAllText(file, "$GPDPT,1.0,0.5\r\n\r\n$GPDPT,2.0,0.5*FF\r\n$GPDPT,3.0,0.5\r\n$GPDPT,4.0,0.5\r\n");
                     panel.radioFile.Checked = true;
                     panel.textFile.Text = file;
                     panel.numLinesPerMsg.Value = 2;
                     panel.checkCorruptCRC.Checked = false;
+                    List<string> status = new List<string>();
+                    panel.labelStatus.TextChanged += (s, e) => status.Add(panel.labelStatus.Text);
                     panel.buttonSend.PerformClick();
-                    Assert.True(form.receiveCtrl.nmeaSettingsObj.ChangedFile);
-                    Assert.Equal(5, form.receiveCtrl.nmeaSettingsObj.NLineCount);
-
-                    FileLineReader reader = new FileLineReader();
-                    Assert.True(reader.openFile(file));
-                    Assert.Equal(Msg.getMsgBuffer("GP", "DPT", "1.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "2.0,0.5"),
-                                 form.nextMessage(panel, reader, ref lineNo, ref endOfFile));
-                    Assert.Equal(4, lineNo);
-                    Assert.Equal(Msg.getMsgBuffer("GP", "DPT", "3.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "4.0,0.5"),
-                                 form.nextMessage(panel, reader, ref lineNo, ref endOfFile));
-                    Assert.Null(form.nextMessage(panel, reader, ref lineNo, ref endOfFile));
-                    Assert.True(endOfFile);
+                    string lines = Msg.getMsgBuffer("GP", "DPT", "1.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "2.0,0.5")
+                                 + Msg.getMsgBuffer("GP", "DPT", "3.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "4.0,0.5");
+                    Assert.Equal(lines, device.Take(lines.Length));
+                    pumpUntil(() => panel.labelStatus.Text == "Done.", 3000);
+                    Assert.Equal(new[] { "Sending...", "Sent 1, line 3 of 5", "Sent 2, line 5 of 5", "Done." }, status);
                 }
             }
             finally
             {
+                device.Dispose();
                 Directory.Delete(dir, true);
             }
         }
