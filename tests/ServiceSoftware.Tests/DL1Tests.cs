@@ -276,6 +276,10 @@ namespace ServiceSoftware.Tests
             finally
             {
                 control.stopSimulator();
+                // The sending thread ends after the round it is on (which reads the controls
+                // through this thread) and its interval, not to send into the next test's port.
+                Stopwatch sw = Stopwatch.StartNew();
+                waitUntil(() => sw.ElapsedMilliseconds > 200, 1000);
             }
         }
 
