@@ -17,7 +17,10 @@ namespace ServiceSoftware.Tests
     /// The EML224 sensor test: replies go into the real dispatcher's receive buffer and through
     /// its receive handler (below the port, which never raises DataReceived under Mono) to the
     /// real control; the firmware upgrade, which reads the port itself, runs on a pty device.
+    /// Some tests change the working directory (serialNo.txt, WrongCRC.txt), so the class runs in
+    /// the collection that runs alone.
     /// </summary>
+    [Collection("CD401 working directory")]
     public class EML224Tests
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
