@@ -234,7 +234,9 @@ namespace ServiceSoftware.Tests
             using (Nmea_UDP_Form form = newForm())
             using (Socket receiver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp))
             {
-                // Group 7 (TIME); its socket sends on loopback here.
+                // Group 7 (TIME); its socket sends on loopback here. A source ID of this run's own
+                // tells its datagrams from those of another run on the machine.
+                string source = "NT" + Math.Abs(Environment.TickCount % 10000).ToString("D4");
                 IPAddress group = IPAddress.Parse(GALTAVEX.msg.Types.ipFromIndex(6));
                 int port = GALTAVEX.msg.Types.portFromIndex(6);
                 UdpMulticast multicast = ((UdpMulticast[])field(form.multicastTerminalListener, "multicast"))[6];
@@ -249,7 +251,7 @@ namespace ServiceSoftware.Tests
                     while (true)
                     {
                         string datagram = Encoding.ASCII.GetString(buffer, 0, receiver.Receive(buffer));
-                        if (datagram.StartsWith("UdPbC\0\\s:NT0007,n:"))
+                        if (datagram.StartsWith("UdPbC\0\\s:" + source + ",n:"))
                             return datagram.Substring(datagram.LastIndexOf('\\') + 1);
                     }
                 };
@@ -259,12 +261,12 @@ namespace ServiceSoftware.Tests
                 Nmea_UDP_Form.SendPanel panel = form.sendUdp;
                 form.tabControlSend.SelectedIndex = 1;
                 form.comboBoxGroup.SelectedIndex = 6;
-                form.textBoxSourceID.Text = "NT0007";
+                form.textBoxSourceID.Text = source;
                 panel.radioFile.Checked = true;
                 panel.textFile.Text = file;
                 panel.numLinesPerMsg.Value = 2;
                 panel.checkLoop.Checked = false;
-                panel.numLoopInterval.Value = 300;
+                panel.numLoopInterval.Value = 1000;
                 panel.buttonSend.PerformClick();
                 Assert.Equal(Msg.getMsgBuffer("GP", "DPT", "1.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "2.0,0.5"), receive(3000));
 
