@@ -77,17 +77,11 @@ namespace GALTAVEX
             tabControl.TabPages[0].Controls[0].Controls.Add(listViewNews);
 
             addTool(1, "CD401 MR firmware upgrade", () => new CD401_MR(level));
-
             addTool(1, "NMEA emulator", () => new Nmea_UDP_Form(level));
-
             addTool(1, "Alert (BAM) tester", () => new Alert.AlertTesterForm(level));
-
             addTool(2, "EML224 sensor test", () => new CompactDisplay.EML224Form(level));
-
             addTool(2, "DL1/DL2 sensor tools", () => new GALTAVEX.ZENDEVEL.DL1.FormDL1(level));
-
             addTool(3, "Networked units", () => new JR6000.JB70.FormJB70(level));
-
             addTool(3, "ESN log files", () => new GALTAVEX.ZENDEVEL.logging.FormLog(level));
             addTool(3, "ESN raw data", () =>
             {
