@@ -104,6 +104,28 @@ namespace ServiceSoftware.Tests
         }
 
         [Fact]
+        public void OpeningSearchesThePortsForTheTesterAndWithNoAnswerOffersRetry()
+        {
+            using (PtyDevice device = new PtyDevice(Path.Combine(dir, "COM5")))
+            {
+                ETT985Form form = new ETT985Form(2, null);
+                form.Show();
+                Assert.StartsWith("$PNLTMS,5", device.TakeUntil("\r\n"));
+                // Bounded wait until the search has given up and removed its wait form.
+                System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+                while (sw.ElapsedMilliseconds < 10000 && !(F<Button>(form, "buttonRetry").Enabled && FormPleaseWait.formPlaseWait == null))
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
+                Assert.Equal("ETT not detected, please switch it on,", Text(form, "labelComPortErrMsg_A"));
+                Assert.Equal("Retry", Text(form, "buttonRetry"));
+                Assert.True(F<Panel>(form, "panelRetray").Visible);
+                Close(form);
+            }
+        }
+
+        [Fact]
         public void ActivationCodesAreSavedAndReadAgainByTheNextTester()
         {
             ETT985Form form = Open(2);
