@@ -67,7 +67,6 @@ namespace GALTAVEX
 
             public FileSending fileSending = new FileSending();
             public ManualResetEvent stopEvent = new ManualResetEvent(false);
-            public Thread thread;
 
             public SendPanel(ProtocolType protocolType, Point location)
             {
@@ -459,9 +458,9 @@ namespace GALTAVEX
         private void startSendLoop(SendPanel panel)
         {
             panel.stopEvent.Reset();
-            panel.thread = new Thread(() => sendLoop(panel));
-            panel.thread.IsBackground = true;
-            panel.thread.Start();
+            Thread thread = new Thread(() => sendLoop(panel));
+            thread.IsBackground = true;
+            thread.Start();
             panel.buttonSend.Enabled = false;
             panel.buttonPause.Text = "Pause";
             panel.buttonPause.Enabled = true;
