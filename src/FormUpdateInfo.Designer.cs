@@ -103,7 +103,7 @@ namespace GALTAVEX
                 string strFileName = strLink.Substring(nFirst + 1);
                 strFileName = "skipperDownloads/" + (strDownloadDir.Length > 0 ? strDownloadDir + "/" : "") + strFileName;
 
-                // Check if new version is downloaded (to where downloads go: skipperDownloads\<DownloadDir>)
+                // Check if new version is downloaded (to where downloads go: skipperDownloads/<DownloadDir>)
                 if (System.IO.File.Exists(strFileName))
                 {
                     // Newer version is downloaded. Upgrade can be done.

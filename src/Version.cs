@@ -4,7 +4,9 @@ using System.IO;
 namespace GALTAVEX
 {
     /// <summary>
-    /// Version read from text: each part is compared as a number, so "10" ranks above "9".
+    /// Version read from text. compareVersionsFromString compares each part as a number, so "10"
+    /// ranks above "9"; compareVersionsNumbers compares the first part as an integer and the rest
+    /// as strings by ordinal-style CompareTo, so there "10" sorts before "9".
     /// </summary>
     public class Version
     {
