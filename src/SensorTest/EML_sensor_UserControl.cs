@@ -50,11 +50,6 @@ namespace GALTAVEX.CompactDisplay
             msgDispatcher = new MsgDispatcherSensor(this);
         }
 
-        internal MsgDispatcherSensor Dispatcher
-        {
-            get { return msgDispatcher; }
-        }
-
         /// <summary>
         /// Starts the search for the sensor on every COM port.
         /// </summary>

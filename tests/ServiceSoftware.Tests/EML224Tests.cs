@@ -25,6 +25,11 @@ namespace ServiceSoftware.Tests
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
+        private static MsgDispatcherSensor dispatcherOf(EML_sensor_UserControl control)
+        {
+            return (MsgDispatcherSensor)typeof(EML_sensor_UserControl).GetField("msgDispatcher", Private).GetValue(control);
+        }
+
         private static EML_sensor_UserControl newControl()
         {
             EML_sensor_UserControl control = new EML_sensor_UserControl();
@@ -35,7 +40,7 @@ namespace ServiceSoftware.Tests
         // What the serial receive handler does with the bytes it read, for each reply line.
         private static void feed(EML_sensor_UserControl control, params string[] replies)
         {
-            MsgDispatcherSensor dispatcher = control.Dispatcher;
+            MsgDispatcherSensor dispatcher = dispatcherOf(control);
             CircularBuffer buffer = (CircularBuffer)typeof(MsgDispatcherSensor).GetField("circularBuffer", Private).GetValue(dispatcher);
             foreach (string reply in replies)
             {
@@ -47,7 +52,7 @@ namespace ServiceSoftware.Tests
 
         private static bool portDetected(EML_sensor_UserControl control)
         {
-            return (bool)typeof(MsgDispatcherSensor).GetField("bComPortDetected", Private).GetValue(control.Dispatcher);
+            return (bool)typeof(MsgDispatcherSensor).GetField("bComPortDetected", Private).GetValue(dispatcherOf(control));
         }
 
         private static string inCwd(string dir, Func<string> run)
@@ -216,6 +221,7 @@ namespace ServiceSoftware.Tests
             control.buttonTestFormat.PerformClick();
             Assert.Contains("--> $PSKPVMPCFRMT,SET,2,ON,5,ON,6,ON\n--> $PSKPVMPCFRMT\n", control.richTextBoxLog.Text);
         }
+
         [Fact]
         public void WaitDialogClosesWhenTheSearchFindsNoPortAtOnce()
         {
@@ -226,11 +232,6 @@ namespace ServiceSoftware.Tests
             Form form = new Form();
             try
             {
-                // The port search needs the WMI stand-in (stubs/System.Management); Mono's own
-                // throws NotImplementedException, and then there is nothing to search with.
-                try { new RS232Module().DetectComPorts(); }
-                catch (NotImplementedException) { return; }
-
                 EML_sensor_UserControl control = new EML_sensor_UserControl();
                 form.Controls.Add(control);
                 form.Show();
