@@ -68,12 +68,6 @@ namespace GALTAVEX
             if (skipperXmlObject != null)
                 foreach (SkipperNews news in skipperXmlObject.NewsList)
                     listViewNews.Items.Add(new ListViewItem(new string[] { news.date, news.news, news.link }));
-            // A double click opens the entry's link.
-            listViewNews.ItemActivate += (s, e) =>
-            {
-                try { System.Diagnostics.Process.Start(listViewNews.SelectedItems[0].SubItems[2].Text); }
-                catch (Exception ex) { Console.WriteLine("Link not opened: " + ex.Message); }
-            };
             tabControl.TabPages[0].Controls[0].Controls.Add(listViewNews);
 
             addTool(1, "CD401 MR firmware upgrade", () => new CD401_MR(level));
