@@ -78,14 +78,20 @@ namespace GALTAVEX.ZENDEVEL
             userControlRow.Name = "userControlSearchRowSensor" + nCounter.ToString();
             nCounter++;
 
-            if ((row.DL1_serNo == "1-16") || (row.FirmwareVer == "2.0X"))
-            {
-                userControlRow.pictureBox3.BackgroundImage = Resources.Conn_err;
-            }
+            showConnErr(row, userControlRow);
 
             System.Console.WriteLine("Added: " + row.Name + ", " + row.SystemType);
 
             return userControlRow;             
+        }
+
+        // Also used by SearchJB70_Container.addSensor.
+        internal static void showConnErr(MsgMulticastCfgModel row, UserControlSensorUpgrade userControlRow)
+        {
+            if ((row.DL1_serNo == "1-16") || (row.FirmwareVer == "2.0X"))
+            {
+                userControlRow.pictureBox3.BackgroundImage = Resources.Conn_err;
+            }
         }
         public void sortControls()
         {

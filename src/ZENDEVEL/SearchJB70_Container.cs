@@ -61,10 +61,7 @@ namespace GALTAVEX.ZENDEVEL
             c.Size = new System.Drawing.Size((int)(1152 * nDpiScale_W), (int)(38 * nDpiScale_H));
             nCounter++;
 
-            if ((row.DL1_serNo == "1-16") || (row.FirmwareVer == "2.0X"))
-            {
-                c.pictureBox3.BackgroundImage = GALTAVEX.Properties.Resources.Conn_err;
-            }
+            SearchGuiContainerUpgrade.showConnErr(row, c);
 
             Console.WriteLine("Added: " + row.Name + ", " + row.SystemType);
 
