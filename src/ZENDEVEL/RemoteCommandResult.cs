@@ -1,7 +1,7 @@
 namespace GALTAVEX.ZENDEVEL
 {
     /// <summary>
-    /// The outcome of a command run on a unit over SSH: its status, output and error text.
+    /// The outcome of a command run on a unit over SSH: its status and output.
     /// </summary>
     public class RemoteCommandResult
     {
@@ -9,13 +9,11 @@ namespace GALTAVEX.ZENDEVEL
 
         public STATUS Status { get; private set; }
         public string StrResult { get; private set; }
-        public string StrError { get; private set; }
 
         public RemoteCommandResult(STATUS status, string result, string error)
         {
             Status = status;
             StrResult = result;
-            StrError = error;
         }
     }
 }
