@@ -258,14 +258,14 @@ namespace ServiceSoftware.Tests
             string logFile = Path.Combine(AlertFileWriter.LOG_FOLDER, "7.txt");
             Assert.True(File.Exists(logFile));
 
-            // What opens a folder: an explorer.exe on PATH that writes down its argument.
-            string bin = Path.Combine(tempDir, "bin");
+            // What opens a folder: the explorer.exe stand-in (stubs/explorer) on PATH, listing it into a file.
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(bin, "stubs/explorer")))
+                bin = Path.GetDirectoryName(bin.TrimEnd('/'));
             string opened = Path.Combine(tempDir, "opened.txt");
-            Directory.CreateDirectory(bin);
-            File.WriteAllText(Path.Combine(bin, "explorer.exe"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "explorer.exe")).WaitForExit();
             string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(bin, "stubs/explorer") + ":" + path);
+            Environment.SetEnvironmentVariable("EXPLORER_OUT", opened);
             try
             {
                 Find<Button>("buttonOpenLogFolder").PerformClick();
@@ -273,9 +273,10 @@ namespace ServiceSoftware.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", path);
+                Environment.SetEnvironmentVariable("EXPLORER_OUT", null);
             }
-            Assert.True(Pump(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0));
-            Assert.Equal(Path.GetFullPath(AlertFileWriter.LOG_FOLDER), File.ReadAllText(opened).Trim());
+            Assert.True(Pump(() => File.Exists(opened) && File.ReadAllText(opened).Contains("7.txt")));
+            Assert.StartsWith(Path.GetFullPath(AlertFileWriter.LOG_FOLDER) + ":", File.ReadAllText(opened));
 
             Find<Button>("buttonDeleteLogs").PerformClick();
             Assert.False(File.Exists(logFile));
