@@ -129,8 +129,8 @@ namespace GALTAVEX.Alert
                     labelStatus.Text = comboBoxComPort.Text + " open";
                 else
                 {
-                    labelStatus.Text = "Cannot open " + comboBoxComPort.Text;
                     checkBoxRS232.Checked = false;
+                    labelStatus.Text = "Cannot open " + comboBoxComPort.Text;
                 }
             }
             else

@@ -252,6 +252,17 @@ namespace ServiceSoftware.Tests
         }
 
         [Fact]
+        public void SerialThatCannotBeOpenedUnticksAndSaysSo()
+        {
+            Find<ComboBox>("comboBoxComPort").Text = Path.Combine(tempDir, "COM9");
+            CheckBox serial = Find<CheckBox>("checkBoxRS232");
+            serial.Checked = true;
+            Assert.False(serial.Checked);
+            Label status = (Label)typeof(UserControlAlertsContainer).GetField("labelStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(container);
+            Assert.Equal("Cannot open " + Path.Combine(tempDir, "COM9"), status.Text);
+        }
+
+        [Fact]
         public void LogButtonsOpenTheLogFolderDeleteTheLogsAndClearTheRows()
         {
             FeedAlf(7, "V", "Power Fail");
