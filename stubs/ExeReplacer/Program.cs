@@ -26,19 +26,18 @@ namespace ExeReplacer
             int level;
             int.TryParse(args[4], out level);
 
-            // Waits, at most 30 s, for the program that started this one to exit: on Linux until this
-            // process gets another parent (under Mono the program has no name of its own);
-            // elsewhere until no process of the program's name runs
+            // Waits, at most 30 s, for the program that started this one to exit: on Linux while this
+            // process's parent runs it (under Mono the program has no name of its own); elsewhere while
+            // a process of the program's name runs. Nothing is replaced while it still runs.
             string name = Path.GetFileNameWithoutExtension(program);
-            if (File.Exists("/proc/self/stat"))
+            Func<bool> runs = () => File.Exists("/proc/self/stat") ? parentRuns(Path.GetFileName(program)) : Process.GetProcessesByName(name).Length > 0;
+            for (int i = 0; i < 300 && runs(); i++)
+                Thread.Sleep(100);
+            if (runs())
             {
-                int parent = parentId();
-                for (int i = 0; i < 300 && parentId() == parent; i++)
-                    Thread.Sleep(100);
+                Console.WriteLine("ExeReplacer: " + program + " still runs, nothing replaced");
+                return 1;
             }
-            else
-                for (int i = 0; i < 300 && Process.GetProcessesByName(name).Length > 0; i++)
-                    Thread.Sleep(100);
 
             // The old program is moved (not overwritten) to the backup folder, then the new one copied in
             Directory.CreateDirectory("backup");
@@ -55,11 +54,13 @@ namespace ExeReplacer
             return 0;
         }
 
-        // The parent's id, the fourth field of /proc/self/stat
-        static int parentId()
+        // Whether the parent (its id the fourth field of /proc/self/stat) runs the program: its command
+        // line names it. Once the program has exited, the parent is another process (or gone meanwhile).
+        static bool parentRuns(string program)
         {
             string stat = File.ReadAllText("/proc/self/stat");
-            return int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+            try { return File.ReadAllText("/proc/" + stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] + "/cmdline").Contains(program); }
+            catch (IOException) { return false; }
         }
     }
 }
