@@ -275,7 +275,8 @@ namespace GALTAVEX
                                 catch (Exception ex2)
                                 {
                                     Console.WriteLine("err. anzip: " + ex2.ToString());
-                                    // Not unzipped: the row stays for another try
+                                    // Not unzipped: the download is deleted, so the row stays for another try
+                                    File.Delete(downloadFilePath);
                                     MessageBox.Show("Error: " + ex2.Message);
                                     downloadingType = -1;
                                     return;

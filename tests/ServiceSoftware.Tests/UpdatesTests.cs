@@ -157,11 +157,12 @@ namespace ServiceSoftware.Tests
             File.WriteAllText(name + ".txt", "working folder");
             server.Add("Tools_R2.0.zip", zip(name + ".txt", "new", name + "/sub.txt", "sub"));
             server.Add("Broken_R1.0.zip", Encoding.ASCII.GetBytes("not a zip"));
+            string broken = task("ServiceSoftware", "Software", "1.0", server.Url + "Broken_R1.0.zip", "Broken");
             try
             {
                 FormUpdateInfo form = updateForm(null,
                     task("ServiceSoftware", "Software", "2.0", server.Url + "Tools_R2.0.zip", "Tools"),
-                    task("ServiceSoftware", "Software", "1.0", server.Url + "Broken_R1.0.zip", "Broken"));
+                    broken);
 
                 download(form, 0);
                 Assert.True(File.Exists("skipperDownloads/Tools/Tools_R2.0.zip"));
@@ -171,6 +172,8 @@ namespace ServiceSoftware.Tests
 
                 download(form, 0);
                 Assert.Equal("Broken_R1.0.zip", grid(form)[7, 0].Value.ToString().Substring(server.Url.Length));
+                // The bad download is deleted, so the list opened again (as after a restart) still offers it
+                Assert.Equal(1, grid(updateForm(null, broken)).Rows.Count);
             }
             finally
             {
