@@ -237,7 +237,8 @@ namespace GALTAVEX
 
                         System.Diagnostics.Process.Start("ExeReplacer.exe", "ServiceSoftware.exe " + Version.SOFTWARE_VERSION + " " + downloadFilePath + " " + downloadVersionNo + " " + userPermitions.ToString());
                         System.Threading.Thread.Sleep(200);
-                        System.Windows.Forms.Application.Exit();
+                        // Ends the process (Mono's Application.Exit from a modal list ends only its loop)
+                        Environment.Exit(0);
                     }
                     else if (downloadingType == TYPE_SOFTWARE)
                     {

@@ -57,9 +57,7 @@ namespace GALTAVEX
                 Console.WriteLine("Update feed not read: " + ex.Message);
             }
             Button buttonUpgrades = new Button() { Text = "Software upgrades", Size = new Size(220, 40) };
-            // Shown modeless: after a ServiceSoftware download it calls Application.Exit, which under
-            // Mono ends only the innermost (modal) message loop.
-            buttonUpgrades.Click += (s, e) => new FormUpdateInfo(this, FormUpdateInfo.PARENT_SELECT_FORM, skipperXmlObject, Global.SKIPPER_SYSTEM, level).Show(this);
+            buttonUpgrades.Click += (s, e) => new FormUpdateInfo(this, FormUpdateInfo.PARENT_SELECT_FORM, skipperXmlObject, Global.SKIPPER_SYSTEM, level).ShowDialog(this);
             tabControl.TabPages[0].Controls[0].Controls.Add(buttonUpgrades);
             ListView listViewNews = new ListView() { View = View.Details, FullRowSelect = true, Size = new Size(480, 160) };
             listViewNews.Columns.Add("Date", 90);

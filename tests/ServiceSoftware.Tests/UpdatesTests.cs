@@ -1,5 +1,6 @@
 using GALTAVEX;
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -16,8 +17,7 @@ using Xunit;
 
 namespace ServiceSoftware.Tests
 {
-    // The downloads work relative to the working folder and Application.Exit closes open forms,
-    // so these tests run alone, after the parallel ones.
+    // The downloads work relative to the working folder, so these tests run alone, after the parallel ones.
     [CollectionDefinition("Updates (working folder)", DisableParallelization = true)]
     public class UpdatesCollection
     {
@@ -217,9 +217,29 @@ namespace ServiceSoftware.Tests
             File.WriteAllText("ExeReplacer.exe", "#!/bin/sh\nprintf '%s\\n' \"$@\" > replacer-args.txt\n");
             Process.Start("chmod", "+x ExeReplacer.exe").WaitForExit();
             server.Add("ServiceSoftware_R1.200.exe", Encoding.ASCII.GetBytes("new program"));
-            FormUpdateInfo form = updateForm(null, task("ServiceSoftware", "ServiceSoftware", "1.200", server.Url + "ServiceSoftware_R1.200.exe", ""));
+            File.WriteAllText("feed.xml", feed(task("ServiceSoftware", "ServiceSoftware", "1.200", server.Url + "ServiceSoftware_R1.200.exe", "")));
 
-            download(form, 0);
+            // The download ends the process, so a program of its own runs a main form, opens the list
+            // over it modal (as the ETT tester does) and clicks the download
+            File.Copy(typeof(FormUpdateInfo).Assembly.Location, "ServiceSoftware.exe");
+            CompilerResults built = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters(new[] { "ServiceSoftware.exe", "System.dll", "System.Xml.dll", "System.Windows.Forms.dll" }, "list.exe") { GenerateExecutable = true },
+                @"using System.Reflection; using System.Windows.Forms; using GALTAVEX;
+                static class List { static void Main() {
+                    System.Xml.XmlDocument feed = new System.Xml.XmlDocument();
+                    feed.Load(""feed.xml"");
+                    Form main = new Form();
+                    FormUpdateInfo list = new FormUpdateInfo(main, FormUpdateInfo.PARENT_SELECT_FORM, SkipperInfoXmlParser.ParseByXMLDocument(feed), ""ServiceSoftware"", 3);
+                    list.Shown += (s, e) => typeof(FormUpdateInfo).GetMethod(""dataGridView1_CellClick"", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { null, new DataGridViewCellEventArgs(6, 0) });
+                    main.Shown += (s, e) => list.ShowDialog(main);
+                    Application.Run(main);
+                } }");
+            Assert.False(built.Errors.HasErrors);
+            Process program = Process.Start(new ProcessStartInfo("mono", "list.exe") { UseShellExecute = false });
+            bool ended = program.WaitForExit(15000);
+            if (!ended)
+                program.Kill();
+            Assert.True(ended);
             Assert.True(SpinWait.SpinUntil(() => File.Exists("replacer-args.txt") && File.ReadAllLines("replacer-args.txt").Length == 5, 5000));
             Assert.Equal(new[] { "ServiceSoftware.exe", GALTAVEX.Version.SOFTWARE_VERSION, "skipperDownloads/ServiceSoftware_R1.200.exe", "1.200", "3" }, File.ReadAllLines("replacer-args.txt"));
             Assert.Equal("new program", File.ReadAllText("skipperDownloads/ServiceSoftware_R1.200.exe"));
