@@ -237,7 +237,8 @@ namespace GALTAVEX
 
                         System.Diagnostics.Process.Start("ExeReplacer.exe", "ServiceSoftware.exe " + Version.SOFTWARE_VERSION + " " + downloadFilePath + " " + downloadVersionNo + " " + userPermitions.ToString());
                         System.Threading.Thread.Sleep(200);
-                        System.Windows.Forms.Application.Exit();
+                        // Ends the process (Mono's Application.Exit from a modal list ends only its loop)
+                        Environment.Exit(0);
                     }
                     else if (downloadingType == TYPE_SOFTWARE)
                     {
@@ -275,7 +276,8 @@ namespace GALTAVEX
                                 catch (Exception ex2)
                                 {
                                     Console.WriteLine("err. anzip: " + ex2.ToString());
-                                    // Not unzipped: the row stays for another try
+                                    // Not unzipped: the download is deleted, so the row stays for another try
+                                    File.Delete(downloadFilePath);
                                     MessageBox.Show("Error: " + ex2.Message);
                                     downloadingType = -1;
                                     return;
