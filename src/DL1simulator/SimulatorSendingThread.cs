@@ -16,6 +16,7 @@ namespace GALTAVEX.DL1simulator
         private bool bRunSending = false;
         private RS232ModuleDL1 rs232Module;
         private bool runningInTestMode = false;
+        private Thread thread;
 
         /// <summary>
         /// Constructor
@@ -48,7 +49,8 @@ namespace GALTAVEX.DL1simulator
             if (this.bRunSending)
                 return;
 
-            Thread thread = new Thread(new ThreadStart(SendingThreadImplementation));
+            thread = new Thread(new ThreadStart(SendingThreadImplementation));
+            this.bRunSending = true;
             thread.IsBackground = true;
             thread.Start();
         }
@@ -65,16 +67,13 @@ namespace GALTAVEX.DL1simulator
         /// </summary>
         private void SendingThreadImplementation()
         {
-            // The flag is set inside the new thread, so a second startThread call made before this
-            // line runs still sees false and can start another loop.
-            this.bRunSending = true;
             // The first sentences go out one second after the thread starts.
             Thread.Sleep(1000);
 
             float fForwSpeed = 0.5f;
             float fAftSpeed = 0.5f;
 
-            while (this.bRunSending)
+            while (this.bRunSending && this.thread == Thread.CurrentThread)
             {
                 if (this.runningInTestMode)
                 {

@@ -272,6 +272,15 @@ namespace ServiceSoftware.Tests
 
                 control.checkBoxTestMode.Checked = false;
                 Assert.EndsWith("$01+0350", sensor.TakeUntil("$01+0350"));
+
+                // Stop and Start within an interval: one loop goes on, one round of five per interval.
+                control.textBoxSendingInterval.Text = "2000";
+                waitUntil(() => false, 200);
+                control.stopSimulator();
+                call(control, "buttonStart_Click", null, EventArgs.Empty);
+                int nSent = control.listBoxSent.Items.Count;
+                waitUntil(() => false, 2500);
+                Assert.Equal(nSent + 5, control.listBoxSent.Items.Count);
             }
             finally
             {
