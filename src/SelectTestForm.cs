@@ -16,7 +16,7 @@ namespace GALTAVEX
         // The update feed, handed to the tools that list upgrades; null when there is none.
         private SkipperXmlObject skipperXmlObject = null;
 
-        public SelectTestForm(int level) : this(level, false)
+        public SelectTestForm(int level) : this(level, Global.isProductionEnabled())
         {
         }
 

@@ -49,6 +49,7 @@ namespace ServiceSoftware.Tests
         [Fact]
         public void LauncherOpensTheUpgradeWithItsLevelAndClosingItBringsBackALauncherOfThatLevel()
         {
+            Global.setProductionEnabled(true); // as -prodtab does
             SelectTestForm launcher = new SelectTestForm(2);
             launcher.Show();
             TabControl tabs = launcher.Controls.OfType<TabControl>().Single();
@@ -60,6 +61,8 @@ namespace ServiceSoftware.Tests
             Assert.False(launcher.Visible);
             tool.Close();
             Assert.Equal(2, Opened<SelectTestForm>().Single(f => f != launcher).Level);
+            Assert.Equal("Service Software - production", Opened<SelectTestForm>().Single(f => f != launcher).Text);
+            Global.setProductionEnabled(false);
         }
 
         [Fact]
