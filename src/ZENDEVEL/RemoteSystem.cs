@@ -454,7 +454,7 @@ namespace GALTAVEX.ZENDEVEL
                     Console.WriteLine("ERROR upgrade. Probably wrong linux distribution (SSH not working)");
                     return false;
                 }
-                String[] pieces = localPath.Split('\\');
+                String[] pieces = localPath.Split('\\', '/');
 
                 String remotePath = "/opt/version_info/update/" + pieces[pieces.Length - 1];
 

@@ -438,9 +438,9 @@ namespace GALTAVEX.ZENDEVEL
             strFastMsgPart += "Sending compressed file\r\n";
             form.showProgressInfo(5, strFastMsgPart);
 
-            // The remote name is the part after the last backslash of the local Windows path. For
+            // The remote name is the part after the last backslash or slash of the local path. For
             // example, C:\fw\s.bin becomes /opt/sensorFirmware/s.bin.
-            String[] arStr = myFileName.Split('\\');
+            String[] arStr = myFileName.Split('\\', '/');
             String arStrDestination = "/opt/sensorFirmware/" + arStr[arStr.Length - 1];
 
             if (remote.sendFile(myFileName, arStrDestination, form.showProgress) == true)

@@ -143,14 +143,15 @@ namespace ServiceSoftware.Tests
         {
             using SshUnit unit = new SshUnit();
             using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2, "160262");
-            string dir = Path.GetDirectoryName(unit.LocalFile("dl2.bin", "12345"));
+            // The path as the file dialog gives it under Mono.
+            string file = unit.LocalFile("dl2.bin", "12345");
             // A unit with no /opt takes no file, and says so.
-            form.upgradeSensor(dir + "\\dl2.bin");
+            form.upgradeSensor(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("Sending Firmware file failed")));
 
             Directory.CreateDirectory(unit.At("/opt"));
-            // The unit keeps the name after the last backslash of the (Windows) path.
-            form.upgradeSensor(dir + "\\dl2.bin");
+            // The unit keeps the file's name.
+            form.upgradeSensor(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("upgrade is starting")));
             Assert.Equal("12345", File.ReadAllText(unit.At("/opt/sensorFirmware/dl2.bin")));
 
@@ -197,8 +198,8 @@ namespace ServiceSoftware.Tests
             form.runVersion("SW_M004_1.3");
             Assert.Equal("SW_M004_1.3\n", File.ReadAllText(unit.At("/opt/version_info/version_to_run")));
 
-            string dir = Path.GetDirectoryName(unit.LocalFile("SW_M004_1.4.bin", "987"));
-            form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
+            string file = unit.LocalFile("SW_M004_1.4.bin", "987");
+            form.uploadUpdate(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("SUCCESS")));
             Assert.Equal("987", File.ReadAllText(unit.At("/opt/version_info/update/SW_M004")));
             Assert.Equal("Yess!", File.ReadAllText(unit.At("/opt/version_info/update_available")));
@@ -207,7 +208,7 @@ namespace ServiceSoftware.Tests
             // Where the upload fails, the unit is neither told nor marked.
             File.Delete(unit.At("/opt/version_info/update_available"));
             Directory.Delete(unit.At("/opt/version_info/update"), true);
-            form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
+            form.uploadUpdate(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR")));
             Assert.DoesNotContain("SUCCESS", Info(form).Text);
             Assert.False(File.Exists(unit.At("/opt/version_info/update_available")));
