@@ -85,12 +85,12 @@ namespace GALTAVEX.ZENDEVEL
         }
 
         // 파일 다운로드
-        public void downloadFile(string localPath, string strRemoteFile, RemoteSystem.FileReceivingProgressDelegate delegateProgress)
+        public bool downloadFile(string localPath, string strRemoteFile, RemoteSystem.FileReceivingProgressDelegate delegateProgress)
         {
             // The result of checkConnection is ignored here, so the transfer is attempted even
             // when the check fails.
             remote.checkConnection();
-            remote.getRemoteFile(localPath, strRemoteFile, delegateProgress);
+            return remote.getRemoteFile(localPath, strRemoteFile, delegateProgress);
         }
 
         // 파일 삭제

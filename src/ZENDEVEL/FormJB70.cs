@@ -250,19 +250,17 @@ namespace JR6000.JB70
             if (!unitSelected())
                 return;
             Upgrader resetter = new Upgrader(this, selectedRow.IpAddress, textBoxUser.Text, textBoxPassword.Text);
-            if (selectedRow.model.SystemType == SYSTEM_TYPE.CU_M001)
-                resetter.deleteSetupsDL2_Display_keepSerial();
-            else
-                resetter.deleteSetupsDL2_JB70_keepSerial();
-            appendProgressInfo("Settings deleted, serial number kept. Restart the unit.\r\n");
+            bool connected = selectedRow.model.SystemType == SYSTEM_TYPE.CU_M001
+                ? resetter.deleteSetupsDL2_Display_keepSerial() : resetter.deleteSetupsDL2_JB70_keepSerial();
+            appendProgressInfo(connected ? "Settings deleted, serial number kept. Restart the unit.\r\n" : "Cannot connect to " + selectedRow.IpAddress + ", settings not deleted.\r\n");
         }
 
         internal void deleteFolder(string folder)
         {
             if (!unitSelected() || folder.Length == 0)
                 return;
-            new Upgrader(this, selectedRow.IpAddress, textBoxUser.Text, textBoxPassword.Text).deleteFolder(folder);
-            appendProgressInfo("Deleted " + folder + "\r\n");
+            RemoteCommandResult result = new Upgrader(this, selectedRow.IpAddress, textBoxUser.Text, textBoxPassword.Text).deleteFolder(folder);
+            appendProgressInfo(result.Status == RemoteCommandResult.STATUS.OK ? "Deleted " + folder + "\r\n" : "Deleting " + folder + " failed: " + result.Status + "\r\n");
         }
 
         internal void listVersions()

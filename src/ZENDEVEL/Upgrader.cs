@@ -509,22 +509,23 @@ namespace GALTAVEX.ZENDEVEL
             }
         }
 
-        public void deleteFolder(string folder)
+        public RemoteCommandResult deleteFolder(string folder)
         {
             // The name is wrapped in single quotes, and each embedded quote becomes '\'' so the
             // shell reads it literally. A null name becomes ''.
             string quotedFolder = "'" + (folder ?? "").Replace("'", "'\\''") + "'";
             // "--" makes rm treat a name starting with '-' as a path, not an option.
-            remote.runCommand("rm -r -- " + quotedFolder);
+            return remote.executeCommand("rm -r -- " + quotedFolder);
         }
 
         /// <summary>
         /// Removes configuration files one by one; the serial file is not among them. Results of rm
-        /// are not checked, so a missing file does not stop the rest.
+        /// are not checked, so a missing file does not stop the rest. Returns whether the unit was
+        /// reached.
         /// </summary>
-        public void deleteSetupsDL2_JB70_keepSerial()
+        public bool deleteSetupsDL2_JB70_keepSerial()
         {
-            remote.sshConnect();
+            bool connected = remote.sshConnect();
             remote.executeCommand("rm /opt/setup_files/alarm_ids_setup");
             remote.executeCommand("rm /opt/setup_files/alarm_limits_setup");
             remote.executeCommand("rm /opt/setup_files/alarm_msg_types_setup");
@@ -542,14 +543,15 @@ namespace GALTAVEX.ZENDEVEL
             remote.executeCommand("rm /opt/setup_files/jb70_aux_setup");
             remote.executeCommand("rm /opt/setup_files/LAN_channel_setup");
             remote.sshDisconnect();
+            return connected;
         }
 
         /// <summary>
         /// Same pattern for the display unit's configuration files.
         /// </summary>
-        public void deleteSetupsDL2_Display_keepSerial()
+        public bool deleteSetupsDL2_Display_keepSerial()
         {
-            remote.sshConnect();
+            bool connected = remote.sshConnect();
             remote.executeCommand("rm /opt/setup_files/dl2_setup");
             remote.executeCommand("rm /opt/setup_files/InformationWidgetConfigurationA");
             remote.executeCommand("rm /opt/setup_files/InformationWidgetConfigurationB");
@@ -564,6 +566,7 @@ namespace GALTAVEX.ZENDEVEL
             remote.executeCommand("rm /opt/setup_files/RuntimeScreenCConfiguration");
             remote.executeCommand("rm /opt/setup_files/RuntimeScreenDConfiguration");
             remote.sshDisconnect();
+            return connected;
         }
     }
 }

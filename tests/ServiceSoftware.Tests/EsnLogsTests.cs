@@ -83,6 +83,10 @@ namespace ServiceSoftware.Tests
             Ui.OffUi(() => logs.downloadFile(target, "/opt/Logs/2024-01-02/c.log", null));
             using (FileStream closed = File.Open(target, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 Assert.Equal("gamma", new StreamReader(closed).ReadToEnd());
+            // A file gone from the unit is not told downloaded.
+            bool downloaded = true;
+            Ui.OffUi(() => downloaded = logs.downloadFile(target, "/opt/Logs/2024-01-02/gone.log", null));
+            Assert.False(downloaded);
 
             logs.deleteFile("/opt/Logs/2024-01-01/a.log");
             Assert.Equal(new[] { "sub" }, logs.getList("/opt/Logs/2024-01-01").Files);

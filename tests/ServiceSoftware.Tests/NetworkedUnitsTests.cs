@@ -176,6 +176,9 @@ namespace ServiceSoftware.Tests
             unit.Write("/opt/old logs/1.log", "x");
             form.deleteFolder("/opt/old logs");
             Assert.False(Directory.Exists(unit.At("/opt/old logs")));
+            // A folder that is gone is not told deleted.
+            form.deleteFolder("/opt/old logs");
+            Assert.True(Ui.Pump(() => Info(form).Text.EndsWith("Deleting /opt/old logs failed: COMMAND_ERR\r\n")));
 
             Upgrader upgrader = new Upgrader(form, "127.0.0.1", "root", "");
             Assert.True(upgrader.connectSSH());

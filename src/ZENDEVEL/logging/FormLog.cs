@@ -144,9 +144,9 @@ namespace GALTAVEX.ZENDEVEL.logging
             ESN_LogFilesHandler handler = logFilesHandler;
             return Task.Factory.StartNew(() =>
             {
-                handler.downloadFile(localFile, remoteFile, progress =>
+                bool ok = handler.downloadFile(localFile, remoteFile, progress =>
                     BeginInvoke((MethodInvoker)(() => progressBar.Value = Math.Max(0, Math.Min(100, progress)))));
-                log("File downloaded to " + localFile);
+                log(ok ? "File downloaded to " + localFile : "File download failed");
             });
         }
 
