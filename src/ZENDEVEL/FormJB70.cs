@@ -35,6 +35,12 @@ namespace JR6000.JB70
         private FlowLayoutPanel panelJobs;
         private TextBox textBoxFolder;
         private ComboBox comboBoxVersions;
+        private FlowLayoutPanel panelConfig;
+        internal TextBox textBoxName;
+        private TextBox[] textBoxIps = new TextBox[4];
+        private TextBox textBoxSfi;
+        private TextBox textBoxDestSfi;
+        internal ComboBox comboBoxGroup;
         private ProgressBar progressBar;
         private Label labelProgress;
         private RichTextBox richTextBoxInfo;
@@ -51,7 +57,7 @@ namespace JR6000.JB70
         private void InitializeComponent()
         {
             this.Text = "Networked units - upgrade";
-            this.ClientSize = new Size(1200, 760);
+            this.ClientSize = new Size(1200, 796);
             this.StartPosition = FormStartPosition.CenterScreen;
 
             this.buttonSearch = new Button() { Text = "Search", Location = new Point(8, 8), Size = new Size(100, 28) };
@@ -83,12 +89,27 @@ namespace JR6000.JB70
             addJob("Unit firmware (TCP)...", buttonFirmwareTcp_Click);
             addJob("Sensor flash (TCP)...", buttonSensorFlash_Click);
 
-            this.progressBar = new ProgressBar() { Location = new Point(8, 470), Size = new Size(1100, 24) };
-            this.labelProgress = new Label() { Location = new Point(1116, 472), Size = new Size(76, 20) };
-            this.richTextBoxInfo = new RichTextBox() { Location = new Point(8, 500), Size = new Size(1184, 252), ReadOnly = true };
+            // The selected unit's configuration, saved with $PSKPSCF on its group.
+            this.panelConfig = new FlowLayoutPanel() { Location = new Point(8, 468), Size = new Size(1184, 34) };
+            this.textBoxName = addField("Name", 120);
+            for (int i = 0; i < 4; i++)
+                this.textBoxIps[i] = addField(i == 0 ? "IP" : ".", 40);
+            this.textBoxSfi = addField("SFI", 80);
+            this.textBoxDestSfi = addField("Destination SFI", 80);
+            this.comboBoxGroup = new ComboBox() { Size = new Size(90, 24), DropDownStyle = ComboBoxStyle.DropDownList, Margin = new Padding(3, 6, 3, 3) };
+            foreach (GROUP_TYPE group in Types.GetGroupTypes())
+                this.comboBoxGroup.Items.Add(group);
+            this.panelConfig.Controls.AddRange(new Control[] { new Label() { Text = "Group", AutoSize = true, Margin = new Padding(3, 10, 0, 3) }, this.comboBoxGroup });
+            Button buttonSaveConfig = new Button() { Text = "Save configuration", AutoSize = true, Height = 30 };
+            buttonSaveConfig.Click += (s, e) => saveConfiguration();
+            this.panelConfig.Controls.Add(buttonSaveConfig);
+
+            this.progressBar = new ProgressBar() { Location = new Point(8, 506), Size = new Size(1100, 24) };
+            this.labelProgress = new Label() { Location = new Point(1116, 508), Size = new Size(76, 20) };
+            this.richTextBoxInfo = new RichTextBox() { Location = new Point(8, 536), Size = new Size(1184, 252), ReadOnly = true };
 
             this.Controls.AddRange(new Control[] { buttonSearch, labelUser, textBoxUser, labelPassword, textBoxPassword, labelSelected,
-                panelUnits, panelJobs, progressBar, labelProgress, richTextBoxInfo });
+                panelUnits, panelJobs, panelConfig, progressBar, labelProgress, richTextBoxInfo });
         }
 
         private void addJob(string text, EventHandler handler)
@@ -96,6 +117,13 @@ namespace JR6000.JB70
             Button button = new Button() { Text = text, AutoSize = true, Height = 30 };
             button.Click += handler;
             panelJobs.Controls.Add(button);
+        }
+
+        private TextBox addField(string label, int width)
+        {
+            TextBox box = new TextBox() { Size = new Size(width, 24), Margin = new Padding(0, 6, 3, 3) };
+            panelConfig.Controls.AddRange(new Control[] { new Label() { Text = label, AutoSize = true, Margin = new Padding(3, 10, 0, 3) }, box });
+            return box;
         }
 
         private void FormJB70_FormClosed(object sender, FormClosedEventArgs e)
@@ -192,6 +220,12 @@ namespace JR6000.JB70
                 selectedRow = (UserControl_DL_Upgrade)sender;
                 selectedSensor = null;
                 labelSelected.Text = selectedRow.model.SystemType + " " + selectedRow.model.Name + " (" + selectedRow.IpAddress + ")";
+                textBoxName.Text = selectedRow.model.Name;
+                for (int i = 0; i < 4; i++)
+                    textBoxIps[i].Text = selectedRow.model.Ip[i];
+                textBoxSfi.Text = selectedRow.model.SFI;
+                textBoxDestSfi.Text = selectedRow.model.DestSFI;
+                comboBoxGroup.SelectedItem = selectedRow.model.Group;
             }
         }
 
@@ -216,6 +250,21 @@ namespace JR6000.JB70
 
         ///////////////////////////////////////////////////////////////////////////
         // Jobs on the selected unit
+
+        /// <summary>
+        /// Sends the configuration in the fields to the selected unit on the group it answered on
+        /// (port 60001 = group 1), addressed to the unit's SFI as it reported it.
+        /// </summary>
+        private void saveConfiguration()
+        {
+            if (!unitSelected())
+                return;
+            MsgMulticastCfgModel model = new MsgMulticastCfgModel() { Name = textBoxName.Text, SFI = textBoxSfi.Text, DestSFI = textBoxDestSfi.Text, Group = (GROUP_TYPE)comboBoxGroup.SelectedItem };
+            for (int i = 0; i < 4; i++)
+                model.Ip[i] = textBoxIps[i].Text;
+            udpUnitFinder.SendMsg(selectedRow.nConnectionPort - 60000, MsgMulticastSaveCfg.getMsgBuffer(model), selectedRow.model.SFI);
+            appendProgressInfo("Configuration sent to " + selectedRow.model.SFI + " on group " + (selectedRow.nConnectionPort - 60000) + "\r\n");
+        }
 
         private void buttonUpgrade_Click(object sender, EventArgs e)
         {

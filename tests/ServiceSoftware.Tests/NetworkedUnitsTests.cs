@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -11,6 +12,7 @@ using GALTAVEX;
 using GALTAVEX.msg;
 using GALTAVEX.ZENDEVEL;
 using JR6000.JB70;
+using UDP;
 using Xunit;
 
 // The stand-ins on 3322 run as tasks; their results are read once the UI thread has pumped them to the end.
@@ -197,7 +199,7 @@ namespace ServiceSoftware.Tests
             Directory.CreateDirectory(unit.At("/opt/version_info/update"));
 
             form.listVersions();
-            Assert.Equal(new[] { "SW_M004_1.2", "SW_M004_1.3" }, Ui.All<ComboBox>(form).Single().Items.Cast<string>());
+            Assert.Equal(new[] { "SW_M004_1.2", "SW_M004_1.3" }, Ui.All<ComboBox>(form).First().Items.Cast<string>());
             form.runVersion("SW_M004_1.3");
             Assert.Equal("SW_M004_1.3\n", File.ReadAllText(unit.At("/opt/version_info/version_to_run")));
 
@@ -215,6 +217,40 @@ namespace ServiceSoftware.Tests
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR")));
             Assert.DoesNotContain("SUCCESS", Info(form).Text);
             Assert.False(File.Exists(unit.At("/opt/version_info/update_available")));
+        }
+
+        [Fact]
+        public void ChangedNameAndGroupGoOutAsTheSaveConfigurationSentenceOnTheUnitsGroup()
+        {
+            using FormJB70 form = new FormJB70(0);
+            IntPtr handle = form.Handle;
+            form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "UNIT", "S100", ""), Cfgr2("127.0.0.1", "0", "")), 60003);
+            Ui.Click(Ui.All<UserControl_DL_Upgrade>(form).Single());
+            // The form's socket of group 3 (opened by the search, which is not run here) sends on loopback.
+            BindingFlags hidden = BindingFlags.Instance | BindingFlags.NonPublic;
+            UdpMulticast group3 = new UdpMulticast(form);
+            group3.Init("239.192.0.3", 60003);
+            ((Socket)typeof(UdpMulticast).GetField("mcastSocket", hidden).GetValue(group3)).SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+            ((UdpMulticast[])typeof(UdpUnitFinder).GetField("multicast", hidden).GetValue(typeof(FormJB70).GetField("udpUnitFinder", hidden).GetValue(form)))[2] = group3;
+            using Socket receiver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ReceiveTimeout = 3000 };
+            receiver.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            receiver.Bind(new IPEndPoint(IPAddress.Any, 60003));
+            receiver.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse("239.192.0.3"), IPAddress.Loopback));
+            try
+            {
+                form.textBoxName.Text = "BRIDGE";
+                form.comboBoxGroup.SelectedItem = GROUP_TYPE.NAVD;
+                Ui.Click(Ui.All<Button>(form).Single(b => b.Text == "Save configuration"));
+                byte[] buffer = new byte[2000];
+                string datagram = Encoding.ASCII.GetString(buffer, 0, receiver.Receive(buffer));
+                // Addressed to the unit's SFI, with the fields as edited.
+                Assert.StartsWith("UdPbC\0\\s:SK1111,d:JB0001,n:", datagram);
+                Assert.EndsWith("\\" + Msg.getMsgBuffer("PSKP", "SCF", "BRIDGE,127,0,0,1,JB0001,SK1111,3"), datagram);
+            }
+            finally
+            {
+                group3.Close();
+            }
         }
 
         [Fact]
