@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -11,6 +12,7 @@ using GALTAVEX;
 using GALTAVEX.msg;
 using GALTAVEX.ZENDEVEL;
 using JR6000.JB70;
+using UDP;
 using Xunit;
 
 // The stand-ins on 3322 run as tasks; their results are read once the UI thread has pumped them to the end.
@@ -143,14 +145,15 @@ namespace ServiceSoftware.Tests
         {
             using SshUnit unit = new SshUnit();
             using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2, "160262");
-            string dir = Path.GetDirectoryName(unit.LocalFile("dl2.bin", "12345"));
+            // The path as the file dialog gives it under Mono.
+            string file = unit.LocalFile("dl2.bin", "12345");
             // A unit with no /opt takes no file, and says so.
-            form.upgradeSensor(dir + "\\dl2.bin");
+            form.upgradeSensor(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("Sending Firmware file failed")));
 
             Directory.CreateDirectory(unit.At("/opt"));
-            // The unit keeps the name after the last backslash of the (Windows) path.
-            form.upgradeSensor(dir + "\\dl2.bin");
+            // The unit keeps the file's name.
+            form.upgradeSensor(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("upgrade is starting")));
             Assert.Equal("12345", File.ReadAllText(unit.At("/opt/sensorFirmware/dl2.bin")));
 
@@ -175,6 +178,9 @@ namespace ServiceSoftware.Tests
             unit.Write("/opt/old logs/1.log", "x");
             form.deleteFolder("/opt/old logs");
             Assert.False(Directory.Exists(unit.At("/opt/old logs")));
+            // A folder that is gone is not told deleted.
+            form.deleteFolder("/opt/old logs");
+            Assert.True(Ui.Pump(() => Info(form).Text.EndsWith("Deleting /opt/old logs failed: COMMAND_ERR\r\n")));
 
             Upgrader upgrader = new Upgrader(form, "127.0.0.1", "root", "");
             Assert.True(upgrader.connectSSH());
@@ -193,12 +199,12 @@ namespace ServiceSoftware.Tests
             Directory.CreateDirectory(unit.At("/opt/version_info/update"));
 
             form.listVersions();
-            Assert.Equal(new[] { "SW_M004_1.2", "SW_M004_1.3" }, Ui.All<ComboBox>(form).Single().Items.Cast<string>());
+            Assert.Equal(new[] { "SW_M004_1.2", "SW_M004_1.3" }, Ui.All<ComboBox>(form).First().Items.Cast<string>());
             form.runVersion("SW_M004_1.3");
             Assert.Equal("SW_M004_1.3\n", File.ReadAllText(unit.At("/opt/version_info/version_to_run")));
 
-            string dir = Path.GetDirectoryName(unit.LocalFile("SW_M004_1.4.bin", "987"));
-            form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
+            string file = unit.LocalFile("SW_M004_1.4.bin", "987");
+            form.uploadUpdate(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("SUCCESS")));
             Assert.Equal("987", File.ReadAllText(unit.At("/opt/version_info/update/SW_M004")));
             Assert.Equal("Yess!", File.ReadAllText(unit.At("/opt/version_info/update_available")));
@@ -207,10 +213,44 @@ namespace ServiceSoftware.Tests
             // Where the upload fails, the unit is neither told nor marked.
             File.Delete(unit.At("/opt/version_info/update_available"));
             Directory.Delete(unit.At("/opt/version_info/update"), true);
-            form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
+            form.uploadUpdate(file);
             Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR")));
             Assert.DoesNotContain("SUCCESS", Info(form).Text);
             Assert.False(File.Exists(unit.At("/opt/version_info/update_available")));
+        }
+
+        [Fact]
+        public void ChangedNameAndGroupGoOutAsTheSaveConfigurationSentenceOnTheUnitsGroup()
+        {
+            using FormJB70 form = new FormJB70(0);
+            IntPtr handle = form.Handle;
+            form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "UNIT", "S100", ""), Cfgr2("127.0.0.1", "0", "")), 60003);
+            Ui.Click(Ui.All<UserControl_DL_Upgrade>(form).Single());
+            // The form's socket of group 3 (opened by the search, which is not run here) sends on loopback.
+            BindingFlags hidden = BindingFlags.Instance | BindingFlags.NonPublic;
+            UdpMulticast group3 = new UdpMulticast(form);
+            group3.Init("239.192.0.3", 60003);
+            ((Socket)typeof(UdpMulticast).GetField("mcastSocket", hidden).GetValue(group3)).SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+            ((UdpMulticast[])typeof(UdpUnitFinder).GetField("multicast", hidden).GetValue(typeof(FormJB70).GetField("udpUnitFinder", hidden).GetValue(form)))[2] = group3;
+            using Socket receiver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ReceiveTimeout = 3000 };
+            receiver.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            receiver.Bind(new IPEndPoint(IPAddress.Any, 60003));
+            receiver.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse("239.192.0.3"), IPAddress.Loopback));
+            try
+            {
+                form.textBoxName.Text = "BRIDGE";
+                form.comboBoxGroup.SelectedItem = GROUP_TYPE.NAVD;
+                Ui.Click(Ui.All<Button>(form).Single(b => b.Text == "Save configuration"));
+                byte[] buffer = new byte[2000];
+                string datagram = Encoding.ASCII.GetString(buffer, 0, receiver.Receive(buffer));
+                // Addressed to the unit's SFI, with the fields as edited.
+                Assert.StartsWith("UdPbC\0\\s:SK1111,d:JB0001,n:", datagram);
+                Assert.EndsWith("\\" + Msg.getMsgBuffer("PSKP", "SCF", "BRIDGE,127,0,0,1,JB0001,SK1111,3"), datagram);
+            }
+            finally
+            {
+                group3.Close();
+            }
         }
 
         [Fact]
