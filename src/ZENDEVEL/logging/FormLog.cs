@@ -155,7 +155,7 @@ namespace GALTAVEX.ZENDEVEL.logging
             if (listBoxFolders.SelectedItem == null)
                 return;
             logFilesHandler.DeleteDirectory(folderPath());
-            log("Deleted " + folderPath());
+            log("Asked the unit to delete " + folderPath());
             listFolders();
         }
 
@@ -164,7 +164,7 @@ namespace GALTAVEX.ZENDEVEL.logging
             if (listBoxFolders.SelectedItem == null)
                 return;
             logFilesHandler.DeleteInsideDirectory(folderPath() + "/");
-            log("Deleted the contents of " + folderPath());
+            log("Asked the unit to delete the contents of " + folderPath());
             listFiles();
         }
 
@@ -173,7 +173,7 @@ namespace GALTAVEX.ZENDEVEL.logging
             if (listBoxFiles.SelectedItem == null)
                 return;
             logFilesHandler.deleteFile(folderPath() + "/" + listBoxFiles.SelectedItem);
-            log("Deleted " + folderPath() + "/" + listBoxFiles.SelectedItem);
+            log("Asked the unit to delete " + folderPath() + "/" + listBoxFiles.SelectedItem);
             listFiles();
         }
     }
