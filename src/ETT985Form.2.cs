@@ -304,8 +304,8 @@ namespace GALTAVEX
                     textBoxFishRatio_B.Text = (string)row[TableEchosounderColumns.FishOffCountIndex];
 
                     // The image name in the row is relative to the working directory's
-                    // ReferenceFiles\ExpectedImages folder.
-                    string strPath = "ReferenceFiles\\ExpectedImages\\" + (string)row[TableEchosounderColumns.ExpectedImageFileNameIndex];
+                    // ReferenceFiles/ExpectedImages folder.
+                    string strPath = "ReferenceFiles/ExpectedImages/" + (string)row[TableEchosounderColumns.ExpectedImageFileNameIndex];
                     try
                     {
                         // Any failure to load the image, such as a missing file or a bad format,
@@ -937,6 +937,9 @@ namespace GALTAVEX
 
             delegate ()
             {
+                // Binds the grids again after a refill unbound them.
+                dataGridViewTransducerSkipper.DataSource = bindingSourceTransducerSkipper;
+                dataGridViewTransducerUser.DataSource = bindingSourceTransducerUser;
                 // User titles are listed before skipper titles.
                 comboBoxTransdPresets.Items.Clear();
 
@@ -964,14 +967,13 @@ namespace GALTAVEX
             {
                 if( comboBoxTransdPresets.Text != "Select preset" )
                 {
-                    // Only .tm files whose path starts with "ReferenceFiles\<preset title>_" are
-                    // loaded. The test depends on GetFiles returning paths that start with that
-                    // folder name. A file that cannot be read yields null and is skipped.
+                    // Only .tm files whose name starts with "<preset title>_" are loaded. A file
+                    // that cannot be read yields null and is skipped.
                     string[] files = Directory.GetFiles(DEFAULT_REF_MEASURMENT_FILES, "*.tm");
                     string strPath = comboBoxTransdPresets.Text.Trim();
                     for (int i = 0; i < files.Length; i++)
                     {
-                        if (files[i].StartsWith("ReferenceFiles\\" + strPath + "_"))
+                        if (Path.GetFileName(files[i]).StartsWith(strPath + "_"))
                         {
                             TransducerMeasurments transMeas = FileReadWrite.readTransducerMeasurments(files[i]);
                             if (transMeas != null)

@@ -125,9 +125,11 @@ namespace GALTAVEX
             {
                 fileName = openFileDialogReadNmeaUser.FileName;
                 // The table is cleared first so the file replaces the rows instead of being
-                // appended.
+                // appended, with the grid unbound as for the transducer presets file.
+                dataGridViewNMEA_userDefined.DataSource = null;
                 dataTableNmeaUserDefined.Clear();
                 textFileWriter.readNMEAFromFile(fileName, dataTableNmeaUserDefined);
+                dataGridViewNMEA_userDefined.DataSource = bindingSourceNmea;
             }
         }
 
@@ -215,8 +217,10 @@ namespace GALTAVEX
             if (result1 == DialogResult.OK)
             {
                 fileName = openFileDialogReadEchoPresets.FileName;
+                dataGridViewEchoUser.DataSource = null;
                 dataTableEchosounderUser.Clear();
                 textFileWriter.readEchoPresetsFromFile(fileName, dataTableEchosounderUser);
+                dataGridViewEchoUser.DataSource = bindingSourceEchosounderUser;
                 comboBoxEchosoundPresets.Items.Clear();
 
                 // User presets are listed first, then skipper presets, so with 3 user rows the
@@ -244,6 +248,7 @@ namespace GALTAVEX
             // Copy keeps the old Enabled flags while the table is reloaded.
             DataTable tableOldSkipper = dataTableTransducerSkipper.Copy();
 
+            dataGridViewTransducerSkipper.DataSource = null;
             dataTableTransducerSkipper.Clear();
             // The path is relative, so it resolves against the current directory.
             shownTransducerTableVersionNumber = textFileWriter.readTransducerFromFile("EttPresets\\PresetsTransducer.tp", dataTableTransducerSkipper, null);
@@ -595,7 +600,10 @@ namespace GALTAVEX
 
 
                 // The file fills both tables, so both are cleared first and the returned version
-                // number replaces the shown one.
+                // number replaces the shown one. The grids are unbound while refilled, as Mono's
+                // grid misses the first row added to an empty bound table; updateTransducerPresets
+                // binds them again.
+                dataGridViewTransducerSkipper.DataSource = dataGridViewTransducerUser.DataSource = null;
                 dataTableTransducerSkipper.Clear();
                 dataTableTransducerUser.Clear();
 

@@ -780,6 +780,7 @@ namespace GALTAVEX
 
         public void readTransducerTableFromDefaultFile()
         {
+            dataGridViewTransducerSkipper.DataSource = dataGridViewTransducerUser.DataSource = null;
             dataTableTransducerSkipper.Clear();
             dataTableTransducerUser.Clear();
             // One file fills both transducer tables and returns the version shown in the group
@@ -952,6 +953,8 @@ namespace GALTAVEX
             // User presets go into the combo first and skipper presets after them, so combo index
             // i is user row i, then skipper row i minus the user row count.
             comboBoxEchosoundPresets.Items.Clear();
+            // The grids are unbound while refilled, as for the transducer presets file.
+            dataGridViewEchoSkipper.DataSource = dataGridViewEchoUser.DataSource = null;
             dataTableEchosounderSkipper.Clear();
             dataTableEchosounderUser.Clear();
 
@@ -965,6 +968,8 @@ namespace GALTAVEX
 
             // The skipper file's version becomes the shown echo version.
             string ver = textFileWriter.readEchoPresetsFromFile("EttPresets\\PresetsEchosounder.ep", dataTableEchosounderSkipper);
+            dataGridViewEchoSkipper.DataSource = bindingSourceEchosounderSkipper;
+            dataGridViewEchoUser.DataSource = bindingSourceEchosounderUser;
             groupBox19.Text = "Skipper Echosounder Simulator Presets " + ver;
             shownEchoTableVersionNumber = ver;
             for (int i = 0; i < dataTableEchosounderSkipper.Rows.Count; i++)

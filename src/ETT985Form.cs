@@ -31,10 +31,10 @@ namespace GALTAVEX {
         public const string DEFAULT_REF_MEASURMENT_FILES = "ReferenceFiles";
         public const string DEFAULT_USER_MEASURMENT_FILES = "UserMeasurmentsFiles";
         /// <summary>
-        /// This resolves to "ReferenceFiles\ExpectedImages", so it sits inside the reference folder
+        /// This resolves to "ReferenceFiles/ExpectedImages", so it sits inside the reference folder
         /// rather than next to it.
         /// </summary>
-        public const string DEFAULT_EXPECTED_IMAGES_FILES = DEFAULT_REF_MEASURMENT_FILES + "\\" + "ExpectedImages";
+        public const string DEFAULT_EXPECTED_IMAGES_FILES = DEFAULT_REF_MEASURMENT_FILES + "/" + "ExpectedImages";
 
         public const string DEFAULT_TRANSDUCER_PRESETS_FILE_NAME = "PresetsTransducer.tp";
         public const string DEFAULT_ECHOSOUNDER_SKIPPER_PRESETS_FILE_NAME = "PresetsEchosounder.ep";

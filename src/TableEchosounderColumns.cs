@@ -112,9 +112,7 @@ namespace GALTAVEX
                 return "must not be empty";
             }
             float value = RegionalSettings.convertToFloat(strValue);
-            // NaN is caught here, and values from 10 to 999.9 pass; the message text says the
-            // lower bound is 0.
-            if (float.IsNaN(value) || value < 10 || value > 999.9) return "must be between 0 and 999.9 kHz";
+            if (float.IsNaN(value) || value < 10 || value > 999.9) return "must be between 10 and 999.9 kHz";
             return "";
         }
 

@@ -192,9 +192,8 @@ namespace ServiceSoftware.Tests
         [Fact]
         public void EchoSimulatorPresetFillsTheFieldsAndStartAndStopLockAndFreeThem()
         {
-            Directory.CreateDirectory(Path.Combine("ReferenceFiles", "ExpectedImages"));
-            using (Bitmap b = new Bitmap(4, 4)) b.Save(Path.Combine("ReferenceFiles", "ExpectedImages", "echo1.png"));
             ETT985Form form = Open(2);
+            using (Bitmap b = new Bitmap(4, 4)) b.Save(Path.Combine("ReferenceFiles", "ExpectedImages", "echo1.png"));
             AddEchoPreset(F<DataTable>(form, "dataTableEchosounderUser"), "My echo");
             Call(form, "buttonSaveEchoUsersPresets_Click", null, EventArgs.Empty);
             ComboBox presets = F<ComboBox>(form, "comboBoxEchosoundPresets");
@@ -207,7 +206,7 @@ namespace ServiceSoftware.Tests
             Assert.Equal("20.0", Text(form, "textBoxEchoBottDepth"));
             Assert.Equal("45", Text(form, "labelMinFreq"));
             Assert.Equal("A comment", Text(form, "textBoxEchoComment"));
-            Assert.NotNull(F<PictureBox>(form, "pictureBoxExpectedImage").BackgroundImage);
+            Assert.Equal(new Size(4, 4), F<PictureBox>(form, "pictureBoxExpectedImage").BackgroundImage.Size);
             Assert.Equal(45, form.nCriteriaMinFreq);
 
             Call(form, "buttonEchosounderStartEchoSending_Click", null, EventArgs.Empty);
@@ -325,10 +324,14 @@ namespace ServiceSoftware.Tests
             ETT985Form form = Open(2);
             Sweep(form, "55", "45");
             TransducerTest test = D(form).transducerTest;
-            test.saveMeasurments("sweep.tm");
-            TransducerMeasurments read = FileReadWrite.readTransducerMeasurments("sweep.tm");
+            string file = Path.Combine("ReferenceFiles", "TEST1_ref1.tm");
+            test.saveMeasurments(file);
+            TransducerMeasurments read = FileReadWrite.readTransducerMeasurments(file);
             Assert.Equal(test.FreqMem, read.FreqMem);
             Assert.Equal(test.ZrMem, read.ZrMem);
+            // "Limits and reference curves" draws the preset's reference file.
+            F<CheckBox>(form, "checkBox1").Checked = true;
+            Assert.Equal(43, F<int>(F<object>(F<object>(form, "trasducerGraphPainter"), "graphZ_file"), "nCurrentPointIndex"));
 
             D(form).ExportTransducerData("sweep.txt");
             string[] lines = File.ReadAllText("sweep.txt").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
@@ -363,13 +366,19 @@ namespace ServiceSoftware.Tests
             Assert.Equal("Skipper Presets Version: 1.10", Text(form, "groupBoxSkiperPresets"));
             Assert.Equal(3, F<ComboBox>(form, "comboBoxTransdPresets").Items.Count);
 
+            // "Read presets file" with the tables tab shown fills both grids.
             F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
-            F<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
+            DataTable user = file.Clone();
+            user.Rows.Add(true, "MY1", "210", "190", "200", "50", "180", "220", "0.5", "10");
+            new FileReadWrite().writeTransducerToFile("1.10", "read.tp", file, user);
+            F<OpenFileDialog>(form, "openFileDialogReadTransdPres").FileName = Path.Combine(dir, "read.tp");
+            AnswerDialog("");
+            Call(form, "buttonReadUserPresetsFromFile_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "ETN024", "ETN200", "ETN050" }, Shown(F<DataGridView>(form, "dataGridViewTransducerSkipper"), 1));
             DataGridView grid = F<DataGridView>(form, "dataGridViewTransducerUser");
-            IntPtr h = grid.Handle;
-            // Mono's grid may hold an empty pending row as well, so the row is found by its title.
-            int row = grid.Rows.Cast<DataGridViewRow>().First(r => "ETN200".Equals(r.Cells[1].Value)).Index;
-            Call(form, "dataGridViewTransducerUser_CellEndEdit", grid, new DataGridViewCellEventArgs(1, row));
+            Assert.Equal(new[] { "MY1" }, Shown(grid, 1));
+            grid[1, 0].Value = "ETN200";
+            Call(form, "dataGridViewTransducerUser_CellEndEdit", grid, new DataGridViewCellEventArgs(1, 0));
             Assert.StartsWith("\"Title\"Title must not be same as a factory presets.", Text(form, "labelUserError"));
             Close(form);
         }
@@ -379,49 +388,62 @@ namespace ServiceSoftware.Tests
         {
             ETT985Form form = Open(2);
             AddEchoPreset(F<DataTable>(form, "dataTableEchosounderSkipper"), "Skipper echo");
+            F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
             string file = Path.Combine("EttPresets", "PresetsEchosounder.ep");
 
-            AnswerVersionDialog(null);
+            AnswerDialog(null);
             Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
             Assert.False(File.Exists(file));
 
-            AnswerVersionDialog("2.01");
+            AnswerDialog("2.01");
             Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
             Assert.Equal("2.01", FileReadWrite.readVersion(file));
+            Assert.Equal(new[] { "Skipper echo" }, Shown(F<DataGridView>(form, "dataGridViewEchoSkipper"), 0));
             Assert.Equal("Skipper Echosounder Simulator Presets 2.01", Text(form, "groupBox19"));
             Assert.Equal("Skipper echo", F<ComboBox>(form, "comboBoxEchosoundPresets").Items.Cast<string>().Single());
             Close(form);
         }
 
         /// <summary>
-        /// Answers the next version dialog from inside its modal loop: OK with the version, or
-        /// Cancel for null.
+        /// Answers the next modal dialog from inside its modal loop: OK (a version dialog with the
+        /// version, a file dialog with the FileName it was given), or Cancel for null.
         /// </summary>
-        private static void AnswerVersionDialog(string version)
+        private static void AnswerDialog(string version)
         {
             Timer timer = new Timer() { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                FormGetPresetsVersion2 dialog = Application.OpenForms.OfType<FormGetPresetsVersion2>().FirstOrDefault();
-                if (dialog == null || !dialog.Visible) return;
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null) return;
                 timer.Dispose();
                 if (version == null) { dialog.CancelButton.PerformClick(); return; }
-                F<TextBox>(dialog, "textBoxVersion").Text = version;
+                if (dialog is FormGetPresetsVersion2) F<TextBox>(dialog, "textBoxVersion").Text = version;
                 dialog.AcceptButton.PerformClick();
             };
             timer.Start();
         }
 
+        /// <summary>
+        /// The values a grid shows in a column, without its new-row placeholder.
+        /// </summary>
+        private static object[] Shown(DataGridView grid, int column)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells[column].Value).ToArray();
+        }
+
         [Fact]
-        public void UserNmeaRowsStopAtThree()
+        public void UserNmeaRowsReadFromAFileAreAllShownAndStopAtThree()
         {
             ETT985Form form = Open(2);
             F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
-            DataTable nmea = F<DataTable>(form, "dataTableNmeaUserDefined");
+            DataTable nmea = F<DataTable>(form, "dataTableNmeaUserDefined").Clone();
             DataGridView grid = F<DataGridView>(form, "dataGridViewNMEA_userDefined");
             for (int i = 0; i < 3; i++) nmea.Rows.Add("Row" + i, "$GPGGA,1");
-            IntPtr h = grid.Handle;
-            Application.DoEvents();
+            new FileReadWrite().writeNMEAToFile("user.nmea", nmea);
+            F<OpenFileDialog>(form, "openFileDialogReadNmeaUser").FileName = Path.Combine(dir, "user.nmea");
+            AnswerDialog("");
+            Call(form, "buttonReadNmeaFile_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "Row0", "Row1", "Row2" }, Shown(grid, 0));
             Call(form, "onUserNmeaRowCountChanged", grid, EventArgs.Empty);
             Assert.False(grid.AllowUserToAddRows);
             Close(form);

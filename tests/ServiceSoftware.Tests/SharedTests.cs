@@ -30,7 +30,7 @@ namespace ServiceSoftware.Tests
             Assert.Equal("\"Fmax\" must be an integer number", TableTransducerColumns.validateFormat("Fmax", "12.5", false));
 
             Assert.Equal("", TableEchosounderColumns.validateFreq("38,5"));
-            Assert.Equal("must be between 0 and 999.9 kHz", TableEchosounderColumns.validateFreq("abc"));
+            Assert.Equal("must be between 10 and 999.9 kHz", TableEchosounderColumns.validateFreq("abc"));
         }
     }
 }
