@@ -272,6 +272,9 @@ namespace GALTAVEX
 
             dataTableCode.Columns.Add("Serial No.", typeof(System.Int64));
             dataTableCode.Columns.Add("Activation Code", typeof(System.Int32));
+            // Read before binding, as Mono's grid starts a blank new row when the first row comes
+            // into a bound empty table.
+            textFileWriter.readActivationCodesFromFile(ACTIVATION_CODE_FILE_NAME, dataTableCode);
 
             dataViewCode = new System.Data.DataView(dataTableCode);
 
@@ -283,8 +286,6 @@ namespace GALTAVEX
             active_column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             active_column = dataGridViewCode.Columns[1];
             active_column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-
-            textFileWriter.readActivationCodesFromFile(ACTIVATION_CODE_FILE_NAME, dataTableCode);
         }
 
         public void addMeasurment(float x, float Zr, float Ph, float Bt, float Gt)

@@ -134,6 +134,7 @@ namespace ServiceSoftware.Tests
             Close(form);
 
             form = Open(2);
+            Assert.Equal(new object[] { 4660L }, Shown(F<DataGridView>(form, "dataGridViewCode"), 0));
             ActivationCode code = form.getCodeArray().Single();
             Assert.Equal(4660, code.Id);
             Assert.Equal(12345, code.Code);
