@@ -83,7 +83,7 @@ namespace GALTAVEX
 
         float fMin = 0;
         float fMax = 0;
-        int Qmax = 0;
+        int Qmin = 0;
         int nZmin = 0;
         int nZmax = 0;
         bool hasPresets = false;
@@ -847,8 +847,9 @@ namespace GALTAVEX
             records[i++] = "Quality Factor (Q): ";
             records[i++] = fQualityFactor.ToString("#0.0");
             records[i++] = "";
+            // Qmin holds the preset's Qmax column, so it is shown under "Max".
             if (hasPresets)
-                records[i++] = (Qmax).ToString();
+                records[i++] = (Qmin).ToString();
             else
                 records[i++] = "";
 
@@ -909,12 +910,12 @@ namespace GALTAVEX
 
         }
 
-        public void setBoundary(float fMin, float fMax, int Qmax, int nZmin, int nZmax)
+        public void setBoundary(float fMin, float fMax, int Qmin, int nZmin, int nZmax)
         {
             hasPresets = true;
             this.fMin = fMin;
             this.fMax = fMax;
-            this.Qmax = Qmax;
+            this.Qmin = Qmin;
             this.nZmin = nZmin;
             this.nZmax = nZmax;
         }
@@ -924,7 +925,7 @@ namespace GALTAVEX
             hasPresets = false;
             fMin = 0;
             fMax = 0;
-            Qmax = 0;
+            Qmin = 0;
         }
 
         public void saveMeasurments(string myFilePath)

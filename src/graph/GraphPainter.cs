@@ -57,7 +57,7 @@ namespace GALTAVEX.graph
         float fBandEndFreq;
         float fMin = 0;
         float fMax = 0;
-        int Qmax = 0;
+        int Qmin = 0;
         int Zmin;
         int Zmax;
 
@@ -437,11 +437,11 @@ namespace GALTAVEX.graph
             paintAll(graphicsEcho);
         }
 
-        public void setBoundary(float fMin, float fMax, int Qmax, int Zmin, int Zmax)
+        public void setBoundary(float fMin, float fMax, int Qmin, int Zmin, int Zmax)
         {
             this.fMin = fMin;
             this.fMax = fMax;
-            this.Qmax = Qmax;
+            this.Qmin = Qmin;
             this.Zmin = Zmin;
             this.Zmax = Zmax;
             paintAll(graphicsEcho);
