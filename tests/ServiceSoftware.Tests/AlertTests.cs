@@ -15,13 +15,13 @@ using Xunit;
 namespace ServiceSoftware.Tests
 {
     /// <summary>
-    /// The alert (BAM) tester through its real container, handler and rows: sentences are fed where
+    /// The alert (BAM) tester window through its real container, handler and rows: sentences are fed where
     /// the UDP listener hands them over (Mono binds no multicast socket), what is sent goes out on
     /// the handler's UDP socket to a receiver on 127.0.0.1.
     /// </summary>
     public class AlertTests : IDisposable
     {
-        private readonly Form form = new Form();
+        private readonly Form form;
         private readonly UserControlAlertsContainer container;
         private readonly AlertContainerHandler handler;
         private readonly UdpClient receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
@@ -33,10 +33,9 @@ namespace ServiceSoftware.Tests
         {
             GALTAVEX.Settings.Network.Default.NetworkName = "";
             AlertFileWriter.LOG_FOLDER = Path.Combine(tempDir, "BAM_Log");
-            container = new UserControlAlertsContainer() { Dock = DockStyle.Fill };
+            form = new AlertTesterForm(3);
+            container = Ui.All<UserControlAlertsContainer>(form).Single();
             handler = container.alertContainerHandler;
-            form.ClientSize = new Size(1000, 600);
-            form.Controls.Add(container);
             form.Show();
             port = ((IPEndPoint)receiver.Client.LocalEndPoint).Port;
             Find<TextBox>("textBoxUdpAddress").Text = "127.0.0.1";
@@ -90,17 +89,6 @@ namespace ServiceSoftware.Tests
             Feed("SDALF,1,1,0,,B,W," + state + ",,1023" + instance + "," + instance + ",1,0," + text);
         }
 
-        private static bool Pump(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-            return done();
-        }
-
         /// <summary>
         /// Runs a handler method on another thread, as its timer does, while the UI thread pumps.
         /// </summary>
@@ -109,7 +97,7 @@ namespace ServiceSoftware.Tests
             MethodInfo m = typeof(AlertContainerHandler).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
             Thread thread = new Thread(() => m.Invoke(handler, new object[] { null, null })) { IsBackground = true };
             thread.Start();
-            Assert.True(Pump(() => !thread.IsAlive));
+            Assert.True(Ui.PumpUntil(() => !thread.IsAlive));
         }
 
         /// <summary>
@@ -118,8 +106,8 @@ namespace ServiceSoftware.Tests
         private void AssertAlcFlash(Color color)
         {
             Label labelAlc = Find<Label>("labelAlc");
-            Assert.True(Pump(() => labelAlc.BackColor == color));
-            Assert.True(Pump(() => labelAlc.BackColor == Color.White));
+            Assert.True(Ui.PumpUntil(() => labelAlc.BackColor == color));
+            Assert.True(Ui.PumpUntil(() => labelAlc.BackColor == Color.White));
         }
 
         private string Received(int timeoutMs = 2000)
@@ -274,7 +262,7 @@ namespace ServiceSoftware.Tests
             {
                 Environment.SetEnvironmentVariable("PATH", path);
             }
-            Assert.True(Pump(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0));
+            Assert.True(Ui.PumpUntil(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0));
             Assert.Equal(Path.GetFullPath(AlertFileWriter.LOG_FOLDER), File.ReadAllText(opened).Trim());
 
             Find<Button>("buttonDeleteLogs").PerformClick();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -56,63 +55,63 @@ namespace ServiceSoftware.Tests
             tabs.TabPages[1].Controls[0].Controls.OfType<Button>().Single(b => b.Text.StartsWith("CD401")).PerformClick();
 
             CD401_MR tool = Opened<CD401_MR>().Single(f => f != form);
-            Assert.Equal(2, Get<int>(tool, "userPermitions"));
+            Assert.Equal(2, Ui.Field<int>(tool, "userPermitions"));
             Assert.False(launcher.Visible);
             tool.Close();
-            Assert.Equal(2, Opened<SelectTestForm>().Single(f => f != launcher).Level);
+            Assert.Equal(2, Ui.Field<int>(Opened<SelectTestForm>().Single(f => f != launcher), "level"));
         }
 
         [Fact]
         public void ComPortListsTheComLinkOpensItAndAFailedReconnectDisablesStart()
         {
             File.WriteAllBytes(Path.Combine(dir, "fw.bin"), new byte[10]);
-            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Ui.Field<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
             Assert.Equal(new[] { "COM5" }, Connect(null));
-            Assert.Equal("Connected to COM5", Get<Label>(form, "labelConnectedTo").Text);
+            Assert.Equal("Connected to COM5", Ui.Field<Label>(form, "labelConnectedTo").Text);
             Assert.Equal(4800, Port().BaudRate);
-            Assert.True(Get<Button>(form, "buttonUpgrade").Enabled);
+            Assert.True(Ui.Field<Button>(form, "buttonUpgrade").Enabled);
 
             // The device is gone by the time the port is chosen.
             Connect(() => device.Dispose());
-            Assert.Equal("Error connecting to COM5", Get<Label>(form, "labelConnectedTo").Text);
-            Assert.False(Get<Button>(form, "buttonUpgrade").Enabled);
+            Assert.Equal("Error connecting to COM5", Ui.Field<Label>(form, "labelConnectedTo").Text);
+            Assert.False(Ui.Field<Button>(form, "buttonUpgrade").Enabled);
         }
 
         [Fact]
         public void StartSendsTheUpgradeCommandAndTheRepliesDriveTheSteps()
         {
             File.WriteAllBytes(Path.Combine(dir, "fw.bin"), new byte[10]);
-            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Ui.Field<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
             Connect(null);
-            Get<Button>(form, "buttonUpgrade").PerformClick();
+            Ui.Field<Button>(form, "buttonUpgrade").PerformClick();
             Assert.Equal("$PSKPCPPCUPGD,0,48,4\r\n", device.Take(22));
 
             Reply("$PSKPCPPCBOOT,2.05,\r\n");
-            Assert.Equal("BOOT VER.: 2.05", Get<Label>(form, "labelBoot").Text);
+            Assert.Equal("BOOT VER.: 2.05", Ui.Field<Label>(form, "labelBoot").Text);
 
             // A reply split over two reads is handled once it is whole.
             Reply("$PSKPCPPCFB");
-            Assert.Equal("", Get<Label>(form, "label9").Text);
+            Assert.Equal("", Ui.Field<Label>(form, "label9").Text);
             Reply("CK,ACK,1\r\n");
-            Assert.StartsWith("ACK received. Please restart Compact display.", Get<Label>(form, "label9").Text);
+            Assert.StartsWith("ACK received. Please restart Compact display.", Ui.Field<Label>(form, "label9").Text);
             Reply("$PSKPCPPCFBCK,NACK,0\r\n");
-            Assert.StartsWith("NACK received", Get<Label>(form, "label9").Text);
+            Assert.StartsWith("NACK received", Ui.Field<Label>(form, "label9").Text);
 
             Reply("$UNABLE_TO_ERASE_EXTERNAL_FLASH\r\n");
-            Assert.Equal("Unable to erase external flash", Get<Label>(form, "labelStatus").Text);
+            Assert.Equal("Unable to erase external flash", Ui.Field<Label>(form, "labelStatus").Text);
             Reply("$UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,\r\n");
-            Assert.Equal("UPGRADE FINISHED", Get<Label>(form, "labelStatus").Text);
+            Assert.Equal("UPGRADE FINISHED", Ui.Field<Label>(form, "labelStatus").Text);
 
             Reply("$WAITING_RX_COMMAND\r\n");
             Assert.Equal("$PSKPPCCPBOOT,1,NOW\r\n", device.Take(21));
             Assert.Equal(115200, Port().BaudRate);
-            Assert.Equal("Sent boot command, high speed", Get<Label>(form, "labelStatus").Text);
+            Assert.Equal("Sent boot command, high speed", Ui.Field<Label>(form, "labelStatus").Text);
 
             // Stop: replies are ignored until Start is pressed again.
-            Get<Button>(form, "buttonStopSending").PerformClick();
+            Ui.Field<Button>(form, "buttonStopSending").PerformClick();
             Reply("$PSKPCPPCBOOT,3.00,\r\n");
-            Assert.Equal("BOOT VER.: 2.05", Get<Label>(form, "labelBoot").Text);
-            Assert.True(Get<Button>(form, "buttonUpgrade").Enabled);
+            Assert.Equal("BOOT VER.: 2.05", Ui.Field<Label>(form, "labelBoot").Text);
+            Assert.True(Ui.Field<Button>(form, "buttonUpgrade").Enabled);
         }
 
         [Fact]
@@ -120,18 +119,18 @@ namespace ServiceSoftware.Tests
         {
             byte[] firmware = Enumerable.Range(0, 700).Select(i => (byte)(i * 7 % 251)).ToArray();
             File.WriteAllBytes(Path.Combine(dir, "fw.bin"), firmware);
-            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Ui.Field<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
             Connect(null);
             List<string> progress = Progress();
-            Get<Button>(form, "buttonUpgrade").PerformClick();
+            Ui.Field<Button>(form, "buttonUpgrade").PerformClick();
             device.Take(22);
 
             Reply("$WAITING_BINARY_DOWNLOAD\r\n");
-            Assert.Equal("Sending binary file, please wait", Get<Label>(form, "labelStatus").Text);
-            Assert.True(Pump(() => Get<Label>(form, "labelStatus").Text == "Success, file sent", 6000));
+            Assert.Equal("Sending binary file, please wait", Ui.Field<Label>(form, "labelStatus").Text);
+            Assert.True(Ui.PumpUntil(() => Ui.Field<Label>(form, "labelStatus").Text == "Success, file sent", 6000));
             Assert.Equal(firmware, device.TakeBytes(700));
             Assert.Contains("100%", progress);
-            Assert.True(Get<Button>(form, "buttonUpgrade").Enabled);
+            Assert.True(Ui.Field<Button>(form, "buttonUpgrade").Enabled);
         }
 
         [Fact]
@@ -139,12 +138,12 @@ namespace ServiceSoftware.Tests
         {
             byte[] firmware = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();
             File.WriteAllBytes(Path.Combine(dir, "fw.bin"), firmware);
-            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Ui.Field<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
             Connect(null);
             List<string> progress = Progress();
 
-            Get<Button>(form, "button1").PerformClick();
-            Assert.True(Pump(() => Get<Label>(form, "labelStatus").Text == "Success, file sent", 6000));
+            Ui.Field<Button>(form, "button1").PerformClick();
+            Assert.True(Ui.PumpUntil(() => Ui.Field<Label>(form, "labelStatus").Text == "Success, file sent", 6000));
             Assert.Equal(firmware, device.TakeBytes(100));
             Assert.Contains("100%", progress);
             Assert.DoesNotContain("256%", progress);
@@ -154,7 +153,7 @@ namespace ServiceSoftware.Tests
         public void ClosingTheWindowDuringATransferLeavesTheProgramRunning()
         {
             File.WriteAllBytes(Path.Combine(dir, "fw.bin"), new byte[300]);
-            Get<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Ui.Field<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
             Connect(null);
             // The body of the form's sending thread, run on a thread that catches what escapes it.
             Exception escaped = null;
@@ -166,7 +165,7 @@ namespace ServiceSoftware.Tests
             sending.Start();
             Assert.Equal(300, device.TakeBytes(300).Length);
             form.Close();
-            Assert.True(Pump(() => !sending.IsAlive, 6000));
+            Assert.True(Ui.PumpUntil(() => !sending.IsAlive, 6000));
             Assert.Null(escaped);
             Assert.Single(Opened<SelectTestForm>());
         }
@@ -186,7 +185,7 @@ namespace ServiceSoftware.Tests
                 picker.AcceptButton.PerformClick();
             };
             timer.Start();
-            Get<Button>(form, "buttonChangeComPort").PerformClick();
+            Ui.Field<Button>(form, "buttonChangeComPort").PerformClick();
             timer.Dispose();
             return listed;
         }
@@ -196,41 +195,25 @@ namespace ServiceSoftware.Tests
         {
             SerialPort port = Port();
             device.Send(text);
-            Assert.True(Pump(() => port.BytesToRead >= text.Length, 2000));
+            Assert.True(Ui.PumpUntil(() => port.BytesToRead >= text.Length, 2000));
             typeof(CD401_MR).GetMethod("onBootDataReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { port, null });
         }
 
         private List<string> Progress()
         {
             List<string> shown = new List<string>();
-            Get<Label>(form, "LabProgress").TextChanged += (s, e) => shown.Add(((Label)s).Text);
+            Ui.Field<Label>(form, "LabProgress").TextChanged += (s, e) => shown.Add(((Label)s).Text);
             return shown;
         }
 
         private SerialPort Port()
         {
-            return Get<SerialPort>(Get<RS232Module>(form, "rs232Module"), "m_CommPort");
-        }
-
-        private static T Get<T>(object owner, string field)
-        {
-            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return Ui.Field<SerialPort>(Ui.Field<RS232Module>(form, "rs232Module"), "m_CommPort");
         }
 
         private IEnumerable<T> Opened<T>() where T : Form
         {
             return Application.OpenForms.OfType<T>().Except(before.OfType<T>()).ToList();
-        }
-
-        private static bool Pump(Func<bool> done, int ms)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!done() && sw.ElapsedMilliseconds < ms)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-            return done();
         }
     }
 

@@ -6,7 +6,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using GALTAVEX;
 using GALTAVEX.DL1simulator;
@@ -75,7 +74,7 @@ namespace ServiceSoftware.Tests
         private void deliver(object handler, string callback, byte[] bytes)
         {
             sensor.Send(bytes);
-            Assert.True(waitUntil(() => serialPort().BytesToRead >= bytes.Length, 2000));
+            Assert.True(Ui.PumpUntil(() => serialPort().BytesToRead >= bytes.Length, 2000));
             call(handler, callback, serialPort(), null);
         }
 
@@ -91,20 +90,7 @@ namespace ServiceSoftware.Tests
 
         private static void setPort(Control control, string port)
         {
-            ((ComboBox)control.GetType().GetField("comboBoxCom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control)).Text = port;
-        }
-
-        private static bool waitUntil(Func<bool> condition, int nTimeoutMs)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (sw.ElapsedMilliseconds > nTimeoutMs)
-                    return false;
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-            return true;
+            Ui.Field<ComboBox>(control, "comboBoxCom").Text = port;
         }
 
         private static string sentence(string strType, string strBody)
@@ -132,7 +118,7 @@ namespace ServiceSoftware.Tests
 
             // The sensor's CFG answer is already there; then its SNF, a DAT in two pieces, the
             // first with noise up to a NUL, and a TST. Each callback handles one line.
-            Assert.True(waitUntil(() => serialPort().BytesToRead >= cfg.Length, 2000));
+            Assert.True(Ui.PumpUntil(() => serialPort().BytesToRead >= cfg.Length, 2000));
             call(handler, "callbackAsciiDataReceived", serialPort(), null);
             deliver(handler, "callbackAsciiDataReceived", sentence("SNF", "1,00010,105,1.015,1.015,0.0,0,0,05"));
             string dat = MsgDAT.getMsgDAT(1, 3.5f, 50, -2.5f, 45, 15.5f, 1, 1, 2, true);
@@ -220,7 +206,7 @@ namespace ServiceSoftware.Tests
             RawDataDL2FromFileUserControl fileControl = new RawDataDL2FromFileUserControl();
             IntPtr handle = fileControl.Handle;
             fileControl.replayFile(file);
-            Assert.True(waitUntil(() => fileControl.nMeasurments == 2 && fileControl.labelMode.Text == "", 5000));
+            Assert.True(Ui.PumpUntil(() => fileControl.nMeasurments == 2 && fileControl.labelMode.Text == "", 5000));
             Assert.Equal(1280, fileControl.graph.ch1.Length);
             Assert.Equal(-191f, fileControl.graph.ch1[3]);
             Assert.Equal(-11f, fileControl.graph.ch2[3]);
@@ -263,7 +249,7 @@ namespace ServiceSoftware.Tests
                 Assert.False(crcRight("$" + sent[1]) || crcRight("$" + sent[2]) || crcRight("$" + sent[3]));
                 Assert.Equal(new[] { "01+0350", "06-0035" }, sent.Skip(4));
                 Assert.Equal(4800, sensor.Baud);
-                Assert.True(waitUntil(() => control.listBoxSent.Items.Cast<string>().Any(s => s.EndsWith("$06-0035")), 2000));
+                Assert.True(Ui.PumpUntil(() => control.listBoxSent.Items.Cast<string>().Any(s => s.EndsWith("$06-0035")), 2000));
 
                 // Test mode: the required speed forward, its opposite aft.
                 control.numericUpDownRequiredSpeed.Value = -25;
@@ -279,15 +265,17 @@ namespace ServiceSoftware.Tests
                 // The sending thread ends after the round it is on (which reads the controls
                 // through this thread) and its interval, not to send into the next test's port.
                 Stopwatch sw = Stopwatch.StartNew();
-                waitUntil(() => sw.ElapsedMilliseconds > 200, 1000);
+                Ui.PumpUntil(() => sw.ElapsedMilliseconds > 200, 1000);
             }
         }
 
         [Fact]
         public void SerialFlashPollsEraseStatusAndWritesBitReversedPages()
         {
-            FirmwareDL_RS232UserControl control = new FirmwareDL_RS232UserControl();
-            IntPtr handle = control.Handle;
+            FormDL1 form = new FormDL1(3);
+            form.Show();
+            FirmwareDL_RS232UserControl control = Ui.All<FirmwareDL_RS232UserControl>(form).Single();
+            Ui.All<TabControl>(form).Single().SelectedTab = (TabPage)control.Parent;
             setPort(control, port);
             // 600 bytes: two full pages and a tail of 88 bytes.
             byte[] image = new byte[600];
@@ -296,9 +284,9 @@ namespace ServiceSoftware.Tests
             control.textBoxFile.Text = Path.Combine(tempDir, "fpga.bin");
             File.WriteAllBytes(control.textBoxFile.Text, image);
 
-            call(control, "buttonStart_Click", null, EventArgs.Empty);
+            control.buttonStart.PerformClick();
             Assert.False(control.buttonStart.Enabled);
-            Assert.True(waitUntil(() => control.buttonStart.Enabled, 15000));
+            Assert.True(Ui.PumpUntil(() => control.buttonStart.Enabled, 15000));
             Assert.Equal(115200, sensor.Baud);
 
             Assert.Equal(new byte[10], sensor.TakeBytes(10));
@@ -322,23 +310,16 @@ namespace ServiceSoftware.Tests
             List<byte[]> pages = sent.Where(f => f[9] == 0x04 && f[10] == 0x40).ToList(); // WRITE 0x02
             for (int page = 0; page < 3; page++)
             {
-                Assert.Equal(reverse((byte)page), pages[page][12]);
+                Assert.Equal(Ui.Reversed((byte)page), pages[page][12]);
                 for (int i = 0; i < 256; i++)
                 {
                     int n = page * 256 + i;
-                    Assert.Equal(n < image.Length ? reverse(image[n]) : (byte)0, pages[page][14 + i]);
+                    Assert.Equal(n < image.Length ? Ui.Reversed(image[n]) : (byte)0, pages[page][14 + i]);
                 }
             }
             Assert.Contains("EEPROM erased", control.textBoxProgress.Text);
             Assert.EndsWith("Success" + Environment.NewLine, control.textBoxProgress.Text);
-        }
-
-        private static byte reverse(byte b)
-        {
-            int r = 0;
-            for (int i = 0; i < 8; i++)
-                r |= ((b >> i) & 1) << (7 - i);
-            return (byte)r;
+            form.Dispose();
         }
 
         [Fact]

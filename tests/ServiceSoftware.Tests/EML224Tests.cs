@@ -229,12 +229,10 @@ namespace ServiceSoftware.Tests
             Directory.CreateDirectory(dir);
             string old = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(dir);
-            Form form = new Form();
+            Form form = new EML224Form(3);
             try
             {
-                EML_sensor_UserControl control = new EML_sensor_UserControl();
-                form.Controls.Add(control);
-                form.Show();
+                EML_sensor_UserControl control = Ui.All<EML_sensor_UserControl>(form).Single();
                 // A dialog still up after 5 s is closed here, so the test ends either way.
                 bool bDialogLeftOpen = false;
                 Timer watchdog = new Timer() { Interval = 5000 };
@@ -246,23 +244,16 @@ namespace ServiceSoftware.Tests
                 };
                 watchdog.Start();
 
-                // With no COM port the search ends at once.
-                control.findSensor();
-                DateTime end = DateTime.Now.AddSeconds(8);
-                while (!control.buttonFindSensor.Enabled && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(10);
-                }
+                // Shown starts the search, which with no COM port ends at once.
+                form.Show();
+                Assert.True(Ui.PumpUntil(() => control.labelComPort.Text == "Not found" && control.buttonFindSensor.Enabled, 8000));
                 watchdog.Stop();
-
-                Assert.Equal("Not found", control.labelComPort.Text);
                 Assert.False(bDialogLeftOpen);
                 Assert.Null(FormPleaseWait.formPlaseWait);
             }
             finally
             {
-                form.Close();
+                form.Dispose();
                 Directory.SetCurrentDirectory(old);
                 Directory.Delete(dir, true);
             }

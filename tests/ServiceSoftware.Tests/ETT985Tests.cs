@@ -34,16 +34,6 @@ namespace ServiceSoftware.Tests
             try { Directory.Delete(dir, true); } catch { }
         }
 
-        private static T F<T>(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, ANY);
-                if (f != null) return (T)f.GetValue(o);
-            }
-            throw new MissingFieldException(name);
-        }
-
         private static object Call(object o, string name, params object[] args)
         {
             return o.GetType().GetMethod(name, ANY).Invoke(o, args);
@@ -58,11 +48,11 @@ namespace ServiceSoftware.Tests
             return form;
         }
 
-        private static MsgDispatcher D(ETT985Form form) { return F<MsgDispatcher>(form, "msgDispatcher"); }
+        private static MsgDispatcher D(ETT985Form form) { return Ui.Field<MsgDispatcher>(form, "msgDispatcher"); }
 
         private static void Feed(ETT985Form form, params string[] lines)
         {
-            CircularBuffer buffer = F<CircularBuffer>(D(form), "circularBuffer");
+            CircularBuffer buffer = Ui.Field<CircularBuffer>(D(form), "circularBuffer");
             foreach (string line in lines)
             {
                 byte[] bytes = Encoding.ASCII.GetBytes(line);
@@ -73,11 +63,11 @@ namespace ServiceSoftware.Tests
 
         private static void Select(ETT985Form form, string page)
         {
-            TabPage tab = F<TabPage>(form, page);
-            Call(form, "tabControl1_Selecting", F<TabControl>(form, "tabControlAbout"), new TabControlCancelEventArgs(tab, 0, false, TabControlAction.Selecting));
+            TabPage tab = Ui.Field<TabPage>(form, page);
+            Call(form, "tabControl1_Selecting", Ui.Field<TabControl>(form, "tabControlAbout"), new TabControlCancelEventArgs(tab, 0, false, TabControlAction.Selecting));
         }
 
-        private static string Text(ETT985Form form, string control) { return F<Control>(form, control).Text; }
+        private static string Text(ETT985Form form, string control) { return Ui.Field<Control>(form, control).Text; }
 
         /// <summary>
         /// Stops the form's timers, lets calls already waiting for the UI thread run, and closes it.
@@ -85,9 +75,9 @@ namespace ServiceSoftware.Tests
         private static void Close(ETT985Form form)
         {
             form.stopTransResTimer();
-            F<System.Timers.Timer>(form, "timerEcho").Stop();
+            Ui.Field<System.Timers.Timer>(form, "timerEcho").Stop();
             for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
-            F<System.Timers.Timer>(form, "timerLedEcho").Stop();
+            Ui.Field<System.Timers.Timer>(form, "timerLedEcho").Stop();
             Application.DoEvents();
             form.Dispose();
         }
@@ -96,9 +86,9 @@ namespace ServiceSoftware.Tests
         public void TesterOpensWithSetupEchoTransducerAndAboutAndTheTablesTabsOnRequest()
         {
             ETT985Form form = Open(2);
-            TabControl tabs = F<TabControl>(form, "tabControlAbout");
+            TabControl tabs = Ui.Field<TabControl>(form, "tabControlAbout");
             Assert.Equal(new[] { "Setup", "Echo Simulator", "Transducer Test", "About" }, tabs.TabPages.Cast<TabPage>().Select(p => p.Text));
-            F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
+            Ui.Field<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
             Assert.Equal(7, tabs.TabPages.Count);
             Close(form);
         }
@@ -113,14 +103,14 @@ namespace ServiceSoftware.Tests
                 Assert.StartsWith("$PNLTMS,5", device.TakeUntil("\r\n"));
                 // Bounded wait until the search has given up and removed its wait form.
                 System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
-                while (sw.ElapsedMilliseconds < 10000 && !(F<Button>(form, "buttonRetry").Enabled && FormPleaseWait.formPlaseWait == null))
+                while (sw.ElapsedMilliseconds < 10000 && !(Ui.Field<Button>(form, "buttonRetry").Enabled && FormPleaseWait.formPlaseWait == null))
                 {
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(10);
                 }
                 Assert.Equal("ETT not detected, please switch it on,", Text(form, "labelComPortErrMsg_A"));
                 Assert.Equal("Retry", Text(form, "buttonRetry"));
-                Assert.True(F<Panel>(form, "panelRetray").Visible);
+                Assert.True(Ui.Field<Panel>(form, "panelRetray").Visible);
                 Close(form);
             }
         }
@@ -129,7 +119,7 @@ namespace ServiceSoftware.Tests
         public void ActivationCodesAreSavedAndReadAgainByTheNextTester()
         {
             ETT985Form form = Open(2);
-            F<DataTable>(form, "dataTableCode").Rows.Add(4660L, 12345);
+            Ui.Field<DataTable>(form, "dataTableCode").Rows.Add(4660L, 12345);
             Call(form, "buttonSaveActivationCodes_Click", null, EventArgs.Empty);
             Close(form);
 
@@ -154,14 +144,14 @@ namespace ServiceSoftware.Tests
                 MsgNmeaParamTransf.getMsgBuffer2("Position", "$GPGGA,1,2*3F"),
                 Msg.getMsgBufferNLT(Msg.TYPE_SELFTEST_RES, "0064"));
 
-            Assert.Equal(0x1234, F<int>(D(form), "nGALTAVEX_ID"));
+            Assert.Equal(0x1234, Ui.Field<int>(D(form), "nGALTAVEX_ID"));
             Assert.Equal("ver_2.00", Text(form, "labelFirmwareVersion"));
             Assert.Equal("Skipper Presets Version: 1.05", Text(form, "groupBoxSkiperPresets"));
-            DataRow skipper = F<DataTable>(form, "dataTableTransducerSkipper").Rows.Cast<DataRow>().Single();
+            DataRow skipper = Ui.Field<DataTable>(form, "dataTableTransducerSkipper").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { true, "ETN200", "210", "190", "200", "50", "1800", "2200", "0.5", "10" }, skipper.ItemArray);
-            Assert.Equal("MYTRANS", F<DataTable>(form, "dataTableTransducerUser").Rows.Cast<DataRow>().Single()["Title"]);
-            Assert.Equal("$SDDPT,1.0,0.0", F<DataTable>(form, "dataTableNmeaPredefined").Rows[0][1]);
-            Assert.Equal("$GPGGA,1,2*3F", F<DataTable>(form, "dataTableNmeaUserDefined").Rows[0][1]);
+            Assert.Equal("MYTRANS", Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Cast<DataRow>().Single()["Title"]);
+            Assert.Equal("$SDDPT,1.0,0.0", Ui.Field<DataTable>(form, "dataTableNmeaPredefined").Rows[0][1]);
+            Assert.Equal("$GPGGA,1,2*3F", Ui.Field<DataTable>(form, "dataTableNmeaUserDefined").Rows[0][1]);
             Assert.Equal("OK, measured: 100 Ohm", Text(form, "labelSelftestResult"));
             Close(form);
         }
@@ -195,28 +185,28 @@ namespace ServiceSoftware.Tests
             Directory.CreateDirectory(Path.Combine("ReferenceFiles", "ExpectedImages"));
             using (Bitmap b = new Bitmap(4, 4)) b.Save(Path.Combine("ReferenceFiles", "ExpectedImages", "echo1.png"));
             ETT985Form form = Open(2);
-            AddEchoPreset(F<DataTable>(form, "dataTableEchosounderUser"), "My echo");
+            AddEchoPreset(Ui.Field<DataTable>(form, "dataTableEchosounderUser"), "My echo");
             Call(form, "buttonSaveEchoUsersPresets_Click", null, EventArgs.Empty);
-            ComboBox presets = F<ComboBox>(form, "comboBoxEchosoundPresets");
+            ComboBox presets = Ui.Field<ComboBox>(form, "comboBoxEchosoundPresets");
             Assert.Equal("My echo", presets.Items.Cast<string>().Single());
 
             Select(form, "tabPageEchoSimulator");
-            Assert.Equal(1, F<int>(D(form), "nState"));
+            Assert.Equal(1, Ui.Field<int>(D(form), "nState"));
             presets.SelectedIndex = 0;
             Assert.Equal("50.0", Text(form, "textBoxEchoFreq"));
             Assert.Equal("20.0", Text(form, "textBoxEchoBottDepth"));
             Assert.Equal("45", Text(form, "labelMinFreq"));
             Assert.Equal("A comment", Text(form, "textBoxEchoComment"));
-            Assert.NotNull(F<PictureBox>(form, "pictureBoxExpectedImage").BackgroundImage);
+            Assert.NotNull(Ui.Field<PictureBox>(form, "pictureBoxExpectedImage").BackgroundImage);
             Assert.Equal(45, form.nCriteriaMinFreq);
 
             Call(form, "buttonEchosounderStartEchoSending_Click", null, EventArgs.Empty);
-            Assert.False(F<TextBox>(form, "textBoxEchoFreq").Enabled);
-            Assert.Equal(2, F<int>(D(form).echosounderTester, "nUnderState"));
+            Assert.False(Ui.Field<TextBox>(form, "textBoxEchoFreq").Enabled);
+            Assert.Equal(2, Ui.Field<int>(D(form).echosounderTester, "nUnderState"));
             Assert.Equal("Stop Echo Sending", Text(form, "buttonEchosounderStartEchoSending"));
             Call(form, "buttonStopEcho_Click", null, EventArgs.Empty);
-            Assert.True(F<TextBox>(form, "textBoxEchoFreq").Enabled);
-            Assert.Equal(0, F<int>(D(form).echosounderTester, "nUnderState"));
+            Assert.True(Ui.Field<TextBox>(form, "textBoxEchoFreq").Enabled);
+            Assert.Equal(0, Ui.Field<int>(D(form).echosounderTester, "nUnderState"));
             Close(form);
         }
 
@@ -231,12 +221,12 @@ namespace ServiceSoftware.Tests
 
             Feed(form, Msg.getMsgBufferNLT(Msg.TYPE_ECHO_RESULT, "1F4,64,A,2"));
             Assert.Equal("50.0", Text(form, "labelPulseFreq"));
-            Assert.Equal(Color.Green, F<Label>(form, "labelPulseFreq").ForeColor);
-            Assert.Equal(Color.Green, F<Label>(form, "labelPulseVpp").ForeColor);
+            Assert.Equal(Color.Green, Ui.Field<Label>(form, "labelPulseFreq").ForeColor);
+            Assert.Equal(Color.Green, Ui.Field<Label>(form, "labelPulseVpp").ForeColor);
 
             Feed(form, Msg.getMsgBufferNLT(Msg.TYPE_ECHO_RESULT, "258,64,A,2"));
-            Assert.Equal(Color.Red, F<Label>(form, "labelPulseFreq").ForeColor);
-            Assert.Equal(Color.Green, F<Label>(form, "labelPulseWidth").ForeColor);
+            Assert.Equal(Color.Red, Ui.Field<Label>(form, "labelPulseFreq").ForeColor);
+            Assert.Equal(Color.Green, Ui.Field<Label>(form, "labelPulseWidth").ForeColor);
             Assert.Equal("Measured frequency out of spec", Text(form, "labelStatusEchoSounder"));
 
             Feed(form, Msg.getMsgBufferNLT(Msg.TYPE_ECHO_RESULT, "1F4,64,A,2"));
@@ -248,7 +238,7 @@ namespace ServiceSoftware.Tests
         public void EchoFieldClicksClearTheirOwnErrorAndFishModeKeepsTheTransducerPreset()
         {
             ETT985Form form = Open(2);
-            TextBox depth = F<TextBox>(form, "textBoxEchoBottDepth");
+            TextBox depth = Ui.Field<TextBox>(form, "textBoxEchoBottDepth");
             depth.Text = "1";
             Call(form, "textBoxEchoBottDepth_Validated", depth, EventArgs.Empty);
             Assert.Equal(Color.Red, depth.ForeColor);
@@ -257,13 +247,13 @@ namespace ServiceSoftware.Tests
             Assert.Equal(Color.Black, depth.ForeColor);
             Assert.Equal("", Text(form, "labelEchoErrMsg"));
 
-            F<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", "55", "45", "200", "50", "40", "61", "0.5", "20");
+            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", "55", "45", "200", "50", "40", "61", "0.5", "20");
             form.updateTransducerPresets();
-            ComboBox transducer = F<ComboBox>(form, "comboBoxTransdPresets");
+            ComboBox transducer = Ui.Field<ComboBox>(form, "comboBoxTransdPresets");
             transducer.SelectedIndex = 0;
-            F<CheckBox>(form, "checkBoxFishMode").Checked = true;
+            Ui.Field<CheckBox>(form, "checkBoxFishMode").Checked = true;
             Assert.Equal(0, transducer.SelectedIndex);
-            Assert.True(F<Panel>(form, "panelFishValues").Enabled);
+            Assert.True(Ui.Field<Panel>(form, "panelFishValues").Enabled);
             Close(form);
         }
 
@@ -273,11 +263,11 @@ namespace ServiceSoftware.Tests
         /// </summary>
         private static void Sweep(ETT985Form form, string fmax, string fmin)
         {
-            F<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", fmax, fmin, "200", "50", "40", "61", "0.5", "20");
+            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", fmax, fmin, "200", "50", "40", "61", "0.5", "20");
             form.updateTransducerPresets();
             Select(form, "tabPageTransducerTest");
-            F<ComboBox>(form, "comboBoxTransdPresets").SelectedIndex = 0;
-            Button start = F<Button>(form, "buttonStart");
+            Ui.Field<ComboBox>(form, "comboBoxTransdPresets").SelectedIndex = 0;
+            Button start = Ui.Field<Button>(form, "buttonStart");
             Call(form, "buttonStart_Click", start, EventArgs.Empty);
             Assert.Equal("Stop", start.Text);
             for (int freq = 400; freq <= 610; freq += 5)
@@ -293,7 +283,7 @@ namespace ServiceSoftware.Tests
         {
             ETT985Form form = Open(2);
             Sweep(form, "55", "45");
-            Assert.Equal(2, F<int>(D(form), "nState"));
+            Assert.Equal(2, Ui.Field<int>(D(form), "nState"));
             Assert.Equal("Start", Text(form, "buttonStart"));
             Assert.Equal("61.0", Text(form, "labelFreqTransd"));
             Assert.Equal("50.5", Text(form, "labelResonantFreq"));
@@ -303,7 +293,7 @@ namespace ServiceSoftware.Tests
             Assert.Equal("100", Text(form, "labelDesignFreq_Z"));
             Assert.NotEqual("0.0", Text(form, "labelBandwidth"));
             Assert.Equal("OK. Test passed", Text(form, "labelTransTestResult"));
-            Assert.True(F<Button>(form, "buttonPrint").Enabled);
+            Assert.True(Ui.Field<Button>(form, "buttonPrint").Enabled);
 
             string[] report = D(form).transducerTest.getTransducerTestResultsStrings();
             int q = Array.IndexOf(report, "Quality Factor (Q): ");
@@ -315,7 +305,7 @@ namespace ServiceSoftware.Tests
             form = Open(2);
             Sweep(form, "60", "55");
             Assert.Equal("Error. Resonant frequency outside expected range", Text(form, "labelTransTestResult"));
-            Assert.Equal(Color.Red, F<Label>(form, "labelTransTestResult").ForeColor);
+            Assert.Equal(Color.Red, Ui.Field<Label>(form, "labelTransTestResult").ForeColor);
             Close(form);
         }
 
@@ -337,8 +327,8 @@ namespace ServiceSoftware.Tests
             Assert.Equal((61.0).ToString("#0.0"), lines[42 * 5]);
 
             Call(form, "buttonPrint_Click", null, EventArgs.Empty);
-            Print.PrintPreviewForm preview = F<Print.PrintPreviewForm>(form, "printPreviewForm");
-            Assert.Same(F<object>(form, "trasducerGraphPainter"), preview.GraphPanel);
+            Print.PrintPreviewForm preview = Ui.Field<Print.PrintPreviewForm>(form, "printPreviewForm");
+            Assert.Same(Ui.Field<object>(form, "trasducerGraphPainter"), preview.GraphPanel);
             using (Bitmap page = new Bitmap(800, 1000))
             using (Graphics g = Graphics.FromImage(page))
                 preview.GraphPanel.paintAllNotBackground(g);
@@ -350,7 +340,7 @@ namespace ServiceSoftware.Tests
         public void SkipperTableUpgradeKeepsEveryEnabledFlagByTitleAndUserTitlesAreChecked()
         {
             ETT985Form form = Open(2);
-            DataTable skipper = F<DataTable>(form, "dataTableTransducerSkipper");
+            DataTable skipper = Ui.Field<DataTable>(form, "dataTableTransducerSkipper");
             DataTable file = skipper.Clone();
             foreach (string title in new[] { "ETN024", "ETN200", "ETN050" })
                 file.Rows.Add(true, title, "210", "190", "200", "50", "180", "220", "0.5", "10");
@@ -361,11 +351,11 @@ namespace ServiceSoftware.Tests
             Call(form, "buttonUpdateLastTransdVersion_Click", null, EventArgs.Empty);
             Assert.Equal(new object[] { false, false, false }, skipper.Rows.Cast<DataRow>().Select(r => r["Enabled"]));
             Assert.Equal("Skipper Presets Version: 1.10", Text(form, "groupBoxSkiperPresets"));
-            Assert.Equal(3, F<ComboBox>(form, "comboBoxTransdPresets").Items.Count);
+            Assert.Equal(3, Ui.Field<ComboBox>(form, "comboBoxTransdPresets").Items.Count);
 
-            F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
-            F<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
-            DataGridView grid = F<DataGridView>(form, "dataGridViewTransducerUser");
+            Ui.Field<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
+            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
+            DataGridView grid = Ui.Field<DataGridView>(form, "dataGridViewTransducerUser");
             IntPtr h = grid.Handle;
             // Mono's grid may hold an empty pending row as well, so the row is found by its title.
             int row = grid.Rows.Cast<DataGridViewRow>().First(r => "ETN200".Equals(r.Cells[1].Value)).Index;
@@ -378,7 +368,7 @@ namespace ServiceSoftware.Tests
         public void SkipperEchoPresetsAreSavedUnderTheVersionAskedForAndCancelSavesNothing()
         {
             ETT985Form form = Open(2);
-            AddEchoPreset(F<DataTable>(form, "dataTableEchosounderSkipper"), "Skipper echo");
+            AddEchoPreset(Ui.Field<DataTable>(form, "dataTableEchosounderSkipper"), "Skipper echo");
             string file = Path.Combine("EttPresets", "PresetsEchosounder.ep");
 
             AnswerVersionDialog(null);
@@ -389,7 +379,7 @@ namespace ServiceSoftware.Tests
             Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
             Assert.Equal("2.01", FileReadWrite.readVersion(file));
             Assert.Equal("Skipper Echosounder Simulator Presets 2.01", Text(form, "groupBox19"));
-            Assert.Equal("Skipper echo", F<ComboBox>(form, "comboBoxEchosoundPresets").Items.Cast<string>().Single());
+            Assert.Equal("Skipper echo", Ui.Field<ComboBox>(form, "comboBoxEchosoundPresets").Items.Cast<string>().Single());
             Close(form);
         }
 
@@ -406,7 +396,7 @@ namespace ServiceSoftware.Tests
                 if (dialog == null || !dialog.Visible) return;
                 timer.Dispose();
                 if (version == null) { dialog.CancelButton.PerformClick(); return; }
-                F<TextBox>(dialog, "textBoxVersion").Text = version;
+                Ui.Field<TextBox>(dialog, "textBoxVersion").Text = version;
                 dialog.AcceptButton.PerformClick();
             };
             timer.Start();
@@ -416,9 +406,9 @@ namespace ServiceSoftware.Tests
         public void UserNmeaRowsStopAtThree()
         {
             ETT985Form form = Open(2);
-            F<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
-            DataTable nmea = F<DataTable>(form, "dataTableNmeaUserDefined");
-            DataGridView grid = F<DataGridView>(form, "dataGridViewNMEA_userDefined");
+            Ui.Field<CheckBox>(form, "checkBoxShowTablesTab").Checked = true;
+            DataTable nmea = Ui.Field<DataTable>(form, "dataTableNmeaUserDefined");
+            DataGridView grid = Ui.Field<DataGridView>(form, "dataGridViewNMEA_userDefined");
             for (int i = 0; i < 3; i++) nmea.Rows.Add("Row" + i, "$GPGGA,1");
             IntPtr h = grid.Handle;
             Application.DoEvents();

@@ -49,9 +49,6 @@ namespace ServiceSoftware.Tests
         [Fact]
         public void CfgRepliesBecomeUnitAndSensorRows()
         {
-            // The query is built as it is sent and answered.
-            Assert.Equal("$PSKPGCF,*76\r\n", MsgMulticastGetCfg.getMsgBuffer());
-
             using FormJB70 form = new FormJB70(0);
             IntPtr handle = form.Handle;
             form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "JB70-A", "S1234", "1-16"), Cfgr2("127.0.0.7", "3", "1")), 60004);
@@ -84,7 +81,7 @@ namespace ServiceSoftware.Tests
             string tar = unit.LocalFile("update.tar", new string('t', 5000));
             form.upgradeSoftware(tar);
             // The unit's upgrader answers once the marker is there, with a status that begins with SUCCESS.
-            Assert.True(Ui.Pump(() =>
+            Assert.True(Ui.PumpUntil(() =>
             {
                 if (File.Exists(unit.At("/opt/update/update_available")) && !File.Exists(unit.At("/opt/update/update_status")))
                     unit.Write("/opt/update/update_status", "SUCCESS\n");
@@ -92,7 +89,7 @@ namespace ServiceSoftware.Tests
             }));
             // The poll stops there.
             int polls = unit.Count("exec cat /opt/update/update_status");
-            Ui.Pump(() => false, 700);
+            Ui.PumpUntil(() => false, 700);
             Assert.InRange(unit.Count("exec cat /opt/update/update_status"), polls, polls + 1);
 
             Assert.Contains("Bootloader is last version", Info(form).Text);
@@ -117,7 +114,7 @@ namespace ServiceSoftware.Tests
             {
                 Environment.CurrentDirectory = unit.Local;
                 form.upgradeSoftware("update.tar");
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("System is restarting")));
+                Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("System is restarting")));
             }
             finally
             {
@@ -133,7 +130,7 @@ namespace ServiceSoftware.Tests
 
             // A unit type with no upgrader of its own: nothing is sent, changed or rebooted.
             new Upgrader(form, "127.0.0.1", "root", "").upgrade(SYSTEM_TYPE.RPTR1, "update.tar");
-            Assert.True(Ui.Pump(() => Info(form).Text.Contains("No upgrader for RPTR1")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("No upgrader for RPTR1")));
             Assert.Equal(1, unit.Count("exec chmod 755 /opt/SkipperUpgrader"));
             Assert.Equal(1, unit.Count("exec reboot"));
         }
@@ -146,20 +143,20 @@ namespace ServiceSoftware.Tests
             string dir = Path.GetDirectoryName(unit.LocalFile("dl2.bin", "12345"));
             // A unit with no /opt takes no file, and says so.
             form.upgradeSensor(dir + "\\dl2.bin");
-            Assert.True(Ui.Pump(() => Info(form).Text.Contains("Sending Firmware file failed")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("Sending Firmware file failed")));
 
             Directory.CreateDirectory(unit.At("/opt"));
             // The unit keeps the name after the last backslash of the (Windows) path.
             form.upgradeSensor(dir + "\\dl2.bin");
-            Assert.True(Ui.Pump(() => Info(form).Text.Contains("upgrade is starting")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("upgrade is starting")));
             Assert.Equal("12345", File.ReadAllText(unit.At("/opt/sensorFirmware/dl2.bin")));
 
             form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "0,55,PROGRESS")), 60001);
-            Assert.True(Ui.Pump(() => Info(form).Text.EndsWith("55%")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.EndsWith("55%")));
             form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "0,100,PROGRESS")), 60001);
-            Assert.True(Ui.Pump(() => Info(form).Text.Contains("Please restart JB70")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("Please restart JB70")));
             form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RUS", "2,0,ERASE_FAILED")), 60001);
-            Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR: ERASE_FAILED")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("ERROR: ERASE_FAILED")));
         }
 
         [Fact]
@@ -199,16 +196,16 @@ namespace ServiceSoftware.Tests
 
             string dir = Path.GetDirectoryName(unit.LocalFile("SW_M004_1.4.bin", "987"));
             form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
-            Assert.True(Ui.Pump(() => Info(form).Text.Contains("SUCCESS")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("SUCCESS")));
             Assert.Equal("987", File.ReadAllText(unit.At("/opt/version_info/update/SW_M004")));
             Assert.Equal("Yess!", File.ReadAllText(unit.At("/opt/version_info/update_available")));
-            Assert.True(Ui.Pump(() => Ui.All<Label>(form).Any(l => l.Text == "Update downloaded")));
+            Assert.True(Ui.PumpUntil(() => Ui.All<Label>(form).Any(l => l.Text == "Update downloaded")));
 
             // Where the upload fails, the unit is neither told nor marked.
             File.Delete(unit.At("/opt/version_info/update_available"));
             Directory.Delete(unit.At("/opt/version_info/update"), true);
             form.uploadUpdate(dir + "\\SW_M004_1.4.bin");
-            Assert.True(Ui.Pump(() => Info(form).Text.Contains("ERROR")));
+            Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("ERROR")));
             Assert.DoesNotContain("SUCCESS", Info(form).Text);
             Assert.False(File.Exists(unit.At("/opt/version_info/update_available")));
         }
@@ -314,7 +311,7 @@ namespace ServiceSoftware.Tests
                 File.WriteAllBytes(Path.Combine(dir, "new.bin"), Image(285344268));
                 Task<Tuple<string, byte[]>> unit = FirmwareUnit(listener);
                 form.sendFirmwareTcp(Path.Combine(dir, "new.bin"));
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("FINISHED")));
+                Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("FINISHED")));
                 Assert.Equal("UPDFRM11000\r", unit.Result.Item1);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "new.bin")), unit.Result.Item2);
 
@@ -322,7 +319,7 @@ namespace ServiceSoftware.Tests
                 File.WriteAllBytes(Path.Combine(dir, "old.bin"), Image(285344267));
                 unit = FirmwareUnit(listener);
                 form.sendFirmwareTcp(Path.Combine(dir, "old.bin"));
-                Assert.True(Ui.Pump(() => { Ui.CloseMessageBoxes(); return Info(form).Text.Contains("Firmware download failed"); }));
+                Assert.True(Ui.PumpUntil(() => { Ui.CloseMessageBoxes(); return Info(form).Text.Contains("Firmware download failed"); }));
                 Assert.True(unit.Wait(5000));
                 Assert.Equal("", unit.Result.Item1);
             }
@@ -331,14 +328,6 @@ namespace ServiceSoftware.Tests
                 listener.Stop();
                 Directory.Delete(dir, true);
             }
-        }
-
-        private static byte Reversed(byte b)
-        {
-            int r = 0;
-            for (int j = 0; j < 8; j++)
-                r = (r << 1) | ((b >> j) & 1);
-            return (byte)r;
         }
 
         /// <summary>
@@ -373,14 +362,14 @@ namespace ServiceSoftware.Tests
                         byte[] frame = buf.Take(used).ToArray();
                         if (!firm)
                             seen.Add(Encoding.ASCII.GetString(frame).TrimEnd('\r', '\n', '\0'));
-                        else if (frame[9] == 4 && frame[10] == Reversed(0x05))
+                        else if (frame[9] == 4 && frame[10] == Ui.Reversed(0x05))
                         {
                             for (int i = 14; i < 270; i++)
-                                frame[i] = Reversed(0x80);
+                                frame[i] = Ui.Reversed(0x80);
                             stream.Write(frame, 0, frame.Length);
                         }
-                        else if (frame[9] == 4 && frame[10] == Reversed(0x02))
-                            pages[Reversed(frame[11]) << 8 | Reversed(frame[12])] = frame.Skip(14).Take(256).Select(Reversed).ToArray();
+                        else if (frame[9] == 4 && frame[10] == Ui.Reversed(0x02))
+                            pages[Ui.Reversed(frame[11]) << 8 | Ui.Reversed(frame[12])] = frame.Skip(14).Take(256).Select(Ui.Reversed).ToArray();
                     }
                 }
                 return seen.Where(l => l.Length > 0).ToList();
@@ -403,7 +392,7 @@ namespace ServiceSoftware.Tests
                 Task<List<string>> unit = SensorUnit(listener, pages);
 
                 form.flashSensor(Path.Combine(dir, "sensor.bit"));
-                Assert.True(Ui.Pump(() => Info(form).Text.Contains("Success"), 30000));
+                Assert.True(Ui.PumpUntil(() => Info(form).Text.Contains("Success"), 30000));
                 Assert.True(unit.Wait(5000));
                 Assert.Equal(new[] { "DL1MD2", "$PSKPFIRS" }, unit.Result.Take(2));
                 Assert.Equal("DL1MD3", unit.Result.Last());

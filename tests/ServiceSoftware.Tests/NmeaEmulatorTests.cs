@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using GALTAVEX;
 using GALTAVEX.NmeaEmulator;
@@ -35,23 +33,6 @@ namespace ServiceSoftware.Tests
         private static List<string> rows(Control parent, string gridName)
         {
             return find<DataGridView>(parent, gridName).Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToList();
-        }
-
-        private static void pumpUntil(Func<bool> done, int timeoutMs)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Application.DoEvents();
-        }
-
-        private static object field(object obj, string name)
-        {
-            return obj.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(obj);
         }
 
         /// <summary>
@@ -86,7 +67,7 @@ namespace ServiceSoftware.Tests
                 rs232.runTransferRateUpdaterTask();
                 try
                 {
-                    pumpUntil(() => form.receiveCtrl.lblTransferRateRec.Text != "R: 0 bytes/s", 5000);
+                    Assert.True(Ui.PumpUntil(() => form.receiveCtrl.lblTransferRateRec.Text != "R: 0 bytes/s", 5000));
                     Assert.StartsWith("R: " + (part1.Length + part2.Length) / 2 + " bytes/s", form.receiveCtrl.lblTransferRateRec.Text);
                 }
                 finally
@@ -117,17 +98,17 @@ namespace ServiceSoftware.Tests
                     panel.buttonSend.PerformClick();
                     Assert.Equal("Open the port first.", panel.labelStatus.Text);
 
-                    ((ComboBox)field(form, "comboBoxComPort")).Text = Path.Combine(dir, "COM8");
-                    ((Button)field(form, "buttonOpenPort")).PerformClick();
+                    Ui.Field<ComboBox>(form, "comboBoxComPort").Text = Path.Combine(dir, "COM8");
+                    Ui.Field<Button>(form, "buttonOpenPort").PerformClick();
                     panel.buttonSend.PerformClick();
                     string custom = Msg.getMsgBuffer("GP", "DPT", "12.5,0.5");
                     Assert.Equal(custom, device.Take(custom.Length));
-                    pumpUntil(() => panel.labelStatus.Text == "Done.", 3000);
+                    Assert.True(Ui.PumpUntil(() => panel.labelStatus.Text == "Done.", 3000));
 
                     panel.checkCorruptCRC.Checked = true;
                     panel.buttonSend.PerformClick();
                     Assert.IsType<MsgWrongCRC>(Msg.parseMessage(device.TakeUntil("\r\n").TrimEnd()));
-                    pumpUntil(() => panel.labelStatus.Text == "Done.", 3000);
+                    Assert.True(Ui.PumpUntil(() => panel.labelStatus.Text == "Done.", 3000));
 
                     // Two lines a message, the empty line skipped, each checksum set right.
                     string file = Path.Combine(dir, "lines.txt");
@@ -142,7 +123,7 @@ namespace ServiceSoftware.Tests
                     string lines = Msg.getMsgBuffer("GP", "DPT", "1.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "2.0,0.5")
                                  + Msg.getMsgBuffer("GP", "DPT", "3.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "4.0,0.5");
                     Assert.Equal(lines, device.Take(lines.Length));
-                    pumpUntil(() => panel.labelStatus.Text == "Done.", 3000);
+                    Assert.True(Ui.PumpUntil(() => panel.labelStatus.Text == "Done.", 3000));
                     Assert.Equal(new[] { "Sending...", "Sent 1, line 3 of 5", "Sent 2, line 5 of 5", "Done." }, status);
                 }
             }
@@ -202,7 +183,7 @@ namespace ServiceSoftware.Tests
             UdpMulticast multicast = new UdpMulticast(listener);
             multicast.Init("239.192.0.1", port);
             // No network is chosen here, so the socket is bound on loopback by hand.
-            ((Socket)field(multicast, "mcastSocket")).Bind(new IPEndPoint(IPAddress.Loopback, port));
+            Ui.Field<Socket>(multicast, "mcastSocket").Bind(new IPEndPoint(IPAddress.Loopback, port));
             multicast.Listen();
             try
             {
@@ -216,7 +197,7 @@ namespace ServiceSoftware.Tests
                     sender.Send(text, text.Length, to);
                     sender.Send(binary, binary.Length, to);
                 }
-                pumpUntil(() => { lock (listener) return listener.raw.Count == 1; }, 3000);
+                Assert.True(Ui.PumpUntil(() => { lock (listener) return listener.raw.Count == 1; }, 3000));
                 Assert.EndsWith("$GPDPT,1.0,0.5*53\r\n", listener.text.Single());
                 Assert.Equal(12, listener.raw[0]);
             }
@@ -239,8 +220,8 @@ namespace ServiceSoftware.Tests
                 string source = "NT" + Math.Abs(Environment.TickCount % 10000).ToString("D4");
                 IPAddress group = IPAddress.Parse(GALTAVEX.msg.Types.ipFromIndex(6));
                 int port = GALTAVEX.msg.Types.portFromIndex(6);
-                UdpMulticast multicast = ((UdpMulticast[])field(form.multicastTerminalListener, "multicast"))[6];
-                ((Socket)field(multicast, "mcastSocket")).SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+                UdpMulticast multicast = Ui.Field<UdpMulticast[]>(form.multicastTerminalListener, "multicast")[6];
+                Ui.Field<Socket>(multicast, "mcastSocket").SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
                 receiver.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 receiver.Bind(new IPEndPoint(IPAddress.Any, port));
                 receiver.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(group, IPAddress.Loopback));
@@ -272,13 +253,13 @@ namespace ServiceSoftware.Tests
 
                 // The pause is taken between datagrams; nothing goes out until Resume.
                 panel.buttonPause.PerformClick();
-                pumpUntil(() => panel.buttonPause.Text == "Resume", 2000);
+                Assert.True(Ui.PumpUntil(() => panel.buttonPause.Text == "Resume", 2000));
                 Assert.Equal(3, panel.fileSending.PausedLine);
                 Assert.Throws<SocketException>(() => receive(400));
                 panel.buttonPause.PerformClick();
                 Assert.Equal(Msg.getMsgBuffer("GP", "DPT", "3.0,0.5") + Msg.getMsgBuffer("GP", "DPT", "4.0,0.5"), receive(3000));
                 Assert.Equal(Msg.getMsgBuffer("GP", "DPT", "5.0,0.5"), receive(3000));
-                pumpUntil(() => panel.buttonSend.Enabled, 3000);
+                Assert.True(Ui.PumpUntil(() => panel.buttonSend.Enabled, 3000));
                 Assert.Equal("Done.", panel.labelStatus.Text);
 
                 // A custom sentence in a loop, its checksum corrupted on purpose, until Stop.
@@ -292,7 +273,7 @@ namespace ServiceSoftware.Tests
                 Assert.Equal(first, receive(3000));
                 Assert.IsType<MsgWrongCRC>(Msg.parseMessage(first.TrimEnd()));
                 panel.buttonStop.PerformClick();
-                pumpUntil(() => panel.buttonSend.Enabled, 3000);
+                Assert.True(Ui.PumpUntil(() => panel.buttonSend.Enabled, 3000));
                 Assert.Equal("Stopped.", panel.labelStatus.Text);
             }
             Directory.Delete(dir, true);
@@ -361,7 +342,7 @@ namespace ServiceSoftware.Tests
                 form.Close();
                 Assert.True(form.IsDisposed);
                 SelectTestForm next = Application.OpenForms.OfType<SelectTestForm>().Single(f => !before.Contains(f));
-                Assert.Equal(1, next.Level);
+                Assert.Equal(1, ((TabControl)next.Controls[0]).SelectedIndex);
                 next.Hide();
                 next.Dispose();
             }

@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Forms;
-using UDP;
 using Xunit;
 
 namespace ServiceSoftware.Tests
@@ -45,7 +39,7 @@ namespace ServiceSoftware.Tests
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (log) log.Add("! " + e.Data); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            if (!Ui.Pump(() => process.HasExited || Log.Any(l => l.StartsWith("listening")), 15000) || process.HasExited)
+            if (!Ui.PumpUntil(() => process.HasExited || Log.Any(l => l.StartsWith("listening")), 15000) || process.HasExited)
             {
                 Dispose();
                 throw new InvalidOperationException("SSH unit stand-in did not start:\n" + string.Join("\n", Log));
@@ -92,69 +86,6 @@ namespace ServiceSoftware.Tests
             }
             catch { }
             try { Directory.Delete(Root, true); Directory.Delete(Local, true); } catch { }
-        }
-    }
-
-    internal static class Ui
-    {
-        /// <summary>Runs the message loop until done() or the timeout.</summary>
-        public static bool Pump(Func<bool> done, int timeoutMs = 20000)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (watch.ElapsedMilliseconds > timeoutMs)
-                    return false;
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
-        /// <summary>Runs work off the UI thread, closing any message box it shows, and waits for it.</summary>
-        public static void OffUi(Action work)
-        {
-            Task task = Task.Run(work);
-            Assert.True(Pump(() => { CloseMessageBoxes(); return task.IsCompleted; }));
-            task.Wait();
-        }
-
-        public static void CloseMessageBoxes()
-        {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                if (form.GetType().Name == "MessageBoxForm")
-                    form.BeginInvoke((MethodInvoker)form.Close);
-        }
-
-        public static void Click(Control control)
-        {
-            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
-        }
-
-        public static List<T> All<T>(Control parent) where T : Control
-        {
-            List<T> found = new List<T>();
-            foreach (Control c in parent.Controls)
-            {
-                if (c is T) found.Add((T)c);
-                found.AddRange(All<T>(c));
-            }
-            return found;
-        }
-
-        /// <summary>A text datagram as UdpMulticast hands it to its listener.</summary>
-        public static string Datagram(params string[] sentences)
-        {
-            byte[] frame = UdpMulticast.GetByteBuffer("JB0001", "", string.Concat(sentences), 1);
-            frame[5] = 0x2e;
-            return Encoding.ASCII.GetString(frame);
-        }
-
-        public static string TempDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "net_test_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
         }
     }
 }
