@@ -86,11 +86,6 @@ namespace GALTAVEX
             });
         }
 
-        public int Level
-        {
-            get { return level; }
-        }
-
         /// <summary>
         /// Puts a button on a page that opens the tool made by the function.
         /// </summary>

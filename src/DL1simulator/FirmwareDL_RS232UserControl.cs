@@ -11,13 +11,12 @@ namespace JR6000.JB70
     /// Flashes a DL sensor's FPGA over the shared serial port: chooses the port and the file and
     /// starts FirmwareDownloader_DL_RS232, which reports back here from its own thread.
     /// </summary>
-    public class FirmwareDL_RS232UserControl : UserControl, IFirmwareDownloader
+    public class FirmwareDL_RS232UserControl : ComPortUserControl, IFirmwareDownloader
     {
-        private ComboBox comboBoxCom = new ComboBox();
         internal TextBox textBoxFile = new TextBox();
         private Button buttonBrowse = new Button();
         internal Button buttonStart = new Button();
-        internal ProgressBar progressBar = new ProgressBar();
+        private ProgressBar progressBar = new ProgressBar();
         internal TextBox textBoxProgress = new TextBox();
 
         public FirmwareDL_RS232UserControl()
@@ -27,12 +26,6 @@ namespace JR6000.JB70
 
         private void InitializeComponent()
         {
-            // Sized first, so that the anchored controls keep their margins.
-            Size = new Size(580, 390);
-            Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
-            comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
-            comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
-            if (comboBoxCom.Items.Count > 0) comboBoxCom.SelectedIndex = 0;
             Label labelFile = new Label() { Text = "File", Bounds = new Rectangle(10, 47, 70, 20) };
             textBoxFile.Bounds = new Rectangle(80, 44, 400, 24);
             buttonBrowse.Text = "...";
@@ -48,7 +41,7 @@ namespace JR6000.JB70
             textBoxProgress.ReadOnly = true;
             textBoxProgress.ScrollBars = ScrollBars.Vertical;
 
-            Controls.AddRange(new Control[] { labelCom, comboBoxCom, labelFile, textBoxFile, buttonBrowse,
+            Controls.AddRange(new Control[] { labelFile, textBoxFile, buttonBrowse,
                 buttonStart, progressBar, textBoxProgress });
         }
 
@@ -77,14 +70,6 @@ namespace JR6000.JB70
             buttonStart.Enabled = false;
             textBoxProgress.Clear();
             new FirmwareDownloader_DL_RS232(this).startFirmwareSending(textBoxFile.Text);
-        }
-
-        private void onGui(Action action)
-        {
-            if (InvokeRequired)
-                BeginInvoke(action);
-            else
-                action();
         }
 
         public void showProgressInfo(int progress, string info)

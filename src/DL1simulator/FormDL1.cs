@@ -14,11 +14,11 @@ namespace GALTAVEX.ZENDEVEL.DL1
     {
         private readonly int level;
         private TabControl tabControl = new TabControl();
-        internal LiveDL1data_UserControl liveDL1data_UserControl = new LiveDL1data_UserControl();
-        internal RawDataRS232UserControl rawDataRS232UserControl = new RawDataRS232UserControl();
-        internal SensorSimulatorUserControl sensorSimulatorUserControl = new SensorSimulatorUserControl();
-        internal RawDataDL2FromFileUserControl rawDataDL2FromFileUserControl = new RawDataDL2FromFileUserControl();
-        internal FirmwareDL_RS232UserControl firmwareDL_RS232UserControl = new FirmwareDL_RS232UserControl();
+        private LiveDL1data_UserControl liveDL1data_UserControl = new LiveDL1data_UserControl();
+        private RawDataRS232UserControl rawDataRS232UserControl = new RawDataRS232UserControl();
+        private SensorSimulatorUserControl sensorSimulatorUserControl = new SensorSimulatorUserControl();
+        private RawDataDL2FromFileUserControl rawDataDL2FromFileUserControl = new RawDataDL2FromFileUserControl();
+        private FirmwareDL_RS232UserControl firmwareDL_RS232UserControl = new FirmwareDL_RS232UserControl();
 
         public FormDL1(int level)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO.Ports;
 using System.Windows.Forms;
 using GALTAVEX.DL1simulator;
 using GALTAVEX.msg;
@@ -13,11 +12,10 @@ namespace GALTAVEX.ZENDEVEL.DL1
     /// every sentence it sends; any sentence can be sent to it. The handler calls in from the
     /// serial thread.
     /// </summary>
-    public class LiveDL1data_UserControl : UserControl
+    public class LiveDL1data_UserControl : ComPortUserControl
     {
         private DL1SensorHandler dl1SensorHandler = null;
 
-        private ComboBox comboBoxCom = new ComboBox();
         private Button buttonConnect = new Button();
         private Button buttonDisconnect = new Button();
         private NumericUpDown numericUpDownPulseLength = new NumericUpDown();
@@ -39,12 +37,6 @@ namespace GALTAVEX.ZENDEVEL.DL1
 
         private void InitializeComponent()
         {
-            // Sized first, so that the anchored controls keep their margins.
-            Size = new Size(580, 390);
-            Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
-            comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
-            comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
-            if (comboBoxCom.Items.Count > 0) comboBoxCom.SelectedIndex = 0;
             buttonConnect.Text = "Connect";
             buttonConnect.Bounds = new Rectangle(240, 8, 90, 28);
             buttonConnect.Click += buttonConnect_Click;
@@ -84,7 +76,7 @@ namespace GALTAVEX.ZENDEVEL.DL1
             listBoxLog.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             listBoxLog.HorizontalScrollbar = true;
 
-            Controls.AddRange(new Control[] { labelCom, comboBoxCom, buttonConnect, buttonDisconnect,
+            Controls.AddRange(new Control[] { buttonConnect, buttonDisconnect,
                 labelPulse, numericUpDownPulseLength, checkBoxDAT, checkBoxVBWF, checkBoxMTWF, checkBoxALMA,
                 labelConfig, labelSNF, labelDAT, textBoxSend, buttonSend, listBoxLog });
         }

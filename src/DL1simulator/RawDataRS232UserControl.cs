@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO.Ports;
 using System.Windows.Forms;
 using GALTAVEX.DL1simulator;
 
@@ -12,11 +11,10 @@ namespace GALTAVEX.ZENDEVEL
     /// to a file that RawDataDL2FromFileUserControl replays. The handler calls in from the serial
     /// thread.
     /// </summary>
-    public class RawDataRS232UserControl : UserControl
+    public class RawDataRS232UserControl : ComPortUserControl
     {
         private DLSensorHandlerRawData dlSensorHandlerRawData = null;
 
-        private ComboBox comboBoxCom = new ComboBox();
         private ComboBox comboBoxRawType = new ComboBox();
         private NumericUpDown numericUpDownPulseLength = new NumericUpDown();
         private Button buttonStart = new Button();
@@ -25,7 +23,7 @@ namespace GALTAVEX.ZENDEVEL
         internal CheckBox checkBoxSave = new CheckBox();
         internal TextBox textBoxFileName = new TextBox();
         private Button buttonBrowse = new Button();
-        internal Label labelCount = new Label();
+        private Label labelCount = new Label();
         internal RawDataGraph graph = new RawDataGraph();
         internal int nMeasurments = 0;
 
@@ -38,10 +36,6 @@ namespace GALTAVEX.ZENDEVEL
         {
             // Sized first, so that the anchored controls keep their margins.
             Size = new Size(595, 390);
-            Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
-            comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
-            comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
-            if (comboBoxCom.Items.Count > 0) comboBoxCom.SelectedIndex = 0;
             Label labelType = new Label() { Text = "Type", Bounds = new Rectangle(240, 13, 40, 20) };
             comboBoxRawType.Bounds = new Rectangle(280, 10, 150, 24);
             comboBoxRawType.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -77,7 +71,7 @@ namespace GALTAVEX.ZENDEVEL
             graph.Bounds = new Rectangle(10, 110, 575, 270);
             graph.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
-            Controls.AddRange(new Control[] { labelCom, comboBoxCom, labelType, comboBoxRawType, labelPulse,
+            Controls.AddRange(new Control[] { labelType, comboBoxRawType, labelPulse,
                 numericUpDownPulseLength, buttonSetPulseLength, buttonStart, buttonStop, checkBoxSave,
                 textBoxFileName, buttonBrowse, labelCount, graph });
         }

@@ -11,11 +11,10 @@ namespace GALTAVEX.ZENDEVEL.DL1
     /// which reads the values set here on every pass (from its own thread) and sends the checked
     /// sentences. In test mode the forward speed comes from the required speed instead.
     /// </summary>
-    public class SensorSimulatorUserControl : UserControl
+    public class SensorSimulatorUserControl : ComPortUserControl
     {
         private SimulatorSendingThread simulatorSendingThread;
 
-        private ComboBox comboBoxCom = new ComboBox();
         private Button buttonStart = new Button();
         private Button buttonStop = new Button();
         internal NumericUpDown numericUpDownForwSpeed = new NumericUpDown();
@@ -26,13 +25,13 @@ namespace GALTAVEX.ZENDEVEL.DL1
         internal NumericUpDown numericUpDownTra = new NumericUpDown();
         internal NumericUpDown numericUpDownLon = new NumericUpDown();
         internal CheckBox checkBoxCorruptCRC = new CheckBox();
-        internal CheckBox checkBoxDAT = new CheckBox();
+        private CheckBox checkBoxDAT = new CheckBox();
         internal CheckBox checkBoxVBWF = new CheckBox();
         internal CheckBox checkBoxMTWF = new CheckBox();
         internal CheckBox checkBoxALMA = new CheckBox();
         internal CheckBox checkBoxTestMode = new CheckBox();
         internal NumericUpDown numericUpDownRequiredSpeed = new NumericUpDown();
-        internal Label labelRequiredSpeed = new Label();
+        private Label labelRequiredSpeed = new Label();
         internal TextBox textBoxSendingInterval = new TextBox();
         internal ListBox listBoxSent = new ListBox();
 
@@ -44,12 +43,6 @@ namespace GALTAVEX.ZENDEVEL.DL1
 
         private void InitializeComponent()
         {
-            // Sized first, so that the anchored controls keep their margins.
-            Size = new Size(580, 390);
-            Label labelCom = new Label() { Text = "COM port", Bounds = new Rectangle(10, 13, 70, 20) };
-            comboBoxCom.Bounds = new Rectangle(80, 10, 150, 24);
-            comboBoxCom.Items.AddRange(SerialPort.GetPortNames());
-            if (comboBoxCom.Items.Count > 0) comboBoxCom.SelectedIndex = 0;
             buttonStart.Text = "Start";
             buttonStart.Bounds = new Rectangle(240, 8, 80, 28);
             buttonStart.Click += buttonStart_Click;
@@ -97,7 +90,7 @@ namespace GALTAVEX.ZENDEVEL.DL1
             listBoxSent.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             listBoxSent.HorizontalScrollbar = true;
 
-            Controls.AddRange(new Control[] { labelCom, comboBoxCom, buttonStart, buttonStop, labelInterval,
+            Controls.AddRange(new Control[] { buttonStart, buttonStop, labelInterval,
                 textBoxSendingInterval, checkBoxDAT, checkBoxVBWF, checkBoxMTWF, checkBoxALMA, checkBoxCorruptCRC,
                 checkBoxTestMode, numericUpDownRequiredSpeed, labelRequiredSpeed, listBoxSent });
         }
@@ -171,20 +164,6 @@ namespace GALTAVEX.ZENDEVEL.DL1
             catch (InvalidOperationException)
             {
                 return default(T);
-            }
-        }
-
-        private void onGui(Action action)
-        {
-            try
-            {
-                if (InvokeRequired)
-                    BeginInvoke(action);
-                else
-                    action();
-            }
-            catch (InvalidOperationException)
-            {
             }
         }
 

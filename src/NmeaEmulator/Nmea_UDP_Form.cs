@@ -41,10 +41,10 @@ namespace GALTAVEX
         private ComboBox comboBoxComPort, comboBoxBaud, comboBoxParity, comboBoxDataBits, comboBoxStopBits;
         private Button buttonRefreshPorts, buttonOpenPort;
         private Label labelPortStatus;
-        internal Label labelTransferRateSent;
+        private Label labelTransferRateSent;
         internal ComboBox comboBoxGroup;
         internal TextBox textBoxSourceID;
-        internal CheckBox checkBoxAppendUdpTag, checkBoxCorruptTagCRC;
+        private CheckBox checkBoxAppendUdpTag, checkBoxCorruptTagCRC;
         internal Label[] labelGroupCounters = new Label[13];
         private Button buttonClearCounters;
 
@@ -494,7 +494,7 @@ namespace GALTAVEX
         /// over with Loop on. A pause request is taken between messages: the next line is kept in
         /// FileSending.PausedLine and the loop ends, to be started again from there.
         /// </summary>
-        internal void sendLoop(SendPanel panel)
+        private void sendLoop(SendPanel panel)
         {
             bool rs232 = panel.ProtocolType == ProtocolType.RS232;
             NmeaSettings nmea = receiveCtrl.nmeaSettingsObj;
@@ -592,7 +592,7 @@ namespace GALTAVEX
         /// the number of the next line to read; endOfFile is set once the reader has closed the
         /// file, which must not be read again.
         /// </summary>
-        internal string nextMessage(SendPanel panel, FileLineReader fileLineReader, ref int lineNo, ref bool endOfFile)
+        private string nextMessage(SendPanel panel, FileLineReader fileLineReader, ref int lineNo, ref bool endOfFile)
         {
             bool rs232 = panel.ProtocolType == ProtocolType.RS232;
             NmeaSettings nmea = receiveCtrl.nmeaSettingsObj;
@@ -625,7 +625,7 @@ namespace GALTAVEX
         /// One sentence as it is sent, ended with CR LF. With AutoCRC any checksum it has is
         /// replaced with the right one; with CorruptCRC, with a wrong one.
         /// </summary>
-        internal static string getSentence(string sentence, bool autoCRC, bool corruptCRC)
+        private static string getSentence(string sentence, bool autoCRC, bool corruptCRC)
         {
             sentence = sentence.Trim();
             if (autoCRC || corruptCRC)

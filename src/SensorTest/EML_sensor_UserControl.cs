@@ -37,7 +37,7 @@ namespace GALTAVEX.CompactDisplay
         internal Button buttonAlmaFormat;
         internal Button buttonTestFormat;
         internal TextBox textBoxFirmwareFile;
-        internal Button buttonBrowse;
+        private Button buttonBrowse;
         internal CheckBox checkBoxHighSpeed;
         internal Button buttonUpgrade;
         internal RichTextBox richTextBoxLog;

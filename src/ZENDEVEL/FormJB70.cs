@@ -109,7 +109,7 @@ namespace JR6000.JB70
         ///////////////////////////////////////////////////////////////////////////
         // Search and rows
 
-        public void search()
+        private void search()
         {
             selectedRow = null;
             selectedSensor = null;

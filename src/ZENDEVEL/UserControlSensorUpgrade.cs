@@ -9,25 +9,14 @@ namespace GALTAVEX.ZENDEVEL
     /// The sensor behind a found unit: its serial and firmware, with a state icon (pictureBox3).
     /// A click selects it.
     /// </summary>
-    public class UserControlSensorUpgrade : UserControl
+    public class UserControlSensorUpgrade : UpgradeListRow
     {
-        public MsgMulticastCfgModel model;
-        public int nConnectionPort;
-        public bool bSelected = false;
-
         public PictureBox pictureBox3;
         private Label labelSensor;
 
-        public UserControlSensorUpgrade(MsgMulticastCfgModel model, int nConnectionPort)
+        public UserControlSensorUpgrade(MsgMulticastCfgModel model, int nConnectionPort) : base(model, nConnectionPort)
         {
-            this.model = model;
-            this.nConnectionPort = nConnectionPort;
             InitializeComponent();
-        }
-
-        public string IpAddress
-        {
-            get { return string.Join(".", model.Ip); }
         }
 
         private void InitializeComponent()
@@ -49,29 +38,6 @@ namespace GALTAVEX.ZENDEVEL
             this.BackColor = Color.Gainsboro;
             this.Size = new Size(993, 38);
             this.ResumeLayout(false);
-        }
-
-        private void child_Click(object sender, EventArgs e)
-        {
-            OnClick(e);
-        }
-
-        protected override void OnClick(EventArgs e)
-        {
-            base.OnClick(e);
-            bSelected = true;
-            BackColor = Color.LightSkyBlue;
-        }
-
-        public void clearSelection()
-        {
-            if (InvokeRequired)
-            {
-                BeginInvoke((MethodInvoker)clearSelection);
-                return;
-            }
-            bSelected = false;
-            BackColor = Color.Gainsboro;
         }
     }
 }

@@ -6,23 +6,19 @@ using System.Windows.Forms;
 namespace GALTAVEX.ZENDEVEL
 {
     /// <summary>
-    /// One found unit in the upgrade list: type, name, serial, firmware and address. A click selects
-    /// it; clearSelection and setDownloaded may be called from a worker thread.
+    /// A row of the upgrade list, a unit or its sensor. A click on it or on a child selects it;
+    /// clearSelection may be called from a worker thread.
     /// </summary>
-    public class UserControl_DL_Upgrade : UserControl
+    public class UpgradeListRow : UserControl
     {
         public MsgMulticastCfgModel model;
         public int nConnectionPort;
         public bool bSelected = false;
 
-        private Label labelUnit;
-        private Label labelState;
-
-        public UserControl_DL_Upgrade(MsgMulticastCfgModel model, int nConnectionPort)
+        public UpgradeListRow(MsgMulticastCfgModel model, int nConnectionPort)
         {
             this.model = model;
             this.nConnectionPort = nConnectionPort;
-            InitializeComponent();
         }
 
         public string IpAddress
@@ -30,30 +26,7 @@ namespace GALTAVEX.ZENDEVEL
             get { return string.Join(".", model.Ip); }
         }
 
-        private void InitializeComponent()
-        {
-            this.labelUnit = new Label();
-            this.labelState = new Label();
-            this.SuspendLayout();
-            this.labelUnit.AutoSize = false;
-            this.labelUnit.Location = new Point(4, 4);
-            this.labelUnit.Size = new Size(820, 30);
-            this.labelUnit.TextAlign = ContentAlignment.MiddleLeft;
-            this.labelUnit.Text = model.SystemType + "   " + model.Name + "   Serial: " + model.SerialNo
-                + "   Firmware: " + model.FirmwareVer + "   IP: " + IpAddress + "   Group: " + model.Group;
-            this.labelUnit.Click += new EventHandler(this.label_Click);
-            this.labelState.Location = new Point(830, 4);
-            this.labelState.Size = new Size(150, 30);
-            this.labelState.TextAlign = ContentAlignment.MiddleLeft;
-            this.labelState.Click += new EventHandler(this.label_Click);
-            this.Controls.Add(this.labelUnit);
-            this.Controls.Add(this.labelState);
-            this.BackColor = Color.Gainsboro;
-            this.Size = new Size(993, 40);
-            this.ResumeLayout(false);
-        }
-
-        private void label_Click(object sender, EventArgs e)
+        protected void child_Click(object sender, EventArgs e)
         {
             OnClick(e);
         }
@@ -78,6 +51,44 @@ namespace GALTAVEX.ZENDEVEL
             }
             bSelected = false;
             BackColor = Color.Gainsboro;
+        }
+    }
+
+    /// <summary>
+    /// One found unit in the upgrade list: type, name, serial, firmware and address.
+    /// setDownloaded may be called from a worker thread.
+    /// </summary>
+    public class UserControl_DL_Upgrade : UpgradeListRow
+    {
+        private Label labelUnit;
+        private Label labelState;
+
+        public UserControl_DL_Upgrade(MsgMulticastCfgModel model, int nConnectionPort) : base(model, nConnectionPort)
+        {
+            InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            this.labelUnit = new Label();
+            this.labelState = new Label();
+            this.SuspendLayout();
+            this.labelUnit.AutoSize = false;
+            this.labelUnit.Location = new Point(4, 4);
+            this.labelUnit.Size = new Size(820, 30);
+            this.labelUnit.TextAlign = ContentAlignment.MiddleLeft;
+            this.labelUnit.Text = model.SystemType + "   " + model.Name + "   Serial: " + model.SerialNo
+                + "   Firmware: " + model.FirmwareVer + "   IP: " + IpAddress + "   Group: " + model.Group;
+            this.labelUnit.Click += new EventHandler(this.child_Click);
+            this.labelState.Location = new Point(830, 4);
+            this.labelState.Size = new Size(150, 30);
+            this.labelState.TextAlign = ContentAlignment.MiddleLeft;
+            this.labelState.Click += new EventHandler(this.child_Click);
+            this.Controls.Add(this.labelUnit);
+            this.Controls.Add(this.labelState);
+            this.BackColor = Color.Gainsboro;
+            this.Size = new Size(993, 40);
+            this.ResumeLayout(false);
         }
 
         public void setDownloaded()

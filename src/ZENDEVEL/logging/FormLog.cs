@@ -123,7 +123,7 @@ namespace GALTAVEX.ZENDEVEL.logging
                 textBoxLog.AppendText(text + "\r\n");
         }
 
-        internal Task downloadFolder(string localDir)
+        private Task downloadFolder(string localDir)
         {
             string remoteFolder = folderPath();
             string localFolder = Path.Combine(localDir, (string)listBoxFolders.SelectedItem);
@@ -159,7 +159,7 @@ namespace GALTAVEX.ZENDEVEL.logging
             listFolders();
         }
 
-        internal void deleteFolderContents()
+        private void deleteFolderContents()
         {
             if (listBoxFolders.SelectedItem == null)
                 return;
