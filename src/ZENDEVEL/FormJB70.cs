@@ -36,11 +36,11 @@ namespace JR6000.JB70
         private TextBox textBoxFolder;
         private ComboBox comboBoxVersions;
         private FlowLayoutPanel panelConfig;
-        internal TextBox textBoxName;
+        private TextBox textBoxName;
         private TextBox[] textBoxIps = new TextBox[4];
         private TextBox textBoxSfi;
         private TextBox textBoxDestSfi;
-        internal ComboBox comboBoxGroup;
+        private ComboBox comboBoxGroup;
         private ProgressBar progressBar;
         private Label labelProgress;
         private RichTextBox richTextBoxInfo;
@@ -137,7 +137,7 @@ namespace JR6000.JB70
         ///////////////////////////////////////////////////////////////////////////
         // Search and rows
 
-        public void search()
+        private void search()
         {
             selectedRow = null;
             selectedSensor = null;
