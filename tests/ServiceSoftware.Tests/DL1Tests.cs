@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -273,8 +272,7 @@ namespace ServiceSoftware.Tests
                 control.stopSimulator();
                 // The sending thread ends after the round it is on (which reads the controls
                 // through this thread) and its interval, not to send into the next test's port.
-                Stopwatch sw = Stopwatch.StartNew();
-                Ui.PumpUntil(() => sw.ElapsedMilliseconds > 200, 1000);
+                Ui.PumpUntil(() => false, 200);
             }
         }
 

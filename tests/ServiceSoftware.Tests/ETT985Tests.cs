@@ -102,12 +102,7 @@ namespace ServiceSoftware.Tests
                 form.Show();
                 Assert.StartsWith("$PNLTMS,5", device.TakeUntil("\r\n"));
                 // Bounded wait until the search has given up and removed its wait form.
-                System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
-                while (sw.ElapsedMilliseconds < 10000 && !(Ui.Field<Button>(form, "buttonRetry").Enabled && FormPleaseWait.formPlaseWait == null))
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(10);
-                }
+                Ui.PumpUntil(() => Ui.Field<Button>(form, "buttonRetry").Enabled && FormPleaseWait.formPlaseWait == null, 10000);
                 Assert.Equal("ETT not detected, please switch it on,", Text(form, "labelComPortErrMsg_A"));
                 Assert.Equal("Retry", Text(form, "buttonRetry"));
                 Assert.True(Ui.Field<Panel>(form, "panelRetray").Visible);
