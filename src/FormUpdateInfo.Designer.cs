@@ -684,7 +684,10 @@ namespace GALTAVEX
 
             form.Invoke(new MethodInvoker(delegate
             {
-                formPlaseWait = new FormPleaseWait();
+                // Published only with its handle made, so another thread's setWaitMessage can Invoke on it.
+                FormPleaseWait wait = new FormPleaseWait();
+                IntPtr handle = wait.Handle;
+                formPlaseWait = wait;
                 formPlaseWait.ShowDialog(form);
             }));
         }

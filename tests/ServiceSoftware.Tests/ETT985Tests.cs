@@ -111,6 +111,26 @@ namespace ServiceSoftware.Tests
         }
 
         [Fact]
+        public void TheSearchCanSetTheWaitMessageAsSoonAsTheWaitFormIsPublished()
+        {
+            Form owner = new Form();
+            IntPtr h = owner.Handle;
+            Exception error = null;
+            System.Threading.Thread search = new System.Threading.Thread(() =>
+            {
+                while (FormPleaseWait.formPlaseWait == null) { }
+                try { FormPleaseWait.setWaitMessage("Trying connection on:", "COM5"); } catch (Exception e) { error = e; }
+                System.Threading.Thread.Sleep(100);
+                FormPleaseWait.removeWaitForm();
+            });
+            search.Start();
+            new System.Threading.Thread(() => FormPleaseWait.showWaitForm(owner)).Start();
+            Ui.PumpUntil(() => !search.IsAlive, 5000);
+            owner.Dispose();
+            Assert.Null(error);
+        }
+
+        [Fact]
         public void ActivationCodesAreSavedAndReadAgainByTheNextTester()
         {
             ETT985Form form = Open(2);
