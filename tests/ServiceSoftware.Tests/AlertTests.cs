@@ -246,8 +246,7 @@ namespace ServiceSoftware.Tests
             CheckBox serial = Find<CheckBox>("checkBoxRS232");
             serial.Checked = true;
             Assert.False(serial.Checked);
-            Label status = (Label)typeof(UserControlAlertsContainer).GetField("labelStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(container);
-            Assert.Equal("Cannot open " + Path.Combine(tempDir, "COM9"), status.Text);
+            Assert.Equal("Cannot open " + Path.Combine(tempDir, "COM9"), Ui.Field<Label>(container, "labelStatus").Text);
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -224,11 +223,10 @@ namespace ServiceSoftware.Tests
             form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "UNIT", "S100", ""), Cfgr2("127.0.0.1", "0", "")), 60003);
             Ui.Click(Ui.All<UserControl_DL_Upgrade>(form).Single());
             // The form's socket of group 3 (opened by the search, which is not run here) sends on loopback.
-            BindingFlags hidden = BindingFlags.Instance | BindingFlags.NonPublic;
             UdpMulticast group3 = new UdpMulticast(form);
             group3.Init("239.192.0.3", 60003);
-            ((Socket)typeof(UdpMulticast).GetField("mcastSocket", hidden).GetValue(group3)).SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
-            ((UdpMulticast[])typeof(UdpUnitFinder).GetField("multicast", hidden).GetValue(typeof(FormJB70).GetField("udpUnitFinder", hidden).GetValue(form)))[2] = group3;
+            Ui.Field<Socket>(group3, "mcastSocket").SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+            Ui.Field<UdpMulticast[]>(Ui.Field<UdpUnitFinder>(form, "udpUnitFinder"), "multicast")[2] = group3;
             using Socket receiver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ReceiveTimeout = 3000 };
             receiver.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             receiver.Bind(new IPEndPoint(IPAddress.Any, 60003));
