@@ -54,9 +54,8 @@ namespace GALTAVEX.ZENDEVEL
             UserControlSensorUpgrade c = new UserControlSensorUpgrade(row, nConnectionPort);
             groupBox.Controls.Add(c);
 
-            // Same layout as data-logger rows, but with a 40-unit pitch, so mixed lists step at
-            // different spacings.
-            c.Location = new System.Drawing.Point((int)(6 * nDpiScale_W), (int)(2 + (nCounter) * 40 * nDpiScale_W));
+            // Same layout and 45-unit pitch as data-logger rows.
+            c.Location = new System.Drawing.Point((int)(6 * nDpiScale_W), (int)(2 + (nCounter) * 45 * nDpiScale_W));
             c.Name = "userControlSearchRowSensor" + nCounter;
             c.Size = new System.Drawing.Size((int)(1152 * nDpiScale_W), (int)(38 * nDpiScale_H));
             nCounter++;

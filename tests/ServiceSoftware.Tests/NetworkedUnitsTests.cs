@@ -54,16 +54,22 @@ namespace ServiceSoftware.Tests
             IntPtr handle = form.Handle;
             form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "JB70-A", "S1234", "1-16"), Cfgr2("127.0.0.7", "3", "1")), 60004);
             form.onReceivedUdpMulticast(Ui.Datagram(Msg.getMsgBuffer("PSKP", "RCF", "3,CU-M-1,S77,127,0,0,8,00:11:22:33:44:66,CU0001,SK1111,1.9,0,,")), 60001);
+            form.onReceivedUdpMulticast(Ui.Datagram(Cfgr1(SYSTEM_TYPE.JB70D2, "JB70-B", "S1235", "160262"), Cfgr2("127.0.0.9", "3", "1")), 60004);
+
+            // Unit and sensor rows lie one under another.
+            List<UpgradeListRow> list = Ui.All<UpgradeListRow>(form);
+            Assert.Equal(5, list.Count);
+            Assert.Empty(from a in list from b in list where a != b && a.Bounds.IntersectsWith(b.Bounds) select a);
 
             List<UserControl_DL_Upgrade> rows = Ui.All<UserControl_DL_Upgrade>(form);
-            Assert.Equal(2, rows.Count);
+            Assert.Equal(3, rows.Count);
             Assert.Equal(new object[] { SYSTEM_TYPE.JB70D2, "JB70-A", "S1234", "2.1", "127.0.0.7", GROUP_TYPE.NAVD, "1", 60004 },
                 new object[] { rows[0].model.SystemType, rows[0].model.Name, rows[0].model.SerialNo, rows[0].model.FirmwareVer, rows[0].IpAddress, rows[0].model.Group, rows[0].model.properiateParam, rows[0].nConnectionPort });
             Assert.Equal(new object[] { SYSTEM_TYPE.CU_M001, "S77", "1.9", "127.0.0.8" },
                 new object[] { rows[1].model.SystemType, rows[1].model.SerialNo, rows[1].model.FirmwareVer, rows[1].IpAddress });
 
             // Only the JB70 names a sensor; its "1-16" serial gets the connection-error icon.
-            UserControlSensorUpgrade sensor = Ui.All<UserControlSensorUpgrade>(form).Single();
+            UserControlSensorUpgrade sensor = Ui.All<UserControlSensorUpgrade>(form).First();
             Assert.Equal("1-16", sensor.model.DL1_serNo);
             Assert.NotNull(sensor.pictureBox3.BackgroundImage);
 
