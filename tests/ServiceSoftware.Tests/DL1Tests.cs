@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using GALTAVEX;
@@ -24,7 +23,7 @@ namespace ServiceSoftware.Tests
     /// </summary>
     public class DL1Tests : IDisposable
     {
-        private readonly string tempDir = Path.Combine(Path.GetTempPath(), "dl1tests_" + Guid.NewGuid().ToString("N"));
+        private readonly string tempDir = Ui.TempDir();
         private readonly string port;
         private readonly PtyDevice sensor;
         private readonly RS232ModuleDL1 rs232 = RS232ModuleDL1.getInstance();
@@ -35,7 +34,6 @@ namespace ServiceSoftware.Tests
 
         public DL1Tests()
         {
-            Directory.CreateDirectory(tempDir);
             port = Path.Combine(tempDir, "COM9");
             sensor = new PtyDevice(port);
             sensor.Answer = answer;
@@ -66,7 +64,7 @@ namespace ServiceSoftware.Tests
 
         private SerialPort serialPort()
         {
-            return (SerialPort)typeof(RS232Module).GetField("m_CommPort", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rs232);
+            return Ui.Field<SerialPort>(rs232, "m_CommPort");
         }
 
         // The sensor sends the bytes, and the handler's callback runs once the port holds them.
@@ -74,17 +72,12 @@ namespace ServiceSoftware.Tests
         {
             sensor.Send(bytes);
             Assert.True(Ui.PumpUntil(() => serialPort().BytesToRead >= bytes.Length, 2000));
-            call(handler, callback, serialPort(), null);
+            Ui.Call(handler, callback, serialPort(), null);
         }
 
         private void deliver(object handler, string callback, string text)
         {
             deliver(handler, callback, Encoding.ASCII.GetBytes(text));
-        }
-
-        private static void call(object target, string method, params object[] args)
-        {
-            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
         }
 
         private static void setPort(Control control, string port)
@@ -118,7 +111,7 @@ namespace ServiceSoftware.Tests
             // The sensor's CFG answer is already there; then its SNF, a DAT in two pieces, the
             // first with noise up to a NUL, and a TST. Each callback handles one line.
             Assert.True(Ui.PumpUntil(() => serialPort().BytesToRead >= cfg.Length, 2000));
-            call(handler, "callbackAsciiDataReceived", serialPort(), null);
+            Ui.Call(handler, "callbackAsciiDataReceived", serialPort(), null);
             deliver(handler, "callbackAsciiDataReceived", sentence("SNF", "1,00010,105,1.015,1.015,0.0,0,0,05"));
             string dat = MsgDAT.getMsgDAT(1, 3.5f, 50, -2.5f, 45, 15.5f, 1, 1, 2, true);
             deliver(handler, "callbackAsciiDataReceived", "xy\0" + dat.Substring(0, 20));
@@ -238,7 +231,7 @@ namespace ServiceSoftware.Tests
             control.textBoxSendingInterval.Text = "20";
             try
             {
-                call(control, "buttonStart_Click", null, EventArgs.Empty);
+                Ui.Call(control, "buttonStart_Click", null, EventArgs.Empty);
                 // Sentences start with '$'; the ALMA ones have no CR LF.
                 string[] sent = sensor.TakeUntil("$06-0035").Split('$');
                 Assert.Equal(6, sent.Length);
@@ -262,7 +255,7 @@ namespace ServiceSoftware.Tests
                 control.textBoxSendingInterval.Text = "2000";
                 Ui.PumpUntil(() => false, 200);
                 control.stopSimulator();
-                call(control, "buttonStart_Click", null, EventArgs.Empty);
+                Ui.Call(control, "buttonStart_Click", null, EventArgs.Empty);
                 int nSent = control.listBoxSent.Items.Count;
                 Ui.PumpUntil(() => false, 2500);
                 Assert.Equal(nSent + 5, control.listBoxSent.Items.Count);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using GALTAVEX;
@@ -23,11 +22,9 @@ namespace ServiceSoftware.Tests
     [Collection("CD401 working directory")]
     public class EML224Tests
     {
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
         private static MsgDispatcherSensor dispatcherOf(EML_sensor_UserControl control)
         {
-            return (MsgDispatcherSensor)typeof(EML_sensor_UserControl).GetField("msgDispatcher", Private).GetValue(control);
+            return Ui.Field<MsgDispatcherSensor>(control, "msgDispatcher");
         }
 
         private static EML_sensor_UserControl newControl()
@@ -41,18 +38,18 @@ namespace ServiceSoftware.Tests
         private static void feed(EML_sensor_UserControl control, params string[] replies)
         {
             MsgDispatcherSensor dispatcher = dispatcherOf(control);
-            CircularBuffer buffer = (CircularBuffer)typeof(MsgDispatcherSensor).GetField("circularBuffer", Private).GetValue(dispatcher);
+            CircularBuffer buffer = Ui.Field<CircularBuffer>(dispatcher, "circularBuffer");
             foreach (string reply in replies)
             {
                 byte[] bytes = Encoding.ASCII.GetBytes(reply.EndsWith("\r\n") ? reply : reply + "\r\n");
                 buffer.append(bytes, bytes.Length);
             }
-            typeof(MsgDispatcherSensor).GetMethod("onSerialDataReceived", Private).Invoke(dispatcher, new object[] { null, null });
+            Ui.Call(dispatcher, "onSerialDataReceived", null, null);
         }
 
         private static bool portDetected(EML_sensor_UserControl control)
         {
-            return (bool)typeof(MsgDispatcherSensor).GetField("bComPortDetected", Private).GetValue(dispatcherOf(control));
+            return Ui.Field<bool>(dispatcherOf(control), "bComPortDetected");
         }
 
         private static string inCwd(string dir, Func<string> run)
@@ -291,15 +288,12 @@ namespace ServiceSoftware.Tests
                 // The last line gets no answer: the upgrade thread stops there with a message box
                 // (Mono's MessageBoxForm), closed here.
                 Form box = null;
-                DateTime end = DateTime.Now.AddSeconds(10);
-                while (box == null && DateTime.Now < end)
+                Assert.True(Ui.PumpUntil(() =>
                 {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(10);
                     try { box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"); }
                     catch (InvalidOperationException) { } // the list changed meanwhile
-                }
-                Assert.NotNull(box);
+                    return box != null;
+                }, 10000));
                 box.Invoke((MethodInvoker)box.Close);
 
                 // High speed: the baud command, then the lines at 115200.

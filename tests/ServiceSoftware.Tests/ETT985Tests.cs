@@ -20,11 +20,10 @@ namespace ServiceSoftware.Tests
     {
         private const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private readonly string oldDir = Environment.CurrentDirectory;
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "ett985-" + Guid.NewGuid().ToString("N"));
+        private readonly string dir = Ui.TempDir();
 
         public ETT985Tests()
         {
-            Directory.CreateDirectory(dir);
             Environment.CurrentDirectory = dir;
         }
 
@@ -32,11 +31,6 @@ namespace ServiceSoftware.Tests
         {
             Environment.CurrentDirectory = oldDir;
             try { Directory.Delete(dir, true); } catch { }
-        }
-
-        private static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, ANY).Invoke(o, args);
         }
 
         private static ETT985Form Open(int level)
@@ -57,14 +51,14 @@ namespace ServiceSoftware.Tests
             {
                 byte[] bytes = Encoding.ASCII.GetBytes(line);
                 buffer.append(bytes, bytes.Length);
-                Call(D(form), "onSerialDataReceived", null, null);
+                Ui.Call(D(form), "onSerialDataReceived", null, null);
             }
         }
 
         private static void Select(ETT985Form form, string page)
         {
             TabPage tab = Ui.Field<TabPage>(form, page);
-            Call(form, "tabControl1_Selecting", Ui.Field<TabControl>(form, "tabControlAbout"), new TabControlCancelEventArgs(tab, 0, false, TabControlAction.Selecting));
+            Ui.Call(form, "tabControl1_Selecting", Ui.Field<TabControl>(form, "tabControlAbout"), new TabControlCancelEventArgs(tab, 0, false, TabControlAction.Selecting));
         }
 
         private static string Text(ETT985Form form, string control) { return Ui.Field<Control>(form, control).Text; }
@@ -76,7 +70,7 @@ namespace ServiceSoftware.Tests
         {
             form.stopTransResTimer();
             Ui.Field<System.Timers.Timer>(form, "timerEcho").Stop();
-            for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Ui.PumpUntil(() => false, 200);
             Ui.Field<System.Timers.Timer>(form, "timerLedEcho").Stop();
             Application.DoEvents();
             form.Dispose();
@@ -135,7 +129,7 @@ namespace ServiceSoftware.Tests
         {
             ETT985Form form = Open(2);
             Ui.Field<DataTable>(form, "dataTableCode").Rows.Add(4660L, 12345);
-            Call(form, "buttonSaveActivationCodes_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonSaveActivationCodes_Click", null, EventArgs.Empty);
             Close(form);
 
             form = Open(2);
@@ -201,7 +195,7 @@ namespace ServiceSoftware.Tests
             ETT985Form form = Open(2);
             using (Bitmap b = new Bitmap(4, 4)) b.Save(Path.Combine("ReferenceFiles", "ExpectedImages", "echo1.png"));
             AddEchoPreset(Ui.Field<DataTable>(form, "dataTableEchosounderUser"), "My echo");
-            Call(form, "buttonSaveEchoUsersPresets_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonSaveEchoUsersPresets_Click", null, EventArgs.Empty);
             ComboBox presets = Ui.Field<ComboBox>(form, "comboBoxEchosoundPresets");
             Assert.Equal("My echo", presets.Items.Cast<string>().Single());
 
@@ -215,11 +209,11 @@ namespace ServiceSoftware.Tests
             Assert.Equal(new Size(4, 4), Ui.Field<PictureBox>(form, "pictureBoxExpectedImage").BackgroundImage.Size);
             Assert.Equal(45, form.nCriteriaMinFreq);
 
-            Call(form, "buttonEchosounderStartEchoSending_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonEchosounderStartEchoSending_Click", null, EventArgs.Empty);
             Assert.False(Ui.Field<TextBox>(form, "textBoxEchoFreq").Enabled);
             Assert.Equal(2, Ui.Field<int>(D(form).echosounderTester, "nUnderState"));
             Assert.Equal("Stop Echo Sending", Text(form, "buttonEchosounderStartEchoSending"));
-            Call(form, "buttonStopEcho_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonStopEcho_Click", null, EventArgs.Empty);
             Assert.True(Ui.Field<TextBox>(form, "textBoxEchoFreq").Enabled);
             Assert.Equal(0, Ui.Field<int>(D(form).echosounderTester, "nUnderState"));
             Close(form);
@@ -255,10 +249,10 @@ namespace ServiceSoftware.Tests
             ETT985Form form = Open(2);
             TextBox depth = Ui.Field<TextBox>(form, "textBoxEchoBottDepth");
             depth.Text = "1";
-            Call(form, "textBoxEchoBottDepth_Validated", depth, EventArgs.Empty);
+            Ui.Call(form, "textBoxEchoBottDepth_Validated", depth, EventArgs.Empty);
             Assert.Equal(Color.Red, depth.ForeColor);
             Assert.NotEqual("", Text(form, "labelEchoErrMsg"));
-            Call(form, "textBoxEchoBottDepth_Click_1", depth, EventArgs.Empty);
+            Ui.Call(form, "textBoxEchoBottDepth_Click_1", depth, EventArgs.Empty);
             Assert.Equal(Color.Black, depth.ForeColor);
             Assert.Equal("", Text(form, "labelEchoErrMsg"));
 
@@ -283,7 +277,7 @@ namespace ServiceSoftware.Tests
             Select(form, "tabPageTransducerTest");
             Ui.Field<ComboBox>(form, "comboBoxTransdPresets").SelectedIndex = 0;
             Button start = Ui.Field<Button>(form, "buttonStart");
-            Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
             Assert.Equal("Stop", start.Text);
             for (int freq = 400; freq <= 610; freq += 5)
             {
@@ -345,7 +339,7 @@ namespace ServiceSoftware.Tests
             Assert.Equal((40.0).ToString("#0.0"), lines[0]);
             Assert.Equal((61.0).ToString("#0.0"), lines[42 * 5]);
 
-            Call(form, "buttonPrint_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonPrint_Click", null, EventArgs.Empty);
             Print.PrintPreviewForm preview = Ui.Field<Print.PrintPreviewForm>(form, "printPreviewForm");
             Assert.Same(Ui.Field<object>(form, "trasducerGraphPainter"), preview.GraphPanel);
             using (Bitmap page = new Bitmap(800, 1000))
@@ -367,7 +361,7 @@ namespace ServiceSoftware.Tests
             skipper.Rows.Add(false, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
             skipper.Rows.Add(false, "ETN050", "210", "190", "200", "50", "180", "220", "0.5", "10");
 
-            Call(form, "buttonUpdateLastTransdVersion_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonUpdateLastTransdVersion_Click", null, EventArgs.Empty);
             Assert.Equal(new object[] { false, false, false }, skipper.Rows.Cast<DataRow>().Select(r => r["Enabled"]));
             Assert.Equal("Skipper Presets Version: 1.10", Text(form, "groupBoxSkiperPresets"));
             Assert.Equal(3, Ui.Field<ComboBox>(form, "comboBoxTransdPresets").Items.Count);
@@ -379,12 +373,12 @@ namespace ServiceSoftware.Tests
             new FileReadWrite().writeTransducerToFile("1.10", "read.tp", file, user);
             Ui.Field<OpenFileDialog>(form, "openFileDialogReadTransdPres").FileName = Path.Combine(dir, "read.tp");
             AnswerDialog("");
-            Call(form, "buttonReadUserPresetsFromFile_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonReadUserPresetsFromFile_Click", null, EventArgs.Empty);
             Assert.Equal(new[] { "ETN024", "ETN200", "ETN050" }, Shown(Ui.Field<DataGridView>(form, "dataGridViewTransducerSkipper"), 1));
             DataGridView grid = Ui.Field<DataGridView>(form, "dataGridViewTransducerUser");
             Assert.Equal(new[] { "MY1" }, Shown(grid, 1));
             grid[1, 0].Value = "ETN200";
-            Call(form, "dataGridViewTransducerUser_CellEndEdit", grid, new DataGridViewCellEventArgs(1, 0));
+            Ui.Call(form, "dataGridViewTransducerUser_CellEndEdit", grid, new DataGridViewCellEventArgs(1, 0));
             Assert.StartsWith("\"Title\"Title must not be same as a factory presets.", Text(form, "labelUserError"));
             Close(form);
         }
@@ -398,11 +392,11 @@ namespace ServiceSoftware.Tests
             string file = Path.Combine("EttPresets", "PresetsEchosounder.ep");
 
             AnswerDialog(null);
-            Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
             Assert.False(File.Exists(file));
 
             AnswerDialog("2.01");
-            Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonSaveEchoSkipperPresets_Click", null, EventArgs.Empty);
             Assert.Equal("2.01", FileReadWrite.readVersion(file));
             Assert.Equal(new[] { "Skipper echo" }, Shown(Ui.Field<DataGridView>(form, "dataGridViewEchoSkipper"), 0));
             Assert.Equal("Skipper Echosounder Simulator Presets 2.01", Text(form, "groupBox19"));
@@ -448,9 +442,9 @@ namespace ServiceSoftware.Tests
             new FileReadWrite().writeNMEAToFile("user.nmea", nmea);
             Ui.Field<OpenFileDialog>(form, "openFileDialogReadNmeaUser").FileName = Path.Combine(dir, "user.nmea");
             AnswerDialog("");
-            Call(form, "buttonReadNmeaFile_Click", null, EventArgs.Empty);
+            Ui.Call(form, "buttonReadNmeaFile_Click", null, EventArgs.Empty);
             Assert.Equal(new[] { "Row0", "Row1", "Row2" }, Shown(grid, 0));
-            Call(form, "onUserNmeaRowCountChanged", grid, EventArgs.Empty);
+            Ui.Call(form, "onUserNmeaRowCountChanged", grid, EventArgs.Empty);
             Assert.False(grid.AllowUserToAddRows);
             Close(form);
         }

@@ -89,6 +89,12 @@ namespace ServiceSoftware.Tests
             throw new MissingFieldException(name);
         }
 
+        /// <summary>Calls a method of any access declared by the object's class.</summary>
+        public static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
         /// <summary>The byte with its bits in reverse order, as the sensor flash sends them.</summary>
         public static byte Reversed(byte b)
         {
