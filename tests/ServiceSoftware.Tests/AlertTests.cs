@@ -257,12 +257,9 @@ namespace ServiceSoftware.Tests
             Assert.True(File.Exists(logFile));
 
             // What opens a folder: the explorer.exe stand-in (stubs/explorer) on PATH, listing it into a file.
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(bin, "stubs/explorer")))
-                bin = Path.GetDirectoryName(bin.TrimEnd('/'));
             string opened = Path.Combine(tempDir, "opened.txt");
             string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(bin, "stubs/explorer") + ":" + path);
+            Environment.SetEnvironmentVariable("PATH", Ui.Stub("explorer") + ":" + path);
             Environment.SetEnvironmentVariable("EXPLORER_OUT", opened);
             try
             {

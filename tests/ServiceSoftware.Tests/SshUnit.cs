@@ -27,11 +27,8 @@ namespace ServiceSoftware.Tests
         public SshUnit()
         {
             Directory.CreateDirectory(Root);
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs/ssh_unit/ssh_unit.py")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             string python = File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";
-            process = Process.Start(new ProcessStartInfo(python, "\"" + Path.Combine(dir, "stubs/ssh_unit/ssh_unit.py") + "\" \"" + Root + "\"")
+            process = Process.Start(new ProcessStartInfo(python, "\"" + Ui.Stub("ssh_unit/ssh_unit.py") + "\" \"" + Root + "\"")
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
             });

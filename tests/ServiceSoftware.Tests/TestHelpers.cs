@@ -78,6 +78,15 @@ namespace ServiceSoftware.Tests
             return dir;
         }
 
+        /// <summary>The full path of a file or folder under stubs/, found above the test's folder.</summary>
+        public static string Stub(string relative)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", relative)) && !Directory.Exists(Path.Combine(dir, "stubs", relative)))
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return Path.Combine(dir, "stubs", relative);
+        }
+
         /// <summary>A field of any access, declared by the object's class or a base class.</summary>
         public static T Field<T>(object owner, string name)
         {
