@@ -233,18 +233,18 @@ namespace GALTAVEX
 
             // Device number, 1 bytes
             pairBytes = BitConverter.GetBytes((short)device);  
-            // After reversal the low byte of the short is at index 1, so copying index 0 writes 0
-            // here instead of the device number.
+            // After reversal the low byte of the short is at index 1, which holds the device
+            // number.
             Array.Reverse(pairBytes);
-            Array.Copy(pairBytes, 0, header, nPtr, 1);
+            Array.Copy(pairBytes, 1, header, nPtr, 1);
             nPtr++;
 
             // Channel number, 1 bytes
             pairBytes = BitConverter.GetBytes((short)Channel);  
-            // Same as the device field: index 0 after reversal is the high byte, so 0 is written
-            // at offset 37.
+            // Same as the device field: index 1 after reversal is the low byte, written at
+            // offset 37.
             Array.Reverse(pairBytes);
-            Array.Copy(pairBytes, 0, header,nPtr, 1);
+            Array.Copy(pairBytes, 1, header,nPtr, 1);
 
             return header;
         }
@@ -313,13 +313,13 @@ namespace GALTAVEX
             // Device number, 1 bytes
             pairBytes = BitConverter.GetBytes((short)device);
             Array.Reverse(pairBytes);
-            Array.Copy(pairBytes, 0, header, nPtr, 1);
+            Array.Copy(pairBytes, 1, header, nPtr, 1);
             nPtr++;
 
             // Channel number, 1 bytes
             pairBytes = BitConverter.GetBytes((short)Channel);
             Array.Reverse(pairBytes);
-            Array.Copy(pairBytes, 0, header, nPtr, 1);
+            Array.Copy(pairBytes, 1, header, nPtr, 1);
 
             return header;
         }

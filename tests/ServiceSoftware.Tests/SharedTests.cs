@@ -1,3 +1,4 @@
+using System.Linq;
 using GALTAVEX;
 using Xunit;
 
@@ -19,6 +20,14 @@ namespace ServiceSoftware.Tests
 
             string wrong = Msg.getMsgBufferSkipperWrongCRC("MESG", "TEST").TrimEnd('\r', '\n');
             Assert.IsType<MsgWrongCRC>(Msg.parseMessage(wrong));
+        }
+
+        [Fact]
+        public void ImageAndAckHeadersEndWithDeviceAndChannelOne()
+        {
+            // Device number at offset 36, channel at 37.
+            Assert.Equal(new byte[] { 1, 1 }, BinaryUdpMsg.getBlock23(2).Skip(36).Take(2));
+            Assert.Equal(new byte[] { 1, 1 }, BinaryUdpMsg.getAckHeader(5, 1, 4).Skip(36));
         }
 
         [Fact]
