@@ -208,7 +208,8 @@ namespace GALTAVEX
 
         public void onRec(object s, SerialDataReceivedEventArgs e)
         {
-            onRec(m_CommPort.ReadExisting());
+            // A port closed while this call waited on the form's thread gives null, which is ignored.
+            onRec(tryToReceiveDataFromCommPort());
         }
 
         /// <summary>

@@ -125,6 +125,10 @@ namespace ServiceSoftware.Tests
                     Assert.Equal(lines, device.Take(lines.Length));
                     Assert.True(Ui.PumpUntil(() => panel.labelStatus.Text == "Done.", 3000));
                     Assert.Equal(new[] { "Sending...", "Sent 1, line 3 of 5", "Sent 2, line 5 of 5", "Done." }, status);
+
+                    // A data callback still queued when the port is closed reads nothing.
+                    Ui.Field<Button>(form, "buttonOpenPort").PerformClick();
+                    form.rs232ModuleNmea.onRec(null, null);
                 }
             }
             finally
