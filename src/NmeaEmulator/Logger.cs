@@ -126,7 +126,7 @@ namespace GALTAVEX.NmeaEmulator
             // Incremented after the name is built, so the first rollover produces _Part1.
             Logger.logNamePartNo++;
 
-            Logger.logFilepath = Path.GetDirectoryName(Logger.logFilepath) + "\\" + newLogFileName;
+            Logger.logFilepath = Path.Combine(Path.GetDirectoryName(Logger.logFilepath), newLogFileName);
         }
 
         private static string generateNewLogFileName(string filename, string ext)
