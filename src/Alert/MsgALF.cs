@@ -87,7 +87,7 @@ namespace GALTAVEX.Alert
                 if (arrStr[12] != "") msgAlf.escalationCounter = ushort.Parse(arrStr[12]);
                 msgAlf.alertText = arrStr[13];
                 // Removes a trailing "*hh" checksum; "Power Fail*4E" becomes "Power Fail".
-                if (msgAlf.alertText.Length > 3 && msgAlf.alertText[msgAlf.alertText.Length - 3] == '*')
+                if (msgAlf.alertText.Length >= 3 && msgAlf.alertText[msgAlf.alertText.Length - 3] == '*')
                     msgAlf.alertText = msgAlf.alertText.Substring(0, msgAlf.alertText.Length - 3);
                 return msgAlf;
             }
