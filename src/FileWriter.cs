@@ -14,8 +14,9 @@ namespace GALTAVEX
         {
             try
             {
-                // The StreamWriter constructor overwrites an existing file. Opening again without
-                // closing first leaves the earlier writer open.
+                // The StreamWriter constructor overwrites an existing file. Any earlier writer is
+                // closed first.
+                closeFile();
                 file = new StreamWriter(strFilePath);
                 fileIsOpened = true;
             }

@@ -20,7 +20,8 @@ namespace GALTAVEX.utility
         {
             try
             {
-                // Any earlier reader is replaced without being closed.
+                // Any earlier reader is closed first.
+                closeFile();
                 file = new StreamReader(strFilePath);
             }
             catch (Exception ex)
