@@ -259,9 +259,9 @@ namespace GALTAVEX.DL1simulator
             }
             catch (Exception exc)
             {
-                // Exceptions are only logged. The buffer position is left unchanged, so a partial
-                // message may be joined with later data.
+                // The message is dropped, and the next one is collected from the buffer start.
                 Console.WriteLine("ERROR: " + exc);
+                this.nRawBuffPos = 0;
             }
         }
     }

@@ -214,10 +214,10 @@ namespace GALTAVEX.ZENDEVEL
                     }
 
                     //DL2_Depth
-                    else if (buff[i + 1] == '1' && buff[i + 2] == '0')
+                    else if (buff[i + 1] == '1' && buff[i + 2] == '0' && (buff[i + 3] == '0' || buff[i + 3] == '1'))
                     {
-                        // The depth key is accepted on "110" alone, so both the low ("1100") and
-                        // the high ("1101") depth keys pass this check.
+                        // Only the low ("1100") and the high ("1101") depth keys pass, the two that
+                        // the replay loop reads.
                         if (i + 2560 + 4 < buff.Length && buff[i + 2560 + 4] == '\n')
                             return i;
                     }

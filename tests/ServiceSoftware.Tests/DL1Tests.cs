@@ -150,12 +150,17 @@ namespace ServiceSoftware.Tests
             Assert.Equal(-40f, control.graph.ch1[5], 3);
             Assert.Equal(-80f, control.graph.ch2[5], 3);
 
-            // DL2 speed: 1037 bytes, channel 1 then channel 2, 512 bytes each.
+            // DL2 speed: 1037 bytes, channel 1 then channel 2, 512 bytes each. The type is changed
+            // with 2000 bytes of a DL1 frame in: the first chunk after it, which no longer fits,
+            // is dropped, and the next frame is taken.
+            deliver(handler, "callbackRawDataReceived", frame.Take(1000).ToArray());
+            deliver(handler, "callbackRawDataReceived", frame.Skip(1000).Take(1000).ToArray());
             handler.setRawMode(RawDatMsg.RAW_TYPE.DL2_STW_LOW);
             frame = new byte[1037];
             Encoding.ASCII.GetBytes("$PSKPRAW").CopyTo(frame, 0);
             for (int i = 0; i < 1024; i++)
                 frame[8 + i] = (byte)(i < 512 ? 100 : 200);
+            feedFrame(handler, frame);
             feedFrame(handler, frame);
             Assert.Equal(2, control.nMeasurments);
             Assert.Equal(512, control.graph.ch1.Length);
@@ -202,6 +207,14 @@ namespace ServiceSoftware.Tests
             Assert.Equal(1280, fileControl.graph.ch1.Length);
             Assert.Equal(-191f, fileControl.graph.ch1[3]);
             Assert.Equal(-11f, fileControl.graph.ch2[3]);
+
+            // A record under a depth-like key of no known mode ("1102") is passed over, and the
+            // depth record after it is still shown.
+            byte[] record = File.ReadAllBytes(file).Skip(2053 + 1029).ToArray();
+            File.WriteAllBytes(file, Encoding.ASCII.GetBytes("xxxx1102").Concat(new byte[2560]).Concat(new byte[] { 10 }).Concat(record).ToArray());
+            fileControl.replayFile(file);
+            Assert.True(Ui.PumpUntil(() => fileControl.nMeasurments == 1 && fileControl.labelMode.Text == "", 5000));
+            Assert.Equal(-191f, fileControl.graph.ch1[3]);
         }
 
         private void feedFrame(DLSensorHandlerRawData handler, byte[] frame)
