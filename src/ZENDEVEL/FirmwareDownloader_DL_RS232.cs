@@ -152,7 +152,12 @@ namespace GALTAVEX.ZENDEVEL
                         w_data[i] = wmap[data[i]];
                     }
 
-                    WRITE(w_data, iter);
+                    // A page the port did not take ends the download as failed.
+                    if (!WRITE(w_data, iter))
+                    {
+                        message = "Error";
+                        break;
+                    }
                     System.Threading.Thread.Sleep(10);
                     nSentBytes += 256;
                 }
@@ -166,7 +171,8 @@ namespace GALTAVEX.ZENDEVEL
                     {
                         w_data[i] = wmap[data[i]];
                     }
-                    WRITE(w_data, iter);
+                    if (!WRITE(w_data, iter))
+                        message = "Error";
                     System.Threading.Thread.Sleep(2);
                     // The counter advances by a full page even for the tail, so it can pass
                     // fileSize; the loop is left by break.
@@ -535,8 +541,8 @@ namespace GALTAVEX.ZENDEVEL
         {
             try
             {
-                // Any exception from the port becomes false; most callers ignore this return
-                // value.
+                // Any exception from the port becomes false; the page writes check it, the
+                // other commands ignore it.
                 return rs232Module.SendCommand(buff, nLength);
             }
             catch

@@ -332,6 +332,13 @@ namespace ServiceSoftware.Tests
             }
             Assert.Contains("EEPROM erased", control.textBoxProgress.Text);
             Assert.EndsWith("Success" + Environment.NewLine, control.textBoxProgress.Text);
+
+            // The line stops taking data at the first page: the download ends as failed.
+            sensor.Answer = line => { if (line.StartsWith("$PSKPFIRM\x04\x40")) sensor.Hold(true); return answer(line); };
+            control.buttonStart.PerformClick();
+            Assert.True(Ui.PumpUntil(() => control.buttonStart.Enabled, 15000));
+            sensor.Hold(false);
+            Assert.EndsWith("Sensor restaring" + Environment.NewLine + "Error" + Environment.NewLine, control.textBoxProgress.Text);
             form.Dispose();
         }
 

@@ -70,6 +70,15 @@ namespace ServiceSoftware.Tests
             }
         }
 
+        /// <summary>
+        /// Stops (true) or resumes the line from the port side, as a device that takes no more
+        /// data: the port's writes then wait out its write timeout.
+        /// </summary>
+        public void Hold(bool hold)
+        {
+            tcflow(slave, hold ? 0 : 1); // TCOOFF, TCOON
+        }
+
         public string Take(int count)
         {
             return Latin1.GetString(TakeBytes(count));
@@ -176,5 +185,6 @@ namespace ServiceSoftware.Tests
         [DllImport("libc")] private static extern int close(int fd);
         [DllImport("libc")] private static extern int tcgetattr(int fd, byte[] termios);
         [DllImport("libc")] private static extern uint cfgetospeed(byte[] termios);
+        [DllImport("libc")] private static extern int tcflow(int fd, int action);
     }
 }
