@@ -66,12 +66,13 @@ namespace GALTAVEX
     public void SendingThreadImplementation()
     {
       string labelFileName = this.labelFileName.Text;
+      System.IO.FileStream fileStream = null;
       try
       {
         // The port is switched to 115200 baud with XOnXOff before streaming. The replies to the
         // upgrade command are read at the port's earlier settings.
         this.rs232Module.changeBaud(115200, System.IO.Ports.Handshake.XOnXOff);
-        System.IO.FileStream fileStream = new System.IO.FileStream(labelFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+        fileStream = new System.IO.FileStream(labelFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
         System.IO.BinaryReader binaryReader = new System.IO.BinaryReader((System.IO.Stream) fileStream);
         this.nTotalBytes = fileStream.Length;
         this.nSentBytes = 0L;
@@ -136,6 +137,8 @@ namespace GALTAVEX
       }
       catch (System.Exception ex)
       {
+        if (fileStream != null)
+          fileStream.Close();
         // The form was closed during the transfer: there is nothing left to reset or to tell.
         if (this.IsDisposed)
           return;
@@ -499,6 +502,9 @@ namespace GALTAVEX
 
     private void CD401_MR_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
     {
+      // A transfer still running stops at its next page, and its progress timer with it.
+      this.bSendRuning = false;
+      this.stopTimer();
       this.rs232Module.Close();
     }
 

@@ -173,6 +173,19 @@ namespace ServiceSoftware.Tests
             Assert.Single(Opened<SelectTestForm>());
         }
 
+        [Fact]
+        public void ClosingTheWindowDuringATransferStopsItsProgressTimer()
+        {
+            File.WriteAllBytes(Path.Combine(dir, "fw.bin"), new byte[300]);
+            Ui.Field<Label>(form, "labelFileName").Text = Path.Combine(dir, "fw.bin");
+            Connect(null);
+            Ui.Field<Button>(form, "button1").PerformClick();
+            // Sent; the transfer waits 2 s before it ends.
+            Assert.Equal(300, device.TakeBytes(300).Length);
+            form.Close();
+            Assert.False(Ui.Field<System.Timers.Timer>(form, "aTimer").Enabled);
+        }
+
         // Clicks COM Port; the picker's port list is read and OK pressed, after the action given.
         private string[] Connect(Action beforeOk)
         {
