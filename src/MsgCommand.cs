@@ -29,9 +29,7 @@ namespace GALTAVEX
             }
             catch (Exception ex)
             {
-                // If paramsArray has one element, reading index 1 here throws again, outside the
-                // try.
-                Console.WriteLine("Error param: " + paramsArray[1] + " excep: " + ex.ToString());
+                Console.WriteLine("Error param: " + (paramsArray.Length > 1 ? paramsArray[1] : "") + " excep: " + ex.ToString());
                 return false;
             }
         }

@@ -24,8 +24,9 @@ namespace GALTAVEX //$PSKPVMPSE,0000009070000,[0+9(started from 2014),4]
                 boardRev = "??";
 
             // Each value becomes at least two uppercase hex digits: 14, 9 and 255 give "0E09FF".
-            // Values above 255 produce more digits.
-            string strParam = year.ToString("X2") + week.ToString("X2") + serNo.ToString("X2");
+            // Values above 255 produce more digits. The layout and the revision follow, as in
+            // the revision reply: "0E09FFA07".
+            string strParam = year.ToString("X2") + week.ToString("X2") + serNo.ToString("X2") + layout + boardRev;
 
             return getMsgBufferSkipper(TYPE_SERIAL_NUMB_SET_GET, strParam);
         }

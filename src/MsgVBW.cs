@@ -28,9 +28,8 @@ namespace GALTAVEX //$VBW,2.74,-2.61,A,1.97,-1.81,A,1.02,-0.93,V,1.02,-0.93,V
                     fTransWaterSpeed = RegionalSettings.convertToFloat(paramsArray[2]);
                 }
 
-                // The ground-speed status overwrites the field that held the water-speed status.
-                statusWaterSpeed = paramsArray[6];
-                if (statusWaterSpeed == "A")
+                statusGroundSpeed = paramsArray[6];
+                if (statusGroundSpeed == "A")
                 {
                     fLongGroundSpeed = RegionalSettings.convertToFloat(paramsArray[4]);
                     fTransGroundSpeed = RegionalSettings.convertToFloat(paramsArray[5]);

@@ -17,6 +17,14 @@ namespace ServiceSoftware.Tests
             string sentence = Msg.getMsgBuffer("SD", "DPT", "12.5,0.5,100").TrimEnd('\r', '\n');
             Assert.IsType<MsgDpt>(Msg.parseMessage(sentence));
 
+            // Water speed valid, ground speed not: each status in its own field.
+            MsgVBW vbw = (MsgVBW)Msg.parseMessage(Msg.getMsgBuffer("II", "VBW", "2.74,-2.61,A,1.97,-1.81,V,,,V,,,V").TrimEnd('\r', '\n'));
+            Assert.Equal(new[] { "A", "V" }, new[] { vbw.statusWaterSpeed, vbw.statusGroundSpeed });
+            Assert.Equal(0f, vbw.fLongGroundSpeed);
+
+            // The serial to program: year, week and number in hex, then layout and board revision.
+            Assert.StartsWith("$PSKPVMPCREVI,0E09FFA07*", MsgSerialNoSet.getMsgBuffer(14, 9, 255, "A", "07"));
+
             string wrong = Msg.getMsgBufferSkipperWrongCRC("MESG", "TEST").TrimEnd('\r', '\n');
             Assert.IsType<MsgWrongCRC>(Msg.parseMessage(wrong));
         }
