@@ -176,14 +176,12 @@ namespace GALTAVEX
 
                 byte[] buff = new byte[nCount];
 
-                // Here the data does not wrap, so start can end up equal to CIRC_BUFF_SIZE; later
-                // reads rely on the modulo in remove or the wrap test in pickIndex to bring it
-                // back.
+                // Here the data does not wrap; a read up to the array end brings start back to 0.
                 if (nCircularStart + nCount <= CIRC_BUFF_SIZE)
                 {
                     System.Array.Copy(circularBuffer, nCircularStart, buff, 0, nCount);
                     System.Array.Clear(circularBuffer, nCircularStart, nCount); // fill with 0
-                    nCircularStart += nCount;
+                    nCircularStart = (nCircularStart + nCount) % CIRC_BUFF_SIZE;
                     nCircularSize -= nCount;
                 }
                 else // overflow
@@ -249,7 +247,7 @@ namespace GALTAVEX
 
             lock (LockObject)
             {
-                if (nCircularStart + nCircularSize < CIRC_BUFF_SIZE)
+                if (nCircularStart + nCircularSize <= CIRC_BUFF_SIZE)
                 {
                     // Stops one short of the end so that i + 1 stays inside the stored data.
                     for (int i = nCircularStart; i < (nCircularStart + nCircularSize - 1); i++)
@@ -279,7 +277,7 @@ namespace GALTAVEX
                     else
                         nLength++;
 
-                    for (int i = 0; i < nCircularFirstFree; i++)
+                    for (int i = 0; i < nCircularFirstFree - 1; i++)
                     {
                         if (circularBuffer[i] == 13 && circularBuffer[i + 1] == 10)
                         {
