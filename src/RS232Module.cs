@@ -31,8 +31,7 @@ namespace GALTAVEX
                 {
                     string strName = (string)manageObj["Name"];
                     Console.WriteLine("Name: {0}", strName);
-                    // Throws when a device has no Description, and nothing here catches it.
-                    Console.WriteLine("Description:{0}", manageObj["Description"].ToString());
+                    Console.WriteLine("Description:{0}", manageObj["Description"]?.ToString());
                     Console.WriteLine(manageObj.GetPropertyValue("DeviceId")?.ToString() + "  " +
                         manageObj.GetPropertyValue("PNPDeviceID")?.ToString());
 

@@ -469,6 +469,7 @@ namespace GALTAVEX.SensorTest
                 if (i == 4)
                 {
                     MessageBox.Show("1. Missing answer from sensor. Please restart sensor and application");
+                    file.Close();
                     return;
                 }
             }
@@ -483,6 +484,7 @@ namespace GALTAVEX.SensorTest
             if (byRet == null || byRet.Length < 1)
             {
                 MessageBox.Show("2. Missing answer from sensor. Please restart sensor and application");
+                file.Close();
                 return;
             }
             logMsg(byRet);
@@ -501,7 +503,7 @@ namespace GALTAVEX.SensorTest
             myTab.disableForm();
 
             // Every further line needs some reply before the next one is sent; a missing reply
-            // stops the upload and leaves the file open.
+            // stops the upload.
             while (!file.EndOfStream)
             {
                 lineRead = file.ReadLine();
@@ -510,6 +512,7 @@ namespace GALTAVEX.SensorTest
                 if (byRet == null || byRet.Length < 1)
                 {
                     MessageBox.Show("Unexpected or missing answer. Please restart sensor and application");
+                    file.Close();
                     return;
                 }
 

@@ -21,7 +21,7 @@ namespace GALTAVEX.ZENDEVEL
             /*
              * Pt 1. Caltculate Averaged young frame
              */
-            for (int n = nIgnoreCount; n < fValueDB.Length - FRAME_LENGTH - nIgnoreCount; n++)
+            for (int n = nIgnoreCount; n <= fValueDB.Length - FRAME_LENGTH - nIgnoreCount; n++)
             {
                 fAvgFrame = 0.0f;
 
