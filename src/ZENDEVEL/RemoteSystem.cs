@@ -39,6 +39,8 @@ namespace GALTAVEX.ZENDEVEL
             sftpClient = new SftpClient(connection);
 
             sshClient = new SshClient(connection);
+            sftpClient.HostKeyReceived += (s, e) => RemoteSystem2.checkHostKey(m_ipAddress, e);
+            sshClient.HostKeyReceived += (s, e) => RemoteSystem2.checkHostKey(m_ipAddress, e);
             this.form = form;
         }
 

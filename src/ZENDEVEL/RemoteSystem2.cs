@@ -64,6 +64,31 @@ namespace GALTAVEX.ZENDEVEL
             connection = new ConnectionInfo(m_ipAddress, 22, m_userName, methods.ToArray());
             sftpClient = new SftpClient(connection);
             sshClient = new SshClient(connection);
+            sftpClient.HostKeyReceived += (s, e) => checkHostKey(m_ipAddress, e);
+            sshClient.HostKeyReceived += (s, e) => checkHostKey(m_ipAddress, e);
+        }
+
+        /// <summary>
+        /// The host keys of the units reached so far, one "address type key" line each as in
+        /// OpenSSH's known_hosts, kept beside the program.
+        /// </summary>
+        static readonly string knownHostsPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "known_hosts");
+
+        /// <summary>
+        /// Trusts the key an address shows on its first connection and keeps it; later only that
+        /// key is trusted there, so the password goes to no other host. A unit that rightly got a
+        /// new key is reached again once its line is deleted from the file.
+        /// </summary>
+        public static void checkHostKey(string host, HostKeyEventArgs e)
+        {
+            string line = host + " " + e.HostKeyName + " " + Convert.ToBase64String(e.HostKey);
+            string[] known = File.Exists(knownHostsPath) ? File.ReadAllLines(knownHostsPath) : new string[0];
+            bool hostKnown = known.Any(l => l.StartsWith(host + " "));
+            e.CanTrust = !hostKnown || known.Contains(line);
+            if (!hostKnown)
+                File.AppendAllLines(knownHostsPath, new[] { line });
+            else if (!e.CanTrust)
+                Console.WriteLine("Host key of " + host + " is not the one kept in " + knownHostsPath + ", not connecting");
         }
 
         /// <summary>

@@ -4,15 +4,15 @@
 It answers password logins (any user and password) on 127.0.0.1, serves SFTP and runs the few
 shell commands the service software sends (ls, rm, mkdir, chmod, cat, echo > file, find,
 killall, reboot, ts_calibrate, pwd). Every path is taken inside the folder given on the command
-line, which stands for the unit's "/": nothing outside that folder is ever read or written, no
-real program is started, and "reboot" only logs. Each command is logged on stdout.
+line, which stands for the unit's "/": no command or transfer reads or writes outside that folder,
+no real program is started, and "reboot" only logs. Each command is logged on stdout. The host
+key is made on the first start and kept in host_key beside this script.
 
     /usr/bin/python3 ssh_unit.py FOLDER [PORT]     (PORT defaults to 22, which the code uses)
 
 Needs Debian's python3-paramiko. Stops when its stdin closes or on Ctrl-C.
 """
 import glob
-import io
 import os
 import shutil
 import socket
@@ -377,10 +377,16 @@ def serve(client, key):
 
 
 def host_key():
-    """A fresh ed25519 host key (SSH.NET checks ECDSA keys through a .NET class Mono lacks)."""
-    pem = ed25519.Ed25519PrivateKey.generate().private_bytes(
-        serialization.Encoding.PEM, serialization.PrivateFormat.OpenSSH, serialization.NoEncryption())
-    return paramiko.Ed25519Key(file_obj=io.StringIO(pem.decode()))
+    """The unit's ed25519 host key (SSH.NET checks ECDSA keys through a .NET class Mono lacks),
+    made on the first start and kept in host_key beside this script, so that the program, which
+    keeps the key a unit shows first and refuses another, knows the unit again on each start."""
+    path = os.path.join(os.path.dirname(os.path.realpath(__file__)), "host_key")
+    if not os.path.exists(path):
+        pem = ed25519.Ed25519PrivateKey.generate().private_bytes(
+            serialization.Encoding.PEM, serialization.PrivateFormat.OpenSSH, serialization.NoEncryption())
+        with os.fdopen(os.open(path, os.O_WRONLY | os.O_CREAT | os.O_EXCL, 0o600), "w") as f:
+            f.write(pem.decode())
+    return paramiko.Ed25519Key(filename=path)
 
 
 def main():

@@ -193,6 +193,33 @@ namespace ServiceSoftware.Tests
         }
 
         [Fact]
+        public void AUnitsFirstHostKeyIsKeptAndAnotherKeyAtItsAddressIsRefused()
+        {
+            string knownHosts = Path.Combine(Path.GetDirectoryName(typeof(FormJB70).Assembly.Location), "known_hosts");
+            File.Delete(knownHosts);
+            try
+            {
+                using SshUnit unit = new SshUnit();
+                using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2);
+                unit.Write("/opt/a/1.log", "x");
+                form.deleteFolder("/opt/a");
+                Assert.False(Directory.Exists(unit.At("/opt/a")));
+                Assert.StartsWith("127.0.0.1 ssh-ed25519 ", File.ReadAllText(knownHosts));
+
+                // Another key kept for the address: no session is opened, so no password goes out.
+                File.WriteAllText(knownHosts, "127.0.0.1 ssh-ed25519 " + Convert.ToBase64String(new byte[51]) + "\n");
+                unit.Write("/opt/b/1.log", "x");
+                form.deleteFolder("/opt/b");
+                Assert.True(Directory.Exists(unit.At("/opt/b")));
+                Assert.False(new RemoteSystem2(form, "127.0.0.1", "root", "").checkConnection());
+            }
+            finally
+            {
+                File.Delete(knownHosts);
+            }
+        }
+
+        [Fact]
         public void DisplayVersionsAreListedChosenAndUploaded()
         {
             using SshUnit unit = new SshUnit();
