@@ -250,7 +250,10 @@ namespace GALTAVEX.ZENDEVEL
             cmd = runCommand(result, cmd);
         }
 
-        public void downloadS99demo(RichTextBox result)
+        /// <summary>
+        /// Returns false, after saying why, where the script cannot be downloaded.
+        /// </summary>
+        public bool downloadS99demo(RichTextBox result)
         {
             AddText(result, "\nMaking backup for startap script...");
             string REMOTPATH = "/etc/init.d/S99demo";
@@ -259,16 +262,18 @@ namespace GALTAVEX.ZENDEVEL
             
             using (var fileStream = File.Create(path))
             {
-                // Download errors are swallowed, and the "downloaded" message appears either way.
                 try
                 {
                     sftpClient.DownloadFile(REMOTPATH, fileStream);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    AddText(result, "\nBackup of the startup script failed: " + ex.Message);
+                    return false;
                 }
             }
             AddText(result, "\nScript downloaded...");
+            return true;
         }
 
         public void uploadUpgrader(RichTextBox result, string upgraderPath)
@@ -358,8 +363,14 @@ namespace GALTAVEX.ZENDEVEL
             connectToTarget();
             AddText(result, "Updating..", true);
             
-            if (!CheckIfNewStartupScriptExists(folderPath))
-                downloadS99demo(result);
+            // Without a backup the script would be put back empty or cut, so the update stops
+            // before anything is changed.
+            if (!CheckIfNewStartupScriptExists(folderPath) && !downloadS99demo(result))
+            {
+                disconnectAll();
+                AddText(result, "\nUpdate stopped, nothing changed on the target");
+                return;
+            }
 
             // Delete startup script
             deleteS99demo(result);
@@ -372,8 +383,20 @@ namespace GALTAVEX.ZENDEVEL
 
             AddText(result, "\nWaiting for the target to reboot..");
             
-            // Wait for restart
-            while (!PingHost(m_ipAddress)) ;
+            // Wait until the target goes down (at most about 10 s), then until it answers again;
+            // one that does not come back within 5 minutes stops the update.
+            for (int i = 0; i < 50 && PingHost(m_ipAddress); i++)
+                Thread.Sleep(200);
+            DateTime giveUp = DateTime.Now.AddMinutes(5);
+            while (!PingHost(m_ipAddress))
+            {
+                if (DateTime.Now > giveUp)
+                {
+                    AddText(result, "\nTarget did not come back after the reboot, update stopped");
+                    return;
+                }
+                Thread.Sleep(200);
+            }
 
             // Wait for reboot
             Thread.Sleep(5000);

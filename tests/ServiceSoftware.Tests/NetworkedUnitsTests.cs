@@ -303,10 +303,16 @@ namespace ServiceSoftware.Tests
         {
             using SshUnit unit = new SshUnit();
             using FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001);
-            unit.Write("/etc/init.d/S99demo", "#!/bin/sh\nstart\n");
             unit.Write("/opt/old/app", "old");
             unit.LocalFile("image/opt/app/SW_M004", "app");
             unit.LocalFile("image/etc/network/interfaces", "iface eth0");
+            // No startup script to back up: the update stops before it changes anything.
+            form.fullImageUpdate(Path.Combine(unit.Local, "image"));
+            Assert.EndsWith("Update stopped, nothing changed on the target", Info(form).Text);
+            Assert.True(File.Exists(unit.At("/opt/old/app")));
+            Assert.Equal(0, unit.Count("exec /sbin/reboot"));
+
+            unit.Write("/etc/init.d/S99demo", "#!/bin/sh\nstart\n");
             // A longer backup of the script left from an earlier run.
             string backup = Path.Combine(Path.GetDirectoryName(typeof(FormJB70).Assembly.Location), "remote_S99demo");
             File.WriteAllText(backup, new string('#', 100));
