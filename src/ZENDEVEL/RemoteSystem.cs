@@ -47,9 +47,14 @@ namespace GALTAVEX.ZENDEVEL
         public String[] getAvailableVersions() {
             sftpClient.Connect();
 
-            var lstContent = sftpClient.ReadAllLines("/opt/version_info/available_versions");
-            sftpClient.Disconnect();
-            return lstContent;
+            try
+            {
+                return sftpClient.ReadAllLines("/opt/version_info/available_versions");
+            }
+            finally
+            {
+                sftpClient.Disconnect();
+            }
         }
 
         public void setVersionToRun(String version)

@@ -224,6 +224,10 @@ namespace ServiceSoftware.Tests
         {
             using SshUnit unit = new SshUnit();
             using FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001);
+            // No list on the unit: the session is closed all the same.
+            RemoteSystem remote = new RemoteSystem(form, "127.0.0.1", "root", "");
+            Assert.ThrowsAny<Exception>(() => remote.getAvailableVersions());
+            Assert.False(remote.isConnected());
             unit.Write("/opt/version_info/available_versions", "SW_M004_1.2\nSW_M004_1.3\n");
             Directory.CreateDirectory(unit.At("/opt/version_info/update"));
 
