@@ -91,6 +91,8 @@ namespace GALTAVEX.DL1simulator
             // zeros and every command byte would be sent as zero.
             wardMap();
             string retStatus = "Success";
+            FileStream fs = null;
+            BinaryReader br = null;
 
             form.appendProgressText("Please wait \r\n");
             nMsgIndex = 0;
@@ -124,14 +126,17 @@ namespace GALTAVEX.DL1simulator
                 discardReceived();
 
                 PromIndex = 0;
-                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-                BinaryReader br = new BinaryReader(fs);
+                fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+                br = new BinaryReader(fs);
                 
                 fileLength = fs.Length;
-                // An empty file is rejected before any page is written.
+                // An empty file is rejected before any page is written; it is closed, and the
+                // sensor, erased by now, is sent back to mode 3.
                 if (fileLength == 0)
                 {
                     MessageBox.Show("Invalid file size");
+                    fs.Close();
+                    tcpConnection.send(MsgSetDL1mode.getMsgBuffer(3));
                     form.onDownloadFinished("Error", userContr);
                     return;
                 }
@@ -161,7 +166,8 @@ namespace GALTAVEX.DL1simulator
                         {
                             wrBuff[i] = wmap[buff[i]];
                         }
-                        WRITE(wrBuff, PromIndex);
+                        if (!WRITE(wrBuff, PromIndex))
+                            throw new IOException("Page " + PromIndex + " not sent");
                         Thread.Sleep(10);
                         index = index + 256;
                     }
@@ -173,7 +179,8 @@ namespace GALTAVEX.DL1simulator
                         {
                             wrBuff[i] = wmap[buff[i]];
                         }
-                        WRITE(wrBuff, PromIndex);
+                        if (!WRITE(wrBuff, PromIndex))
+                            throw new IOException("Page " + PromIndex + " not sent");
                         Thread.Sleep(2);
                         // Index moves a whole page forward even for a partial page. Because the
                         // loop then breaks, no progress beyond the file length is shown.
@@ -202,6 +209,7 @@ namespace GALTAVEX.DL1simulator
             {
                 MessageBox.Show("Error: " + ex.ToString());
                 retStatus = "Error";
+                if (fs != null) fs.Close();
             }
 
             // This runs after both success and an exception, so the sensor is always sent back to
@@ -258,7 +266,8 @@ namespace GALTAVEX.DL1simulator
         {
             try
             {
-                tcpConnection.send(strMsg);
+                if (!tcpConnection.send(strMsg))
+                    return false;
                 nMsgIndex++;
                 return true;
             }
@@ -271,7 +280,8 @@ namespace GALTAVEX.DL1simulator
         {
             try
             {
-                tcpConnection.send(buff);
+                if (!tcpConnection.send(buff))
+                    return false;
                 nMsgIndex++;
                 return true;
             }
@@ -435,12 +445,13 @@ namespace GALTAVEX.DL1simulator
             byte actual = 0xFF;
             int loopCount = 0;
 
-            // This polls up to 256 times. Byte 240 of the reply, after bit reversal, must read
-            // 0x80 or 0x90 to count as erased.
+            // This polls up to 256 times, and stops where a status read cannot be sent. Byte 240 of
+            // the reply, after bit reversal, must read 0x80 or 0x90 to count as erased.
             while ((actual == 0xFF) & (loopCount < 256))
             {
                 discardReceived();
-                RDSR();
+                if (!RDSR())
+                    return false;
                 ShowRead();
                 // receivedBuffer can be set to null by ShowRead. The null check keeps the poll
                 // running instead of throwing.
@@ -499,8 +510,9 @@ namespace GALTAVEX.DL1simulator
             {
                 Console.WriteLine("TCP receive error");
                 MessageBox.Show("Closed connection. Please restart");
-                // After this, tcpConnection is closed but not nulled, so later sends use the
-                // closed connection.
+                // Nothing was read, so no earlier reply is taken for this one; the connection is
+                // closed, so the next status read cannot be sent and the erase poll stops.
+                receivedBuffer = null;
                 tcpConnection.close();
             }
         }

@@ -413,9 +413,10 @@ namespace ServiceSoftware.Tests
 
         /// <summary>
         /// The JB70's side of a sensor flash: ASCII lines, zero bytes and $PSKPFIRM frames (12, 14
-        /// or 273 bytes by type); a status read is answered "erased", page writes are collected.
+        /// or 273 bytes by type); a status read is answered "erased", page writes are collected,
+        /// and the connection is dropped once pageLimit pages are in.
         /// </summary>
-        private static Task<List<string>> SensorUnit(TcpListener listener, SortedDictionary<int, byte[]> pages)
+        private static Task<List<string>> SensorUnit(TcpListener listener, SortedDictionary<int, byte[]> pages, int pageLimit = int.MaxValue)
         {
             return Task.Run(() =>
             {
@@ -426,7 +427,7 @@ namespace ServiceSoftware.Tests
                     stream.ReadTimeout = 15000;
                     List<byte> buf = new List<byte>();
                     byte[] chunk = new byte[4096];
-                    for (int used = 0; seen.LastOrDefault() != "DL1MD3"; buf.RemoveRange(0, used))
+                    for (int used = 0; seen.LastOrDefault() != "DL1MD3" && pages.Count < pageLimit; buf.RemoveRange(0, used))
                     {
                         bool firm = buf.Count >= 10 && Encoding.ASCII.GetString(buf.ToArray(), 0, 9) == "$PSKPFIRM";
                         int length = !firm ? 0 : buf[9] == 4 ? 273 : (buf[9] == 1 || buf[9] == 2) ? 14 : 12;
@@ -480,6 +481,21 @@ namespace ServiceSoftware.Tests
                 Assert.Equal(new[] { 0, 1, 2 }, pages.Keys);
                 Assert.Equal(image.Concat(new byte[768 - 600]), pages.Values.SelectMany(p => p));
                 Assert.False(sensor.bSelected);
+
+                // The unit goes away after the first page: the flash ends in an error.
+                pages.Clear();
+                unit = SensorUnit(listener, pages, 1);
+                form.flashSensor(Path.Combine(dir, "sensor.bit"));
+                Assert.True(Ui.PumpUntil(() => { Ui.CloseMessageBoxes(); return Info(form).Text.Contains("Error"); }, 30000));
+                Assert.DoesNotContain("Success", Info(form).Text);
+
+                // An empty file is closed again, and the erased sensor is sent back to mode 3.
+                File.WriteAllBytes(Path.Combine(dir, "empty.bit"), new byte[0]);
+                unit = SensorUnit(listener, pages);
+                form.flashSensor(Path.Combine(dir, "empty.bit"));
+                Assert.True(Ui.PumpUntil(() => { Ui.CloseMessageBoxes(); return unit.IsCompleted; }, 30000));
+                Assert.Equal("DL1MD3", unit.Result.Last());
+                using (File.Open(Path.Combine(dir, "empty.bit"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             }
             finally
             {
