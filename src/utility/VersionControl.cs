@@ -33,10 +33,16 @@ namespace GALTAVEX.utility
 
             for (int i = 0; i < strVerArr1.Length; i++)
             {
-                // Parts are compared as strings, not numbers, so "10" sorts before "9". Because
-                // CompareTo can return any sign value, callers that test for exactly -1 rely on it
-                // returning -1.
-                if (strVerArr1[i] != strVerArr2[i])
+                // Parts are compared as numbers, so "10" is newer than "9"; Int32.CompareTo gives
+                // exactly -1 or 1, which callers that test for -1 rely on. Parts that are not both
+                // numbers are compared as strings.
+                int part1, part2;
+                if (int.TryParse(strVerArr1[i], out part1) && int.TryParse(strVerArr2[i], out part2))
+                {
+                    if (part1 != part2)
+                        return part1.CompareTo(part2);
+                }
+                else if (strVerArr1[i] != strVerArr2[i])
                     return strVerArr1[i].CompareTo(strVerArr2[i]);
             }
             return 0;

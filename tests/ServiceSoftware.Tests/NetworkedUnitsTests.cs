@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using GALTAVEX;
 using GALTAVEX.msg;
+using GALTAVEX.utility;
 using GALTAVEX.ZENDEVEL;
 using JR6000.JB70;
 using UDP;
@@ -339,6 +340,12 @@ namespace ServiceSoftware.Tests
             Assert.Equal("new upgrader", File.ReadAllText(unit.At("/opt/Upgrader")));
             Assert.Contains("Success\nRebooting", Info(form).Text);
             Assert.Equal(3, unit.Count("exec /sbin/reboot"));
+        }
+
+        [Fact]
+        public void FirmwareFileVersionsCompareAsNumbers()
+        {
+            Assert.Equal(1, VersionControl.compareTarVersions("DL2_v_1_10_0_0.tar", "DL2_v_1_9_0_0.tar"));
         }
 
         private static TcpListener UnitPort()
