@@ -63,7 +63,11 @@ namespace UDP
                 for (int i = 0; i < 8; i++)
                 {
                     if (multicast[i] != null)
+                    {
                         multicast[i].Close();
+                        // Emptied, so a later FindAllUnits opens the group again.
+                        multicast[i] = null;
+                    }
                 }
             }
             catch (Exception ex)
