@@ -480,6 +480,8 @@ namespace GALTAVEX.ZENDEVEL
         public void handleRUS(string msg)
         {
             Console.WriteLine("RUS: " + msg);
+            if (msg.IndexOf("$") < 0)
+                return;
             msg = msg.Substring(msg.IndexOf("$"));
             string[] tokens = msg.Split(',');
             if (tokens.Length == 4)
