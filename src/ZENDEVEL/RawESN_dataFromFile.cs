@@ -354,7 +354,7 @@ namespace GALTAVEX.ZENDEVEL
             for (int i = 0; i < ib; i++)
             {
                 dataOut[i] = dataOut[ib];
-                dataOut[ie + i] = dataOut[ie];
+                dataOut[ie + i] = dataOut[ie - 1];
             }
 
             return dataOut;
