@@ -128,6 +128,8 @@ namespace GALTAVEX.ZENDEVEL
                 else
                     downloaderForm.showProgressInfo(0, "Error, erasing not confirmed. Received null. Please restart DL1 and try again");
                 downloaderForm.onDownloadError();
+                binaryReader.Close();
+                fileStreamFw.Close();
                 return;
             }
             else
