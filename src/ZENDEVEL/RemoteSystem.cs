@@ -39,15 +39,22 @@ namespace GALTAVEX.ZENDEVEL
             sftpClient = new SftpClient(connection);
 
             sshClient = new SshClient(connection);
+            sftpClient.HostKeyReceived += (s, e) => RemoteSystem2.checkHostKey(m_ipAddress, e);
+            sshClient.HostKeyReceived += (s, e) => RemoteSystem2.checkHostKey(m_ipAddress, e);
             this.form = form;
         }
 
         public String[] getAvailableVersions() {
             sftpClient.Connect();
 
-            var lstContent = sftpClient.ReadAllLines("/opt/version_info/available_versions");
-            sftpClient.Disconnect();
-            return lstContent;
+            try
+            {
+                return sftpClient.ReadAllLines("/opt/version_info/available_versions");
+            }
+            finally
+            {
+                sftpClient.Disconnect();
+            }
         }
 
         public void setVersionToRun(String version)

@@ -64,6 +64,31 @@ namespace GALTAVEX.ZENDEVEL
             connection = new ConnectionInfo(m_ipAddress, 22, m_userName, methods.ToArray());
             sftpClient = new SftpClient(connection);
             sshClient = new SshClient(connection);
+            sftpClient.HostKeyReceived += (s, e) => checkHostKey(m_ipAddress, e);
+            sshClient.HostKeyReceived += (s, e) => checkHostKey(m_ipAddress, e);
+        }
+
+        /// <summary>
+        /// The host keys of the units reached so far, one "address type key" line each as in
+        /// OpenSSH's known_hosts, kept beside the program.
+        /// </summary>
+        static readonly string knownHostsPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "known_hosts");
+
+        /// <summary>
+        /// Trusts the key an address shows on its first connection and keeps it; later only that
+        /// key is trusted there, so the password goes to no other host. A unit that rightly got a
+        /// new key is reached again once its line is deleted from the file.
+        /// </summary>
+        public static void checkHostKey(string host, HostKeyEventArgs e)
+        {
+            string line = host + " " + e.HostKeyName + " " + Convert.ToBase64String(e.HostKey);
+            string[] known = File.Exists(knownHostsPath) ? File.ReadAllLines(knownHostsPath) : new string[0];
+            bool hostKnown = known.Any(l => l.StartsWith(host + " "));
+            e.CanTrust = !hostKnown || known.Contains(line);
+            if (!hostKnown)
+                File.AppendAllLines(knownHostsPath, new[] { line });
+            else if (!e.CanTrust)
+                Console.WriteLine("Host key of " + host + " is not the one kept in " + knownHostsPath + ", not connecting");
         }
 
         /// <summary>
@@ -225,7 +250,10 @@ namespace GALTAVEX.ZENDEVEL
             cmd = runCommand(result, cmd);
         }
 
-        public void downloadS99demo(RichTextBox result)
+        /// <summary>
+        /// Returns false, after saying why, where the script cannot be downloaded.
+        /// </summary>
+        public bool downloadS99demo(RichTextBox result)
         {
             AddText(result, "\nMaking backup for startap script...");
             string REMOTPATH = "/etc/init.d/S99demo";
@@ -234,16 +262,18 @@ namespace GALTAVEX.ZENDEVEL
             
             using (var fileStream = File.Create(path))
             {
-                // Download errors are swallowed, and the "downloaded" message appears either way.
                 try
                 {
                     sftpClient.DownloadFile(REMOTPATH, fileStream);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    AddText(result, "\nBackup of the startup script failed: " + ex.Message);
+                    return false;
                 }
             }
             AddText(result, "\nScript downloaded...");
+            return true;
         }
 
         public void uploadUpgrader(RichTextBox result, string upgraderPath)
@@ -333,8 +363,14 @@ namespace GALTAVEX.ZENDEVEL
             connectToTarget();
             AddText(result, "Updating..", true);
             
-            if (!CheckIfNewStartupScriptExists(folderPath))
-                downloadS99demo(result);
+            // Without a backup the script would be put back empty or cut, so the update stops
+            // before anything is changed.
+            if (!CheckIfNewStartupScriptExists(folderPath) && !downloadS99demo(result))
+            {
+                disconnectAll();
+                AddText(result, "\nUpdate stopped, nothing changed on the target");
+                return;
+            }
 
             // Delete startup script
             deleteS99demo(result);
@@ -347,8 +383,20 @@ namespace GALTAVEX.ZENDEVEL
 
             AddText(result, "\nWaiting for the target to reboot..");
             
-            // Wait for restart
-            while (!PingHost(m_ipAddress)) ;
+            // Wait until the target goes down (at most about 10 s), then until it answers again;
+            // one that does not come back within 5 minutes stops the update.
+            for (int i = 0; i < 50 && PingHost(m_ipAddress); i++)
+                Thread.Sleep(200);
+            DateTime giveUp = DateTime.Now.AddMinutes(5);
+            while (!PingHost(m_ipAddress))
+            {
+                if (DateTime.Now > giveUp)
+                {
+                    AddText(result, "\nTarget did not come back after the reboot, update stopped");
+                    return;
+                }
+                Thread.Sleep(200);
+            }
 
             // Wait for reboot
             Thread.Sleep(5000);

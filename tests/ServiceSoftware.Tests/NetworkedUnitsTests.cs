@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using GALTAVEX;
 using GALTAVEX.msg;
+using GALTAVEX.utility;
 using GALTAVEX.ZENDEVEL;
 using JR6000.JB70;
 using UDP;
@@ -193,10 +194,41 @@ namespace ServiceSoftware.Tests
         }
 
         [Fact]
+        public void AUnitsFirstHostKeyIsKeptAndAnotherKeyAtItsAddressIsRefused()
+        {
+            string knownHosts = Path.Combine(Path.GetDirectoryName(typeof(FormJB70).Assembly.Location), "known_hosts");
+            File.Delete(knownHosts);
+            try
+            {
+                using SshUnit unit = new SshUnit();
+                using FormJB70 form = FormWithUnit(SYSTEM_TYPE.JB70D2);
+                unit.Write("/opt/a/1.log", "x");
+                form.deleteFolder("/opt/a");
+                Assert.False(Directory.Exists(unit.At("/opt/a")));
+                Assert.StartsWith("127.0.0.1 ssh-ed25519 ", File.ReadAllText(knownHosts));
+
+                // Another key kept for the address: no session is opened, so no password goes out.
+                File.WriteAllText(knownHosts, "127.0.0.1 ssh-ed25519 " + Convert.ToBase64String(new byte[51]) + "\n");
+                unit.Write("/opt/b/1.log", "x");
+                form.deleteFolder("/opt/b");
+                Assert.True(Directory.Exists(unit.At("/opt/b")));
+                Assert.False(new RemoteSystem2(form, "127.0.0.1", "root", "").checkConnection());
+            }
+            finally
+            {
+                File.Delete(knownHosts);
+            }
+        }
+
+        [Fact]
         public void DisplayVersionsAreListedChosenAndUploaded()
         {
             using SshUnit unit = new SshUnit();
             using FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001);
+            // No list on the unit: the session is closed all the same.
+            RemoteSystem remote = new RemoteSystem(form, "127.0.0.1", "root", "");
+            Assert.ThrowsAny<Exception>(() => remote.getAvailableVersions());
+            Assert.False(remote.isConnected());
             unit.Write("/opt/version_info/available_versions", "SW_M004_1.2\nSW_M004_1.3\n");
             Directory.CreateDirectory(unit.At("/opt/version_info/update"));
 
@@ -276,10 +308,16 @@ namespace ServiceSoftware.Tests
         {
             using SshUnit unit = new SshUnit();
             using FormJB70 form = FormWithUnit(SYSTEM_TYPE.CU_M001);
-            unit.Write("/etc/init.d/S99demo", "#!/bin/sh\nstart\n");
             unit.Write("/opt/old/app", "old");
             unit.LocalFile("image/opt/app/SW_M004", "app");
             unit.LocalFile("image/etc/network/interfaces", "iface eth0");
+            // No startup script to back up: the update stops before it changes anything.
+            form.fullImageUpdate(Path.Combine(unit.Local, "image"));
+            Assert.EndsWith("Update stopped, nothing changed on the target", Info(form).Text);
+            Assert.True(File.Exists(unit.At("/opt/old/app")));
+            Assert.Equal(0, unit.Count("exec /sbin/reboot"));
+
+            unit.Write("/etc/init.d/S99demo", "#!/bin/sh\nstart\n");
             // A longer backup of the script left from an earlier run.
             string backup = Path.Combine(Path.GetDirectoryName(typeof(FormJB70).Assembly.Location), "remote_S99demo");
             File.WriteAllText(backup, new string('#', 100));
@@ -302,6 +340,12 @@ namespace ServiceSoftware.Tests
             Assert.Equal("new upgrader", File.ReadAllText(unit.At("/opt/Upgrader")));
             Assert.Contains("Success\nRebooting", Info(form).Text);
             Assert.Equal(3, unit.Count("exec /sbin/reboot"));
+        }
+
+        [Fact]
+        public void FirmwareFileVersionsCompareAsNumbers()
+        {
+            Assert.Equal(1, VersionControl.compareTarVersions("DL2_v_1_10_0_0.tar", "DL2_v_1_9_0_0.tar"));
         }
 
         private static TcpListener UnitPort()
@@ -376,9 +420,10 @@ namespace ServiceSoftware.Tests
 
         /// <summary>
         /// The JB70's side of a sensor flash: ASCII lines, zero bytes and $PSKPFIRM frames (12, 14
-        /// or 273 bytes by type); a status read is answered "erased", page writes are collected.
+        /// or 273 bytes by type); a status read is answered "erased", page writes are collected,
+        /// and the connection is dropped once pageLimit pages are in.
         /// </summary>
-        private static Task<List<string>> SensorUnit(TcpListener listener, SortedDictionary<int, byte[]> pages)
+        private static Task<List<string>> SensorUnit(TcpListener listener, SortedDictionary<int, byte[]> pages, int pageLimit = int.MaxValue)
         {
             return Task.Run(() =>
             {
@@ -389,7 +434,7 @@ namespace ServiceSoftware.Tests
                     stream.ReadTimeout = 15000;
                     List<byte> buf = new List<byte>();
                     byte[] chunk = new byte[4096];
-                    for (int used = 0; seen.LastOrDefault() != "DL1MD3"; buf.RemoveRange(0, used))
+                    for (int used = 0; seen.LastOrDefault() != "DL1MD3" && pages.Count < pageLimit; buf.RemoveRange(0, used))
                     {
                         bool firm = buf.Count >= 10 && Encoding.ASCII.GetString(buf.ToArray(), 0, 9) == "$PSKPFIRM";
                         int length = !firm ? 0 : buf[9] == 4 ? 273 : (buf[9] == 1 || buf[9] == 2) ? 14 : 12;
@@ -443,6 +488,21 @@ namespace ServiceSoftware.Tests
                 Assert.Equal(new[] { 0, 1, 2 }, pages.Keys);
                 Assert.Equal(image.Concat(new byte[768 - 600]), pages.Values.SelectMany(p => p));
                 Assert.False(sensor.bSelected);
+
+                // The unit goes away after the first page: the flash ends in an error.
+                pages.Clear();
+                unit = SensorUnit(listener, pages, 1);
+                form.flashSensor(Path.Combine(dir, "sensor.bit"));
+                Assert.True(Ui.PumpUntil(() => { Ui.CloseMessageBoxes(); return Info(form).Text.Contains("Error"); }, 30000));
+                Assert.DoesNotContain("Success", Info(form).Text);
+
+                // An empty file is closed again, and the erased sensor is sent back to mode 3.
+                File.WriteAllBytes(Path.Combine(dir, "empty.bit"), new byte[0]);
+                unit = SensorUnit(listener, pages);
+                form.flashSensor(Path.Combine(dir, "empty.bit"));
+                Assert.True(Ui.PumpUntil(() => { Ui.CloseMessageBoxes(); return unit.IsCompleted; }, 30000));
+                Assert.Equal("DL1MD3", unit.Result.Last());
+                using (File.Open(Path.Combine(dir, "empty.bit"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             }
             finally
             {
