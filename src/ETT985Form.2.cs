@@ -97,8 +97,14 @@ namespace GALTAVEX
             {
                 // The plot's X range is taken from the start and end frequency boxes as they are
                 // now, so the transducer graph opens on the range last entered or loaded from a
-                // preset.
-                trasducerGraphPainter.setShownRangeX(Int32.Parse(textBox_startFreq.Text), Int32.Parse(textBox_endFreq.Text));
+                // preset. A box that is empty or not a whole number leaves the range as it was.
+                try
+                {
+                    trasducerGraphPainter.setShownRangeX(Int32.Parse(textBox_startFreq.Text), Int32.Parse(textBox_endFreq.Text));
+                }
+                catch
+                {
+                }
                 msgDispatcher.transducerSelected();
             }
             else if (e.TabPage == tabPageTablesTransducer)

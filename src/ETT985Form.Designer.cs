@@ -504,6 +504,15 @@ namespace GALTAVEX
                     MessageBox.Show("Frequency Step must be decimal number or integer");
                     return;
                 }
+                // A step under 0.1 is sent and counted as 0 tenths.
+                if (fFreqStep < 0.1f) {
+                    MessageBox.Show("Frequency Step must be at least 0.1");
+                    return;
+                }
+                if (nWantedEndFreqeuncy < nWantedStartFreqeuncy) {
+                    MessageBox.Show("Stop Frequency must not be below Start Frequency");
+                    return;
+                }
 
                 /// disable the print button
                 buttonPrint.Enabled = false;

@@ -410,6 +410,8 @@ namespace GALTAVEX
             var coeffs = new int[]{-21,-6,7,18,27,34,39,42,43,42,39,34,27,18,7,-6,-21};           			// SGolay Coeff's
 
             int half = (coeffs.Length - 1) / 2;   /* Get index to center element in window */
+            // A sweep shorter than the kernel is left unfiltered.
+            if (dataIn.Length < coeffs.Length) return (double[])dataIn.Clone();
 
             /* Sum over the kernel, centered on the value being defined */
             int N = coeffs.Length;
@@ -665,6 +667,12 @@ namespace GALTAVEX
                         strTestResultMsg = "Error. Design conductance outside expected range";
                         form1.setTransducerTestResultMsg(false, strTestResultMsg);
                     }
+                    // Qmin holds the preset's Qmax column; 0, as for an empty cell, sets no limit.
+                    else if (Qmin > 0 && fQualityFactor > Qmin)
+                    {
+                        strTestResultMsg = "Error. Quality factor outside expected range";
+                        form1.setTransducerTestResultMsg(false, strTestResultMsg);
+                    }
                     else
                     {
                         strTestResultMsg = "OK. Test passed";
@@ -716,8 +724,10 @@ namespace GALTAVEX
                 Console.WriteLine("!!! Duplicate, ReceiveFreq: " + ReceiveFreq);
             }
 
-            if (EndFreq <= ReceiveFreq)
+            // Only a running sweep ends, and only once; DC mode (EndFreq 0) has no sweep to end.
+            if (bAcceptReceivedTransdResults && DcFlag == 0 && EndFreq <= ReceiveFreq)
             {
+                bAcceptReceivedTransdResults = false;
                 finishCalculation();
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.IO;
@@ -267,19 +268,19 @@ namespace ServiceSoftware.Tests
         }
 
         /// <summary>
-        /// Sweeps the preset's 40..61 kHz in 0.5 kHz steps over an impedance of 100 Ohm at 50.5 kHz
-        /// rising by 10 Ohm per kHz squared away from it, at zero phase.
+        /// Sweeps the preset's 40..61 kHz (or to stop) in 0.5 kHz steps over an impedance of 100 Ohm
+        /// at 50.5 kHz rising by 10 Ohm per kHz squared away from it, at zero phase.
         /// </summary>
-        private static void Sweep(ETT985Form form, string fmax, string fmin)
+        private static void Sweep(ETT985Form form, string fmax, string fmin, string stop = "61", string q = "20")
         {
-            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", fmax, fmin, "200", "50", "40", "61", "0.5", "20");
+            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", fmax, fmin, "200", "50", "40", stop, "0.5", q);
             form.updateTransducerPresets();
             Select(form, "tabPageTransducerTest");
             Ui.Field<ComboBox>(form, "comboBoxTransdPresets").SelectedIndex = 0;
             Button start = Ui.Field<Button>(form, "buttonStart");
             Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
             Assert.Equal("Stop", start.Text);
-            for (int freq = 400; freq <= 610; freq += 5)
+            for (int freq = 400; freq <= int.Parse(stop) * 10; freq += 5)
             {
                 double d = freq / 10.0 - 50.5;
                 int zt = (int)Math.Round(100 + 10 * d * d);
@@ -315,6 +316,50 @@ namespace ServiceSoftware.Tests
             Sweep(form, "60", "55");
             Assert.Equal("Error. Resonant frequency outside expected range", Text(form, "labelTransTestResult"));
             Assert.Equal(Color.Red, Ui.Field<Label>(form, "labelTransTestResult").ForeColor);
+            Close(form);
+
+            // The measured Q of about 9 is above the preset's Q limit of 5.
+            form = Open(2);
+            Sweep(form, "55", "45", q: "5");
+            Assert.Equal("Error. Quality factor outside expected range", Text(form, "labelTransTestResult"));
+            Close(form);
+
+            // Seven points, fewer than the smoothing kernel, still end the sweep.
+            form = Open(2);
+            Sweep(form, "55", "40", stop: "43");
+            Assert.Equal("Start", Text(form, "buttonStart"));
+            Assert.Equal("43.0", Text(form, "labelResonantFreq"));
+            Close(form);
+        }
+
+        [Fact]
+        public void TransducerStartChecksItsBoxesAndAStoppedSweepEndsNoMore()
+        {
+            ETT985Form form = Open(2);
+            // An empty start box leaves the graph's range as it was.
+            form.textBox_startFreq.Text = "";
+            Select(form, "tabPageTransducerTest");
+            Assert.Equal(2, Ui.Field<int>(D(form), "nState"));
+
+            Button start = Ui.Field<Button>(form, "buttonStart");
+            form.textBox_startFreq.Text = "50";
+            List<string> shown = Answering(() =>
+            {
+                form.textBox_freqStep.Text = "0";
+                Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+                form.textBox_freqStep.Text = "0.5";
+                form.textBox_endFreq.Text = "40";
+                Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            });
+            Assert.Equal(new[] { "Frequency Step must be at least 0.1", "Stop Frequency must not be below Start Frequency" }, shown);
+            Assert.Equal("Start", start.Text);
+
+            // Start, Stop, then a late result at the end frequency.
+            form.textBox_endFreq.Text = "60";
+            Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            Feed(form, MsgTransResult.getMsgBuffer(1999, 1000, 1000, 600, true));
+            Assert.Equal("", Text(form, "labelTransTestResult"));
             Close(form);
         }
 
@@ -402,6 +447,28 @@ namespace ServiceSoftware.Tests
             Assert.Equal("Skipper Echosounder Simulator Presets 2.01", Text(form, "groupBox19"));
             Assert.Equal("Skipper echo", Ui.Field<ComboBox>(form, "comboBoxEchosoundPresets").Items.Cast<string>().Single());
             Close(form);
+        }
+
+        /// <summary>
+        /// Runs the steps, closing each message box they show and keeping its text.
+        /// </summary>
+        private static List<string> Answering(Action steps)
+        {
+            List<string> texts = new List<string>();
+            using (Timer timer = new Timer() { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToArray())
+                    {
+                        texts.Add(Ui.Field<string>(box, "msgbox_text"));
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                steps();
+            }
+            return texts;
         }
 
         /// <summary>
