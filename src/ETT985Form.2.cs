@@ -648,7 +648,7 @@ namespace GALTAVEX
 
             // This re-enables the tab that sendBothTables left disabled.
             tabPageTablesTransducer.Enabled = true;
-            return true;
+            return bRet;
         }
         //--------------General/
 
@@ -701,6 +701,7 @@ namespace GALTAVEX
                 bool retVal = sendBothTables(Version.ETT_TransducerTableVersion, dataTableTransducerSkipperCopy, dataTableTransducerUserCopy, dataTableNmeaUserDefined);
 
                 tabTabNmea.Enabled = true;
+                tabPageTablesTransducer.Enabled = true;
                 // After a successful send the tables are read back from the device, so the grids
                 // show what the device stored.
                 if (retVal)

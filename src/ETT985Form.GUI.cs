@@ -819,8 +819,8 @@ namespace GALTAVEX
                     if (fname.Length > 0)
                     {
                         // Passing null for the user table writes only the skipper table.
-                        textFileWriter.writeTransducerToFile(shownTransducerTableVersionNumber, fname, dataTableTransducerSkipper, null);
-                        MessageBox.Show("Saved presets version " + shownTransducerTableVersionNumber + " to file " + fname);
+                        if (textFileWriter.writeTransducerToFile(shownTransducerTableVersionNumber, fname, dataTableTransducerSkipper, null))
+                            MessageBox.Show("Saved presets version " + shownTransducerTableVersionNumber + " to file " + fname);
                         checkVersion(shownTransducerTableVersionNumber);
                     }
                     else
@@ -846,8 +846,8 @@ namespace GALTAVEX
                 fname = saveFileDialogTransdSkippPresets.FileName;
                 if (fname.Length > 0)
                 {
-                    textFileWriter.writeTransducerToFile(shownTransducerTableVersionNumber, fname, dataTableTransducerSkipper, dataTableTransducerUser);
-                    MessageBox.Show("Saved user presets to file " + fname);
+                    if (textFileWriter.writeTransducerToFile(shownTransducerTableVersionNumber, fname, dataTableTransducerSkipper, dataTableTransducerUser))
+                        MessageBox.Show("Saved user presets to file " + fname);
                 }
                 else
                 {
@@ -942,7 +942,7 @@ namespace GALTAVEX
                 if (wantedEchoTableVersionNumber == "0.00")
                     return;
                 shownEchoTableVersionNumber = wantedEchoTableVersionNumber;
-                groupBox19.Text = "Skipper Echosounder Simulator Presets: " + shownTransducerTableVersionNumber;
+                groupBox19.Text = "Skipper Echosounder Simulator Presets: " + shownEchoTableVersionNumber;
             }
             textFileWriter.writeEchoPresetsToFile(shownEchoTableVersionNumber, "EttPresets\\PresetsEchosounder.ep", dataTableEchosounderSkipper);
             readEchosounderPresets();

@@ -30,8 +30,8 @@ namespace GALTAVEX
 
       
         /// <summary>
-        /// Counts 2000 ms timer ticks while tables arrive. After 25 ticks the wait ends anyway, so
-        /// a device that keeps streaming table messages is cut off after about 50 s.
+        /// Counts the 2000 ms timer ticks of one table read. After 25 ticks the wait ends anyway,
+        /// so a device that keeps streaming table messages is cut off after about 50 s.
         /// </summary>
         private int nTimerReceivingTablesCount = 0;
 
@@ -185,7 +185,9 @@ namespace GALTAVEX
 
         public void runReadAgainTablesThread()
         {
-            // Each call makes a new timer and leaves the earlier instance as it is.
+            // Each call makes a new timer and leaves the earlier instance as it is; the tick count
+            // starts again, as on the first read.
+            nTimerReceivingTablesCount = 0;
             aTimer = new System.Timers.Timer();
             aTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimerRecivingTablesEvent);
 

@@ -16,8 +16,8 @@ namespace GALTAVEX
                                                  "Fish", "Fish Width", "Fish Depth", "Fish On", "Fish Off" };
 
         /// <summary>
-        /// Factory preset titles; user presets may not reuse them. The comparison is exact, so the
-        /// trailing space in one entry counts.
+        /// Factory preset titles; user presets may not reuse them. Both sides are compared trimmed,
+        /// so the trailing space in one entry does not count.
         /// </summary>
         public static string[] SKIPPER_ECHOSOUNDER_TEST_TYPES = { "GDS101 200kHz TVG test", 
                                                              "GDS101 50kHz TVG test",
@@ -95,9 +95,7 @@ namespace GALTAVEX
             String message = "";
             for (int i = 0; i < SKIPPER_ECHOSOUNDER_TEST_TYPES.Length; i++)
             {
-                // Only the user title is trimmed, so the entry with a trailing space can never
-                // match.
-                if (SKIPPER_ECHOSOUNDER_TEST_TYPES[i] == strTitle.Trim())
+                if (SKIPPER_ECHOSOUNDER_TEST_TYPES[i].Trim() == strTitle.Trim())
                 {
                     message = "Title must not be the same as a factory presets.";
                     return message;
@@ -312,7 +310,7 @@ namespace GALTAVEX
 
                     // Freq is read by column name and the later fields by index, so the table
                     // columns must follow the columnName order.
-                    float dval = RegionalSettings.convertToFloat((string)row[columnName[FreqIndex]]);
+                    float dval = RegionalSettings.convertToFloat(row[columnName[FreqIndex]] as string);
                     if (float.IsNaN(dval))
                     {
                         return "Wrong format or empty Frequency parameter, Row: " + iRow.ToString();
@@ -322,7 +320,7 @@ namespace GALTAVEX
                     if (dval > 999.9) return "Wrong Frequency parameter, max: 999.9";
 
 
-                    dval = RegionalSettings.convertToFloat((string)row[VppIndex]);
+                    dval = RegionalSettings.convertToFloat(row[VppIndex] as string);
                     if (float.IsNaN(dval))
                     {
                         return "Wrong format or empty Vpp parameter, Row: " + iRow.ToString();
@@ -346,7 +344,7 @@ namespace GALTAVEX
                         return "Wrong format or empty Bottom Width parameter, Row: " + iRow.ToString();
                     }
 
-                    float fBottomDepth = RegionalSettings.convertToFloat((string)row[BottomDepthIndex]);
+                    float fBottomDepth = RegionalSettings.convertToFloat(row[BottomDepthIndex] as string);
                     if (float.IsNaN(fBottomDepth))
                     {
                         return "Wrong format or empty BottomDepth parameter, Row: " + iRow.ToString();
@@ -469,7 +467,7 @@ namespace GALTAVEX
                     }
 
 
-                    dval = RegionalSettings.convertToFloat((string)row[MinVppIndex]);
+                    dval = RegionalSettings.convertToFloat(row[MinVppIndex] as string);
                     if (float.IsNaN(dval))
                     {
                         return "Wrong format or empty MinVpp parameter, Row: " + iRow.ToString();
@@ -478,7 +476,7 @@ namespace GALTAVEX
                     if (dval > 5999.9) return "Wrong MinVpp parameter, max: 5999.9";
 
 
-                    dval = RegionalSettings.convertToFloat((string)row[MaxVppIndex]);
+                    dval = RegionalSettings.convertToFloat(row[MaxVppIndex] as string);
                     if (float.IsNaN(dval))
                     {
                         return "Wrong format or empty MaxVpp parameter, Row: " + iRow.ToString();

@@ -177,8 +177,9 @@ namespace GALTAVEX
                     {
                         if (dataTableTransducer.Columns[iCol].ColumnName != "Enabled" && dataTableTransducer.Columns[iCol].ColumnName != "Skipper")
                         {
-                            // The cast throws on a DBNull cell, and nothing here catches it.
-                            strValueMessage = validateFormat(dataTableTransducer.Columns[iCol].ColumnName, (string)row[iCol], skipperPresets);
+                            // An empty (DBNull) cell is checked as null, which each column's
+                            // format check reports.
+                            strValueMessage = validateFormat(dataTableTransducer.Columns[iCol].ColumnName, row[iCol] as string, skipperPresets);
                             if (strValueMessage.Length == 0)
                             {
                                 // The range check runs only after the format passed, so

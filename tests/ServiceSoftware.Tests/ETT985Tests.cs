@@ -449,6 +449,52 @@ namespace ServiceSoftware.Tests
             Close(form);
         }
 
+        [Fact]
+        public void BlankPresetCellsAreReportedAndNothingIsSaved()
+        {
+            ETT985Form form = Open(2);
+            AddEchoPreset(Ui.Field<DataTable>(form, "dataTableEchosounderUser"), "My echo")["Freq."] = DBNull.Value;
+            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "MY1");
+            Ui.Field<SaveFileDialog>(form, "saveFileDialogTransdSkippPresets").FileName = Path.Combine(dir, "user.tp");
+            List<string> shown = Answering(() =>
+            {
+                Ui.Call(form, "buttonSaveEchoUsersPresets_Click", null, EventArgs.Empty);
+                AnswerDialog("");
+                Ui.Call(form, "buttonSaveTransducerTable_Click", null, EventArgs.Empty);
+            });
+            Assert.Equal(new[] { "Wrong format or empty Frequency parameter, Row: 0", "\"Fmax\" must be an integer number" }, shown);
+            Assert.False(File.Exists(Path.Combine("EttPresets", "UserPresetsEchosounder.ep")));
+            Assert.False(File.Exists("user.tp"));
+            Close(form);
+        }
+
+        [Fact]
+        public void SendingTheNmeaTableFreesTheTablesTabAndEachReadOfTheTablesWaitsWhileTheyArrive()
+        {
+            ETT985Form form = Open(2);
+            Ui.Field<DataTable>(form, "dataTableTransducerSkipperCopy").Rows.Add(true, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
+            Ui.Field<DataTable>(form, "dataTableNmeaUserDefined").Rows.Add("Position", "$GPGGA,1");
+            Ui.Call(form, "buttonSendNmeaTables_Click", null, EventArgs.Empty);
+            Assert.True(Ui.Field<TabPage>(form, "tabPageTablesTransducer").Enabled);
+            // The send reads the tables again; that read ends at its first tick without tables.
+            Assert.True(Ui.PumpUntil(() => Ui.Field<System.Timers.Timer>(D(form), "aTimer")?.Enabled == false && FormPleaseWait.formPlaseWait == null, 10000));
+
+            // Many more reads, each ticked here: one tick with a table message, one without.
+            for (int read = 0; read < 14; read++)
+            {
+                IntPtr h = FormPleaseWait.getWaitFormInstance().Handle;
+                D(form).runReadAgainTablesThread();
+                System.Timers.Timer timer = Ui.Field<System.Timers.Timer>(D(form), "aTimer");
+                timer.Stop();
+                Feed(form, MsgTransLimitsCount.getMsgBuffer(0, "1.05"));
+                Ui.Call(D(form), "OnTimerRecivingTablesEvent", timer, null);
+                Assert.NotNull(FormPleaseWait.formPlaseWait);
+                Ui.Call(D(form), "OnTimerRecivingTablesEvent", timer, null);
+                Assert.Null(FormPleaseWait.formPlaseWait);
+            }
+            Close(form);
+        }
+
         /// <summary>
         /// Runs the steps, closing each message box they show and keeping its text.
         /// </summary>
