@@ -99,11 +99,6 @@ namespace MellaBex
         }
         public void InitButterworth_1(double Fc, double Ts, int n, double startValue)
         {
-            // InitButterworth_2 runs before the coefficients below are computed, so it primes the
-            // delay lines from whatever C and NSections the previous call left; on a fresh
-            // instance NSections is 0 and nothing is primed.
-            InitButterworth_2(startValue);
-           
             int i, j, k;
             double g, h;
             double ha, hq, hs, w, x;
@@ -131,9 +126,7 @@ namespace MellaBex
             // so n above 18 overruns them.
             NSections = i + k;
             Tg = h0;
-            // For n = 1 no coefficients are set although NSections becomes 1, so filterData uses
-            // the existing C values (zeros on a new instance).
-            if (n > 1)
+            if (n > 0)
             {
                 for (j = 1; j < i + 1; j++)
                 {
@@ -158,7 +151,8 @@ namespace MellaBex
                     Tg = Tg + Ts / (h2 * g);
                 }
             }
-
+            // The delay lines are primed with the coefficients just computed.
+            InitButterworth_2(startValue);
         }
 
     }
@@ -241,8 +235,6 @@ namespace MellaBex
         }
         public static void InitButterworth_1(double Fc, double Ts, int n, double startValue)
         {
-            InitButterworth_2(startValue);
-                        
             int i, j, k;
             double g, h;
             double ha, hq, hs, w, x;
@@ -265,7 +257,7 @@ namespace MellaBex
             i = n / 2;
             NSections = i + k;
             Tg = h0;
-            if (n > 1)
+            if (n > 0)
             {
                 for (j = 1; j < i + 1; j++)
                 {
@@ -288,7 +280,8 @@ namespace MellaBex
                     Tg = Tg + Ts / (h2 * g);
                 }
             }
-
+            // The delay lines are primed with the coefficients just computed.
+            InitButterworth_2(startValue);
         }
     }
 }

@@ -269,9 +269,8 @@ namespace GALTAVEX.graph
 
         public void printPointInfo(int nIndex, Label label)
         {
-            // Lets nIndex equal nCurrentPointIndex through, which reads a slot that has not been
-            // filled.
-            if (nIndex > nCurrentPointIndex || nIndex == -1)
+            // Only filled slots, below nCurrentPointIndex, are shown.
+            if (nIndex >= nCurrentPointIndex || nIndex == -1)
             {
                 label.Text = "";
                 label.Invalidate();

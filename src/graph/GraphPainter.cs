@@ -118,15 +118,16 @@ namespace GALTAVEX.graph
             SizeF formScale = form.CurrentAutoScaleDimensions;
             float fScaleX = formScale.Width / 120f;
             float fScaleY = formScale.Height / 120f;
-            // This multiplies the already scaled value again, so each resize scales the strip once
-            // more when the factor is not 1.
-            scalePixelWidth = (int)(scalePixelWidth * fScaleX);
+            // Scaled from the strip's 20 px at 120 DPI, not from the value already scaled.
+            scalePixelWidth = (int)(20 * fScaleX);
 
             Width = pictureBox1.Width;
             Height = pictureBox1.Height - scalePixelWidth;
 
             // Every curve keeps its own Graphics, so each must be pointed at the new bitmap before
             // painting.
+            Bitmap oldBitmap = bitmapEcho;
+            Graphics oldGraphics = graphicsEcho;
             bitmapEcho = new Bitmap(pictureBox1.Width, pictureBox1.Height);
             graphicsEcho = Graphics.FromImage(bitmapEcho);
             pictureBox1.Image = bitmapEcho;
@@ -153,6 +154,8 @@ namespace GALTAVEX.graph
             graphGt.projection.autoScrolUpdate();
 
             paintAll(graphicsEcho);
+            // Freed after the paints already queued with them have run.
+            form.BeginInvoke((MethodInvoker)(() => { oldGraphics.Dispose(); oldBitmap.Dispose(); }));
         }
 
         public void useBoundary(Boolean bOn)

@@ -8,6 +8,8 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using GALTAVEX;
+using GALTAVEX.graph;
+using MellaBex;
 using Xunit;
 
 namespace ServiceSoftware.Tests
@@ -360,6 +362,34 @@ namespace ServiceSoftware.Tests
             Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
             Feed(form, MsgTransResult.getMsgBuffer(1999, 1000, 1000, 600, true));
             Assert.Equal("", Text(form, "labelTransTestResult"));
+            Close(form);
+        }
+
+        [Fact]
+        public void ButterworthFiltersStartAtTheStartValueAtOrdersOneAndFour()
+        {
+            foreach (int order in new[] { 1, 4 })
+            {
+                ButterworthFilter filter = new ButterworthFilter();
+                filter.InitButterworth_1(500, 0.0002, order, 100);
+                Assert.Equal(100, filter.filterData(100), 6);
+                Filter.InitButterworth_1(500, 0.0002, order, 100);
+                Assert.Equal(100, Filter.ButterworthFilter(100), 6);
+            }
+        }
+
+        [Fact]
+        public void ResizingTheTesterKeepsTheGraphsLabelStripAndFreesTheOldBitmap()
+        {
+            ETT985Form form = Open(2);
+            GraphPainter painter = Ui.Field<GraphPainter>(form, "trasducerGraphPainter");
+            PictureBox box = Ui.Field<PictureBox>(painter, "pictureBox1");
+            int strip = box.Height - painter.Height;
+            Bitmap first = Ui.Field<Bitmap>(painter, "bitmapEcho");
+            for (int i = 0; i < 3; i++) form.Height += 10;
+            Application.DoEvents();
+            Assert.Equal(strip, box.Height - painter.Height);
+            Assert.Throws<ArgumentException>(() => first.Width);
             Close(form);
         }
 
