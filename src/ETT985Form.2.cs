@@ -97,8 +97,14 @@ namespace GALTAVEX
             {
                 // The plot's X range is taken from the start and end frequency boxes as they are
                 // now, so the transducer graph opens on the range last entered or loaded from a
-                // preset.
-                trasducerGraphPainter.setShownRangeX(Int32.Parse(textBox_startFreq.Text), Int32.Parse(textBox_endFreq.Text));
+                // preset. A box that is empty or not a whole number leaves the range as it was.
+                try
+                {
+                    trasducerGraphPainter.setShownRangeX(Int32.Parse(textBox_startFreq.Text), Int32.Parse(textBox_endFreq.Text));
+                }
+                catch
+                {
+                }
                 msgDispatcher.transducerSelected();
             }
             else if (e.TabPage == tabPageTablesTransducer)
@@ -642,7 +648,7 @@ namespace GALTAVEX
 
             // This re-enables the tab that sendBothTables left disabled.
             tabPageTablesTransducer.Enabled = true;
-            return true;
+            return bRet;
         }
         //--------------General/
 
@@ -695,6 +701,7 @@ namespace GALTAVEX
                 bool retVal = sendBothTables(Version.ETT_TransducerTableVersion, dataTableTransducerSkipperCopy, dataTableTransducerUserCopy, dataTableNmeaUserDefined);
 
                 tabTabNmea.Enabled = true;
+                tabPageTablesTransducer.Enabled = true;
                 // After a successful send the tables are read back from the device, so the grids
                 // show what the device stored.
                 if (retVal)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.IO;
@@ -7,6 +8,8 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using GALTAVEX;
+using GALTAVEX.graph;
+using MellaBex;
 using Xunit;
 
 namespace ServiceSoftware.Tests
@@ -267,19 +270,19 @@ namespace ServiceSoftware.Tests
         }
 
         /// <summary>
-        /// Sweeps the preset's 40..61 kHz in 0.5 kHz steps over an impedance of 100 Ohm at 50.5 kHz
-        /// rising by 10 Ohm per kHz squared away from it, at zero phase.
+        /// Sweeps the preset's 40..61 kHz (or to stop) in 0.5 kHz steps over an impedance of 100 Ohm
+        /// at 50.5 kHz rising by 10 Ohm per kHz squared away from it, at zero phase.
         /// </summary>
-        private static void Sweep(ETT985Form form, string fmax, string fmin)
+        private static void Sweep(ETT985Form form, string fmax, string fmin, string stop = "61", string q = "20")
         {
-            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", fmax, fmin, "200", "50", "40", "61", "0.5", "20");
+            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "TEST1", fmax, fmin, "200", "50", "40", stop, "0.5", q);
             form.updateTransducerPresets();
             Select(form, "tabPageTransducerTest");
             Ui.Field<ComboBox>(form, "comboBoxTransdPresets").SelectedIndex = 0;
             Button start = Ui.Field<Button>(form, "buttonStart");
             Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
             Assert.Equal("Stop", start.Text);
-            for (int freq = 400; freq <= 610; freq += 5)
+            for (int freq = 400; freq <= int.Parse(stop) * 10; freq += 5)
             {
                 double d = freq / 10.0 - 50.5;
                 int zt = (int)Math.Round(100 + 10 * d * d);
@@ -315,6 +318,78 @@ namespace ServiceSoftware.Tests
             Sweep(form, "60", "55");
             Assert.Equal("Error. Resonant frequency outside expected range", Text(form, "labelTransTestResult"));
             Assert.Equal(Color.Red, Ui.Field<Label>(form, "labelTransTestResult").ForeColor);
+            Close(form);
+
+            // The measured Q of about 9 is above the preset's Q limit of 5.
+            form = Open(2);
+            Sweep(form, "55", "45", q: "5");
+            Assert.Equal("Error. Quality factor outside expected range", Text(form, "labelTransTestResult"));
+            Close(form);
+
+            // Seven points, fewer than the smoothing kernel, still end the sweep.
+            form = Open(2);
+            Sweep(form, "55", "40", stop: "43");
+            Assert.Equal("Start", Text(form, "buttonStart"));
+            Assert.Equal("43.0", Text(form, "labelResonantFreq"));
+            Close(form);
+        }
+
+        [Fact]
+        public void TransducerStartChecksItsBoxesAndAStoppedSweepEndsNoMore()
+        {
+            ETT985Form form = Open(2);
+            // An empty start box leaves the graph's range as it was.
+            form.textBox_startFreq.Text = "";
+            Select(form, "tabPageTransducerTest");
+            Assert.Equal(2, Ui.Field<int>(D(form), "nState"));
+
+            Button start = Ui.Field<Button>(form, "buttonStart");
+            form.textBox_startFreq.Text = "50";
+            List<string> shown = Answering(() =>
+            {
+                form.textBox_freqStep.Text = "0";
+                Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+                form.textBox_freqStep.Text = "0.5";
+                form.textBox_endFreq.Text = "40";
+                Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            });
+            Assert.Equal(new[] { "Frequency Step must be at least 0.1", "Stop Frequency must not be below Start Frequency" }, shown);
+            Assert.Equal("Start", start.Text);
+
+            // Start, Stop, then a late result at the end frequency.
+            form.textBox_endFreq.Text = "60";
+            Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            Ui.Call(form, "buttonStart_Click", start, EventArgs.Empty);
+            Feed(form, MsgTransResult.getMsgBuffer(1999, 1000, 1000, 600, true));
+            Assert.Equal("", Text(form, "labelTransTestResult"));
+            Close(form);
+        }
+
+        [Fact]
+        public void ButterworthFiltersStartAtTheStartValueAtOrdersOneAndFour()
+        {
+            foreach (int order in new[] { 1, 4 })
+            {
+                ButterworthFilter filter = new ButterworthFilter();
+                filter.InitButterworth_1(500, 0.0002, order, 100);
+                Assert.Equal(100, filter.filterData(100), 6);
+                Filter.InitButterworth_1(500, 0.0002, order, 100);
+                Assert.Equal(100, Filter.ButterworthFilter(100), 6);
+            }
+        }
+
+        [Fact]
+        public void ResizingTheTesterKeepsTheGraphsLabelStripAndFreesTheOldBitmap()
+        {
+            ETT985Form form = Open(2);
+            GraphPainter painter = Ui.Field<GraphPainter>(form, "trasducerGraphPainter");
+            PictureBox box = Ui.Field<PictureBox>(painter, "pictureBox1");
+            int strip = box.Height - painter.Height;
+            Bitmap first = Ui.Field<Bitmap>(painter, "bitmapEcho");
+            for (int i = 0; i < 3; i++) form.Height += 10;
+            Application.DoEvents();
+            Assert.Equal(strip, box.Height - painter.Height);
+            Assert.Throws<ArgumentException>(() => first.Width);
             Close(form);
         }
 
@@ -402,6 +477,74 @@ namespace ServiceSoftware.Tests
             Assert.Equal("Skipper Echosounder Simulator Presets 2.01", Text(form, "groupBox19"));
             Assert.Equal("Skipper echo", Ui.Field<ComboBox>(form, "comboBoxEchosoundPresets").Items.Cast<string>().Single());
             Close(form);
+        }
+
+        [Fact]
+        public void BlankPresetCellsAreReportedAndNothingIsSaved()
+        {
+            ETT985Form form = Open(2);
+            AddEchoPreset(Ui.Field<DataTable>(form, "dataTableEchosounderUser"), "My echo")["Freq."] = DBNull.Value;
+            Ui.Field<DataTable>(form, "dataTableTransducerUser").Rows.Add(true, "MY1");
+            Ui.Field<SaveFileDialog>(form, "saveFileDialogTransdSkippPresets").FileName = Path.Combine(dir, "user.tp");
+            List<string> shown = Answering(() =>
+            {
+                Ui.Call(form, "buttonSaveEchoUsersPresets_Click", null, EventArgs.Empty);
+                AnswerDialog("");
+                Ui.Call(form, "buttonSaveTransducerTable_Click", null, EventArgs.Empty);
+            });
+            Assert.Equal(new[] { "Wrong format or empty Frequency parameter, Row: 0", "\"Fmax\" must be an integer number" }, shown);
+            Assert.False(File.Exists(Path.Combine("EttPresets", "UserPresetsEchosounder.ep")));
+            Assert.False(File.Exists("user.tp"));
+            Close(form);
+        }
+
+        [Fact]
+        public void SendingTheNmeaTableFreesTheTablesTabAndEachReadOfTheTablesWaitsWhileTheyArrive()
+        {
+            ETT985Form form = Open(2);
+            Ui.Field<DataTable>(form, "dataTableTransducerSkipperCopy").Rows.Add(true, "ETN200", "210", "190", "200", "50", "180", "220", "0.5", "10");
+            Ui.Field<DataTable>(form, "dataTableNmeaUserDefined").Rows.Add("Position", "$GPGGA,1");
+            Ui.Call(form, "buttonSendNmeaTables_Click", null, EventArgs.Empty);
+            Assert.True(Ui.Field<TabPage>(form, "tabPageTablesTransducer").Enabled);
+            // The send reads the tables again; that read ends at its first tick without tables.
+            Assert.True(Ui.PumpUntil(() => Ui.Field<System.Timers.Timer>(D(form), "aTimer")?.Enabled == false && FormPleaseWait.formPlaseWait == null, 10000));
+
+            // Many more reads, each ticked here: one tick with a table message, one without.
+            for (int read = 0; read < 14; read++)
+            {
+                IntPtr h = FormPleaseWait.getWaitFormInstance().Handle;
+                D(form).runReadAgainTablesThread();
+                System.Timers.Timer timer = Ui.Field<System.Timers.Timer>(D(form), "aTimer");
+                timer.Stop();
+                Feed(form, MsgTransLimitsCount.getMsgBuffer(0, "1.05"));
+                Ui.Call(D(form), "OnTimerRecivingTablesEvent", timer, null);
+                Assert.NotNull(FormPleaseWait.formPlaseWait);
+                Ui.Call(D(form), "OnTimerRecivingTablesEvent", timer, null);
+                Assert.Null(FormPleaseWait.formPlaseWait);
+            }
+            Close(form);
+        }
+
+        /// <summary>
+        /// Runs the steps, closing each message box they show and keeping its text.
+        /// </summary>
+        private static List<string> Answering(Action steps)
+        {
+            List<string> texts = new List<string>();
+            using (Timer timer = new Timer() { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToArray())
+                    {
+                        texts.Add(Ui.Field<string>(box, "msgbox_text"));
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                steps();
+            }
+            return texts;
         }
 
         /// <summary>
