@@ -92,7 +92,6 @@ namespace GALTAVEX.DL1simulator
             wardMap();
             string retStatus = "Success";
             FileStream fs = null;
-            BinaryReader br = null;
 
             form.appendProgressText("Please wait \r\n");
             nMsgIndex = 0;
@@ -127,7 +126,7 @@ namespace GALTAVEX.DL1simulator
 
                 PromIndex = 0;
                 fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-                br = new BinaryReader(fs);
+                BinaryReader br = new BinaryReader(fs);
                 
                 fileLength = fs.Length;
                 // An empty file is rejected before any page is written; it is closed, and the
