@@ -19,28 +19,28 @@ namespace GALTAVEX
             strVersion = "";
             this.strFullName = strFullName;
 
-            string strShotName = strFullName;
+            string strShortName = strFullName;
 
             strFullName = strFullName.Replace('/', '\\');
-            int nLastIndexOfSlash = strFullName.LastIndexOf('\\');
-            if (nLastIndexOfSlash >= 0)
+            int nLastIndex = strFullName.LastIndexOf('\\');
+            if (nLastIndex >= 0)
             {
-                strShotName = strFullName.Substring(nLastIndexOfSlash + 1);
+                strShortName = strFullName.Substring(nLastIndex + 1);
             }
 
             // When "_R" is present, the name is the text before the last "_R". The version is the
             // following run of digits and dots, with a trailing dot dropped, and the rest is the
             // suffix: "Net_R1.05.bin" gives "Net", "1.05" and "bin".
-            nLastIndexOfSlash = strShotName.LastIndexOf("_R");
-            if (nLastIndexOfSlash >= 0)
+            nLastIndex = strShortName.LastIndexOf("_R");
+            if (nLastIndex >= 0)
             {
-                strName = strShotName.Substring(0, nLastIndexOfSlash);
+                strName = strShortName.Substring(0, nLastIndex);
 
                 int n;
-                for (n = nLastIndexOfSlash + 2; n < strShotName.Length; n++)
+                for (n = nLastIndex + 2; n < strShortName.Length; n++)
                 {
-                    if ((strShotName[n] >= '0' && strShotName[n] <= '9') || strShotName[n] == '.')
-                        strVersion += strShotName[n].ToString();
+                    if ((strShortName[n] >= '0' && strShortName[n] <= '9') || strShortName[n] == '.')
+                        strVersion += strShortName[n].ToString();
                     else
                     {
                         break;
@@ -50,22 +50,22 @@ namespace GALTAVEX
                     if (strVersion[strVersion.Length - 1] == '.')
                         strVersion = strVersion.Substring(0, strVersion.Length - 1);
 
-                if (n < strShotName.Length)
-                    sufix = strShotName.Substring(n);
+                if (n < strShortName.Length)
+                    sufix = strShortName.Substring(n);
             }
             else
             {
                 // Otherwise the name is split at the last dot: "a.bin" gives "a" and "bin". A
                 // leading dot, or no dot, keeps the whole name with no suffix.
-                nLastIndexOfSlash = strShotName.LastIndexOf('.');
-                if (nLastIndexOfSlash > 0)
+                nLastIndex = strShortName.LastIndexOf('.');
+                if (nLastIndex > 0)
                 {
-                    strName = strShotName.Substring(0, nLastIndexOfSlash);
-                    if (strShotName.Length > nLastIndexOfSlash + 1)
-                        sufix = strShotName.Substring(nLastIndexOfSlash + 1);
+                    strName = strShortName.Substring(0, nLastIndex);
+                    if (strShortName.Length > nLastIndex + 1)
+                        sufix = strShortName.Substring(nLastIndex + 1);
                 }
                 else
-                    strName = strShotName;
+                    strName = strShortName;
             }
 
         }
