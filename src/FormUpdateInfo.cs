@@ -133,8 +133,8 @@ namespace GALTAVEX
                 string strLink = dataGridView1[7, e.RowIndex].Value.ToString();
                 thisVersionNo = dataGridView1[4, e.RowIndex].Value.ToString();
                 downloadVersionNo = dataGridView1[5, e.RowIndex].Value.ToString();
-                string strChanges = dataGridView1[9, e.RowIndex].Value.ToString();
-                string strSystem = dataGridView1[2, e.RowIndex].Value.ToString();
+                string strDownloadDir = dataGridView1[9, e.RowIndex].Value.ToString();
+                string strPartNo = dataGridView1[2, e.RowIndex].Value.ToString();
 
                 int nPos = strLink.LastIndexOf('/');
                 downloadFileName = strLink.Substring(nPos + 1);
@@ -144,9 +144,9 @@ namespace GALTAVEX
                 if (!info.Exists)
                     info.Create();
 
-                if(strChanges.Length > 0)
+                if(strDownloadDir.Length > 0)
                 {
-                    downloadFilePath = "skipperDownloads/" + strChanges;
+                    downloadFilePath = "skipperDownloads/" + strDownloadDir;
                     System.IO.DirectoryInfo info2 = new System.IO.DirectoryInfo(downloadFilePath);
                     if (!info2.Exists)
                         info2.Create();
@@ -157,17 +157,17 @@ namespace GALTAVEX
 
                 downloadingRowIndex = e.RowIndex;
 
-                if (strSystem == "ServiceSoftware")
+                if (strPartNo == "ServiceSoftware")
                     downloadingType = TYPE_SERVICESOFTWARE;
-                else if (strSystem == "Software")
+                else if (strPartNo == "Software")
                     downloadingType = TYPE_SOFTWARE;
-                else if (strSystem == "PresetsTransducer")
+                else if (strPartNo == "PresetsTransducer")
                     downloadingType = TYPE_TRANS_PRESETS;
-                else if (strSystem == "PresetsEchosounder")
+                else if (strPartNo == "PresetsEchosounder")
                     downloadingType = TYPE_ECHO_PRESETS;
-                else if (strSystem == "TransducerMeasurment")
+                else if (strPartNo == "TransducerMeasurment")
                     downloadingType = TYPE_TRANS_MEASUR;
-                else if (strSystem == "EttFirmware")
+                else if (strPartNo == "EttFirmware")
                     downloadingType = TYPE_ETT_FIRMWARE;
 
                 downloadFile(strLink, downloadFilePath);
