@@ -42,8 +42,8 @@ namespace GALTAVEX.NmeaEmulator
             {
                 multicast[i] = new UDP.UdpMulticast(this);
                 int nPort   = Types.portFromIndex(i);
-                string nIp  = Types.ipFromIndex(i);
-                multicast[i].Init(nIp, nPort);
+                string strIp  = Types.ipFromIndex(i);
+                multicast[i].Init(strIp, nPort);
                 multicast[i].Listen();
             }
         }
@@ -91,21 +91,21 @@ namespace GALTAVEX.NmeaEmulator
 
                 try
                 {
-                    int nPort = Types.indexFromPort(port);
+                    int nGroup = Types.indexFromPort(port);
 
                     // Converted to a 1-based group number for the form; the counter array itself
                     // stays 0-based.
-                    nPort++;
+                    nGroup++;
 
-                    Nmea_UDP_Form.LogReceivedTerminalMulti(nPort, strMsg);
-                    recCounters[nPort - 1]++;
+                    Nmea_UDP_Form.LogReceivedTerminalMulti(nGroup, strMsg);
+                    recCounters[nGroup - 1]++;
                     form.updateTerminalMulticastCounters(recCounters);
 
                     // Anything up to the last backslash is treated as a tag block and stripped
                     // before parsing. A backslash at index 0 is not stripped.
-                    int lastBWack = strMsg.LastIndexOf("\\");
-                    if (lastBWack > 0)
-                        strMsg = strMsg.Substring(lastBWack + 1);
+                    int lastBackslash = strMsg.LastIndexOf("\\");
+                    if (lastBackslash > 0)
+                        strMsg = strMsg.Substring(lastBackslash + 1);
                     // A datagram may carry several sentences, each with its own checksum, so
                     // each one is parsed on its own.
                     foreach (string sentence in strMsg.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
