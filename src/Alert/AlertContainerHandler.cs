@@ -151,12 +151,12 @@ namespace GALTAVEX.Alert
             {
                 userControlAlertsContainer.Invoke(new MethodInvoker(() =>
                 {
-                    userControlAlertsContainer.showAclReceived(color);
+                    userControlAlertsContainer.showAlcReceived(color);
                 }));
                 System.Threading.Thread.Sleep(500);
                 userControlAlertsContainer.Invoke(new MethodInvoker(() =>
                 {
-                    userControlAlertsContainer.showAclReceived(System.Drawing.Color.White);
+                    userControlAlertsContainer.showAlcReceived(System.Drawing.Color.White);
                 }));
             }).Start();
         }
@@ -234,7 +234,7 @@ namespace GALTAVEX.Alert
                 foreach (Control control in controls)
                 {
                     UserControlAlertRow row = (UserControlAlertRow)control;
-                    if (row.checkUpadatedCounter() == 0)
+                    if (row.checkUpdatedCounter() == 0)
                     {
                         row.Close();
                         flowLayoutPanel.Controls.Remove(control);

@@ -50,7 +50,7 @@ namespace GALTAVEX.Alert
         /// <summary>
         /// Counts one watch-timer tick down and returns what is left; 0 means the row has expired.
         /// </summary>
-        public int checkUpadatedCounter()
+        public int checkUpdatedCounter()
         {
             if (updatedCounter > 0) updatedCounter--;
             return updatedCounter;

@@ -105,7 +105,7 @@ namespace GALTAVEX.Alert
         /// <summary>
         /// Colors the ALC indicator; the handler calls it on the UI thread.
         /// </summary>
-        public void showAclReceived(Color color)
+        public void showAlcReceived(Color color)
         {
             labelAlc.BackColor = color;
         }
