@@ -94,7 +94,7 @@ namespace GALTAVEX.NmeaEmulator
                             Enums.MessageSource  _msgSource,
                             string _sourceFilepath,
                             string _txtCustomNmeaMessage,
-                            bool @_corruptCRC,
+                            bool _corruptCRC,
                             bool _autoCRC,
                             bool _loopChecked,
 			                int  _loopInterval,
