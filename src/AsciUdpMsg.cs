@@ -31,8 +31,6 @@ namespace GALTAVEX
             if ((recMsg == null) || (nLength < 7)) return null;
 
 
-            byte[] heading = new byte[nLength - 6];
-
             string strHeader = Encoding.ASCII.GetString(recMsg, 0, 5);
 
             // Only the first five header bytes are compared, so the sixth byte may hold any value.

@@ -160,7 +160,7 @@ namespace GALTAVEX
                 ctsTransferRateTokenSource = new CancellationTokenSource();
                 ctoken = ctsTransferRateTokenSource.Token;
 
-                var t = Task.Factory.StartNew(updateTransferRateEverySecond, ctoken);
+                Task.Factory.StartNew(updateTransferRateEverySecond, ctoken);
             }
         }
 

@@ -272,8 +272,7 @@ namespace GALTAVEX.Alert
                     return;
 
                 _Port.Read(buff, 0, dataCount);
-                string tmp = System.Text.Encoding.ASCII.GetString(buff, 0, dataCount);
-                strMsg = tmp;
+                strMsg = System.Text.Encoding.ASCII.GetString(buff, 0, dataCount);
 
                 List<string> listMsg = nmeaBufferParser.addToBuffer(strMsg);
                 for(int i=0; i<listMsg.Count; i++){
@@ -346,7 +345,6 @@ namespace GALTAVEX.Alert
             lock(thisLock)
             {
                 if (msg == null) return;
-                int id = port - 60000;
                 // Strips the multicast group header so parseMessage sees only the NMEA sentence.
                 msg = Msg.getMulticastGroupMsgBody(msg);
                 parseMessage(msg);
