@@ -258,7 +258,7 @@ namespace GALTAVEX
             // 984 image header is 38 bytes long
             // ACK (from Sent 11->Received 11 or Sent 19->24 Received 24) Header doesnot contain descriptor and data maximum size of ACK messsage is 38 bytes header.
 
-            byte[] header = new byte[38];
+            byte[] header = new byte[headerLength];
 
             Array.Copy(headerToken, 0, header, 0, 6);
 
