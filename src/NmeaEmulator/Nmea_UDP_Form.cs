@@ -809,11 +809,10 @@ namespace GALTAVEX
 
             foreach (SendPanel panel in new SendPanel[] { this.sendNmea, this.sendUdp })
             {
-                SendPanel p = panel;
-                p.buttonBrowse.Click += (s, e) => buttonBrowse_Click(p);
-                p.buttonSend.Click += (s, e) => buttonSend_Click(p);
-                p.buttonPause.Click += (s, e) => buttonPause_Click(p);
-                p.buttonStop.Click += (s, e) => stopSending(p);
+                panel.buttonBrowse.Click += (s, e) => buttonBrowse_Click(panel);
+                panel.buttonSend.Click += (s, e) => buttonSend_Click(panel);
+                panel.buttonPause.Click += (s, e) => buttonPause_Click(panel);
+                panel.buttonStop.Click += (s, e) => stopSending(panel);
             }
 
             this.Controls.Add(this.receiveCtrl);
