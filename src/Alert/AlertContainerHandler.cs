@@ -111,7 +111,7 @@ namespace GALTAVEX.Alert
                     }
                     if (!bFound)
                     {
-                        string strMsg = MsgACN.createRepeateFromACN(userControlAlertsContainer.getNmeaMsgIdentifier(), msg.listAlertEntries[i]);
+                        string strMsg = MsgACN.createRepeateFromALC(userControlAlertsContainer.getNmeaMsgIdentifier(), msg.listAlertEntries[i]);
                         // Serial wins when both links are enabled; UDP is used only if serial is
                         // off.
                         if (userControlAlertsContainer.isRS232_enabled())

@@ -113,7 +113,7 @@ namespace GALTAVEX.Alert
 
             return msgACN.getMsgBuffer();
         }
-        public static string createRepeateFromACN(string tolkenId, MsgALC_Entry alf)
+        public static string createRepeateFromALC(string tolkenId, MsgALC_Entry entry)
         {
             MsgACN msgACN = new MsgACN();
             msgACN.tolkenId = tolkenId;
@@ -121,8 +121,8 @@ namespace GALTAVEX.Alert
 
             msgACN.time = "";
             msgACN.manufMnemonicCode = "";
-            msgACN.alertIndentifier = alf.alertIdentifier;
-            msgACN.alertInstance = alf.alertInstance + "";
+            msgACN.alertIndentifier = entry.alertIdentifier;
+            msgACN.alertInstance = entry.alertInstance + "";
             msgACN.alertCommand = "Q";
             msgACN.sentenceFlag = "C";
 
