@@ -49,7 +49,7 @@ namespace GALTAVEX.NmeaEmulator
         {
             // Clears the path, so setLogFileName must be called again before the next openLogFile.
             Logger.logFilepath = "";
-            resetPartNoCountint();
+            resetPartNoCounting();
             Logger.logFileLengthInBytes = 0;
             this.loggingInProgress = false;
             fwLogToFile.closeFile();
@@ -95,7 +95,7 @@ namespace GALTAVEX.NmeaEmulator
         ///  Logname_Part1.csv, Logname_Part2.csv, ... Logname_Part45.csv
         /// When starting a new log its time to reset the part counting.
         /// </summary>
-        private void resetPartNoCountint()
+        private void resetPartNoCounting()
         {
             Logger.logNamePartNo = 1;
         }
