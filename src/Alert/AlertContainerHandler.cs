@@ -111,7 +111,7 @@ namespace GALTAVEX.Alert
                     }
                     if (!bFound)
                     {
-                        string strMsg = MsgACN.createRepeateFromACN(userControlAlertsContainer.getNmeaMsgIdentifier(), msg.listAlertEntries[i]);
+                        string strMsg = MsgACN.createRepeateFromALC(userControlAlertsContainer.getNmeaMsgIdentifier(), msg.listAlertEntries[i]);
                         // Serial wins when both links are enabled; UDP is used only if serial is
                         // off.
                         if (userControlAlertsContainer.isRS232_enabled())
@@ -151,12 +151,12 @@ namespace GALTAVEX.Alert
             {
                 userControlAlertsContainer.Invoke(new MethodInvoker(() =>
                 {
-                    userControlAlertsContainer.showAclReceived(color);
+                    userControlAlertsContainer.showAlcReceived(color);
                 }));
                 System.Threading.Thread.Sleep(500);
                 userControlAlertsContainer.Invoke(new MethodInvoker(() =>
                 {
-                    userControlAlertsContainer.showAclReceived(System.Drawing.Color.White);
+                    userControlAlertsContainer.showAlcReceived(System.Drawing.Color.White);
                 }));
             }).Start();
         }
@@ -234,7 +234,7 @@ namespace GALTAVEX.Alert
                 foreach (Control control in controls)
                 {
                     UserControlAlertRow row = (UserControlAlertRow)control;
-                    if (row.checkUpadatedCounter() == 0)
+                    if (row.checkUpdatedCounter() == 0)
                     {
                         row.Close();
                         flowLayoutPanel.Controls.Remove(control);
@@ -272,8 +272,7 @@ namespace GALTAVEX.Alert
                     return;
 
                 _Port.Read(buff, 0, dataCount);
-                string tmp = System.Text.Encoding.ASCII.GetString(buff, 0, dataCount);
-                strMsg = tmp;
+                strMsg = System.Text.Encoding.ASCII.GetString(buff, 0, dataCount);
 
                 List<string> listMsg = nmeaBufferParser.addToBuffer(strMsg);
                 for(int i=0; i<listMsg.Count; i++){
@@ -346,7 +345,6 @@ namespace GALTAVEX.Alert
             lock(thisLock)
             {
                 if (msg == null) return;
-                int id = port - 60000;
                 // Strips the multicast group header so parseMessage sees only the NMEA sentence.
                 msg = Msg.getMulticastGroupMsgBody(msg);
                 parseMessage(msg);
