@@ -485,8 +485,6 @@ namespace UDP
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface adapter in nics)
             {
-                IPInterfaceProperties adapterProperties = adapter.GetIPProperties();
-
                 if (adapter.GetIPProperties().MulticastAddresses.Any() == false)
                     continue;
 
@@ -530,8 +528,6 @@ namespace UDP
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface adapter in nics)
             {
-                IPInterfaceProperties adapterProperties = adapter.GetIPProperties();
-
                 if (adapter.GetIPProperties().MulticastAddresses.Any() == false)
                     continue;
 
@@ -576,8 +572,6 @@ namespace UDP
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface adapter in nics)
             {
-
-                IPInterfaceProperties adapterProperties = adapter.GetIPProperties();
 
                 if (adapter.GetIPProperties().MulticastAddresses.Any() == false)
                     continue;

@@ -89,10 +89,6 @@ namespace GALTAVEX.ZENDEVEL
             FileStream fileStreamFw;
             BinaryReader binaryReader;
             UInt32 swCompilationdate = getSoftwareCompalationDate(firmwareFileName);
-            System.Globalization.NumberFormatInfo nfi = null;
-            System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.InstalledUICulture;
-            nfi = (System.Globalization.NumberFormatInfo)ci.NumberFormat.Clone();
-            nfi.NumberDecimalSeparator = ".";
             // Images whose build date value is below this threshold are refused when the device
             // reports power setting "1" or "0"; any other setting, including null, skips the check
             // and proceeds.

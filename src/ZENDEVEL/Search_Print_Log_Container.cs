@@ -100,9 +100,6 @@ namespace GALTAVEX.ZENDEVEL
             {
                 if (msg == null)
                     return;
-                // port - 60000 is only computed here, and nothing in this method uses it.
-                int nPortAdjust = port - 60000; //This is for multiple ports debugging reason
-
                 //Skipper - Config Result message
                 if (msg.IndexOf("$" + Msg.TOLKER_SKIPPER + Msg.TYPE_CFG_RESULT + ",") >= 0)
                 {

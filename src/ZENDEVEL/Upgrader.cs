@@ -464,9 +464,7 @@ namespace GALTAVEX.ZENDEVEL
 
 
 
-            string strRUS = "";
-            int updateStatus = 10;
-            form.showProgressInfo(updateStatus, strFastMsgPart + strRUS);
+            form.showProgressInfo(10, strFastMsgPart);
             
             // Returns once the file is sent. Sensor progress arrives later through handleRUS.
             return true;

@@ -24,8 +24,6 @@ namespace GALTAVEX.utility
         /// </returns>
         public static int checkNetworkMaskCompatibility(string strNetworkName, string targetIp)
         {
-            // ids is filled nowhere below.
-            List<string> ids = new List<string>();
             NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface adapter in adapters)
             {
@@ -34,8 +32,6 @@ namespace GALTAVEX.utility
                 if (adapter.Name != strNetworkName)
                     continue;
 
-                IPInterfaceProperties adapterProperties;
-                adapterProperties = adapter.GetIPProperties();
                 // An adapter that is not Up is ignored, and the method falls through to -3 as if
                 // the adapter were absent.
                 if (adapter.OperationalStatus == OperationalStatus.Up)
