@@ -91,7 +91,7 @@ namespace GALTAVEX.ZENDEVEL
             {
                 scale = 15;
             }
-            double comp3 = (Int32)(-1L * scale * Math.Log10((double)((double)power / 100.0d)));
+            double comp3 = (Int32)(-1L * scale * Math.Log10(power / 100.0d));
             double power_comp = Math.Pow(10, (comp3 / 20.0d));
 
 
@@ -189,9 +189,9 @@ namespace GALTAVEX.ZENDEVEL
 
             detectionLevels[snrLevelsNo] = new PointF(time, minSNR_level);
 
-            detectionLevels[snrLevelsNo + 1] = new PointF((float)depth_per_50m, minSNR_level);
+            detectionLevels[snrLevelsNo + 1] = new PointF(depth_per_50m, minSNR_level);
 
-            detectionLevels[snrLevelsNo + 2] = new PointF((float)depth_per_50m, 0);
+            detectionLevels[snrLevelsNo + 2] = new PointF(depth_per_50m, 0);
 
             detectionLevels[snrLevelsNo + 3] = new PointF(0, 0);
 
@@ -204,7 +204,7 @@ namespace GALTAVEX.ZENDEVEL
         /// </summary>
         public static ushort convertMinSNR_toLevel(float minSNR)
         {
-            ushort level = (ushort)(Math.Pow(10, minSNR / 20) * 50 / (uint)NORMALIZE_FACTOR);
+            ushort level = (ushort)(Math.Pow(10, minSNR / 20) * 50 / NORMALIZE_FACTOR);
 
             return level;
         }

@@ -273,7 +273,7 @@ namespace GALTAVEX.ZENDEVEL
             float[] ret = new float[dataIn.Length];
 
             for (int n = 0; n < dataIn.Length; n++)
-                ret[n] = (float)(dataIn[n] / gain);
+                ret[n] = dataIn[n] / gain;
 
             return ret;
         }
@@ -346,7 +346,7 @@ namespace GALTAVEX.ZENDEVEL
                 // Negative results are clamped to zero because amplitudes in mV cannot be
                 // negative.
                 if (s < 0) s = 0;
-                dataOut[i] = (float)(s / 323);
+                dataOut[i] = s / 323;
             }
 
             // The first and last 8 samples cannot be centred in the 17-point window, so they copy

@@ -65,7 +65,7 @@ namespace GALTAVEX.ZENDEVEL
             else if (rawType == RawDatMsg.RAW_TYPE.DL2_DEPTH_LOW || rawType == RawDatMsg.RAW_TYPE.DL2_DEPTH_HIGH)
             {
                 // Depth scales linearly: bin 1258 gives 196.608 m.
-                val1 = (float)(((fXvalue) * (196.608f)) / 1258f);
+                val1 = ((fXvalue) * (196.608f)) / 1258f;
                 return new RawPoint(rawType, 0, 0, val1);
             }
             else
@@ -78,13 +78,13 @@ namespace GALTAVEX.ZENDEVEL
                 }
                 else
                 {
-                    val1 = (float)(((fXvalue - 512.0f) / 102.4f) * 1.95f);
+                    val1 = ((fXvalue - 512.0f) / 102.4f) * 1.95f;
                 }
-                val2 = ((float)(fXvalue - 512.0f) / 102.4f) * 10;
+                val2 = ((fXvalue - 512.0f) / 102.4f) * 10;
                 return new RawPoint(rawType, val2, val1, 0);
             }
 
-            val2 = (float)(((fXvalue - 256.0f) / 51.2f) * 10);
+            val2 = ((fXvalue - 256.0f) / 51.2f) * 10;
 
             return new RawPoint(rawType, val2, val1, 0);
         }
