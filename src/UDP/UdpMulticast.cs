@@ -147,7 +147,7 @@ namespace UDP
         /// <summary>
         /// Frame layout is the text tag, then the tag block with checksum, then the message.
         /// </summary>
-        public static byte[] GetByteBuffer(string soruce, string destination, string msgBuffer, int nCounter, string clusterSource, string clusterDest)
+        public static byte[] GetByteBuffer(string source, string destination, string msgBuffer, int nCounter, string clusterSource, string clusterDest)
         {
                         // The counter is incremented locally and wraps from 999 back to 1; the
                         // caller's value does not change.
@@ -155,7 +155,7 @@ namespace UDP
                         if (nCounter > 999)
                             nCounter = 1;
 
-                        string headerSource = "s:" + soruce;
+                        string headerSource = "s:" + source;
                         string headerCount = ",n:" + nCounter.ToString("D3");
 
                         // An empty destination leaves out the d: field entirely.
@@ -200,7 +200,7 @@ namespace UDP
         /// With appendUdpTag false, the frame is the text tag followed by the message with no tag
         /// block, and the counter is not used.
         /// </summary>
-        public static byte[] GetByteBuffer(string soruce, string destination, string msgBuffer, int nCounter, bool simulateTagCRCerror, bool appendUdpTag)
+        public static byte[] GetByteBuffer(string source, string destination, string msgBuffer, int nCounter, bool simulateTagCRCerror, bool appendUdpTag)
         {
 
             byte[] byTotalBuffer;
@@ -220,7 +220,7 @@ namespace UDP
                 if (nCounter > 999)
                     nCounter = 1;
 
-                string headerSource = "s:" + soruce;
+                string headerSource = "s:" + source;
                 string headerCount = ",n:" + nCounter.ToString("D3");
 
                 if (destination.Length > 0)
@@ -262,10 +262,10 @@ namespace UDP
         /// <summary>
         /// Builds a normal text frame with a tag block and a correct checksum.
         /// </summary>
-        public static byte[] GetByteBuffer(string soruce, string destination, string msgBuffer, int nCounter)
+        public static byte[] GetByteBuffer(string source, string destination, string msgBuffer, int nCounter)
         {
 
-            return GetByteBuffer(soruce, destination, msgBuffer, nCounter, false, true);
+            return GetByteBuffer(source, destination, msgBuffer, nCounter, false, true);
  
         }
 
@@ -480,7 +480,7 @@ namespace UDP
         /// </summary>
         public static IPv4InterfaceProperties GetInterface(string networkName)
         {
-            IPv4InterfaceProperties ifaceIndex = null;
+            IPv4InterfaceProperties ipv4Properties = null;
 
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface adapter in nics)
@@ -496,9 +496,9 @@ namespace UDP
 
                 if (networkName == adapter.Name)
                 {
-                    ifaceIndex = adapter.GetIPProperties().GetIPv4Properties();
+                    ipv4Properties = adapter.GetIPProperties().GetIPv4Properties();
 
-                    if (ifaceIndex == null)
+                    if (ipv4Properties == null)
                         continue;
 
                     foreach (UnicastIPAddressInformation unicastIPAddressInformation in adapter.GetIPProperties().UnicastAddresses)
@@ -509,11 +509,11 @@ namespace UDP
                         }
                     }
 
-                    return ifaceIndex;
+                    return ipv4Properties;
                 }
             }
 
-            return ifaceIndex;
+            return ipv4Properties;
         }
 
 
@@ -523,7 +523,7 @@ namespace UDP
         /// </summary>
         public static string GetIpAddressFromInterface(string networkName)
         {
-            IPv4InterfaceProperties ifaceIndex = null;
+            IPv4InterfaceProperties ipv4Properties = null;
 
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface adapter in nics)
@@ -539,9 +539,9 @@ namespace UDP
 
                 if (networkName == adapter.Name)
                 {
-                    ifaceIndex = adapter.GetIPProperties().GetIPv4Properties();
+                    ipv4Properties = adapter.GetIPProperties().GetIPv4Properties();
 
-                    if (ifaceIndex == null)
+                    if (ipv4Properties == null)
                         continue;
 
                     foreach (UnicastIPAddressInformation unicastIPAddressInformation in adapter.GetIPProperties().UnicastAddresses)
