@@ -6,7 +6,7 @@ namespace GALTAVEX.ZENDEVEL
 {
     public class SearchJB70_Container
     {
-        private Panel groupBox;
+        private Panel panel;
 
         /// <summary>
         /// Count of rows added since the last clearAll. It is shared by both row kinds, so it sets
@@ -16,9 +16,9 @@ namespace GALTAVEX.ZENDEVEL
         private float nDpiScale_W;
         private float nDpiScale_H;
 
-        public SearchJB70_Container(Panel groupBox, float nDpiScale_W, float nDpiScale_H)
+        public SearchJB70_Container(Panel panel, float nDpiScale_W, float nDpiScale_H)
         {
-            this.groupBox = groupBox;
+            this.panel = panel;
             this.nDpiScale_W = nDpiScale_W;
             this.nDpiScale_H = nDpiScale_H;
         }
@@ -27,7 +27,7 @@ namespace GALTAVEX.ZENDEVEL
         {
             // Reset together with the panel so the next row starts again at the top slot.
             nCounter = 0;
-            groupBox.Controls.Clear();
+            panel.Controls.Clear();
             Console.WriteLine("!!! Removed all ");
         }
 
@@ -35,7 +35,7 @@ namespace GALTAVEX.ZENDEVEL
         public UserControl_DL_Upgrade add(MsgMulticastCfgModel row, int nConnectionPort)
         {
             UserControl_DL_Upgrade c = new UserControl_DL_Upgrade(row, nConnectionPort);
-            groupBox.Controls.Add(c);
+            panel.Controls.Add(c);
 
             // Row n sits at y = 2 + n*45*scale, truncated to int; e.g. with a scale of 1.5, row 2
             // lands at 2 + 135 = 137.
@@ -52,7 +52,7 @@ namespace GALTAVEX.ZENDEVEL
         public UserControlSensorUpgrade addSensor(MsgMulticastCfgModel row, int nConnectionPort)
         {
             UserControlSensorUpgrade c = new UserControlSensorUpgrade(row, nConnectionPort);
-            groupBox.Controls.Add(c);
+            panel.Controls.Add(c);
 
             // Same layout and 45-unit pitch as data-logger rows.
             c.Location = new System.Drawing.Point((int)(6 * nDpiScale_W), (int)(2 + (nCounter) * 45 * nDpiScale_W));
@@ -71,7 +71,7 @@ namespace GALTAVEX.ZENDEVEL
         {
             // Any control that is not a data-logger row throws on the cast; the empty catch skips
             // it.
-            foreach (Control ctl in groupBox.Controls)
+            foreach (Control ctl in panel.Controls)
             {
                 try
                 {
@@ -83,7 +83,7 @@ namespace GALTAVEX.ZENDEVEL
 
         public void deselectAllSensors()
         {
-            foreach (Control ctl in groupBox.Controls)
+            foreach (Control ctl in panel.Controls)
             {
                 // Exact type match, so subclasses of the sensor row are not deselected.
                 if (ctl.GetType() == typeof(UserControlSensorUpgrade)) ((UserControlSensorUpgrade)ctl).clearSelection();
@@ -92,7 +92,7 @@ namespace GALTAVEX.ZENDEVEL
 
         public void disableSensorFirmwDownl()
         {
-            foreach (Control ctl in groupBox.Controls)
+            foreach (Control ctl in panel.Controls)
             {
                 ctl.BackColor = System.Drawing.Color.Gainsboro;
             }
@@ -100,7 +100,7 @@ namespace GALTAVEX.ZENDEVEL
 
         public void enableSensorFirmwDownl()
         {
-            foreach (Control ctl in groupBox.Controls)
+            foreach (Control ctl in panel.Controls)
             {
                 ctl.BackColor = System.Drawing.Color.Gainsboro;
             }
