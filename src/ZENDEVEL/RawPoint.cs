@@ -11,11 +11,11 @@ namespace GALTAVEX.ZENDEVEL
         public float fKN = 0.0f, fFreq = 0.0f, fDepth = 0;
         private RawDatMsg.RAW_TYPE type;
 
-        public RawPoint(RawDatMsg.RAW_TYPE type, float fKN, float fFreq, float fDetph)
+        public RawPoint(RawDatMsg.RAW_TYPE type, float fKN, float fFreq, float fDepth)
         {
             this.fKN = fKN;
             this.fFreq = fFreq;
-            this.fDepth = fDetph;
+            this.fDepth = fDepth;
 
             this.type = type;
         }

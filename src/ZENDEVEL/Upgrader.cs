@@ -441,9 +441,9 @@ namespace GALTAVEX.ZENDEVEL
             // The remote name is the part after the last backslash or slash of the local path. For
             // example, C:\fw\s.bin becomes /opt/sensorFirmware/s.bin.
             String[] arStr = myFileName.Split('\\', '/');
-            String arStrDestination = "/opt/sensorFirmware/" + arStr[arStr.Length - 1];
+            String remotePath = "/opt/sensorFirmware/" + arStr[arStr.Length - 1];
 
-            if (remote.sendFile(myFileName, arStrDestination, form.showProgress) == true)
+            if (remote.sendFile(myFileName, remotePath, form.showProgress) == true)
             {
                 strFastMsgPart += "Firmware file sent. Upgrader is starting update.\r\n";
                 form.showProgressInfo(10, strFastMsgPart);
