@@ -156,8 +156,8 @@ namespace GALTAVEX.ZENDEVEL
 
         public void restartDisplay(RichTextBox result)
         {
-            SshCommand cmdCalibrate = createCommand("reboot");
-            cmdCalibrate = runCommand(result, cmdCalibrate);
+            SshCommand cmdReboot = createCommand("reboot");
+            cmdReboot = runCommand(result, cmdReboot);
             AddText(result, "\nRestarting");
         } // restartDisplay
 

@@ -20,14 +20,14 @@ namespace GALTAVEX.utility
         }
 
         /// <returns>-1  vers1 &lt; vers2, 0 vers1 = vers2 , 1  vers1 > vers2 </returns>
-        private static int compareVers(string name1, string name2)
+        private static int compareVers(string vers1, string vers2)
         {
-            if (name1.Length == 0 || name2.Length == 0)
+            if (vers1.Length == 0 || vers2.Length == 0)
             {
                 return -2;
             }
-            string[] strVerArr1 = name1.Split('_');
-            string[] strVerArr2 = name2.Split('_');
+            string[] strVerArr1 = vers1.Split('_');
+            string[] strVerArr2 = vers2.Split('_');
             if (strVerArr1.Length != strVerArr2.Length)
                 return -3;
 
