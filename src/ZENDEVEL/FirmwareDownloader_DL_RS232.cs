@@ -82,7 +82,7 @@ namespace GALTAVEX.ZENDEVEL
             {
                 MessageBox.Show("Can not erase memory on sensor");
                 form.showProgress(0);
-                form.appendProgressText(""+"Error");
+                form.appendProgressText("Error");
                 form.onDownloadFinished();
                 return;
             }
@@ -202,7 +202,7 @@ namespace GALTAVEX.ZENDEVEL
 
             // 진행바 초기화
             form.showProgress(0);
-            form.appendProgressText("" + message);
+            form.appendProgressText(message);
 
             // 업그레이드 완료
             form.onDownloadFinished();

@@ -22,8 +22,6 @@ namespace GALTAVEX.ZENDEVEL
         public SearchGuiContainerUpgrade(GroupBox groupBox, float nDpiScale_W, float nDpiScale_H)
         {
             this.groupBox = groupBox;
-
-            this.groupBox = groupBox;
             this.nDpiScale_W = nDpiScale_W;
             this.nDpiScale_H = nDpiScale_H;
         }

@@ -56,8 +56,7 @@ namespace GALTAVEX.utility
                     int dollarIndex2 = recDataBuffer.IndexOf('$', 1);
                     if (dollarIndex2 < 0)
                         return nmeaList;
-                    string strTemp = recDataBuffer.Substring(0, dollarIndex2);
-                        nmeaList.Add(strTemp);
+                    nmeaList.Add(recDataBuffer.Substring(0, dollarIndex2));
                     Console.WriteLine("R: " + recDataBuffer + ", DOLAR2: " + dollarIndex2);
                     recDataBuffer = recDataBuffer.Substring(dollarIndex2);
                 }
