@@ -113,10 +113,7 @@ namespace UDP
         private int loopInterval = 1000;
         private bool loopChecked = true;
         private int linesPerMsg = 1;
-        /// <summary>
-        /// Same value as UdpMulticast.SKIPPER_SRC.
-        /// </summary>
-        private  String sourceIDText = "SK1111";
+        private  String sourceIDText = UdpMulticast.SKIPPER_SRC;
         private bool appendUDPTagChecked = true;
         /// <summary>
         /// The default custom message is an NMEA sentence without a *checksum part.
