@@ -12,7 +12,7 @@ namespace GALTAVEX.ZENDEVEL
 {
     class RemoteSystem
     {
-        public delegate void Del(int message);
+        public delegate void FileSendingProgressDelegate(int message);
         public delegate void DelegateDownloadDir(string message);
 
         private string m_ipAddress;
@@ -310,7 +310,7 @@ namespace GALTAVEX.ZENDEVEL
             executeCommand("rm " + quoteShellArgument(strFilePath));
         }
 
-        public bool sendFile(string localPath, string remotePath, Del callback)
+        public bool sendFile(string localPath, string remotePath, FileSendingProgressDelegate callback)
         {
             if (!sftpClient.IsConnected)
             {
