@@ -167,7 +167,7 @@ namespace GALTAVEX.ZENDEVEL
                     System.Threading.Thread.Sleep(2);
                     // Advances past the end so the offset exceeds the file length; the loop exits
                     // through break anyway, so only the final progress step is skipped.
-                    iAddrOffset = iAddrOffset + 0x100;
+                    iAddrOffset = iAddrOffset + nSegLength;
                     break;
                 }
                 // Computed in float, e.g. 512 of 1000 bytes gives 51.
