@@ -89,10 +89,6 @@ namespace GALTAVEX.ZENDEVEL
             FileStream fileStreamFw;
             BinaryReader binaryReader;
             UInt32 swCompilationdate = getSoftwareCompalationDate(firmwareFileName);
-            System.Globalization.NumberFormatInfo nfi = null;
-            System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.InstalledUICulture;
-            nfi = (System.Globalization.NumberFormatInfo)ci.NumberFormat.Clone();
-            nfi.NumberDecimalSeparator = ".";
             // Images whose build date value is below this threshold are refused when the device
             // reports power setting "1" or "0"; any other setting, including null, skips the check
             // and proceeds.
@@ -171,7 +167,7 @@ namespace GALTAVEX.ZENDEVEL
                     System.Threading.Thread.Sleep(2);
                     // Advances past the end so the offset exceeds the file length; the loop exits
                     // through break anyway, so only the final progress step is skipped.
-                    iAddrOffset = iAddrOffset + 0x100;
+                    iAddrOffset = iAddrOffset + nSegLength;
                     break;
                 }
                 // Computed in float, e.g. 512 of 1000 bytes gives 51.
