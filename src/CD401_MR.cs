@@ -48,7 +48,7 @@ namespace GALTAVEX
     /// <summary>
     /// Closing the form returns to the selection form with the same permissions.
     /// </summary>
-    private void CompactForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
+    private void CD401_MR_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
     {
       new global::GALTAVEX.SelectTestForm(this.userPermitions).Show();
     }
@@ -65,46 +65,46 @@ namespace GALTAVEX
 
     public void SendingThreadImplementation()
     {
-      string labelFileName = this.labelFileName.Text;
+      string fileName = this.labelFileName.Text;
       System.IO.FileStream fileStream = null;
       try
       {
         // The port is switched to 115200 baud with XOnXOff before streaming. The replies to the
         // upgrade command are read at the port's earlier settings.
         this.rs232Module.changeBaud(115200, System.IO.Ports.Handshake.XOnXOff);
-        fileStream = new System.IO.FileStream(labelFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+        fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
         System.IO.BinaryReader binaryReader = new System.IO.BinaryReader((System.IO.Stream) fileStream);
         this.nTotalBytes = fileStream.Length;
         this.nSentBytes = 0L;
         this.bSendRuning = true;
         this.updateProgress(0);
         System.Threading.Thread.Sleep(100);
-        byte[] inBytes1 = binaryReader.ReadBytes(256);
-        bool flag = this.rs232Module.SendCommand(inBytes1);
-        if (flag)
-          this.nSentBytes += (long) inBytes1.Length;
+        byte[] firstPage = binaryReader.ReadBytes(AT91C_IFLASH_PAGE_SIZE);
+        bool sent = this.rs232Module.SendCommand(firstPage);
+        if (sent)
+          this.nSentBytes += firstPage.Length;
         else
           System.Windows.Forms.MessageBox.Show("Error sending data");
-        while (flag && this.bSendRuning && this.nSentBytes < this.nTotalBytes)
+        while (sent && this.bSendRuning && this.nSentBytes < this.nTotalBytes)
         {
           // The file goes out in 256-byte pages. A shorter final page is sent once, and then the
           // loop ends.
-          if (this.nTotalBytes - this.nSentBytes >= 256L)
+          if (this.nTotalBytes - this.nSentBytes >= AT91C_IFLASH_PAGE_SIZE)
           {
-            byte[] inBytes2 = binaryReader.ReadBytes(256);
-            flag = this.rs232Module.SendCommand(inBytes2);
-            if (!flag)
+            byte[] page = binaryReader.ReadBytes(AT91C_IFLASH_PAGE_SIZE);
+            sent = this.rs232Module.SendCommand(page);
+            if (!sent)
             {
               System.Windows.Forms.MessageBox.Show("Error sending data");
               break;
             }
-            this.nSentBytes += 256L;
+            this.nSentBytes += AT91C_IFLASH_PAGE_SIZE;
           }
           else
           {
-            byte[] inBytes2 = binaryReader.ReadBytes((int) (this.nTotalBytes - this.nSentBytes));
-            flag = this.rs232Module.SendCommand(inBytes2);
-            if (!flag)
+            byte[] page = binaryReader.ReadBytes((int) (this.nTotalBytes - this.nSentBytes));
+            sent = this.rs232Module.SendCommand(page);
+            if (!sent)
             {
               System.Windows.Forms.MessageBox.Show("Error sending data");
               break;
@@ -143,7 +143,7 @@ namespace GALTAVEX
         if (this.IsDisposed)
           return;
         this.stopSending();
-        System.Windows.Forms.MessageBox.Show("Error sending file: " + labelFileName + " " + ex.ToString());
+        System.Windows.Forms.MessageBox.Show("Error sending file: " + fileName + " " + ex.ToString());
       }
       this.bSendRuning = false;
     }
@@ -219,10 +219,10 @@ namespace GALTAVEX
       if (bytesToRead <= 0 || bytesToRead > 5000)
         return;
       serialPort.Read(this.buff, 0, bytesToRead);
-      string str1 = System.Text.Encoding.ASCII.GetString(this.buff, 0, bytesToRead);
+      string received = System.Text.Encoding.ASCII.GetString(this.buff, 0, bytesToRead);
       // Replies can arrive split across several events, so the text accumulates in strMsg until a
       // full segment is available.
-      this.strMsg += str1;
+      this.strMsg += received;
       System.Console.WriteLine("Rec: " + this.strMsg);
       if (this.strMsg.IndexOf("$") < 0)
       {
@@ -235,7 +235,7 @@ namespace GALTAVEX
         // Text before the first '$' is dropped, so strMsg always starts with '$' from here on.
         int startIndex = this.strMsg.IndexOf("$");
         this.strMsg = this.strMsg.Remove(0, startIndex);
-        bool flag = true;
+        bool segmentComplete = true;
         while (startIndex >= 0)
         {
           // The search starts at index 1 so the current segment's own leading '$' is skipped. The
@@ -244,44 +244,44 @@ namespace GALTAVEX
           if (startIndex < 0)
           {
             System.Console.WriteLine("No more, rest: " + this.strMsg);
-            flag = false;
+            segmentComplete = false;
           }
           else
-            flag = true;
-          string Source;
-          if (flag)
+            segmentComplete = true;
+          string segment;
+          if (segmentComplete)
           {
-            Source = this.strMsg.Substring(0, startIndex);
+            segment = this.strMsg.Substring(0, startIndex);
             this.strMsg = this.strMsg.Remove(0, startIndex);
-            System.Console.WriteLine("found line: " + Source);
+            System.Console.WriteLine("found line: " + segment);
           }
           else
           {
             // The last segment has no '$' after it and may be incomplete. It stays in strMsg for
             // the next event unless one of the branches below recognises it and clears it.
-            Source = this.strMsg;
+            segment = this.strMsg;
           }
-          if (Source.IndexOf("$PSKPCPPCFBCK,ACK,1") > -1)
+          if (segment.IndexOf("$PSKPCPPCFBCK,ACK,1") > -1)
           {
             System.Console.WriteLine("!!! ACK!");
             this.updateStatusUp("ACK received. Please restart Compact display. Upgrade process will resume automatically after the Compact is restarted. Do not restart Service Software until upgrade process is finished.");
             this.updateStatus("");
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
             // ACK and NACK stop the scan. Any segments after this one stay in strMsg and are
             // parsed when more data arrives.
             break;
           }
-          if (Source.IndexOf("$PSKPCPPCFBCK,NACK,0") > -1)
+          if (segment.IndexOf("$PSKPCPPCFBCK,NACK,0") > -1)
           {
             System.Console.WriteLine("!!! NACK!");
             this.updateStatusUp("NACK received, normal if MR software ver. < 1.21. Please restart Compact display. Upgrade process will resume automatically after the Compact is restarted. Do not restart Service Software until upgrade process is finished.");
             this.updateStatus("");
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
             break;
           }
-          if (Source.IndexOf("WAITING_RX_COMMAND") > -1)
+          if (segment.IndexOf("WAITING_RX_COMMAND") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! WAITING_RX_COMMAND!");
@@ -291,10 +291,10 @@ namespace GALTAVEX
             // After the boot command, the port is reopened with the second argument true, and
             // later replies still come to this handler.
             this.rs232Module.OpenCom(this.strSelectedCOMport, true, System.IO.Ports.Handshake.None, new System.Action<object, System.IO.Ports.SerialDataReceivedEventArgs>(this.onBootDataReceived));
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
-          else if (Source.IndexOf("WAITING_BINARY_DOWNLOAD") > -1)
+          else if (segment.IndexOf("WAITING_BINARY_DOWNLOAD") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! WAITING_BINARY_DOWNLOAD!");
@@ -307,26 +307,26 @@ namespace GALTAVEX
             }
             else
               this.updateStatus("Unexpected command received. Please restart application and Compact");
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
-          else if (Source.IndexOf("UNABLE_TO_ERASE_EXTERNAL_FLASH") > -1)
+          else if (segment.IndexOf("UNABLE_TO_ERASE_EXTERNAL_FLASH") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! UNABLE_TO_ERASE_EXTERNAL_FLASH!");
             this.updateStatus("Unable to erase external flash");
             // Clearing bSendRuning makes the sending loop exit at its next check.
             this.bSendRuning = false;
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
-          else if (Source.IndexOf("UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,") > -1)
+          else if (segment.IndexOf("UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,!");
             this.updateStatus("UPGRADE FINISHED");
             this.bSendRuning = false;
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
         }
@@ -739,7 +739,7 @@ namespace GALTAVEX
       this.Name = nameof (CD401_MR);
       this.Text = "CD401 Multi Repeater";
       this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.CD401_MR_FormClosing);
-      this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.CompactForm_FormClosed);
+      this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.CD401_MR_FormClosed);
       this.groupBox1.ResumeLayout(false);
       this.groupBox1.PerformLayout();
       ((System.ComponentModel.ISupportInitialize) this.pictureBox1).EndInit();
