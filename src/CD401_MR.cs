@@ -36,7 +36,7 @@ namespace GALTAVEX
     private System.Windows.Forms.GroupBox groupBox3;
     private System.Windows.Forms.Label labelStatus;
     private System.Windows.Forms.Button button1;
-    private System.ComponentModel.IContainer components = (System.ComponentModel.IContainer) null;
+    private System.ComponentModel.IContainer components = null;
 
     public CD401_MR(int userPermitions)
     {
@@ -73,7 +73,7 @@ namespace GALTAVEX
         // upgrade command are read at the port's earlier settings.
         this.rs232Module.changeBaud(115200, System.IO.Ports.Handshake.XOnXOff);
         fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-        System.IO.BinaryReader binaryReader = new System.IO.BinaryReader((System.IO.Stream) fileStream);
+        System.IO.BinaryReader binaryReader = new System.IO.BinaryReader(fileStream);
         this.nTotalBytes = fileStream.Length;
         this.nSentBytes = 0L;
         this.bSendRuning = true;
@@ -169,7 +169,7 @@ namespace GALTAVEX
     /// </summary>
     private void enableDownloading(bool bEnable)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() =>
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
       {
         if (bEnable)
         {
@@ -363,7 +363,7 @@ namespace GALTAVEX
     private void selectComPort()
     {
       string[] strArray = this.rs232Module.DetectComPorts();
-      new global::GALTAVEX.SelectComPortMR(this, strArray).ShowDialog((System.Windows.Forms.IWin32Window) this);
+      new global::GALTAVEX.SelectComPortMR(this, strArray).ShowDialog(this);
       if (this.strSelectedCOMport.Length == 0)
       {
         this.labelConnectedTo.Text = "Not connected";
@@ -398,7 +398,7 @@ namespace GALTAVEX
     /// </summary>
     private void stopSending()
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() =>
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
       {
         try
         {
@@ -429,7 +429,7 @@ namespace GALTAVEX
 
     private void updateProgress(int progress)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() =>
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
       {
         try
         {
@@ -449,17 +449,17 @@ namespace GALTAVEX
 
     private void updateStatus(string msg)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() => this.labelStatus.Text = msg));
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() => this.labelStatus.Text = msg));
     }
 
     private void updateStatusUp(string msg)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() => this.label9.Text = msg));
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() => this.label9.Text = msg));
     }
 
     private void updateStatusBoot(string msg)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() => this.labelBoot.Text = msg));
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() => this.labelBoot.Text = msg));
     }
 
     private void startTimer()
@@ -598,7 +598,7 @@ namespace GALTAVEX
       this.buttonStopSending.Text = "Stop";
       this.buttonStopSending.UseVisualStyleBackColor = true;
       this.buttonStopSending.Click += new System.EventHandler(this.buttonStopSending_Click);
-      this.buttonOpenFile.BackgroundImage = (System.Drawing.Image) GALTAVEX.Properties.Resources.openFile;
+      this.buttonOpenFile.BackgroundImage = GALTAVEX.Properties.Resources.openFile;
       this.buttonOpenFile.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
       this.buttonOpenFile.Location = new System.Drawing.Point(26, 96);
       this.buttonOpenFile.Name = "buttonOpenFile";
@@ -623,22 +623,22 @@ namespace GALTAVEX
       this.label2.TabIndex = 27;
       this.label2.Text = "Status:";
       this.groupBox1.BackColor = System.Drawing.SystemColors.ButtonHighlight;
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.button1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelStatus);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.pictureBox1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.groupBox3);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.LabProgress);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.label9);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.progressBar1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelBoot);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonStopSending);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.label2);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonUpgrade);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelFileName);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.label1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonOpenFile);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelConnectedTo);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonChangeComPort);
+      this.groupBox1.Controls.Add(this.button1);
+      this.groupBox1.Controls.Add(this.labelStatus);
+      this.groupBox1.Controls.Add(this.pictureBox1);
+      this.groupBox1.Controls.Add(this.groupBox3);
+      this.groupBox1.Controls.Add(this.LabProgress);
+      this.groupBox1.Controls.Add(this.label9);
+      this.groupBox1.Controls.Add(this.progressBar1);
+      this.groupBox1.Controls.Add(this.labelBoot);
+      this.groupBox1.Controls.Add(this.buttonStopSending);
+      this.groupBox1.Controls.Add(this.label2);
+      this.groupBox1.Controls.Add(this.buttonUpgrade);
+      this.groupBox1.Controls.Add(this.labelFileName);
+      this.groupBox1.Controls.Add(this.label1);
+      this.groupBox1.Controls.Add(this.buttonOpenFile);
+      this.groupBox1.Controls.Add(this.labelConnectedTo);
+      this.groupBox1.Controls.Add(this.buttonChangeComPort);
       this.groupBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 12f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, (byte) 0);
       this.groupBox1.Location = new System.Drawing.Point(12, 0);
       this.groupBox1.Name = "groupBox1";
@@ -653,7 +653,7 @@ namespace GALTAVEX
       this.labelStatus.Size = new System.Drawing.Size(460, 68);
       this.labelStatus.TabIndex = 32;
       this.labelStatus.Text = "-";
-      this.pictureBox1.Image = (System.Drawing.Image) GALTAVEX.Properties.Resources.CD401_MR2;
+      this.pictureBox1.Image = GALTAVEX.Properties.Resources.CD401_MR2;
       this.pictureBox1.Location = new System.Drawing.Point(30, 422);
       this.pictureBox1.Name = "pictureBox1";
       this.pictureBox1.Size = new System.Drawing.Size(1117, 388);
@@ -661,9 +661,9 @@ namespace GALTAVEX
       this.pictureBox1.TabIndex = 28;
       this.pictureBox1.TabStop = false;
       this.groupBox3.BackColor = System.Drawing.SystemColors.ActiveBorder;
-      this.groupBox3.Controls.Add((System.Windows.Forms.Control) this.label6);
-      this.groupBox3.Controls.Add((System.Windows.Forms.Control) this.label35);
-      this.groupBox3.Controls.Add((System.Windows.Forms.Control) this.label25);
+      this.groupBox3.Controls.Add(this.label6);
+      this.groupBox3.Controls.Add(this.label35);
+      this.groupBox3.Controls.Add(this.label25);
       this.groupBox3.Location = new System.Drawing.Point(26, 262);
       this.groupBox3.Name = "groupBox3";
       this.groupBox3.Size = new System.Drawing.Size(1121, 140);
@@ -735,7 +735,7 @@ namespace GALTAVEX
       this.AutoScaleDimensions = new System.Drawing.SizeF(120f, 120f);
       this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
       this.ClientSize = new System.Drawing.Size(1182, 697);
-      this.Controls.Add((System.Windows.Forms.Control) this.groupBox1);
+      this.Controls.Add(this.groupBox1);
       this.Name = nameof (CD401_MR);
       this.Text = "CD401 Multi Repeater";
       this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.CD401_MR_FormClosing);
