@@ -50,7 +50,7 @@ namespace GALTAVEX
         public void onEchoParametersReceived(MsgEchoParamTransf msg)
         {
             form1.setEchoParams(msg.FishMode, msg.Freq, msg.Vpp, msg.BottomWidth, msg.BottomDepth,
-                    msg.FishWidth, msg.FishDepth, msg.FishRationOn, msg.FishRatioOff);
+                    msg.FishWidth, msg.FishDepth, msg.FishRatioOn, msg.FishRatioOff);
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace GALTAVEX //$PSKPVMPCL,0,10,6.82@5.00,5.15@5.00,6.90@5.00,5.00@5.00,5.0
                     }
 
                 }
-                chechVariation();
+                checkVariation();
 
 
 
@@ -99,7 +99,7 @@ namespace GALTAVEX //$PSKPVMPCL,0,10,6.82@5.00,5.15@5.00,6.90@5.00,5.00@5.00,5.0
             }
         }
 
-        private void chechVariation()
+        private void checkVariation()
         {
             for (int i = m_StartIndex; i < m_StartIndex+m_Count; i++)
             {

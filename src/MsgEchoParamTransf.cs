@@ -13,7 +13,7 @@ namespace GALTAVEX
         private int m_BottomDepth;
         private int m_FishWidth;
         private int m_FishDepth;
-        private int m_FishRationOn;
+        private int m_FishRatioOn;
         private int m_FishRatioOff;
 
         public bool FishMode
@@ -51,9 +51,9 @@ namespace GALTAVEX
             get { return m_FishDepth; }
         }
 
-        public int FishRationOn
+        public int FishRatioOn
         {
-            get { return m_FishRationOn; }
+            get { return m_FishRatioOn; }
         }
 
         public int FishRatioOff
@@ -89,8 +89,8 @@ namespace GALTAVEX
                 else m_FishWidth = Int32.Parse(paramsArray[6], System.Globalization.NumberStyles.HexNumber);
                 if (paramsArray[7].Length == 0) m_FishDepth = 0;
                 else m_FishDepth = Int32.Parse(paramsArray[7], System.Globalization.NumberStyles.HexNumber);
-                if (paramsArray[8].Length == 0) m_FishRationOn = 0;
-                else m_FishRationOn = Int32.Parse(paramsArray[8], System.Globalization.NumberStyles.HexNumber);
+                if (paramsArray[8].Length == 0) m_FishRatioOn = 0;
+                else m_FishRatioOn = Int32.Parse(paramsArray[8], System.Globalization.NumberStyles.HexNumber);
                 if (paramsArray[9].Length == 0) m_FishRatioOff = 0;
                 else m_FishRatioOff = Int32.Parse(paramsArray[9], System.Globalization.NumberStyles.HexNumber);
 

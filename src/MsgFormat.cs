@@ -58,7 +58,7 @@ namespace GALTAVEX
         {
             return "$" + TOLKER_SKIPPER + TYPE_FORMAT + "\r\n";
         }
-        public static string getMsgBufferFormatSetAlna()
+        public static string getMsgBufferFormatSetAlma()
         {
             // The numbers match the labels in FORMAT_MNEMONIC_CODE: 3 VBW, 6 MTW, 30 ALMA FORMAT.
             string strParams = "SET,3,ON,6,ON,30,ON";

@@ -238,7 +238,7 @@ namespace GALTAVEX
         }
         // nReadCount - wait until at least this number of bytes is available or the timeout elapses
         // return the available bytes (up to 1000) or null if nothing was received
-        public byte[] readAvaiable(int nReadCount, int nWaitTimeMillisec)
+        public byte[] readAvailable(int nReadCount, int nWaitTimeMillisec)
         {
             byte[] buff = new byte[1000];
             if (nReadCount > 1000)

@@ -192,7 +192,7 @@ namespace GALTAVEX.DL1simulator
                     waitTime = ((1000 * rawDataMsgLength) / 11520) + 5;
                 }
 
-                byte[] newData = rs232Module.readAvaiable(rawDataMsgLength, 100);
+                byte[] newData = rs232Module.readAvailable(rawDataMsgLength, 100);
 
                 if (newData == null)
                     return;

@@ -79,7 +79,7 @@ namespace GALTAVEX.CompactDisplay
         /// <summary>
         /// Shows the port being tried, or "Not found".
         /// </summary>
-        public void showSerialNoCurrent(string strText, Color color)
+        public void showCurrentComPort(string strText, Color color)
         {
             runOnControlThread(delegate
             {

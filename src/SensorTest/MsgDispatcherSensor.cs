@@ -123,7 +123,7 @@ namespace GALTAVEX.SensorTest
 
                 for (int i = 0; i < strNewSerialPorts.Length; i++)
                 {
-                    myTab.showSerialNoCurrent(strNewSerialPorts[i], Color.Green);
+                    myTab.showCurrentComPort(strNewSerialPorts[i], Color.Green);
 
                     FormPleaseWait.setMessage2("Trying connection on:", strNewSerialPorts[i]);
 
@@ -197,7 +197,7 @@ namespace GALTAVEX.SensorTest
                 }
             }
             // Reached when there are no ports or none of them answered at 4800.
-            myTab.showSerialNoCurrent("Not found", Color.Red);
+            myTab.showCurrentComPort("Not found", Color.Red);
             FormPleaseWait.removeWaitForm();
 
             myTab.onAutodetectComPortError();
@@ -404,7 +404,7 @@ namespace GALTAVEX.SensorTest
         /// </summary>
         public void sendChangeToAlmaFormat()
         {
-            SendCommand(MsgFormat.getMsgBufferFormatSetAlna());
+            SendCommand(MsgFormat.getMsgBufferFormatSetAlma());
             Thread.Sleep(200);
             SendCommand(MsgFormat.getMsgBufferFormatQuery());
         }
@@ -434,7 +434,7 @@ namespace GALTAVEX.SensorTest
             if (bHighSpeed)
                 SendCommand("$PSKPVMPCBAUD,5\r\n");
 
-            // The normal listener is removed so readAvaiable gets the upload replies instead of
+            // The normal listener is removed so readAvailable gets the upload replies instead of
             // the message decoder.
             rs232Module.endListening(onSerialDataReceived);
 
@@ -455,7 +455,7 @@ namespace GALTAVEX.SensorTest
                 rs232Module.discard();
                 SendCommand(lineRead + "\r\n");
 
-                byRet = rs232Module.readAvaiable(100, 1000);
+                byRet = rs232Module.readAvailable(100, 1000);
                 if(byRet != null && byRet.Length > 1)
                 {
                     logMsg(byRet);
@@ -480,7 +480,7 @@ namespace GALTAVEX.SensorTest
             SendCommand(lineRead + "\r\n");
             // The second and third lines each wait for their own reply; only a missing reply to
             // the second line stops the upload.
-            byRet = rs232Module.readAvaiable(100, 20);  //Wait for first coonvert old pic answer
+            byRet = rs232Module.readAvailable(100, 20);  //Wait for first coonvert old pic answer
             if (byRet == null || byRet.Length < 1)
             {
                 MessageBox.Show("2. Missing answer from sensor. Please restart sensor and application");
@@ -495,7 +495,7 @@ namespace GALTAVEX.SensorTest
             lineRead = file.ReadLine();
             rs232Module.discard();
             SendCommand(lineRead + "\r\n");
-            byRet = rs232Module.readAvaiable(100, 20);  //Wait for second conevertion
+            byRet = rs232Module.readAvailable(100, 20);  //Wait for second conevertion
             logMsg(byRet);
 
             Thread.Sleep(20);
@@ -508,7 +508,7 @@ namespace GALTAVEX.SensorTest
             {
                 lineRead = file.ReadLine();
                 SendCommand(lineRead + "\r\n");
-                byRet = rs232Module.readAvaiable(5, 1000);  //Wait for conevertion
+                byRet = rs232Module.readAvailable(5, 1000);  //Wait for conevertion
                 if (byRet == null || byRet.Length < 1)
                 {
                     MessageBox.Show("Unexpected or missing answer. Please restart sensor and application");

@@ -484,7 +484,7 @@ namespace GALTAVEX.ZENDEVEL
         {
             try
             {
-                receivedBuffer = rs232Module.readAvaiable(1000, 200);
+                receivedBuffer = rs232Module.readAvailable(1000, 200);
 
                 if (receivedBuffer != null && receivedBuffer.Length != 0)
                 {
