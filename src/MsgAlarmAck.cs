@@ -13,10 +13,9 @@ namespace GALTAVEX
         }
         public static string getMsgBuffer(string alarmId)
         {
-            string strParam = alarmId;
 
             // The first argument is empty here, whereas MsgDimming passes "II".
-            return getMsgBuffer("", TYPE_ALARM_ACK, strParam);
+            return getMsgBuffer("", TYPE_ALARM_ACK, alarmId);
         }
     }
 }

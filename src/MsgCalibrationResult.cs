@@ -72,7 +72,6 @@ namespace GALTAVEX //$PSKPVMPCL,0,10,6.82@5.00,5.15@5.00,6.90@5.00,5.00@5.00,5.0
                     }
                     else
                     {
-                        string strTmp = paramsArray[i + 3].Substring(0, indexOfDelimiter);
                         measured[m_StartIndex + i] = RegionalSettings.convertToFloat(paramsArray[i + 3].Substring(0, indexOfDelimiter));
                     }
 

@@ -18,7 +18,7 @@ namespace GALTAVEX //$II,P,06,P,N,P,C<CR><LF>
             if (nDimmingPersent < 10)
                 strDimm = "0" + nDimmingPersent.ToString();//03
             else
-                strDimm = nDimmingPersent.ToString() ?? "";
+                strDimm = nDimmingPersent.ToString();
 
             string strParams;
             // Below 20 uses N, 20 and above uses D: 19 gives "N,19,N,C" and 25 gives "D,25,D,C".

@@ -37,7 +37,7 @@ namespace GALTAVEX
         /// </summary>
         public static string getMsgBuffer(int nCount)
         {
-            string strParam = nCount.ToString()??"";
+            string strParam = nCount.ToString();
 
             return getMsgBufferNLT(TYPE_NMEA_COUNT, strParam);
         }

@@ -51,18 +51,18 @@ namespace GALTAVEX //$PSKPVMPSER,[d14:d21][”/”][19/20]<yy>
                     // true with layout and revision unchanged.
                     if (startIndex == paramsArray[1].Length - 3)
                     {
-                        layout = paramsArray[1][startIndex].ToString() ?? "";
+                        layout = paramsArray[1][startIndex].ToString();
                         boardRev = paramsArray[1].Substring(paramsArray[1].Length - 2);
                     }
                     else if (startIndex == paramsArray[1].Length - 2)
                     {
-                        layout = paramsArray[1][startIndex].ToString() ?? "";
-                        boardRev = paramsArray[1][startIndex + 1].ToString() ?? "";
+                        layout = paramsArray[1][startIndex].ToString();
+                        boardRev = paramsArray[1][startIndex + 1].ToString();
                     }
                     else if (startIndex == paramsArray[1].Length - 1)
                     {
                         layout = "?";
-                        boardRev = paramsArray[1][startIndex].ToString() ?? "";
+                        boardRev = paramsArray[1][startIndex].ToString();
                     }
                     return true;
                 }

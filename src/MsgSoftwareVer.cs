@@ -42,7 +42,7 @@ namespace GALTAVEX
         /// </summary>
         public static string getMsgSoftwareVersionQuery(int nType) //$PSKPVMPGML,1<CR><LF>
         {
-            return getMsgBufferSkipper(TYPE_SOFTW_VER_QUERY, nType.ToString()??"");
+            return getMsgBufferSkipper(TYPE_SOFTW_VER_QUERY, nType.ToString());
         }
     }
 }

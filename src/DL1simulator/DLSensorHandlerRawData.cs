@@ -210,7 +210,7 @@ namespace GALTAVEX.DL1simulator
                 // otherwise.
                 if (nRawBuffPos + dataLength > rawDataMsgLength)
                 {
-                    dataLength = (int)rawDataMsgLength - nRawBuffPos;
+                    dataLength = rawDataMsgLength - nRawBuffPos;
                     if (newData[dataLength] == '$')
                     {
                         int newLength = newData.Length - dataLength;
