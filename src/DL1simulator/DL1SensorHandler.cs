@@ -128,10 +128,10 @@ namespace GALTAVEX.DL1simulator
                 this.strRec = this.strRec.Substring(nPosEnd);
 
             }
-            catch (Exception strEx)
+            catch (Exception ex)
             {
                 // Errors are only written to the console so the serial event handler never throws.
-                System.Console.WriteLine("Error 112: " + strEx.ToString());
+                System.Console.WriteLine("Error 112: " + ex.ToString());
             }
         }
 
@@ -171,9 +171,9 @@ namespace GALTAVEX.DL1simulator
                 }
 
             }
-            catch (Exception strEx)
+            catch (Exception ex)
             {
-                System.Console.WriteLine("Error 122: " + strEx.ToString());
+                System.Console.WriteLine("Error 122: " + ex.ToString());
             }
         }
     }

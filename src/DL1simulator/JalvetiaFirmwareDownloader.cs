@@ -71,9 +71,9 @@ namespace GALTAVEX.DL1simulator
         public void startFirmwareSending(string strFileName)
         {
             firmwareFileName = strFileName;
-            Thread rcvThread = new Thread(new ThreadStart(SendingThreadImplementation));
-            rcvThread.IsBackground = true;
-            rcvThread.Start();
+            Thread sendingThread = new Thread(new ThreadStart(SendingThreadImplementation));
+            sendingThread.IsBackground = true;
+            sendingThread.Start();
         }
 
         /// <summary>
