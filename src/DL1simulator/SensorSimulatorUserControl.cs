@@ -19,7 +19,7 @@ namespace GALTAVEX.ZENDEVEL.DL1
         private Button buttonStop = new Button();
         internal NumericUpDown numericUpDownForwSpeed = new NumericUpDown();
         internal NumericUpDown numericUpDownAftSpeed = new NumericUpDown();
-        internal NumericUpDown numericUpDownQulity1 = new NumericUpDown();
+        internal NumericUpDown numericUpDownQuality1 = new NumericUpDown();
         internal NumericUpDown numericUpDownQuality2 = new NumericUpDown();
         internal NumericUpDown numericUpDownTemper = new NumericUpDown();
         internal NumericUpDown numericUpDownTra = new NumericUpDown();
@@ -57,7 +57,7 @@ namespace GALTAVEX.ZENDEVEL.DL1
             // The speeds, the temperature and the VBWF speeds are set in tenths.
             addValue("Forward speed [0.1 kn]", numericUpDownForwSpeed, -500, 500, 35, 0);
             addValue("Aft speed [0.1 kn]", numericUpDownAftSpeed, -500, 500, 35, 1);
-            addValue("Quality forward", numericUpDownQulity1, 0, 99, 50, 2);
+            addValue("Quality forward", numericUpDownQuality1, 0, 99, 50, 2);
             addValue("Quality aft", numericUpDownQuality2, 0, 99, 50, 3);
             addValue("Temperature [0.1 °C]", numericUpDownTemper, -200, 500, 150, 4);
             addValue("Transversal speed [0.1 kn]", numericUpDownTra, -500, 500, 0, 5);
@@ -170,7 +170,7 @@ namespace GALTAVEX.ZENDEVEL.DL1
         public string get_labelRequiredSpeed_Text() { return fromGui(() => labelRequiredSpeed.Text); }
         public decimal get_numericUpDownForwSpeed_Value() { return fromGui(() => numericUpDownForwSpeed.Value); }
         public decimal get_numericUpDownAftSpeed_Value() { return fromGui(() => numericUpDownAftSpeed.Value); }
-        public decimal get_numericUpDownQulity1_Value() { return fromGui(() => numericUpDownQulity1.Value); }
+        public decimal get_numericUpDownQuality1_Value() { return fromGui(() => numericUpDownQuality1.Value); }
         public decimal get_numericUpDownQuality2_Value() { return fromGui(() => numericUpDownQuality2.Value); }
         public decimal get_numericUpDownTemper_Value() { return fromGui(() => numericUpDownTemper.Value); }
         public decimal get_numericUpDownTra_Value() { return fromGui(() => numericUpDownTra.Value); }

@@ -112,7 +112,7 @@ namespace GALTAVEX.DL1simulator
                 if (form.is_checkBoxDAT_Checked())
                 {
                     
-                    strMsg = MsgDAT.getMsgDAT(1, fForwSpeed, (int)form.get_numericUpDownQulity1_Value(), 
+                    strMsg = MsgDAT.getMsgDAT(1, fForwSpeed, (int)form.get_numericUpDownQuality1_Value(), 
                         fAftSpeed, (int)form.get_numericUpDownQuality2_Value(),
                         (float)form.get_numericUpDownTemper_Value() / 10f, 1, 1, 2, bValidCRC);
                     // The length passed is the character count, which matches the UTF-8 byte count

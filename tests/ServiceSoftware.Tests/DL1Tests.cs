@@ -232,7 +232,7 @@ namespace ServiceSoftware.Tests
             setPort(control, port);
             control.numericUpDownForwSpeed.Value = 35;
             control.numericUpDownAftSpeed.Value = -15;
-            control.numericUpDownQulity1.Value = 50;
+            control.numericUpDownQuality1.Value = 50;
             control.numericUpDownQuality2.Value = 45;
             control.numericUpDownTemper.Value = -35;
             control.numericUpDownTra.Value = 5;
