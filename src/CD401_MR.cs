@@ -36,7 +36,7 @@ namespace GALTAVEX
     private System.Windows.Forms.GroupBox groupBox3;
     private System.Windows.Forms.Label labelStatus;
     private System.Windows.Forms.Button button1;
-    private System.ComponentModel.IContainer components = (System.ComponentModel.IContainer) null;
+    private System.ComponentModel.IContainer components = null;
 
     public CD401_MR(int userPermitions)
     {
@@ -48,7 +48,7 @@ namespace GALTAVEX
     /// <summary>
     /// Closing the form returns to the selection form with the same permissions.
     /// </summary>
-    private void CompactForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
+    private void CD401_MR_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
     {
       new global::GALTAVEX.SelectTestForm(this.userPermitions).Show();
     }
@@ -65,46 +65,46 @@ namespace GALTAVEX
 
     public void SendingThreadImplementation()
     {
-      string labelFileName = this.labelFileName.Text;
+      string fileName = this.labelFileName.Text;
       System.IO.FileStream fileStream = null;
       try
       {
         // The port is switched to 115200 baud with XOnXOff before streaming. The replies to the
         // upgrade command are read at the port's earlier settings.
         this.rs232Module.changeBaud(115200, System.IO.Ports.Handshake.XOnXOff);
-        fileStream = new System.IO.FileStream(labelFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-        System.IO.BinaryReader binaryReader = new System.IO.BinaryReader((System.IO.Stream) fileStream);
+        fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+        System.IO.BinaryReader binaryReader = new System.IO.BinaryReader(fileStream);
         this.nTotalBytes = fileStream.Length;
         this.nSentBytes = 0L;
         this.bSendRuning = true;
         this.updateProgress(0);
         System.Threading.Thread.Sleep(100);
-        byte[] inBytes1 = binaryReader.ReadBytes(256);
-        bool flag = this.rs232Module.SendCommand(inBytes1);
-        if (flag)
-          this.nSentBytes += (long) inBytes1.Length;
+        byte[] firstPage = binaryReader.ReadBytes(AT91C_IFLASH_PAGE_SIZE);
+        bool sent = this.rs232Module.SendCommand(firstPage);
+        if (sent)
+          this.nSentBytes += firstPage.Length;
         else
           System.Windows.Forms.MessageBox.Show("Error sending data");
-        while (flag && this.bSendRuning && this.nSentBytes < this.nTotalBytes)
+        while (sent && this.bSendRuning && this.nSentBytes < this.nTotalBytes)
         {
           // The file goes out in 256-byte pages. A shorter final page is sent once, and then the
           // loop ends.
-          if (this.nTotalBytes - this.nSentBytes >= 256L)
+          if (this.nTotalBytes - this.nSentBytes >= AT91C_IFLASH_PAGE_SIZE)
           {
-            byte[] inBytes2 = binaryReader.ReadBytes(256);
-            flag = this.rs232Module.SendCommand(inBytes2);
-            if (!flag)
+            byte[] page = binaryReader.ReadBytes(AT91C_IFLASH_PAGE_SIZE);
+            sent = this.rs232Module.SendCommand(page);
+            if (!sent)
             {
               System.Windows.Forms.MessageBox.Show("Error sending data");
               break;
             }
-            this.nSentBytes += 256L;
+            this.nSentBytes += AT91C_IFLASH_PAGE_SIZE;
           }
           else
           {
-            byte[] inBytes2 = binaryReader.ReadBytes((int) (this.nTotalBytes - this.nSentBytes));
-            flag = this.rs232Module.SendCommand(inBytes2);
-            if (!flag)
+            byte[] page = binaryReader.ReadBytes((int) (this.nTotalBytes - this.nSentBytes));
+            sent = this.rs232Module.SendCommand(page);
+            if (!sent)
             {
               System.Windows.Forms.MessageBox.Show("Error sending data");
               break;
@@ -143,7 +143,7 @@ namespace GALTAVEX
         if (this.IsDisposed)
           return;
         this.stopSending();
-        System.Windows.Forms.MessageBox.Show("Error sending file: " + labelFileName + " " + ex.ToString());
+        System.Windows.Forms.MessageBox.Show("Error sending file: " + fileName + " " + ex.ToString());
       }
       this.bSendRuning = false;
     }
@@ -169,7 +169,7 @@ namespace GALTAVEX
     /// </summary>
     private void enableDownloading(bool bEnable)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() =>
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
       {
         if (bEnable)
         {
@@ -219,10 +219,10 @@ namespace GALTAVEX
       if (bytesToRead <= 0 || bytesToRead > 5000)
         return;
       serialPort.Read(this.buff, 0, bytesToRead);
-      string str1 = System.Text.Encoding.ASCII.GetString(this.buff, 0, bytesToRead);
+      string received = System.Text.Encoding.ASCII.GetString(this.buff, 0, bytesToRead);
       // Replies can arrive split across several events, so the text accumulates in strMsg until a
       // full segment is available.
-      this.strMsg += str1;
+      this.strMsg += received;
       System.Console.WriteLine("Rec: " + this.strMsg);
       if (this.strMsg.IndexOf("$") < 0)
       {
@@ -235,7 +235,7 @@ namespace GALTAVEX
         // Text before the first '$' is dropped, so strMsg always starts with '$' from here on.
         int startIndex = this.strMsg.IndexOf("$");
         this.strMsg = this.strMsg.Remove(0, startIndex);
-        bool flag = true;
+        bool segmentComplete = true;
         while (startIndex >= 0)
         {
           // The search starts at index 1 so the current segment's own leading '$' is skipped. The
@@ -244,44 +244,44 @@ namespace GALTAVEX
           if (startIndex < 0)
           {
             System.Console.WriteLine("No more, rest: " + this.strMsg);
-            flag = false;
+            segmentComplete = false;
           }
           else
-            flag = true;
-          string Source;
-          if (flag)
+            segmentComplete = true;
+          string segment;
+          if (segmentComplete)
           {
-            Source = this.strMsg.Substring(0, startIndex);
+            segment = this.strMsg.Substring(0, startIndex);
             this.strMsg = this.strMsg.Remove(0, startIndex);
-            System.Console.WriteLine("found line: " + Source);
+            System.Console.WriteLine("found line: " + segment);
           }
           else
           {
             // The last segment has no '$' after it and may be incomplete. It stays in strMsg for
             // the next event unless one of the branches below recognises it and clears it.
-            Source = this.strMsg;
+            segment = this.strMsg;
           }
-          if (Source.IndexOf("$PSKPCPPCFBCK,ACK,1") > -1)
+          if (segment.IndexOf("$PSKPCPPCFBCK,ACK,1") > -1)
           {
             System.Console.WriteLine("!!! ACK!");
             this.updateStatusUp("ACK received. Please restart Compact display. Upgrade process will resume automatically after the Compact is restarted. Do not restart Service Software until upgrade process is finished.");
             this.updateStatus("");
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
             // ACK and NACK stop the scan. Any segments after this one stay in strMsg and are
             // parsed when more data arrives.
             break;
           }
-          if (Source.IndexOf("$PSKPCPPCFBCK,NACK,0") > -1)
+          if (segment.IndexOf("$PSKPCPPCFBCK,NACK,0") > -1)
           {
             System.Console.WriteLine("!!! NACK!");
             this.updateStatusUp("NACK received, normal if MR software ver. < 1.21. Please restart Compact display. Upgrade process will resume automatically after the Compact is restarted. Do not restart Service Software until upgrade process is finished.");
             this.updateStatus("");
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
             break;
           }
-          if (Source.IndexOf("WAITING_RX_COMMAND") > -1)
+          if (segment.IndexOf("WAITING_RX_COMMAND") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! WAITING_RX_COMMAND!");
@@ -291,10 +291,10 @@ namespace GALTAVEX
             // After the boot command, the port is reopened with the second argument true, and
             // later replies still come to this handler.
             this.rs232Module.OpenCom(this.strSelectedCOMport, true, System.IO.Ports.Handshake.None, new System.Action<object, System.IO.Ports.SerialDataReceivedEventArgs>(this.onBootDataReceived));
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
-          else if (Source.IndexOf("WAITING_BINARY_DOWNLOAD") > -1)
+          else if (segment.IndexOf("WAITING_BINARY_DOWNLOAD") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! WAITING_BINARY_DOWNLOAD!");
@@ -307,26 +307,26 @@ namespace GALTAVEX
             }
             else
               this.updateStatus("Unexpected command received. Please restart application and Compact");
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
-          else if (Source.IndexOf("UNABLE_TO_ERASE_EXTERNAL_FLASH") > -1)
+          else if (segment.IndexOf("UNABLE_TO_ERASE_EXTERNAL_FLASH") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! UNABLE_TO_ERASE_EXTERNAL_FLASH!");
             this.updateStatus("Unable to erase external flash");
             // Clearing bSendRuning makes the sending loop exit at its next check.
             this.bSendRuning = false;
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
-          else if (Source.IndexOf("UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,") > -1)
+          else if (segment.IndexOf("UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,") > -1)
           {
             this.updateStatusUp("");
             System.Console.WriteLine("!!! UPLOAD_AUTO,COPYING_EEPROM_TO_FLASH,!");
             this.updateStatus("UPGRADE FINISHED");
             this.bSendRuning = false;
-            if (!flag)
+            if (!segmentComplete)
               this.strMsg = "";
           }
         }
@@ -363,7 +363,7 @@ namespace GALTAVEX
     private void selectComPort()
     {
       string[] strArray = this.rs232Module.DetectComPorts();
-      new global::GALTAVEX.SelectComPortMR(this, strArray).ShowDialog((System.Windows.Forms.IWin32Window) this);
+      new global::GALTAVEX.SelectComPortMR(this, strArray).ShowDialog(this);
       if (this.strSelectedCOMport.Length == 0)
       {
         this.labelConnectedTo.Text = "Not connected";
@@ -398,7 +398,7 @@ namespace GALTAVEX
     /// </summary>
     private void stopSending()
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() =>
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
       {
         try
         {
@@ -429,7 +429,7 @@ namespace GALTAVEX
 
     private void updateProgress(int progress)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() =>
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
       {
         try
         {
@@ -449,17 +449,17 @@ namespace GALTAVEX
 
     private void updateStatus(string msg)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() => this.labelStatus.Text = msg));
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() => this.labelStatus.Text = msg));
     }
 
     private void updateStatusUp(string msg)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() => this.label9.Text = msg));
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() => this.label9.Text = msg));
     }
 
     private void updateStatusBoot(string msg)
     {
-      this.Invoke((System.Delegate) new System.Windows.Forms.MethodInvoker(() => this.labelBoot.Text = msg));
+      this.Invoke(new System.Windows.Forms.MethodInvoker(() => this.labelBoot.Text = msg));
     }
 
     private void startTimer()
@@ -598,7 +598,7 @@ namespace GALTAVEX
       this.buttonStopSending.Text = "Stop";
       this.buttonStopSending.UseVisualStyleBackColor = true;
       this.buttonStopSending.Click += new System.EventHandler(this.buttonStopSending_Click);
-      this.buttonOpenFile.BackgroundImage = (System.Drawing.Image) GALTAVEX.Properties.Resources.openFile;
+      this.buttonOpenFile.BackgroundImage = GALTAVEX.Properties.Resources.openFile;
       this.buttonOpenFile.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
       this.buttonOpenFile.Location = new System.Drawing.Point(26, 96);
       this.buttonOpenFile.Name = "buttonOpenFile";
@@ -623,22 +623,22 @@ namespace GALTAVEX
       this.label2.TabIndex = 27;
       this.label2.Text = "Status:";
       this.groupBox1.BackColor = System.Drawing.SystemColors.ButtonHighlight;
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.button1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelStatus);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.pictureBox1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.groupBox3);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.LabProgress);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.label9);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.progressBar1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelBoot);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonStopSending);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.label2);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonUpgrade);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelFileName);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.label1);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonOpenFile);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.labelConnectedTo);
-      this.groupBox1.Controls.Add((System.Windows.Forms.Control) this.buttonChangeComPort);
+      this.groupBox1.Controls.Add(this.button1);
+      this.groupBox1.Controls.Add(this.labelStatus);
+      this.groupBox1.Controls.Add(this.pictureBox1);
+      this.groupBox1.Controls.Add(this.groupBox3);
+      this.groupBox1.Controls.Add(this.LabProgress);
+      this.groupBox1.Controls.Add(this.label9);
+      this.groupBox1.Controls.Add(this.progressBar1);
+      this.groupBox1.Controls.Add(this.labelBoot);
+      this.groupBox1.Controls.Add(this.buttonStopSending);
+      this.groupBox1.Controls.Add(this.label2);
+      this.groupBox1.Controls.Add(this.buttonUpgrade);
+      this.groupBox1.Controls.Add(this.labelFileName);
+      this.groupBox1.Controls.Add(this.label1);
+      this.groupBox1.Controls.Add(this.buttonOpenFile);
+      this.groupBox1.Controls.Add(this.labelConnectedTo);
+      this.groupBox1.Controls.Add(this.buttonChangeComPort);
       this.groupBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 12f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, (byte) 0);
       this.groupBox1.Location = new System.Drawing.Point(12, 0);
       this.groupBox1.Name = "groupBox1";
@@ -653,7 +653,7 @@ namespace GALTAVEX
       this.labelStatus.Size = new System.Drawing.Size(460, 68);
       this.labelStatus.TabIndex = 32;
       this.labelStatus.Text = "-";
-      this.pictureBox1.Image = (System.Drawing.Image) GALTAVEX.Properties.Resources.CD401_MR2;
+      this.pictureBox1.Image = GALTAVEX.Properties.Resources.CD401_MR2;
       this.pictureBox1.Location = new System.Drawing.Point(30, 422);
       this.pictureBox1.Name = "pictureBox1";
       this.pictureBox1.Size = new System.Drawing.Size(1117, 388);
@@ -661,9 +661,9 @@ namespace GALTAVEX
       this.pictureBox1.TabIndex = 28;
       this.pictureBox1.TabStop = false;
       this.groupBox3.BackColor = System.Drawing.SystemColors.ActiveBorder;
-      this.groupBox3.Controls.Add((System.Windows.Forms.Control) this.label6);
-      this.groupBox3.Controls.Add((System.Windows.Forms.Control) this.label35);
-      this.groupBox3.Controls.Add((System.Windows.Forms.Control) this.label25);
+      this.groupBox3.Controls.Add(this.label6);
+      this.groupBox3.Controls.Add(this.label35);
+      this.groupBox3.Controls.Add(this.label25);
       this.groupBox3.Location = new System.Drawing.Point(26, 262);
       this.groupBox3.Name = "groupBox3";
       this.groupBox3.Size = new System.Drawing.Size(1121, 140);
@@ -735,11 +735,11 @@ namespace GALTAVEX
       this.AutoScaleDimensions = new System.Drawing.SizeF(120f, 120f);
       this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
       this.ClientSize = new System.Drawing.Size(1182, 697);
-      this.Controls.Add((System.Windows.Forms.Control) this.groupBox1);
+      this.Controls.Add(this.groupBox1);
       this.Name = nameof (CD401_MR);
       this.Text = "CD401 Multi Repeater";
       this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.CD401_MR_FormClosing);
-      this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.CompactForm_FormClosed);
+      this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.CD401_MR_FormClosed);
       this.groupBox1.ResumeLayout(false);
       this.groupBox1.PerformLayout();
       ((System.ComponentModel.ISupportInitialize) this.pictureBox1).EndInit();
