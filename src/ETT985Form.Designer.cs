@@ -525,8 +525,8 @@ namespace GALTAVEX
 
                 if (comboBoxTransdPresets.SelectedIndex >= 0)
                 { ///with selecyed transducer bounday
-                    trasducerGraphPainter.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmin, nTest_Zmin, nTest_Zmax);
-                    msgDispatcher.transducerTest.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmin, nTest_Zmin, nTest_Zmax);
+                    trasducerGraphPainter.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmax, nTest_Zmin, nTest_Zmax);
+                    msgDispatcher.transducerTest.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmax, nTest_Zmin, nTest_Zmax);
 
                     /// start transducer test
                     msgDispatcher.transducerStartButtonPushed(nWantedStartFreqeuncy, nWantedEndFreqeuncy, fFreqStep, nTest_Fmin, nTest_Fmax, (string)comboBoxTransdPresets.SelectedItem);

@@ -461,8 +461,8 @@ namespace GALTAVEX
                         else nTest_Zmin = 0;
                         if (row[4] != DBNull.Value) nTest_Zmax = Int32.Parse((string)row[4]);
                         else nTest_Zmax = 0;
-                        if (row[9] != DBNull.Value) nTest_Qmin = Int32.Parse((string)row[9]);
-                        else nTest_Qmin = 0;
+                        if (row[9] != DBNull.Value) nTest_Qmax = Int32.Parse((string)row[9]);
+                        else nTest_Qmax = 0;
 
                         // resets transducer plot boundaries
                         try
@@ -481,7 +481,7 @@ namespace GALTAVEX
                         trasducerGraphPainter.clearRange();
                         clearCalculated();
                         // passes new boundaries of transducer graph
-                        trasducerGraphPainter.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmin, nTest_Zmin, nTest_Zmax);
+                        trasducerGraphPainter.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmax, nTest_Zmin, nTest_Zmax);
                         // The handler is called directly so that the reference measurements of the
                         // new preset are loaded when boundaries are turned on.
                         checkBox1_CheckedChanged(checkBox1, null);

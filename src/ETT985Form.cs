@@ -147,7 +147,7 @@ namespace GALTAVEX {
         private int nTest_Fmax = 0;
         private int nTest_Zmin = 0;
         private int nTest_Zmax = 0;
-        private int nTest_Qmin = 0;
+        private int nTest_Qmax = 0;
 
         private DataGridView currentDataGridView = null;
         private DataTable currentDataTable = null;

@@ -83,7 +83,7 @@ namespace GALTAVEX
 
         float fMin = 0;
         float fMax = 0;
-        int Qmin = 0;
+        int Qmax = 0;
         int nZmin = 0;
         int nZmax = 0;
         bool hasPresets = false;
@@ -667,8 +667,8 @@ namespace GALTAVEX
                         strTestResultMsg = "Error. Design conductance outside expected range";
                         form1.setTransducerTestResultMsg(false, strTestResultMsg);
                     }
-                    // Qmin holds the preset's Qmax column; 0, as for an empty cell, sets no limit.
-                    else if (Qmin > 0 && fQualityFactor > Qmin)
+                    // A Qmax of 0, as for an empty cell, sets no limit.
+                    else if (Qmax > 0 && fQualityFactor > Qmax)
                     {
                         strTestResultMsg = "Error. Quality factor outside expected range";
                         form1.setTransducerTestResultMsg(false, strTestResultMsg);
@@ -857,9 +857,9 @@ namespace GALTAVEX
             records[i++] = "Quality Factor (Q): ";
             records[i++] = fQualityFactor.ToString("#0.0");
             records[i++] = "";
-            // Qmin holds the preset's Qmax column, so it is shown under "Max".
+            // Qmax is a maximum, so it is shown under "Max".
             if (hasPresets)
-                records[i++] = (Qmin).ToString();
+                records[i++] = (Qmax).ToString();
             else
                 records[i++] = "";
 
@@ -920,12 +920,12 @@ namespace GALTAVEX
 
         }
 
-        public void setBoundary(float fMin, float fMax, int Qmin, int nZmin, int nZmax)
+        public void setBoundary(float fMin, float fMax, int Qmax, int nZmin, int nZmax)
         {
             hasPresets = true;
             this.fMin = fMin;
             this.fMax = fMax;
-            this.Qmin = Qmin;
+            this.Qmax = Qmax;
             this.nZmin = nZmin;
             this.nZmax = nZmax;
         }
@@ -935,7 +935,7 @@ namespace GALTAVEX
             hasPresets = false;
             fMin = 0;
             fMax = 0;
-            Qmin = 0;
+            Qmax = 0;
         }
 
         public void saveMeasurments(string myFilePath)

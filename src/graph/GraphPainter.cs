@@ -57,7 +57,7 @@ namespace GALTAVEX.graph
         float fBandEndFreq;
         float fMin = 0;
         float fMax = 0;
-        int Qmin = 0;
+        int Qmax = 0;
         int Zmin;
         int Zmax;
 
@@ -440,11 +440,11 @@ namespace GALTAVEX.graph
             paintAll(graphicsEcho);
         }
 
-        public void setBoundary(float fMin, float fMax, int Qmin, int Zmin, int Zmax)
+        public void setBoundary(float fMin, float fMax, int Qmax, int Zmin, int Zmax)
         {
             this.fMin = fMin;
             this.fMax = fMax;
-            this.Qmin = Qmin;
+            this.Qmax = Qmax;
             this.Zmin = Zmin;
             this.Zmax = Zmax;
             paintAll(graphicsEcho);
