@@ -30,7 +30,7 @@ namespace GALTAVEX.graph
         private float fReceivedMin_Y;
         private float fReceivedMax_Y;
 
-        private GridVerticalPainter gridVerticalPainter = new GridVerticalPainter();
+        private GridHorizontalPainter gridHorizontalPainter = new GridHorizontalPainter();
 
         public Projection projection;
 
@@ -177,13 +177,13 @@ namespace GALTAVEX.graph
             if (!bVisible)
                 return;
 
-            // The vertical grid is drawn only by the curve named "Zr", so it appears once however
+            // The horizontal grid is drawn only by the curve named "Zr", so it appears once however
             // many graphs exist.
             if (strName == "Zr")
             {
-                Color colorVerticalLine = Color.FromArgb(224, 187, 0);
-                gridVerticalPainter.init(Projection.nScreenPixelSizeX, Projection.nScreenPixelSizeY, 20, projection, colorVerticalLine);
-                gridVerticalPainter.paintOnGraphics(g);
+                Color colorHorizontalLine = Color.FromArgb(224, 187, 0);
+                gridHorizontalPainter.init(Projection.nScreenPixelSizeX, Projection.nScreenPixelSizeY, 20, projection, colorHorizontalLine);
+                gridHorizontalPainter.paintOnGraphics(g);
             }
 
 

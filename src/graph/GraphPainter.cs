@@ -46,7 +46,7 @@ namespace GALTAVEX.graph
         /// Height in pixels of the kHz label strip under the chart, at 120 DPI; scaled to the
         /// form's DPI in the constructor.
         /// </summary>
-        private int scalePixelWidth = 20;
+        private int scalePixelHeight = 20;
 
         private ETT985Form form;
 
@@ -70,12 +70,12 @@ namespace GALTAVEX.graph
             // px.
             float fScaleX = formScale.Width / 120f;
             float fScaleY = formScale.Height / 120f;
-            scalePixelWidth = (int)(scalePixelWidth * fScaleX);
+            scalePixelHeight = (int)(scalePixelHeight * fScaleX);
 
             Width = pictureBox1.Width;
             // The chart area stops above the label strip; everything from Height down is the
             // strip.
-            Height =  pictureBox1.Height - scalePixelWidth;
+            Height =  pictureBox1.Height - scalePixelHeight;
 
             bitmapEcho = new Bitmap(pictureBox1.Width, pictureBox1.Height);
             graphicsEcho = Graphics.FromImage(bitmapEcho);
@@ -119,10 +119,10 @@ namespace GALTAVEX.graph
             float fScaleX = formScale.Width / 120f;
             float fScaleY = formScale.Height / 120f;
             // Scaled from the strip's 20 px at 120 DPI, not from the value already scaled.
-            scalePixelWidth = (int)(20 * fScaleX);
+            scalePixelHeight = (int)(20 * fScaleX);
 
             Width = pictureBox1.Width;
-            Height = pictureBox1.Height - scalePixelWidth;
+            Height = pictureBox1.Height - scalePixelHeight;
 
             // Every curve keeps its own Graphics, so each must be pointed at the new bitmap before
             // painting.
@@ -347,7 +347,7 @@ namespace GALTAVEX.graph
             LinearGradientBrush background = new LinearGradientBrush(new Rectangle(0, 0, Width, Height), graphBackgroundColor1, graphBackgroundColor2, LinearGradientMode.Vertical);
             g.FillRectangle(background, 0, 0, Width, Height);
             SolidBrush bottomTextBackground = new SolidBrush(colorGridBackground);
-            g.FillRectangle(bottomTextBackground, 0, Height, Width, scalePixelWidth);
+            g.FillRectangle(bottomTextBackground, 0, Height, Width, scalePixelHeight);
             // Order sets stacking: tolerance box, then bandwidth and resonance line, then grid on
             // top; the curves are drawn after all of these.
             paintBoundary(g);

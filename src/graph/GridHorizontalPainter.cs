@@ -27,7 +27,7 @@ namespace GALTAVEX.graph
     /// Caches the horizontal grid and its value labels in a bitmap so they can be drawn with one
     /// DrawImage call.
     /// </summary>
-    public class GridVerticalPainter
+    public class GridHorizontalPainter
     {
         private Bitmap bitmapGrid;
         private Graphics graphicsGrid;
@@ -42,19 +42,19 @@ namespace GALTAVEX.graph
         private SolidBrush drawBrush;
         private int Width;
         private int Height;
-        private int scalePixelWidth;
+        private int scalePixelHeight;
         private Projection projection;
 
 
-        public GridVerticalPainter()
+        public GridHorizontalPainter()
         {
         }
 
-        public void init(int width, int height, int scalePixelWidth, Projection projection, Color colorGridDash)
+        public void init(int width, int height, int scalePixelHeight, Projection projection, Color colorGridDash)
         {
             this.Width = width;
             this.Height = height;
-            this.scalePixelWidth = scalePixelWidth;
+            this.scalePixelHeight = scalePixelHeight;
             this.projection = projection;
             this.colorGridDash = colorGridDash;
             drawBrush = new SolidBrush(colorGridDash);
@@ -62,7 +62,7 @@ namespace GALTAVEX.graph
             pen.DashPattern = dashPatern;
 
             // The bitmap includes the label strip under the chart.
-            bitmapGrid = new Bitmap(width, height + scalePixelWidth);
+            bitmapGrid = new Bitmap(width, height + scalePixelHeight);
             graphicsGrid = Graphics.FromImage(bitmapGrid);
             paintGrid();
         }
