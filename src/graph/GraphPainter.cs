@@ -69,7 +69,6 @@ namespace GALTAVEX.graph
             // Scale factor against 120 DPI; at 96 DPI this is 0.8, so the 20 px strip becomes 16
             // px.
             float fScaleX = formScale.Width / 120f;
-            float fScaleY = formScale.Height / 120f;
             scalePixelHeight = (int)(scalePixelHeight * fScaleX);
 
             Width = pictureBox1.Width;
@@ -117,7 +116,6 @@ namespace GALTAVEX.graph
 
             SizeF formScale = form.CurrentAutoScaleDimensions;
             float fScaleX = formScale.Width / 120f;
-            float fScaleY = formScale.Height / 120f;
             // Scaled from the strip's 20 px at 120 DPI, not from the value already scaled.
             scalePixelHeight = (int)(20 * fScaleX);
 
@@ -284,7 +282,6 @@ namespace GALTAVEX.graph
             {
                 // Leaves out the dark chart background so the printed page shows curves on plain
                 // paper.
-                SolidBrush outBackground = new SolidBrush(Color.FromArgb(238, 238, 238));
                 paintGrid(g);
                 graphZ.paintLines(g);
                 graphZ_file.paintLines(g);
@@ -357,10 +354,6 @@ namespace GALTAVEX.graph
 
         private void paintGrid(Graphics g)
         {
-            SizeF formScale = form.CurrentAutoScaleDimensions;
-            float fScaleX = formScale.Width / 120f;
-            float fScaleY = formScale.Height / 120f;
-
             float[] dashPatern = { 2, 6 };
 
             Pen pen = new Pen(colorGridDash, 1);
