@@ -253,14 +253,14 @@ namespace GALTAVEX
             Page(tabTabNmea,
                 Put(Make(out groupBox16, "Predefined NMEA messages"), true, Table(out dataGridViewPredefined, 900, 160)),
                 Put(Make(out groupBox14, "User defined NMEA messages (at most 3)"), true, Table(out dataGridViewNMEA_userDefined, 900, 130), Make(out labelNmeaError, ""),
-                    Put(Make(out panel33, ""), false, Make(out c, "Read NMEA file"), Make(out buttonSaveNmeaFile, "Save NMEA file"), Make(out buttonSendNmeaTables, "Send to ETT"))));
+                    Put(Make(out panel33, ""), false, Make(out buttonReadNmeaFile, "Read NMEA file"), Make(out buttonSaveNmeaFile, "Save NMEA file"), Make(out buttonSendNmeaTables, "Send to ETT"))));
             dataGridViewPredefined.ReadOnly = true;
             dataGridViewPredefined.AllowUserToAddRows = false;
             dataGridViewPredefined.AutoSizeColumnsMode = dataGridViewNMEA_userDefined.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             dataGridViewPredefined.RowHeaderMouseClick += dataGridViewNmeaPredef_RowHeaderMouseClick;
             dataGridViewNMEA_userDefined.RowHeaderMouseClick += dataGridViewNMEA_userDefined_RowHeaderMouseClick_1;
             groupBox14.Enter += groupBox14_Enter;
-            c.Click += buttonReadNmeaFile_Click;
+            buttonReadNmeaFile.Click += buttonReadNmeaFile_Click;
             buttonSaveNmeaFile.Click += buttonSaveNmeaFile_Click;
             buttonSendNmeaTables.Click += buttonSendNmeaTables_Click;
 

@@ -409,7 +409,7 @@ namespace GALTAVEX {
         private Label labelNmeaError;
         private DataGridView dataGridViewNMEA_userDefined;
         private Button buttonSaveNmeaFile;
-        private Button c;
+        private Button buttonReadNmeaFile;
         private Button buttonSendNmeaTables;
         private GroupBox groupBoxSkiperPresets;
         private Label labelSkipperError;
