@@ -984,16 +984,16 @@ namespace GALTAVEX
         {
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
-                // userPermitions 2 turns editing off in the skipper grid's context menu. The user
+                // userPermitions 2 turns editing on in the skipper grid's context menu. The user
                 // grids always pass false and the predefined NMEA grid passes true.
-                bool allowEditing = true;
+                bool readOnly = true;
                 if (userPermitions == 2)
-                    allowEditing = false;
+                    readOnly = false;
                 // The current grid and table are set before the shared handler runs, so its menu
                 // actions apply to the grid that was clicked.
                 currentDataGridView = dataGridViewEchoSkipper;
                 currentDataTable = dataTableEchosounderSkipper;
-                common_RowHeaderMouseClick(dataGridViewEchoSkipper, e.RowIndex, e.X, e.Y, allowEditing);
+                common_RowHeaderMouseClick(dataGridViewEchoSkipper, e.RowIndex, e.X, e.Y, readOnly);
             }
         }
 
@@ -1031,12 +1031,12 @@ namespace GALTAVEX
         {
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
-                bool allowEditing = true;
+                bool readOnly = true;
                 if (userPermitions == 2)
-                    allowEditing = false;
+                    readOnly = false;
                 currentDataGridView = dataGridViewTransducerSkipper;
                 currentDataTable = dataTableTransducerSkipper;
-                common_RowHeaderMouseClick(dataGridViewTransducerSkipper, e.RowIndex, e.X, e.Y, allowEditing);
+                common_RowHeaderMouseClick(dataGridViewTransducerSkipper, e.RowIndex, e.X, e.Y, readOnly);
             }
         }
 
