@@ -35,7 +35,7 @@ namespace GALTAVEX
 
             // The row limit is applied only after Delete and Copy are added, so a user NMEA table
             // with 3 or more rows still offers Delete and Copy but never Paste.
-            if (dataGridView == dataGridViewNMEA_userDefined && dataTableNmeaUserDefined.Rows.Count >= 3)
+            if (dataGridView == dataGridViewNMEA_userDefined && dataTableNmeaUserDefined.Rows.Count >= TableNmeaColumns.MAX_USER_DEFINED_NMEA_COUNT)
                 readOnly = true;
 
             if (copyDataRow != null && !readOnly)
@@ -183,9 +183,9 @@ namespace GALTAVEX
             // Both tables count toward one limit: 7 enabled skipper rows plus 4 enabled user rows
             // make 11 and nothing is sent. Every Enabled cell must hold a bool, or the casts above
             // throw.
-            if (nEnabledRowCount > 10)
+            if (nEnabledRowCount > TableTransducerColumns.MAX_PRESETS_COUNT)
             {
-                MessageBox.Show("Not permitted to send more than " + 10 + " rows");
+                MessageBox.Show("Not permitted to send more than " + TableTransducerColumns.MAX_PRESETS_COUNT + " rows");
                 return;
             }
             // The send controls stay hidden after a successful send and the tables are read back;
