@@ -439,13 +439,13 @@ namespace GALTAVEX
                     DataRow row = dataTableInUse.Rows[i];
                     if (strTitle == (string)row["Title"])
                     {
-                        if (row[6] != DBNull.Value) textBox_startFreq.Text = (string)row[6];
+                        if (row[TableTransducerColumns.StartIndex] != DBNull.Value) textBox_startFreq.Text = (string)row[TableTransducerColumns.StartIndex];
                         else textBox_startFreq.Text = "";
-                        if (row[7] != DBNull.Value) textBox_endFreq.Text = (string)row[7];
+                        if (row[TableTransducerColumns.StopIndex] != DBNull.Value) textBox_endFreq.Text = (string)row[TableTransducerColumns.StopIndex];
                         else textBox_endFreq.Text = "";
-                        if (row[8] != DBNull.Value)
+                        if (row[TableTransducerColumns.StepIndex] != DBNull.Value)
                         {
-                            textBox_freqStep.Text = (string)row[8];
+                            textBox_freqStep.Text = (string)row[TableTransducerColumns.StepIndex];
                         }
                         else
                             textBox_freqStep.Text = "";
@@ -453,15 +453,15 @@ namespace GALTAVEX
                         // In these rows column 2 is Fmax, 3 is Fmin, 4 is Zmax, 5 is Zmin, 6 is
                         // Fstart, 7 is Fstop, 8 is Fstep and 9 is the Q limit. This is the same
                         // layout that addTransducerLimits writes. An empty limit becomes 0.
-                        if (row[3] != DBNull.Value) nTest_Fmin = Int32.Parse((string)row[3]);
+                        if (row[TableTransducerColumns.FminIndex] != DBNull.Value) nTest_Fmin = Int32.Parse((string)row[TableTransducerColumns.FminIndex]);
                         else nTest_Fmin = 0;
-                        if (row[2] != DBNull.Value) nTest_Fmax = Int32.Parse((string)row[2]);
+                        if (row[TableTransducerColumns.FmaxIndex] != DBNull.Value) nTest_Fmax = Int32.Parse((string)row[TableTransducerColumns.FmaxIndex]);
                         else nTest_Fmax = 0;
-                        if (row[5] != DBNull.Value) nTest_Zmin = Int32.Parse((string)row[5]);
+                        if (row[TableTransducerColumns.ZminIndex] != DBNull.Value) nTest_Zmin = Int32.Parse((string)row[TableTransducerColumns.ZminIndex]);
                         else nTest_Zmin = 0;
-                        if (row[4] != DBNull.Value) nTest_Zmax = Int32.Parse((string)row[4]);
+                        if (row[TableTransducerColumns.ZmaxIndex] != DBNull.Value) nTest_Zmax = Int32.Parse((string)row[TableTransducerColumns.ZmaxIndex]);
                         else nTest_Zmax = 0;
-                        if (row[9] != DBNull.Value) nTest_Qmax = Int32.Parse((string)row[9]);
+                        if (row[TableTransducerColumns.QmaxIndex] != DBNull.Value) nTest_Qmax = Int32.Parse((string)row[TableTransducerColumns.QmaxIndex]);
                         else nTest_Qmax = 0;
 
                         // resets transducer plot boundaries
@@ -561,16 +561,16 @@ namespace GALTAVEX
                 {
                     // Fstep is a decimal string and is sent in tenths, so "2.5" becomes 25.
                     // addTransducerLimits divides by 10 again when the value is read back.
-                    float fVal = RegionalSettings.convertToFloat((string)row[8]);
+                    float fVal = RegionalSettings.convertToFloat((string)row[TableTransducerColumns.StepIndex]);
                     string strBuffer = MsgTransLimits.getMsgBuffer((string)row["Title"],
-                                            Int32.Parse((string)row[2]),
-                                            Int32.Parse((string)row[3]),
-                                            Int32.Parse((string)row[4]),
-                                            Int32.Parse((string)row[5]),
-                                            Int32.Parse((string)row[6]),
-                                            Int32.Parse((string)row[7]),
+                                            Int32.Parse((string)row[TableTransducerColumns.FmaxIndex]),
+                                            Int32.Parse((string)row[TableTransducerColumns.FminIndex]),
+                                            Int32.Parse((string)row[TableTransducerColumns.ZmaxIndex]),
+                                            Int32.Parse((string)row[TableTransducerColumns.ZminIndex]),
+                                            Int32.Parse((string)row[TableTransducerColumns.StartIndex]),
+                                            Int32.Parse((string)row[TableTransducerColumns.StopIndex]),
                                           (int)(fVal * 10),
-                                            Int32.Parse((string)row[9]));
+                                            Int32.Parse((string)row[TableTransducerColumns.QmaxIndex]));
                     msgDispatcher.sendMessage(strBuffer);
 
                     Thread.Sleep(nSleepTimeMs);
@@ -583,16 +583,16 @@ namespace GALTAVEX
                 row = userTable.Rows[i];
                 if ((bool)row["Enabled"])
                 {
-                    float fVal = RegionalSettings.convertToFloat((string)row[8]);
+                    float fVal = RegionalSettings.convertToFloat((string)row[TableTransducerColumns.StepIndex]);
                     string strBuffer = MsgTransLimits.getMsgBuffer((string)row["Title"],
-                                         Int32.Parse((string)row[2]),
-                                         Int32.Parse((string)row[3]),
-                                         Int32.Parse((string)row[4]),
-                                         Int32.Parse((string)row[5]),
-                                         Int32.Parse((string)row[6]),
-                                         Int32.Parse((string)row[7]),
+                                         Int32.Parse((string)row[TableTransducerColumns.FmaxIndex]),
+                                         Int32.Parse((string)row[TableTransducerColumns.FminIndex]),
+                                         Int32.Parse((string)row[TableTransducerColumns.ZmaxIndex]),
+                                         Int32.Parse((string)row[TableTransducerColumns.ZminIndex]),
+                                         Int32.Parse((string)row[TableTransducerColumns.StartIndex]),
+                                         Int32.Parse((string)row[TableTransducerColumns.StopIndex]),
                                           (int)(fVal * 10),
-                                         Int32.Parse((string)row[9]));
+                                         Int32.Parse((string)row[TableTransducerColumns.QmaxIndex]));
 
                     msgDispatcher.sendMessage(strBuffer);
 

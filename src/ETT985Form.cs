@@ -646,16 +646,16 @@ namespace GALTAVEX {
 
             dataTableTransducerSkipper = new System.Data.DataTable();
 
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[10], typeof(bool));//0
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[0], typeof(string));//1
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[2], typeof(string));//2
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[3], typeof(string));//3
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[4], typeof(string));//4
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[5], typeof(string));//5
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[6], typeof(string));//6
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[7], typeof(string));//7
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[8], typeof(string));//8
-            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[9], typeof(string));//9
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.EnabledIndex], typeof(bool));//0
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.TitleIndex], typeof(string));//1
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.FmaxIndex], typeof(string));//2
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.FminIndex], typeof(string));//3
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.ZmaxIndex], typeof(string));//4
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.ZminIndex], typeof(string));//5
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.StartIndex], typeof(string));//6
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.StopIndex], typeof(string));//7
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.StepIndex], typeof(string));//8
+            dataTableTransducerSkipper.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.QmaxIndex], typeof(string));//9
 
             // Clone copies only the column schema, not the rows, so the copy starts empty with the
             // same column order.
@@ -678,16 +678,16 @@ namespace GALTAVEX {
             // *** This is the datatable with dynamic content (Default EPROM data + user defined fishfinder)
 
             dataTableTransducerUser = new System.Data.DataTable();
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[10], typeof(bool));//0
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[0], typeof(string));//1
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[2], typeof(string));//2
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[3], typeof(string));//3
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[4], typeof(string));//4
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[5], typeof(string));//5
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[6], typeof(string));//6
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[7], typeof(string));//7
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[8], typeof(string));//8
-            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[9], typeof(string));//9
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.EnabledIndex], typeof(bool));//0
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.TitleIndex], typeof(string));//1
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.FmaxIndex], typeof(string));//2
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.FminIndex], typeof(string));//3
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.ZmaxIndex], typeof(string));//4
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.ZminIndex], typeof(string));//5
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.StartIndex], typeof(string));//6
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.StopIndex], typeof(string));//7
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.StepIndex], typeof(string));//8
+            dataTableTransducerUser.Columns.Add(TableTransducerColumns.columnName[TableTransducerColumns.QmaxIndex], typeof(string));//9
 
             // An empty schema copy, built after all columns are added so its layout matches
             // exactly.

@@ -79,7 +79,7 @@ namespace GALTAVEX
                     {
                         dataRow = dataTableSkipper.Rows[i];
                         enabled = (Boolean)dataRow["Enabled"];
-                        title = (string)dataRow[TableTransducerColumns.columnName[0]];
+                        title = (string)dataRow[TableTransducerColumns.columnName[TableTransducerColumns.TitleIndex]];
                         Fmax = int.Parse((string)dataRow["Fmax"]);
                         Fmin = int.Parse((string)dataRow["Fmin"]);
                         Zmax = int.Parse((string)dataRow["Zmax"]);
@@ -109,7 +109,7 @@ namespace GALTAVEX
                         {
                             dataRow = dataTableUser.Rows[i];
                             enabled = (Boolean)dataRow["Enabled"];
-                            title = (string)dataRow[TableTransducerColumns.columnName[0]];
+                            title = (string)dataRow[TableTransducerColumns.columnName[TableTransducerColumns.TitleIndex]];
                             Fmax = int.Parse((string)dataRow["Fmax"]);
                             Fmin = int.Parse((string)dataRow["Fmin"]);
                             Zmax = int.Parse((string)dataRow["Zmax"]);
