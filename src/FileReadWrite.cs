@@ -44,8 +44,6 @@ namespace GALTAVEX
             int Fstep;
             int Qmax;
 
-            TableTransducerColumns tableTransducer = new TableTransducerColumns();
-
             // verify built-in transducer data format
             string strResult = TableTransducerColumns.validateFormat(dataTableSkipper, true);
             if (strResult != "")
@@ -221,7 +219,6 @@ namespace GALTAVEX
         public bool writeNMEAToFile(string strFilePath, DataTable dataTable)
         {
             DataRow dataRow;
-            TableNmeaColumns tableNmea = new TableNmeaColumns();
 
             using (FileStream fileStream = new FileStream(strFilePath, FileMode.Create, FileAccess.ReadWrite))
             {
@@ -317,7 +314,6 @@ namespace GALTAVEX
         public bool writeEchoPresetsToFile(string strVersion, string strFilePath, DataTable dataTable)
         {
             DataRow dataRow;
-            TableTransducerColumns tableTransducer = new TableTransducerColumns();
 
             using (FileStream fileStream = new FileStream(strFilePath, FileMode.Create))
             {
@@ -351,7 +347,7 @@ namespace GALTAVEX
                         if (dataRow[TableEchosounderColumns.BottomWidthIndex] == System.DBNull.Value)
                             bw.Write((int)(-1));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.BottomWidthIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.BottomWidthIndex]));
 
                         if (dataRow[TableEchosounderColumns.BottomDepthIndex]== System.DBNull.Value)
                             bw.Write((double)(-1.0));
@@ -361,57 +357,57 @@ namespace GALTAVEX
                         if (dataRow[TableEchosounderColumns.SetFreqIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.SetFreqIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.SetFreqIndex]));
 
                         if (dataRow[TableEchosounderColumns.SetRangeIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.SetRangeIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.SetRangeIndex]));
 
                         if (dataRow[TableEchosounderColumns.SetGainIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.SetGainIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.SetGainIndex]));
 
                         if (dataRow[TableEchosounderColumns.SetTvgIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.SetTvgIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.SetTvgIndex]));
 
                         if (dataRow[TableEchosounderColumns.SetPowerIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.SetPowerIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.SetPowerIndex]));
 
                         if (dataRow[TableEchosounderColumns.MinFreqIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.MinFreqIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.MinFreqIndex]));
 
                         if (dataRow[TableEchosounderColumns.MaxFreqIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.MaxFreqIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.MaxFreqIndex]));
 
                         if (dataRow[TableEchosounderColumns.MinWidthIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.MinWidthIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.MinWidthIndex]));
 
                         if (dataRow[TableEchosounderColumns.MaxWidthIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.MaxWidthIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.MaxWidthIndex]));
 
                         if (dataRow[TableEchosounderColumns.MinPeriodIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.MinPeriodIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.MinPeriodIndex]));
 
                         if (dataRow[TableEchosounderColumns.MaxPeriodIndex] == System.DBNull.Value)
                             bw.Write((int)(0));
                         else
-                            bw.Write((int)int.Parse((string)dataRow[TableEchosounderColumns.MaxPeriodIndex]));
+                            bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.MaxPeriodIndex]));
 
                         if (dataRow[TableEchosounderColumns.MinVppIndex] == System.DBNull.Value)
                             bw.Write((double)(0.0));
@@ -435,10 +431,10 @@ namespace GALTAVEX
 
                         // Fish schrool emulation:
                         bw.Write((Boolean)dataRow[TableEchosounderColumns.FishIndex]);
-                        bw.Write((Int32)int.Parse((string)dataRow[TableEchosounderColumns.FishWidthIndex]));
-                        bw.Write((Int32)int.Parse((string)dataRow[TableEchosounderColumns.FishDepthIndex]));
-                        bw.Write((Int32)int.Parse((string)dataRow[TableEchosounderColumns.FishOnCountIndex]));
-                        bw.Write((Int32)int.Parse((string)dataRow[TableEchosounderColumns.FishOffCountIndex]));
+                        bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.FishWidthIndex]));
+                        bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.FishDepthIndex]));
+                        bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.FishOnCountIndex]));
+                        bw.Write(int.Parse((string)dataRow[TableEchosounderColumns.FishOffCountIndex]));
 
                     }
                     bw.Close();
@@ -567,8 +563,6 @@ namespace GALTAVEX
 
         public static TransducerMeasurments readTransducerMeasurments(string strFilePath)
         {
-            MsgTransLimits msgTransLimits = new MsgTransLimits();
-
             TransducerMeasurments transdMeasurments = null;
             try
             {
