@@ -194,8 +194,8 @@ namespace GALTAVEX
             MemNum = 0;
             GtMin = 1000000;
             GtMax = -1000000;
-            StartFreq = (int)(int.Parse(form1.textBox_startFreq.Text) * 10);
-            EndFreq = (int)(int.Parse(form1.textBox_endFreq.Text) * 10);
+            StartFreq = int.Parse(form1.textBox_startFreq.Text) * 10;
+            EndFreq = int.Parse(form1.textBox_endFreq.Text) * 10;
             float freqStep = RegionalSettings.convertToFloat(form1.textBox_freqStep.Text);
             if (float.IsNaN(freqStep))
             {
@@ -444,8 +444,6 @@ namespace GALTAVEX
         {
             double[] result = new double[data.Length];
             double output;
-            int uac;
-            int uad;
             double uaLag1 = data[0];
             float sSampleCounter = 0;
             float iTau = 0.042f;
@@ -802,7 +800,6 @@ namespace GALTAVEX
             String[] records = new String[78];
             int i = 0;
             records[i++] = "Nordvale GALTAVEX test results";
-            DateTime dt = DateTime.Now;
             string date_format = ("yyyy dd MM");
 
             records[i++] = DateTime.Now.ToString(date_format);
