@@ -168,7 +168,6 @@ namespace GALTAVEX
             else
                 val = (string)dataGridViewTransducerSkipper.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
 
-            string colName = dataGridViewTransducerSkipper.Columns[e.ColumnIndex].HeaderText;
             errMessg = TableTransducerColumns.validateFormat(dataGridViewTransducerSkipper.Columns[e.ColumnIndex].HeaderText, val, true);
             if (errMessg.Length > 0)
             {
@@ -217,7 +216,6 @@ namespace GALTAVEX
             else
                 val = (string)dataGridViewTransducerUser.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
 
-            string colName = dataGridViewTransducerUser.Columns[e.ColumnIndex].HeaderText;
             errMessg = TableTransducerColumns.validateFormat(dataGridViewTransducerUser.Columns[e.ColumnIndex].HeaderText, val, false);
             if (errMessg.Length > 0)
             {
@@ -540,7 +538,7 @@ namespace GALTAVEX
                     float start = measurments.FreqMem[0] / 10;
                     float stop = measurments.FreqMem[(measurments.FreqMem.Length - 1)] / 10;
                     trasducerGraphPainter.addMeasurmentsFromFile(measurments);
-                    trasducerGraphPainter.setShownRangeX((float)start, (float)stop);
+                    trasducerGraphPainter.setShownRangeX(start, stop);
 
                 }
             }

@@ -253,7 +253,7 @@ namespace GALTAVEX
             // The path is relative, so it resolves against the current directory.
             shownTransducerTableVersionNumber = textFileWriter.readTransducerFromFile("EttPresets\\PresetsTransducer.tp", dataTableTransducerSkipper, null);
 
-            for (int i = 0; i < dataTableTransducerSkipper.Rows.Count && i < dataTableTransducerSkipper.Rows.Count; i++)
+            for (int i = 0; i < dataTableTransducerSkipper.Rows.Count; i++)
             {
                 row = dataTableTransducerSkipper.Rows[i];
                 title = (string)row["Title"];
@@ -267,7 +267,6 @@ namespace GALTAVEX
                 }
                 else
                 {
-                    Boolean b = (Boolean)newRow["Enabled"];
                     row["Enabled"] = (Boolean)newRow["Enabled"];
 
                 }

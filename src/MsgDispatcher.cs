@@ -239,8 +239,6 @@ namespace GALTAVEX
             // first, or is not in the list, the order stays as it is.
             if (asAvailablePorts.Length >= 1 && strSelectedCOMport != "")
             {
-                // strTmp is never read.
-                string strTmp = asAvailablePorts[0];
                 for (int i = 1; i < asAvailablePorts.Length; i++)
                 {
                     if (asAvailablePorts[i] == strSelectedCOMport)
