@@ -36,8 +36,7 @@ namespace GALTAVEX
         }
 
         /// <summary>
-        /// Any part that is not numeric, or more than four parts, gives 0.00, the lowest version;
-        /// newDigit is worked out but never used.
+        /// Any part that is not numeric, or more than four parts, gives 0.00, the lowest version.
         /// </summary>
         public static Version getVersionFromNumber(string versNumber) // format //"1.1.1"
         {
@@ -45,15 +44,10 @@ namespace GALTAVEX
             {
                 string[] versDigit = versNumber.Split(new char[] { '.' });
                 int nDigits = versDigit.Length;
-                string newDigit;
                 for (int i = 0; i < versDigit.Length; i++)
                 {
                     try
                     {
-                        if (versDigit[i].StartsWith("0"))
-                            newDigit = (versDigit[i].Substring(1));
-                        else
-                            newDigit = (versDigit[i]);
                         int.Parse(versDigit[i]);
                     }
                     catch
@@ -103,15 +97,10 @@ namespace GALTAVEX
                     return new Version(0, "00", "");
                 string[] versDigit = tfile.strVersion.Split(new char[] { '.' });
                 int nDigits = versDigit.Length;
-                string newDigit;
                 for (int i = 0; i < versDigit.Length; i++)
                 {
                     try
                     {
-                        if (versDigit[i].StartsWith("0"))
-                            newDigit = (versDigit[i].Substring(1));
-                        else
-                            newDigit = (versDigit[i]);
                         int.Parse(versDigit[i]);
                     }
                     catch
@@ -265,14 +254,14 @@ namespace GALTAVEX
             System.Console.WriteLine("1: " + strFileNamePrefix + " new name: " + strFileName);
             if (strFileName != "?")
             {
-                Version tfile = getVersionFromString(strFileName);
+                Version fileVersion = getVersionFromString(strFileName);
                 // Puts the version back together from its parts; a fourth part is dropped and
                 // leading zeros are lost from the first part.
-                if (tfile.versionDigit_2.Length == 0)
-                    return tfile.versionDigit_1 + ""; // empty digit
-                else if (tfile.versionDigit_3.Length == 0)
-                    return (tfile.versionDigit_1 + "." + tfile.versionDigit_2); // digit
-                else return (tfile.versionDigit_1 + "." + tfile.versionDigit_2 + "." + tfile.versionDigit_3);
+                if (fileVersion.versionDigit_2.Length == 0)
+                    return fileVersion.versionDigit_1 + ""; // empty digit
+                else if (fileVersion.versionDigit_3.Length == 0)
+                    return (fileVersion.versionDigit_1 + "." + fileVersion.versionDigit_2); // digit
+                else return (fileVersion.versionDigit_1 + "." + fileVersion.versionDigit_2 + "." + fileVersion.versionDigit_3);
             }
             else
                 return strFileName;
