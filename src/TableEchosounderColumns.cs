@@ -275,13 +275,13 @@ namespace GALTAVEX
         /// Checks every row of the table and returns the first problem found, or "" if all rows
         /// pass; an empty table counts as an error.
         /// </summary>
-        public static String validateFormat(DataTable dataTableTransducer, bool skipperPresets)
+        public static String validateFormat(DataTable dataTableEchosounder, bool skipperPresets)
         {
-            if (dataTableTransducer.Rows.Count > 0)
+            if (dataTableEchosounder.Rows.Count > 0)
             {
-                for (int iRow = 0; iRow < dataTableTransducer.Rows.Count; iRow++)
+                for (int iRow = 0; iRow < dataTableEchosounder.Rows.Count; iRow++)
                 {
-                    DataRow row = dataTableTransducer.Rows[iRow];
+                    DataRow row = dataTableEchosounder.Rows[iRow];
 
                     try
                     {
