@@ -432,18 +432,18 @@ namespace GALTAVEX
 
         void startTransducerResultsTimer()
         {
-            aTimer = new System.Timers.Timer();
-            aTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTransRecTimedEvent);
-            aTimer.Interval = 100;
-            aTimer.Enabled = true;
+            timerTransducerResults = new System.Timers.Timer();
+            timerTransducerResults.Elapsed += new System.Timers.ElapsedEventHandler(OnTransRecTimedEvent);
+            timerTransducerResults.Interval = 100;
+            timerTransducerResults.Enabled = true;
             nTransTimerCount = 0;
         }
 
         public void stopTransResTimer()
         {
-            if (aTimer != null)
+            if (timerTransducerResults != null)
             {
-                aTimer.Enabled = false;
+                timerTransducerResults.Enabled = false;
             }
             nTransTimerCount = 0;
         }

@@ -165,7 +165,7 @@ namespace GALTAVEX {
         string wantedEchoTableVersionNumber;
 
         SkipperXmlObject skipperXmlObject;
-        System.Timers.Timer aTimer;
+        System.Timers.Timer timerTransducerResults;
 
         private TabControl tabControlAbout;
         private TabPage tabPageEchoSimulator;

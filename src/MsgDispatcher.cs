@@ -16,7 +16,7 @@ namespace GALTAVEX
         private const int STATE_NMEA = 3;
 
         private Protocol protocol;
-        private System.Timers.Timer aTimer;
+        private System.Timers.Timer timerReceivingTables;
         private RS232Module rs232Module;
         private ETT985Form form;
 
@@ -129,7 +129,7 @@ namespace GALTAVEX
             nTimerReceivingTablesCount++;
             if (nTimerReceivingTablesCount > 25 || bTableMsgStillReceiving == false)
             {
-                aTimer.Enabled = false;
+                timerReceivingTables.Enabled = false;
                 form.updateTransducerPresets();
                 FormPleaseWait.removeWaitForm();
 
@@ -155,12 +155,12 @@ namespace GALTAVEX
 
                 // The timer is started before COMMAND_READ_TABLES goes out, so the 2 s silence
                 // window covers the first reply.
-                aTimer = new System.Timers.Timer();
-                aTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimerRecivingTablesEvent);
+                timerReceivingTables = new System.Timers.Timer();
+                timerReceivingTables.Elapsed += new System.Timers.ElapsedEventHandler(OnTimerRecivingTablesEvent);
 
-                aTimer.Interval = 2000;
+                timerReceivingTables.Interval = 2000;
             
-                aTimer.Enabled = true;
+                timerReceivingTables.Enabled = true;
 
 
                 FormPleaseWait.setWaitMessage("Please wait, receiving tables from ETT", "ETT found on " + strSelectedCOMport);
@@ -188,12 +188,12 @@ namespace GALTAVEX
             // Each call makes a new timer and leaves the earlier instance as it is; the tick count
             // starts again, as on the first read.
             nTimerReceivingTablesCount = 0;
-            aTimer = new System.Timers.Timer();
-            aTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimerRecivingTablesEvent);
+            timerReceivingTables = new System.Timers.Timer();
+            timerReceivingTables.Elapsed += new System.Timers.ElapsedEventHandler(OnTimerRecivingTablesEvent);
 
-            aTimer.Interval = 2000;
+            timerReceivingTables.Interval = 2000;
 
-            aTimer.Enabled = true;
+            timerReceivingTables.Enabled = true;
 
 
             FormPleaseWait.setWaitMessage("Please wait, receiving tables from ETT", "");

@@ -507,14 +507,14 @@ namespace ServiceSoftware.Tests
             Ui.Call(form, "buttonSendNmeaTables_Click", null, EventArgs.Empty);
             Assert.True(Ui.Field<TabPage>(form, "tabPageTablesTransducer").Enabled);
             // The send reads the tables again; that read ends at its first tick without tables.
-            Assert.True(Ui.PumpUntil(() => Ui.Field<System.Timers.Timer>(D(form), "aTimer")?.Enabled == false && FormPleaseWait.formPlaseWait == null, 10000));
+            Assert.True(Ui.PumpUntil(() => Ui.Field<System.Timers.Timer>(D(form), "timerReceivingTables")?.Enabled == false && FormPleaseWait.formPlaseWait == null, 10000));
 
             // Many more reads, each ticked here: one tick with a table message, one without.
             for (int read = 0; read < 14; read++)
             {
                 IntPtr h = FormPleaseWait.getWaitFormInstance().Handle;
                 D(form).runReadAgainTablesThread();
-                System.Timers.Timer timer = Ui.Field<System.Timers.Timer>(D(form), "aTimer");
+                System.Timers.Timer timer = Ui.Field<System.Timers.Timer>(D(form), "timerReceivingTables");
                 timer.Stop();
                 Feed(form, MsgTransLimitsCount.getMsgBuffer(0, "1.05"));
                 Ui.Call(D(form), "OnTimerRecivingTablesEvent", timer, null);
