@@ -432,18 +432,18 @@ namespace GALTAVEX
 
         void startTransducerResultsTimer()
         {
-            aTimer = new System.Timers.Timer();
-            aTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTransRecTimedEvent);
-            aTimer.Interval = 100;
-            aTimer.Enabled = true;
+            timerTransducerResults = new System.Timers.Timer();
+            timerTransducerResults.Elapsed += new System.Timers.ElapsedEventHandler(OnTransRecTimedEvent);
+            timerTransducerResults.Interval = 100;
+            timerTransducerResults.Enabled = true;
             nTransTimerCount = 0;
         }
 
         public void stopTransResTimer()
         {
-            if (aTimer != null)
+            if (timerTransducerResults != null)
             {
-                aTimer.Enabled = false;
+                timerTransducerResults.Enabled = false;
             }
             nTransTimerCount = 0;
         }
@@ -525,8 +525,8 @@ namespace GALTAVEX
 
                 if (comboBoxTransdPresets.SelectedIndex >= 0)
                 { ///with selecyed transducer bounday
-                    trasducerGraphPainter.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmin, nTest_Zmin, nTest_Zmax);
-                    msgDispatcher.transducerTest.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmin, nTest_Zmin, nTest_Zmax);
+                    trasducerGraphPainter.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmax, nTest_Zmin, nTest_Zmax);
+                    msgDispatcher.transducerTest.setBoundary(nTest_Fmin, nTest_Fmax, nTest_Qmax, nTest_Zmin, nTest_Zmax);
 
                     /// start transducer test
                     msgDispatcher.transducerStartButtonPushed(nWantedStartFreqeuncy, nWantedEndFreqeuncy, fFreqStep, nTest_Fmin, nTest_Fmax, (string)comboBoxTransdPresets.SelectedItem);

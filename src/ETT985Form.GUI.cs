@@ -168,7 +168,6 @@ namespace GALTAVEX
             else
                 val = (string)dataGridViewTransducerSkipper.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
 
-            string colName = dataGridViewTransducerSkipper.Columns[e.ColumnIndex].HeaderText;
             errMessg = TableTransducerColumns.validateFormat(dataGridViewTransducerSkipper.Columns[e.ColumnIndex].HeaderText, val, true);
             if (errMessg.Length > 0)
             {
@@ -217,7 +216,6 @@ namespace GALTAVEX
             else
                 val = (string)dataGridViewTransducerUser.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
 
-            string colName = dataGridViewTransducerUser.Columns[e.ColumnIndex].HeaderText;
             errMessg = TableTransducerColumns.validateFormat(dataGridViewTransducerUser.Columns[e.ColumnIndex].HeaderText, val, false);
             if (errMessg.Length > 0)
             {
@@ -540,7 +538,7 @@ namespace GALTAVEX
                     float start = measurments.FreqMem[0] / 10;
                     float stop = measurments.FreqMem[(measurments.FreqMem.Length - 1)] / 10;
                     trasducerGraphPainter.addMeasurmentsFromFile(measurments);
-                    trasducerGraphPainter.setShownRangeX((float)start, (float)stop);
+                    trasducerGraphPainter.setShownRangeX(start, stop);
 
                 }
             }
@@ -984,16 +982,16 @@ namespace GALTAVEX
         {
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
-                // userPermitions 2 turns editing off in the skipper grid's context menu. The user
+                // userPermitions 2 turns editing on in the skipper grid's context menu. The user
                 // grids always pass false and the predefined NMEA grid passes true.
-                bool allowEditing = true;
+                bool readOnly = true;
                 if (userPermitions == 2)
-                    allowEditing = false;
+                    readOnly = false;
                 // The current grid and table are set before the shared handler runs, so its menu
                 // actions apply to the grid that was clicked.
                 currentDataGridView = dataGridViewEchoSkipper;
                 currentDataTable = dataTableEchosounderSkipper;
-                common_RowHeaderMouseClick(dataGridViewEchoSkipper, e.RowIndex, e.X, e.Y, allowEditing);
+                common_RowHeaderMouseClick(dataGridViewEchoSkipper, e.RowIndex, e.X, e.Y, readOnly);
             }
         }
 
@@ -1031,12 +1029,12 @@ namespace GALTAVEX
         {
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
-                bool allowEditing = true;
+                bool readOnly = true;
                 if (userPermitions == 2)
-                    allowEditing = false;
+                    readOnly = false;
                 currentDataGridView = dataGridViewTransducerSkipper;
                 currentDataTable = dataTableTransducerSkipper;
-                common_RowHeaderMouseClick(dataGridViewTransducerSkipper, e.RowIndex, e.X, e.Y, allowEditing);
+                common_RowHeaderMouseClick(dataGridViewTransducerSkipper, e.RowIndex, e.X, e.Y, readOnly);
             }
         }
 

@@ -46,7 +46,7 @@ namespace GALTAVEX.graph
         /// Height in pixels of the kHz label strip under the chart, at 120 DPI; scaled to the
         /// form's DPI in the constructor.
         /// </summary>
-        private int scalePixelWidth = 20;
+        private int scalePixelHeight = 20;
 
         private ETT985Form form;
 
@@ -57,7 +57,7 @@ namespace GALTAVEX.graph
         float fBandEndFreq;
         float fMin = 0;
         float fMax = 0;
-        int Qmin = 0;
+        int Qmax = 0;
         int Zmin;
         int Zmax;
 
@@ -69,13 +69,12 @@ namespace GALTAVEX.graph
             // Scale factor against 120 DPI; at 96 DPI this is 0.8, so the 20 px strip becomes 16
             // px.
             float fScaleX = formScale.Width / 120f;
-            float fScaleY = formScale.Height / 120f;
-            scalePixelWidth = (int)(scalePixelWidth * fScaleX);
+            scalePixelHeight = (int)(scalePixelHeight * fScaleX);
 
             Width = pictureBox1.Width;
             // The chart area stops above the label strip; everything from Height down is the
             // strip.
-            Height =  pictureBox1.Height - scalePixelWidth;
+            Height =  pictureBox1.Height - scalePixelHeight;
 
             bitmapEcho = new Bitmap(pictureBox1.Width, pictureBox1.Height);
             graphicsEcho = Graphics.FromImage(bitmapEcho);
@@ -117,12 +116,11 @@ namespace GALTAVEX.graph
 
             SizeF formScale = form.CurrentAutoScaleDimensions;
             float fScaleX = formScale.Width / 120f;
-            float fScaleY = formScale.Height / 120f;
             // Scaled from the strip's 20 px at 120 DPI, not from the value already scaled.
-            scalePixelWidth = (int)(20 * fScaleX);
+            scalePixelHeight = (int)(20 * fScaleX);
 
             Width = pictureBox1.Width;
-            Height = pictureBox1.Height - scalePixelWidth;
+            Height = pictureBox1.Height - scalePixelHeight;
 
             // Every curve keeps its own Graphics, so each must be pointed at the new bitmap before
             // painting.
@@ -284,7 +282,6 @@ namespace GALTAVEX.graph
             {
                 // Leaves out the dark chart background so the printed page shows curves on plain
                 // paper.
-                SolidBrush outBackground = new SolidBrush(Color.FromArgb(238, 238, 238));
                 paintGrid(g);
                 graphZ.paintLines(g);
                 graphZ_file.paintLines(g);
@@ -347,7 +344,7 @@ namespace GALTAVEX.graph
             LinearGradientBrush background = new LinearGradientBrush(new Rectangle(0, 0, Width, Height), graphBackgroundColor1, graphBackgroundColor2, LinearGradientMode.Vertical);
             g.FillRectangle(background, 0, 0, Width, Height);
             SolidBrush bottomTextBackground = new SolidBrush(colorGridBackground);
-            g.FillRectangle(bottomTextBackground, 0, Height, Width, scalePixelWidth);
+            g.FillRectangle(bottomTextBackground, 0, Height, Width, scalePixelHeight);
             // Order sets stacking: tolerance box, then bandwidth and resonance line, then grid on
             // top; the curves are drawn after all of these.
             paintBoundary(g);
@@ -357,10 +354,6 @@ namespace GALTAVEX.graph
 
         private void paintGrid(Graphics g)
         {
-            SizeF formScale = form.CurrentAutoScaleDimensions;
-            float fScaleX = formScale.Width / 120f;
-            float fScaleY = formScale.Height / 120f;
-
             float[] dashPatern = { 2, 6 };
 
             Pen pen = new Pen(colorGridDash, 1);
@@ -440,11 +433,11 @@ namespace GALTAVEX.graph
             paintAll(graphicsEcho);
         }
 
-        public void setBoundary(float fMin, float fMax, int Qmin, int Zmin, int Zmax)
+        public void setBoundary(float fMin, float fMax, int Qmax, int Zmin, int Zmax)
         {
             this.fMin = fMin;
             this.fMax = fMax;
-            this.Qmin = Qmin;
+            this.Qmax = Qmax;
             this.Zmin = Zmin;
             this.Zmax = Zmax;
             paintAll(graphicsEcho);
