@@ -13,7 +13,6 @@ namespace GALTAVEX
         }
         public static string getMsgBuffer(string alarmId)
         {
-
             // The first argument is empty here, whereas MsgDimming passes "II".
             return getMsgBuffer("", TYPE_ALARM_ACK, alarmId);
         }
