@@ -854,7 +854,6 @@ namespace GALTAVEX
             records[i++] = "Quality Factor (Q): ";
             records[i++] = fQualityFactor.ToString("#0.0");
             records[i++] = "";
-            // Qmax is a maximum, so it is shown under "Max".
             if (hasPresets)
                 records[i++] = (Qmax).ToString();
             else
